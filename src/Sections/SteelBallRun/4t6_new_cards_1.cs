@@ -1,0 +1,303 @@
+using System;
+using System.Collections.Generic;
+using HarmonyLib;
+using StandverseCards.Cutscene;
+using StandverseCards.Util;
+using UnityEngine;
+using Object = UnityEngine.Object;
+using Random = UnityEngine.Random;
+
+namespace StandverseCards.Sections.SteelBallRun;
+
+/// <summary>
+/// Temporary knocked-down body left at the owner's old spot; it tips over, slides and crumbles
+/// after one second while the owner arrives elsewhere.
+/// </summary>
+public class SbPwNextHandOver : MonoBehaviour
+{
+	private const float PinSeconds = 0.2f;
+
+	private const float Knock = 2.2f;
+
+	private const float CrackAt = 0.75f;
+
+	private const float CrumbleAt = 1f;
+
+	private Player owner;
+
+	private Vector2 start;
+
+	private Vector2 spiritOffset;
+
+	private float age;
+
+	private float arrive;
+
+	private float restY;
+
+	private float dirX = 1f;
+
+	private float r = 0.66f;
+
+	private bool released;
+
+	private bool phased;
+
+	private bool ended;
+
+	private bool cracked;
+
+	private Color tint;
+
+	private Transform root;
+
+	private SpriteRenderer body;
+
+	private SpriteRenderer rim;
+
+	private SpriteRenderer legA;
+
+	private SpriteRenderer legB;
+
+	private readonly List<SpriteRenderer> face = new List<SpriteRenderer>();
+
+	private readonly List<Color> faceColors = new List<Color>();
+
+	private static readonly Color GreyBlue = new Color(0.56f, 0.63f, 0.8f, 1f);
+
+	private static readonly List<SbPwNextHandOver> All = new List<SbPwNextHandOver>();
+
+	/// <summary>
+	/// Every instance is recorded in All so ClearAll can remove leftover bodies; OnDestroy takes
+	/// each one out again.
+	/// </summary>
+	internal static void Begin(Player who, Vector2 at, Vector2 hit, float arriveSeconds)
+	{
+		GameObject val = new GameObject("SV_SbPwNextCorpse");
+		val.transform.position = new Vector3(at.x, at.y, 0f);
+		SbPwNextHandOver result = val.AddComponent<SbPwNextHandOver>();
+		All.Add(result);
+		result.Init(who, at, hit, arriveSeconds);
+	}
+
+	internal static void ClearAll()
+	{
+		// Iterates over a copy because Destroy triggers OnDestroy, which removes from All.
+		SbPwNextHandOver[] array = All.ToArray();
+		foreach (SbPwNextHandOver val in array)
+		{
+			if ((Object)val != (Object)null)
+			{
+				Object.Destroy((Object)(object)((Component)val).gameObject);
+			}
+		}
+		All.Clear();
+	}
+
+	private void Init(Player who, Vector2 at, Vector2 hit, float arriveSeconds)
+	{
+		owner = who;
+		start = at;
+		arrive = arriveSeconds;
+		r = Players.Radius(who);
+		// Falls away from the hit's horizontal side; a near-vertical hit (x under 5% of its
+		// length) picks a side from the position's sign instead.
+		float num = ((!(Mathf.Abs(hit.x) > 0.05f * hit.magnitude)) ? ((at.x <= 0f) ? (-1f) : 1f) : Mathf.Sign(hit.x));
+		dirX = num;
+		Vector2 hit2;
+		Vector2 v;
+		bool num2 = Core.Technique.CastTerrainHit(at, Vector2.down, r + 2.5f, out hit2, out v);
+		// Rests just above ground found within r + 2.5 below; with no ground it sinks only 0.25.
+		restY = (num2 ? (hit2.y + r * 0.95f) : (at.y - 0.25f));
+		spiritOffset = Core.StandSpirit.RootOf(who) - at;
+		Color skin = SbPwBody.SkinOf(who, out var _);
+		tint = Color.Lerp(GreyBlue, skin, 0.12f);
+		root = new GameObject("SV_SbPwCorpseRoot").transform;
+		root.SetParent(((Component)this).transform, false);
+		body = SbPwCopy.BodyCircle(who, root, 1f, tint);
+		// Without a copied body circle, a rim and disc are built from plain dots, the rim at 2.1r
+		// and the disc at 1.86r across.
+		if ((Object)body == (Object)null)
+		{
+			rim = Core.Fx.MakeSprite("SV_SbPwCorpseRim", Visuals.DotSprite, Color.Lerp(tint, Color.black, 0.45f), 13, root);
+			((Component)rim).transform.localScale = Vector3.one * r * 2.1f;
+			body = Core.Fx.MakeSprite("SV_SbPwCorpse", Visuals.DotSprite, tint, 14, root);
+			((Component)body).transform.localScale = Vector3.one * r * 1.86f;
+		}
+		SbPwCopy.Face(who, root, 1f, face, faceColors);
+		legA = MakeLeg("SV_SbPwCorpseLegA");
+		legB = MakeLeg("SV_SbPwCorpseLegB");
+		Pose();
+	}
+
+	private SpriteRenderer MakeLeg(string name)
+	{
+		// Legs share the body's sorting order and layer so they draw level with it.
+		SpriteRenderer val = Core.Fx.MakeSprite(name, Core.Fx.BeamSprite, tint, ((Renderer)body).sortingOrder, root);
+		((Renderer)val).sortingLayerID = ((Renderer)body).sortingLayerID;
+		return val;
+	}
+
+	private void OnDestroy()
+	{
+		All.Remove(this);
+	}
+
+	private static float EaseOut(float k)
+	{
+		return 1f - (1f - k) * (1f - k);
+	}
+
+	private void Update()
+	{
+		// If any piece was destroyed from outside, the whole body goes with it, since Pose would
+		// touch missing renderers.
+		if ((Object)root == (Object)null || (Object)body == (Object)null || (Object)legA == (Object)null || (Object)legB == (Object)null)
+		{
+			Object.Destroy((Object)((Component)this).gameObject);
+			return;
+		}
+		age += Time.deltaTime;
+		Pose();
+		Vector2 val = (Vector2)root.position;
+		bool flag = (Object)owner != (Object)null && (Object)owner.data != (Object)null && !owner.data.dead;
+		// For the first 0.2 s the stand spirit follows the falling body; after that a single beam
+		// is drawn to the owner.
+		if (flag && age < 0.2f)
+		{
+			Core.StandSpirit.Relocate(owner, val + spiritOffset);
+		}
+		else if (flag && !released)
+		{
+			released = true;
+			Core.Fx.Beam(val + Vector2.up * r * 1.2f, (Vector2)((Component)owner).transform.position + Vector2.up * r * 1.2f, 0.12f, SbColors.A(SbColors.Navy, 0.55f), 0.22f);
+		}
+		if (flag && !phased && age >= 0.3f)
+		{
+			phased = true;
+			// The phase effect runs until arrival, at least 0.1 s, so an arrive time at or under
+			// 0.4 still shows a brief phase.
+			SbD4CFx.ShowPhase(owner, Mathf.Max(0.1f, arrive - 0.3f));
+		}
+		if (flag && !ended && age >= arrive)
+		{
+			ended = true;
+			Core.Fx.Ring((Vector2)((Component)owner).transform.position, 0.3f, r * 3.2f, SbColors.A(SbColors.Navy, 0.7f), 0.25f);
+		}
+		if (!cracked && age >= 0.75f)
+		{
+			cracked = true;
+			for (int i = 0; i < 4; i++)
+			{
+				Core.Fx.Drift(SbPwFx.Bit, val + Random.insideUnitCircle * r * 0.7f, new Vector2(Random.Range(-1.5f, 1.5f), -0.5f), r * 0.3f, SbColors.A(tint, 0.95f), 0.4f, Random.Range(-200f, 200f), 17);
+			}
+		}
+		// Crumbles at one second whatever the arrival time, so arrival effects later than that
+		// never play.
+		if (!(age < 1f))
+		{
+			SbPwFx.Crumble(val, r, tint, 18);
+			Sfx.Play("sb_sponge", 0.9f, 0.85f, 0f);
+			Object.Destroy((Object)((Component)this).gameObject);
+		}
+	}
+
+	private void Pose()
+	{
+		float num = EaseOut(Mathf.Clamp01(age / 0.32f));
+		float num2 = Mathf.Clamp01(age / 0.42f);
+		// Tilt overshoots to 1.06 at 80% of 0.42 s, then settles to 1; the full tilt is 82 degrees
+		// away from dirX.
+		float num3 = ((!(num2 < 0.8f)) ? Mathf.Lerp(1.06f, 1f, (num2 - 0.8f) / 0.2f) : (EaseOut(num2 / 0.8f) * 1.06f));
+		float num4 = Mathf.Lerp(start.y, restY, EaseOut(Mathf.Clamp01(age / 0.36f)));
+		((Transform)root).position = new Vector3(start.x + dirX * 2.2f * r * num, num4, 0f);
+		((Transform)root).rotation = Quaternion.Euler(0f, 0f, (0f - dirX) * 82f * num3);
+		// Starts flashed toward white and fades to the tint over the first 0.1 s.
+		float num5 = Mathf.Clamp01(1f - age / 0.1f);
+		Color val = Color.Lerp(tint, Color.white, num5 * 0.8f);
+		body.color = val;
+		if ((Object)rim != (Object)null)
+		{
+			rim.color = Color.Lerp(tint, Color.black, 0.45f);
+		}
+		for (int i = 0; i < face.Count; i++)
+		{
+			if ((Object)face[i] != (Object)null)
+			{
+				face[i].color = Color.Lerp(faceColors[i], tint, 0.35f);
+			}
+		}
+		Leg(legA, new Vector2(-0.28f, -0.62f), new Vector2(-0.6f, -1.18f));
+		Leg(legB, new Vector2(0.28f, -0.62f), new Vector2(0.55f, -1.22f));
+		legA.color = (legB.color = val);
+	}
+
+	private void Leg(SpriteRenderer leg, Vector2 hip, Vector2 foot)
+	{
+		Vector2 val = (Vector2)root.TransformPoint((Vector3)(hip * r));
+		Vector2 val2 = (Vector2)root.TransformPoint((Vector3)(foot * r));
+		Core.Fx.Stretch(leg, val, val2, 0.16f * r);
+	}
+}
+/// <summary>
+/// Lets the effect decide whether a hit reaches the body; returning true runs normal damage.
+/// </summary>
+[HarmonyPatch(typeof(HealthHandler), "DoDamage")]
+internal static class SbPwNextPatch
+{
+	[HarmonyPriority(100)]
+	private static bool Prefix(HealthHandler __instance, CharacterData ___data, Vector2 damage, Player damagingPlayer, bool lethal, bool ignoreBlock, bool __runOriginal)
+	{
+		// Skips when a higher-priority prefix already cancelled the call or the player is
+		// respawning.
+		if (!__runOriginal || (Object)___data == (Object)null || (Object)__instance == (Object)null || __instance.isRespawning)
+		{
+			return true;
+		}
+		SbPwNextEffect component = ((Component)___data).GetComponent<SbPwNextEffect>();
+		if ((Object)component == (Object)null)
+		{
+			return true;
+		}
+		try
+		{
+			return component.Intercept(damage, lethal, ignoreBlock, damagingPlayer);
+		}
+		catch (Exception ex)
+		{
+			SbLog.Warn("pw_next_patch", "Next Valentine: " + ex.Message);
+			return true;
+		}
+	}
+}
+[HarmonyPatch(typeof(GeneralInput), "Update")]
+internal static class SbPwNextInputPatch
+{
+	private static void Postfix(GeneralInput __instance, CharacterData ___data)
+	{
+		// Cheap global time check first, so per-player lookups only happen while some arrival is
+		// pending.
+		if (!(Cine.Now >= SbPwNextEffect.ArrivalsUntil) && !((Object)___data == (Object)null) && !((Object)__instance == (Object)null))
+		{
+			try
+			{
+				if (Players.IsLocal(___data))
+				{
+					SbPwNextEffect component = ((Component)___data).GetComponent<SbPwNextEffect>();
+					if (!((Object)component == (Object)null) && component.Arriving)
+					{
+						// Clears all three shot flags so no shot starts, continues or releases
+						// while arriving.
+						__instance.shootWasPressed = false;
+						__instance.shootIsPressed = false;
+						__instance.shootWasReleased = false;
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				SbLog.Warn("pw_next_input", "Next Valentine input: " + ex.Message);
+			}
+		}
+	}
+}
