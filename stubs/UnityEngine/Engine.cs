@@ -75,6 +75,7 @@ namespace UnityEngine.SceneManagement
         public string name { get; }
         public bool isLoaded => name != null;
         public bool IsValid() => name != null;
+        public GameObject[] GetRootGameObjects() { var n = name; return Frames.objects.Where(g => !g.destroyed && g.transform.parent is null && g.scene.name == n).ToArray(); }
     }
     public enum LoadSceneMode { Single, Additive }
 

@@ -26,6 +26,9 @@ namespace UnityEngine
         public void AddForce(Vector2 f) => AddForce(f, ForceMode2D.Force);
         public void AddForce(Vector2 f, ForceMode2D mode) => velocity += mode == ForceMode2D.Impulse ? f / mass : f / mass * Time.fixedDeltaTime;
         public void AddTorque(float t, ForceMode2D mode = ForceMode2D.Force) => angularVelocity += mode == ForceMode2D.Impulse ? t / mass : t / mass * Time.fixedDeltaTime;
+        public Vector2 centerOfMass { get; set; }
+        public Vector2 worldCenterOfMass => transform.TransformPoint(centerOfMass);
+        public void WakeUp() { }
         public void MovePosition(Vector2 p) => position = p;
         public void MoveRotation(float a) => rotation = a;
     }

@@ -9,6 +9,8 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
+        public UnityEngine.Rendering.ShadowCastingMode shadowCastingMode { get; set; } = UnityEngine.Rendering.ShadowCastingMode.On;
+        public bool receiveShadows { get; set; } = true;
         public bool enabled { get; set; } = true;
         public Material material { get => materials.Length > 0 ? materials[0] : null; set => materials = new[] { value }; }
         public Material sharedMaterial { get => material; set => material = value; }
@@ -81,6 +83,7 @@ namespace UnityEngine
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
         public int anisoLevel { get; set; }
+        public float mipMapBias { get; set; }
     }
 
     public sealed class Texture2D : Texture
@@ -103,6 +106,7 @@ namespace UnityEngine
         public void SetPixels(Color[] c) { for (int i = 0; i < pixels.Length && i < c.Length; i++) pixels[i] = c[i]; }
         public void SetPixels(int x, int y, int w, int h, Color[] c) { for (int j = 0; j < h; j++) for (int i = 0; i < w; i++) SetPixel(x + i, y + j, c[j * w + i]); }
         public void SetPixels32(Color32[] c) { Array.Copy(c, pixels, Math.Min(c.Length, pixels.Length)); }
+        public void ReadPixels(Rect source, int x, int y, bool recalculateMipMaps = true) { }
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
         public bool LoadImage(byte[] data) => ImageConversion.LoadImage(this, data);
@@ -152,6 +156,7 @@ namespace UnityEngine
     public sealed class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { }
         public static RenderTexture active { get; set; }
         public bool Create() => true;
         public void Release() { }
@@ -197,8 +202,16 @@ namespace UnityEngine
         public static Camera current => main;
         public delegate void CameraCallback(Camera cam);
         public static CameraCallback onPreCull, onPreRender, onPostRender;
-        public bool orthographic { get; set; } = true;
-        public float orthographicSize { get; set; } = 20;
+        public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 5;
+        public float nearClipPlane { get; set; } = 0.3f;
+        public float farClipPlane { get; set; } = 1000;
+        public Rect rect { get; set; } = new(0, 0, 1, 1);
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
+        public bool allowHDR { get; set; } = true;
+        public bool allowMSAA { get; set; } = true;
+        public bool useOcclusionCulling { get; set; } = true;
         public float fieldOfView { get; set; } = 60;
         public float aspect => pixelWidth / (float)pixelHeight;
         public int pixelWidth => Screen.width;
@@ -221,6 +234,10 @@ namespace UnityEngine
         public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new(s.x / pixelWidth, s.y / pixelHeight, s.z); }
         public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * pixelWidth, p.y * pixelHeight, p.z));
     }
+
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum RenderingPath { UsePlayerSettings = -1, VertexLit, Forward, DeferredLighting, DeferredShading }
+    public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, Default = 7 }
 
     public struct GradientColorKey { public Color color; public float time; public GradientColorKey(Color c, float t) { color = c; time = t; } }
     public struct GradientAlphaKey { public float alpha, time; public GradientAlphaKey(float a, float t) { alpha = a; time = t; } }
@@ -299,6 +316,8 @@ namespace UnityEngine
 
     public sealed class Mesh : Object
     {
+        public Bounds bounds { get { var b = new Bounds(vertices.Length > 0 ? vertices[0] : Vector3.zero, Vector3.zero); foreach (var v in vertices) b.Encapsulate(v); return b; } }
+        public void MarkDynamic() { }
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public int[] triangles { get; set; } = new int[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
@@ -335,7 +354,7 @@ namespace UnityEngine
 
     public sealed class ParticleSystem : Component
     {
-        public struct MinMaxGradient { public Color color; public Gradient gradient; public MinMaxGradient(Color c) { color = c; gradient = null; } public MinMaxGradient(Gradient g) { color = Color.white; gradient = g; } public static implicit operator MinMaxGradient(Color c) => new(c); public static implicit operator MinMaxGradient(Gradient g) => new(g); }
+        public struct MinMaxGradient { public Color color, colorMin, colorMax; public Gradient gradient; public MinMaxGradient(Color c) { color = colorMin = colorMax = c; gradient = null; } public MinMaxGradient(Color min, Color max) { color = colorMax = max; colorMin = min; gradient = null; } public MinMaxGradient(Gradient g) { color = colorMin = colorMax = Color.white; gradient = g; } public static implicit operator MinMaxGradient(Color c) => new(c); public static implicit operator MinMaxGradient(Gradient g) => new(g); }
         public struct MinMaxCurve { public float constant, constantMin, constantMax; public MinMaxCurve(float c) { constant = constantMin = constantMax = c; } public MinMaxCurve(float a, float b) { constant = b; constantMin = a; constantMax = b; } public static implicit operator MinMaxCurve(float c) => new(c); }
         internal sealed class Data { public float duration = 5, lifetime = 5, speed = 5, size = 1, gravity, rate = 10; public bool loop = true, playOnAwake = true; public int maxParticles = 1000; public MinMaxGradient color = Color.white; public ParticleSystemSimulationSpace space; }
         internal readonly Data d = new();
@@ -364,14 +383,15 @@ namespace UnityEngine
         public bool isPlaying { get; private set; }
         public bool isEmitting => isPlaying;
         public int particleCount { get; private set; }
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        public void Play(bool withChildren = true) => isPlaying = true;
+        public void Pause(bool withChildren = true) => isPlaying = false;
+        public void Stop(bool withChildren = true) => isPlaying = false;
         public void Clear() => particleCount = 0;
         public void Emit(int count) => particleCount = Math.Min(particleCount + count, d.maxParticles);
     }
     public enum ParticleSystemSimulationSpace { Local, World, Custom }
     public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard, VerticalBillboard, Mesh, None }
-    public sealed class ParticleSystemRenderer : Renderer { public ParticleSystemRenderMode renderMode { get; set; } public Mesh mesh { get; set; } }
+    public sealed class ParticleSystemRenderer : Renderer { public ParticleSystemRenderMode renderMode { get; set; } public Mesh mesh { get; set; } public SpriteMaskInteraction maskInteraction { get; set; } }
 
     public struct Plane
     {
@@ -387,5 +407,6 @@ namespace UnityEngine.Rendering
 {
     public enum BlendMode { Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha, SrcAlphaSaturate, OneMinusSrcAlpha }
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum CullMode { Off, Front, Back }
     public enum CompareFunction { Disabled, Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
 }
