@@ -1,0 +1,127 @@
+// Stand-in for ROUNDS (host game): cards, their stats, the card pool and the pick path.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using UnboundLib.Cards;
+using UnityEngine;
+
+public enum PickerType { Team, Player }
+
+public class CardInfo : MonoBehaviour
+{
+    public enum Rarity { Common, Uncommon, Rare }
+    public string cardName = "";
+    public string cardDestription = "";
+    public CardInfoStat[] cardStats = new CardInfoStat[0];
+    public Rarity rarity;
+    public CardThemeColor.CardThemeColorType colorTheme;
+    public GameObject cardArt;
+    public bool allowMultiple = true;
+    public CardInfo sourceCard;
+}
+
+[Serializable]
+public class CardInfoStat
+{
+    public enum SimpleAmount { notAssigned, aLittleBitOf, Some, aLotOf, aHugeAmountOf, slightlyLower, lower, aLotLower, slightlySmaller, smaller }
+    public bool positive;
+    public string amount;
+    public string stat;
+    public SimpleAmount simepleAmount;
+}
+
+public class CardThemeColor
+{
+    public enum CardThemeColorType { DestructiveRed, FirepowerYellow, DefensiveBlue, TechWhite, EvilPurple, PoisonGreen, NatureBrown, ColdBlue, MagicPink }
+    public CardThemeColorType themeType;
+    public Color bgColor;
+    public Color targetColor;
+}
+
+// The pick: a card's Gun, CharacterStatModifiers and Block hold the changes it makes to its picker.
+public class ApplyCardStats : MonoBehaviour
+{
+    public void Pick(int pickerID, bool forcePick = false, PickerType pickerType = PickerType.Team)
+    {
+        var pm = PlayerManager.instance;
+        var who = pickerType == PickerType.Team ? pm.GetPlayersInTeam(pickerID) : new[] { pm.GetPlayerWithID(pickerID) };
+        foreach (var p in who) if (p != null) ApplyStats(p);
+    }
+
+    void ApplyStats(Player player)
+    {
+        var data = player.data;
+        var gun = data.weaponHandler.gun;
+        var ammo = gun.GetComponentInChildren<GunAmmo>();
+        var g = GetComponent<Gun>();
+        if (g != null)
+        {
+            gun.damage *= g.damage; gun.projectileSpeed *= g.projectileSpeed; gun.attackSpeed *= g.attackSpeed;
+            gun.knockback *= g.knockback; gun.gravity *= g.gravity; gun.dmgMOnBounce *= g.dmgMOnBounce;
+            gun.speedMOnBounce *= g.speedMOnBounce; gun.projectielSimulatonSpeed *= g.projectielSimulatonSpeed;
+            gun.reflects += g.reflects; gun.bursts += g.bursts; gun.spread += g.spread; gun.size += g.size;
+            gun.timeBetweenBullets += g.timeBetweenBullets; gun.dontAllowAutoFire |= g.dontAllowAutoFire;
+            ammo.reloadTimeMultiplier *= g.reloadTime; ammo.reloadTimeAdd += g.reloadTimeAdd;
+            ammo.maxAmmo = Mathf.Max(1, ammo.maxAmmo + g.ammo); ammo.currentAmmo = ammo.maxAmmo;
+        }
+        var s = GetComponent<CharacterStatModifiers>();
+        if (s != null)
+        {
+            var st = data.stats;
+            data.maxHealth *= s.health; data.health = data.maxHealth;
+            st.movementSpeed *= s.movementSpeed; st.jump *= s.jump; st.gravity *= s.gravity;
+            st.sizeMultiplier *= s.sizeMultiplier; st.attackSpeedMultiplier *= s.attackSpeedMultiplier;
+            st.lifeSteal += s.lifeSteal; st.regen += s.regen; st.secondsToTakeDamageOver += s.secondsToTakeDamageOver;
+            st.numberOfJumps += s.numberOfJumps; data.jumps += s.numberOfJumps;
+            st.respawns += s.respawns; st.remainingRespawns += s.respawns;
+            st.ConfigureMassAndSize();
+        }
+        var b = GetComponent<Block>();
+        if (b != null)
+        {
+            var blk = data.block;
+            blk.cdMultiplier *= b.cdMultiplier; blk.cdAdd += b.cdAdd; blk.additionalBlocks += b.additionalBlocks;
+            blk.healing += b.healing; blk.forceToAdd += b.forceToAdd; blk.forceToAddUp += b.forceToAddUp;
+        }
+        var info = GetComponent<CardInfo>();
+        data.currentCards.Add(info.sourceCard != null ? info.sourceCard : info);
+        GetComponent<CustomCard>()?.OnAddCard(player, gun, ammo, data, data.healthHandler, player.GetComponent<Gravity>(), data.block, data.stats);
+    }
+}
+
+// The card pool and the offers drawn from it.
+public class CardChoice : MonoBehaviour
+{
+    static CardChoice inst;
+    public static CardChoice instance
+    {
+        get { if (inst == null) { inst = new GameObject("CardChoice").AddComponent<CardChoice>(); DontDestroyOnLoad(inst.gameObject); } return inst; }
+        set { inst = value; }
+    }
+    public CardInfo[] cards = new CardInfo[0];
+    public int pickrID = -1;
+    PickerType pickerType;
+    public List<GameObject> spawnedCards = new List<GameObject>();
+
+    // Starts a pick for a player or a team: draws the offered cards, as many as asked.
+    public List<GameObject> StartPick(int picksToSet, int pickerIDToSet, PickerType pType = PickerType.Player)
+    {
+        pickrID = pickerIDToSet; pickerType = pType;
+        spawnedCards.Clear();
+        for (int i = 0; i < picksToSet; i++) { var c = GetRanomCard(); if (c != null) spawnedCards.Add(c); }
+        return spawnedCards;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    GameObject GetRanomCard()
+    {
+        var pool = cards.Where(c => c != null).ToArray();
+        if (pool.Length == 0) return null;
+        float total = pool.Sum(c => Weight(c.rarity)), r = UnityEngine.Random.value * total;
+        foreach (var c in pool) { r -= Weight(c.rarity); if (r <= 0f) return c.gameObject; }
+        return pool[pool.Length - 1].gameObject;
+    }
+
+    static float Weight(CardInfo.Rarity r) => r == CardInfo.Rarity.Common ? 1f : r == CardInfo.Rarity.Uncommon ? 0.4f : 0.1f;
+}

@@ -1,0 +1,56 @@
+// Stand-in for ROUNDS (host game): the map holder, the main camera and the game's time scale.
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class Map : MonoBehaviour
+{
+    public bool hasEntered;
+    public bool wasSpawned;
+}
+
+public class MapWrapper
+{
+    public Map Map;
+    public Scene Scene;
+    public MapWrapper(Map map, Scene scene) { Map = map; Scene = scene; }
+}
+
+public class MapManager : MonoBehaviour
+{
+    static MapManager inst;
+    public static MapManager instance
+    {
+        get { if (inst == null) inst = new GameObject("MapManager").AddComponent<MapManager>(); return inst; }
+        set { inst = value; }
+    }
+    public MapWrapper currentMap;
+}
+
+public class MainCam : MonoBehaviour
+{
+    public static MainCam instance;
+    public Camera cam;
+    void Awake() { if (instance == null) instance = this; if (cam == null) cam = GetComponent<Camera>(); }
+}
+
+public class TimeHandler : MonoBehaviour
+{
+    public static float timeScale = 1f;
+    public static float deltaTime => Time.deltaTime * timeScale;
+    public static float fixedDeltaTime => Time.fixedDeltaTime * timeScale;
+}
+
+public class CharacterItem : MonoBehaviour
+{
+    public Sprite sprite;
+    public Vector2 offset;
+    public float scale = 1f;
+}
+
+public class CharacterCreatorItemEquipper : MonoBehaviour
+{
+    public GameObject itemParent;
+    public GameObject defaultEyes;
+    public GameObject defaultMouth;
+    public float scaleM = 1f;
+}
