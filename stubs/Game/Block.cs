@@ -28,6 +28,7 @@ public class Block : MonoBehaviour
 
     void Update()
     {
+        if (data == null) return;
         sinceBlock += TimeHandler.deltaTime;
         counter += TimeHandler.deltaTime;
         if (data.input.shieldWasPressed && data.isPlaying && !data.dead) TryBlock();

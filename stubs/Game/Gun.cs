@@ -127,7 +127,7 @@ public class GunAmmo : MonoBehaviour
     public GameObject populate;
     public GameObject reloadAnim;
     internal Gun gun;
-    internal int currentAmmo = -1;
+    public int currentAmmo = -1;
     float reloadCounter;
 
     void Start() { if (gun == null) gun = GetComponentInParent<Gun>(); if (currentAmmo < 0) currentAmmo = maxAmmo; }
