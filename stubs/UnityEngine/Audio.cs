@@ -31,6 +31,7 @@ namespace UnityEngine
         public bool isPlaying => clip != null && playing && (loop || Time.time - started < clip.length / Mathf.Max(0.01f, Mathf.Abs(pitch)));
         bool playing; float started;
         public void Play() { playing = true; started = Time.time; played.Add(new() { clip = clip, volume = volume, pitch = pitch, time = Time.time }); }
+        public void PlayDelayed(float delay) { Play(); started += delay; var p = played[played.Count - 1]; p.time = started; played[played.Count - 1] = p; }
         public void PlayOneShot(AudioClip c, float volumeScale = 1) => played.Add(new() { clip = c, volume = volume * volumeScale, pitch = pitch, time = Time.time });
         public void Stop() => playing = false;
         public void Pause() => playing = false;

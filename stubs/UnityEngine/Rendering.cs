@@ -93,7 +93,8 @@ namespace UnityEngine
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height, format, mipChain, false) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain, bool linear) { Resize(width, height); this.format = format; }
-        public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.SetPixels32(Enumerable.Repeat(new Color32(255, 255, 255, 255), 16).ToArray()); return t; } }
+        static Texture2D white;
+        public static Texture2D whiteTexture { get { if (white is null) { white = new Texture2D(4, 4) { name = "UnityWhite" }; white.SetPixels32(Enumerable.Repeat(new Color32(255, 255, 255, 255), 16).ToArray()); } return white; } }
         internal void Resize(int w, int h) { width = w; height = h; pixels = new Color32[w * h]; }
         public bool Reinitialize(int w, int h) { Resize(w, h); return true; }
         int Idx(int x, int y) => Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1);
@@ -316,14 +317,14 @@ namespace UnityEngine
 
     public sealed class Mesh : Object
     {
-        public Bounds bounds { get { var b = new Bounds(vertices.Length > 0 ? vertices[0] : Vector3.zero, Vector3.zero); foreach (var v in vertices) b.Encapsulate(v); return b; } }
+        public Bounds bounds { get; set; }
         public void MarkDynamic() { }
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public int[] triangles { get; set; } = new int[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
         public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; colors = new Color[0]; }
-        public void RecalculateBounds() { }
+        public void RecalculateBounds() { var b = new Bounds(vertices.Length > 0 ? vertices[0] : Vector3.zero, Vector3.zero); foreach (var v in vertices) b.Encapsulate(v); bounds = b; }
         public void SetVertices(List<Vector3> v) => vertices = v.ToArray();
         public void SetTriangles(int[] t, int sub) => triangles = t;
         public void SetColors(List<Color> c) => colors = c.ToArray();

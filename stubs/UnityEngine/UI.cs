@@ -20,6 +20,8 @@ namespace UnityEngine
         public static void ForceUpdateCanvases() { }
     }
 
+    public sealed class CanvasRenderer : Component { public float GetAlpha() => 1; public void SetAlpha(float a) { } }
+
     public sealed class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1;
@@ -37,16 +39,32 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
-    [RequireComponent(typeof(RectTransform))]
+    public class VertexHelper
+    {
+        internal readonly System.Collections.Generic.List<(Vector3 p, Color32 c, Vector2 uv)> verts = new();
+        internal readonly System.Collections.Generic.List<int> indices = new();
+        public int currentVertCount => verts.Count;
+        public int currentIndexCount => indices.Count;
+        public void Clear() { verts.Clear(); indices.Clear(); }
+        public void AddVert(Vector3 p, Color32 c, Vector2 uv) => verts.Add((p, c, uv));
+        public void AddTriangle(int a, int b, int c) { indices.Add(a); indices.Add(b); indices.Add(c); }
+    }
+
+    [RequireComponent(typeof(RectTransform)), RequireComponent(typeof(CanvasRenderer))]
     public abstract class Graphic : Behaviour
     {
+        protected static Texture2D s_WhiteTexture => Texture2D.whiteTexture;
+        internal readonly VertexHelper vertices = new();
+        public virtual Texture mainTexture => s_WhiteTexture;
+        // Builds the graphic's vertices at once (the engine would at the next canvas update).
+        protected virtual void OnPopulateMesh(VertexHelper vh) => vh.Clear();
         public virtual Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
         public virtual Material material { get; set; }
         public RectTransform rectTransform => (RectTransform)transform;
         public Canvas canvas => GetComponentInParent<Canvas>();
         public virtual void SetAllDirty() { }
-        public virtual void SetVerticesDirty() { }
+        public virtual void SetVerticesDirty() => OnPopulateMesh(vertices);
         public virtual void SetMaterialDirty() { }
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { var c = color; c.a = alpha; color = c; }
     }
