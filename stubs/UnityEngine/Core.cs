@@ -43,7 +43,7 @@ namespace UnityEngine
             if (go) go.transform.root.gameObject.keep = true;
         }
         public static T Instantiate<T>(T o) where T : Object => (T)Clone.Make(o, null, false, Vector3.zero, Quaternion.identity);
-        public static T Instantiate<T>(T o, Transform parent) where T : Object => (T)Clone.Make(o, parent, false, Vector3.zero, Quaternion.identity, true);
+        public static T Instantiate<T>(T o, Transform parent) where T : Object => (T)Clone.Make(o, parent, false, Vector3.zero, Quaternion.identity);
         public static T Instantiate<T>(T o, Transform parent, bool worldStays) where T : Object => (T)Clone.Make(o, parent, false, Vector3.zero, Quaternion.identity, worldStays);
         public static T Instantiate<T>(T o, Vector3 pos, Quaternion rot) where T : Object => (T)Clone.Make(o, null, true, pos, rot);
         public static T Instantiate<T>(T o, Vector3 pos, Quaternion rot, Transform parent) where T : Object => (T)Clone.Make(o, parent, true, pos, rot);
@@ -335,8 +335,8 @@ namespace UnityEngine
         }
         public static void NewScene()
         {
-            pendingDestroy.Clear();
             foreach (var g in objects.ToArray()) if (!g.destroyed && g.transform.parent is null && !g.keep) DestroyNow(g);
+            pendingDestroy.RemoveAll(p => p.o.destroyed);
             SceneManager.Loaded();
         }
 
@@ -442,7 +442,7 @@ namespace UnityEngine
                     g.transform.SetParent(null, false);
                     g.transform.destroyed = true; g.destroyed = true; objects.Remove(g);
                     break;
-                case Transform: DestroyNow(((Transform)o).gameObject); break;
+                case Transform: Debug.LogError("Can't destroy Transform component of '" + o.name + "'."); break;
                 case MonoBehaviour b:
                     if (b.enabledCalled) { b.enabledCalled = false; Invoke(b, "OnDisable"); }
                     foreach (var c in b.routines.ToArray()) c.Stop();
@@ -463,7 +463,7 @@ namespace UnityEngine
 
     static class Clone
     {
-        internal static Object Make(Object src, Transform parent, bool place, Vector3 pos, Quaternion rot, bool worldStays = true)
+        internal static Object Make(Object src, Transform parent, bool place, Vector3 pos, Quaternion rot, bool worldStays = false)
         {
             GameObject root = src as GameObject ?? (src as Component)?.gameObject;
             if (root is null) return src.Copy();
@@ -471,9 +471,9 @@ namespace UnityEngine
             var copy = CopyTree(root, map);
             foreach (var kv in map) if (kv.Key is Component sc && sc is not Transform) CopyFields(sc, (Component)kv.Value, map);
             var t = copy.transform; t.CopyFrom(root.transform);
-            if (parent) t.SetParent(parent, false);
+            if (parent && worldStays) { t.position = root.transform.position; t.rotation = root.transform.rotation; t.localScale = root.transform.lossyScale; }
+            if (parent) t.SetParent(parent, worldStays);
             if (place) { t.position = pos; t.rotation = rot; }
-            else if (parent && worldStays) { t.position = root.transform.position; t.rotation = root.transform.rotation; }
             copy.name = root.name + "(Clone)";
             var was = new HashSet<MonoBehaviour>();
             foreach (var b in copy.GetComponentsInChildren<MonoBehaviour>(true)) Frames.behaviours.Add(b);

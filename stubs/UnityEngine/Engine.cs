@@ -13,7 +13,8 @@ namespace UnityEngine
         internal static bool inFixed;
         public static float time { get; internal set; }
         public static float deltaTime { get => inFixed ? fixedDeltaTime : dt; internal set => dt = value; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        // FixedUpdate runs once per frame, so the fixed step defaults to the frame's 1/60 s.
+        public static float fixedDeltaTime { get; set; } = Frames.FrameTime;
         public static float fixedTime { get; internal set; }
         public static float timeScale { get; set; } = 1;
         public static float unscaledTime { get; internal set; }

@@ -198,7 +198,7 @@ namespace UnityEngine
     public sealed class Camera : Behaviour
     {
         static readonly List<Camera> all = new();
-        public Camera() { all.Add(this); }
+        public Camera() { all.RemoveAll(c => c.destroyed); all.Add(this); }
         public static Camera main => all.FirstOrDefault(c => c && c.isActiveAndEnabled && c.CompareTag("MainCamera")) ?? all.FirstOrDefault(c => c && c.isActiveAndEnabled);
         public static Camera current => main;
         public delegate void CameraCallback(Camera cam);
