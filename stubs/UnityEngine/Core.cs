@@ -11,8 +11,7 @@ namespace UnityEngine
     public class Object
     {
         static int nextId;
-        int id = ++nextId;
-        internal Object Copy() { var o = (Object)MemberwiseClone(); o.id = ++nextId; o.name = name + "(Clone)"; return o; }
+        readonly int id = ++nextId;
         internal bool destroyed;
         string _name = "";
         public virtual string name { get => _name; set => _name = value; }
@@ -42,34 +41,18 @@ namespace UnityEngine
             var go = o as GameObject ?? (o as Component)?.gameObject;
             if (go) go.transform.root.gameObject.keep = true;
         }
-        public static T Instantiate<T>(T o) where T : Object => (T)Clone.Make(o, null, false, Vector3.zero, Quaternion.identity);
-        public static T Instantiate<T>(T o, Transform parent) where T : Object => (T)Clone.Make(o, parent, false, Vector3.zero, Quaternion.identity);
-        public static T Instantiate<T>(T o, Transform parent, bool worldStays) where T : Object => (T)Clone.Make(o, parent, false, Vector3.zero, Quaternion.identity, worldStays);
-        public static T Instantiate<T>(T o, Vector3 pos, Quaternion rot) where T : Object => (T)Clone.Make(o, null, true, pos, rot);
-        public static T Instantiate<T>(T o, Vector3 pos, Quaternion rot, Transform parent) where T : Object => (T)Clone.Make(o, parent, true, pos, rot);
-        public static Object Instantiate(Object o) => Clone.Make(o, null, false, Vector3.zero, Quaternion.identity);
-        public static Object Instantiate(Object o, Vector3 pos, Quaternion rot) => Clone.Make(o, null, true, pos, rot);
+        public static T Instantiate<T>(T o, Transform parent, bool worldStays) where T : Object => (T)Clone.Make(o, parent, worldStays);
+        public static T Instantiate<T>(T o, Vector3 pos, Quaternion rot) where T : Object => (T)Clone.Make(o, null, false, t => { t.position = pos; t.rotation = rot; });
 
         public static T[] FindObjectsOfType<T>() where T : Object => Frames.Live(typeof(T), false).Cast<T>().ToArray();
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Frames.Live(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type t) => Frames.Live(t, false).ToArray();
         public static T FindObjectOfType<T>() where T : Object => Frames.Live(typeof(T), false).Cast<T>().FirstOrDefault();
-        public static Object FindObjectOfType(Type t) => Frames.Live(t, false).FirstOrDefault();
     }
 
     [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class RequireComponent : Attribute
-    {
-        public Type m_Type0, m_Type1;
-        public RequireComponent(Type t) { m_Type0 = t; }
-        public RequireComponent(Type t, Type t1) { m_Type0 = t; m_Type1 = t1; }
-    }
+    public class RequireComponent : Attribute { public Type m_Type0; public RequireComponent(Type t) { m_Type0 = t; } }
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string h) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float a, float b) { } }
-    [AttributeUsage(AttributeTargets.Class)] public class DisallowMultipleComponent : Attribute { }
 
     public sealed class GameObject : Object
     {
@@ -79,8 +62,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public Transform transform { get; private set; }
-        public GameObject gameObject => this;
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
@@ -99,15 +80,13 @@ namespace UnityEngine
             _active = v;
             Frames.ActiveChanged(this, was);
         }
-        public bool CompareTag(string t) => tag == t;
         internal void SetActiveRaw(bool v) => _active = v;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type t)
         {
             foreach (RequireComponent r in t.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var rt in new[] { r.m_Type0, r.m_Type1 })
-                    if (rt != null && !GetComponent(rt)) AddComponent(rt);
+                if (!GetComponent(r.m_Type0)) AddComponent(r.m_Type0);
             if (t == typeof(RectTransform)) return transform as RectTransform ?? SwapRect();
             var c = (Component)Activator.CreateInstance(t);
             c.go = this; comps.Add(c);
@@ -122,14 +101,10 @@ namespace UnityEngine
         }
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type t) => comps.FirstOrDefault(c => !c.destroyed && t.IsInstanceOfType(c));
-        public bool TryGetComponent<T>(out T c) { c = GetComponent<T>(); return c != null; }
         public T[] GetComponents<T>() => comps.Where(c => !c.destroyed && c is T).Cast<T>().ToArray();
-        public void GetComponents<T>(List<T> list) { list.Clear(); list.AddRange(GetComponents<T>()); }
-        public Component[] GetComponents(Type t) => comps.Where(c => !c.destroyed && t.IsInstanceOfType(c)).ToArray();
+        internal Component[] GetComponents(Type t) => comps.Where(c => !c.destroyed && t.IsInstanceOfType(c)).ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        public Component GetComponentInChildren(Type t, bool includeInactive = false) => GetComponentsInChildren(t, includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> list) { list.Clear(); list.AddRange(GetComponentsInChildren<T>(includeInactive)); }
         public Component[] GetComponentsInChildren(Type t, bool includeInactive = false)
         {
             var res = new List<Component>();
@@ -142,21 +117,13 @@ namespace UnityEngine
             Walk(this);
             return res.ToArray();
         }
-        public T GetComponentInParent<T>(bool includeInactive = false) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();
-        public Component GetComponentInParent(Type t, bool includeInactive = false) => GetComponentsInParent(t, includeInactive).FirstOrDefault();
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray();
-        public Component[] GetComponentsInParent(Type t, bool includeInactive = false)
+        public T GetComponentInParent<T>(bool includeInactive = false)
         {
-            var res = new List<Component>();
             for (var tr = transform; tr is not null; tr = tr.parent)
-                if (includeInactive || tr.gameObject.activeInHierarchy) res.AddRange(tr.gameObject.GetComponents(t));
-            return res.ToArray();
+                if ((includeInactive || tr.gameObject.activeInHierarchy) && tr.gameObject.GetComponent(typeof(T)) is T c) return c;
+            return default;
         }
         public static GameObject Find(string name) => Frames.objects.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && (name.Contains('/') ? Transform.PathMatches(g.transform, name) : g.name == name));
-        public static GameObject FindWithTag(string tag) => Frames.objects.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.tag == tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Frames.objects.Where(g => !g.destroyed && g.activeInHierarchy && g.tag == tag).ToArray();
-        public void SendMessage(string method, object value = null) => Frames.Send(comps, method, value);
-        public void BroadcastMessage(string method, object value = null) => Frames.Send(GetComponentsInChildren<Component>(true), method, value);
     }
 
     public class Component : Object
@@ -165,23 +132,14 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go.transform;
         public override string name { get => go.name; set => go.name = value; }
-        public string tag { get => go.tag; set => go.tag = value; }
         public T GetComponent<T>() => go.GetComponent<T>();
         public Component GetComponent(Type t) => go.GetComponent(t);
-        public bool TryGetComponent<T>(out T c) => go.TryGetComponent(out c);
         public T[] GetComponents<T>() => go.GetComponents<T>();
-        public Component[] GetComponents(Type t) => go.GetComponents(t);
-        public void GetComponents<T>(List<T> list) => go.GetComponents(list);
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type t, bool includeInactive = false) => go.GetComponentInChildren(t, includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> list) => go.GetComponentsInChildren(includeInactive, list);
         public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) => go.GetComponentsInChildren(t, includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => go.GetComponentInParent<T>(includeInactive);
-        public Component GetComponentInParent(Type t, bool includeInactive = false) => go.GetComponentInParent(t, includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => go.GetComponentsInParent<T>(includeInactive);
         public bool CompareTag(string t) => go.tag == t;
-        public void SendMessage(string method, object value = null) => go.SendMessage(method, value);
     }
 
     public class Behaviour : Component
@@ -212,19 +170,8 @@ namespace UnityEngine
             c.Advance();
             return c;
         }
-        public Coroutine StartCoroutine(string method) => StartCoroutine((IEnumerator)Frames.Find(GetType(), method).Invoke(this, null));
         public void StopCoroutine(Coroutine c) { c?.Stop(); }
-        public void StopCoroutine(IEnumerator e) { foreach (var c in routines.ToArray()) if (c.stack.Count > 0 && c.stack[0] == e) c.Stop(); }
         public void StopAllCoroutines() { foreach (var c in routines.ToArray()) c.Stop(); }
-        public void Invoke(string method, float t) => InvokeRepeating(method, t, -1);
-        public void InvokeRepeating(string method, float t, float rate) => StartCoroutine(Invoker(Frames.Find(GetType(), method), t, rate));
-        IEnumerator Invoker(MethodInfo m, float t, float rate)
-        {
-            if (t > 0) yield return new WaitForSeconds(t);
-            do { m.Invoke(this, null); if (rate >= 0) yield return new WaitForSeconds(rate); } while (rate >= 0);
-        }
-        public void CancelInvoke() { foreach (var c in routines.ToArray()) if (c.invoker) c.Stop(); }
-        public static void print(object o) => Debug.Log(o);
     }
 
     public class YieldInstruction { }
@@ -241,8 +188,7 @@ namespace UnityEngine
     public sealed class WaitForSecondsRealtime : CustomYieldInstruction
     {
         readonly float until;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float t) { waitTime = t; until = Time.realtimeSinceStartup + t; }
+        public WaitForSecondsRealtime(float t) { until = Time.realtimeSinceStartup + t; }
         public override bool keepWaiting => Time.realtimeSinceStartup < until;
     }
     public sealed class WaitUntil : CustomYieldInstruction
@@ -260,10 +206,10 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour owner;
         internal readonly List<IEnumerator> stack = new();
-        internal bool done, invoker;
+        internal bool done;
         internal object wait;
         internal float until;
-        internal Coroutine(MonoBehaviour o, IEnumerator e) { owner = o; stack.Add(e); invoker = e.GetType().Name.Contains("Invoker"); }
+        internal Coroutine(MonoBehaviour o, IEnumerator e) { owner = o; stack.Add(e); }
         internal void Stop() { done = true; owner.routines.Remove(this); }
         // Phase: 0 = after Update (null, WaitForSeconds, nested), 1 = fixed, 2 = end of frame.
         internal bool Ready(int phase) => wait switch
@@ -373,7 +319,7 @@ namespace UnityEngine
             foreach (var n in messages) { var m = Find(t, n); if (m != null && m.GetParameters().Length == 0) d[n] = m; }
             return cache[t] = d;
         }
-        internal static MethodInfo Find(Type t, string name)
+        static MethodInfo Find(Type t, string name)
         {
             for (; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
@@ -388,18 +334,6 @@ namespace UnityEngine
             try { mi.Invoke(b, null); }
             catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
         }
-        internal static void Send(IEnumerable<Component> cs, string method, object value)
-        {
-            foreach (var c in cs.ToArray())
-            {
-                if (c is not MonoBehaviour || c.destroyed) continue;
-                var m = Find(c.GetType(), method);
-                if (m == null) continue;
-                try { m.Invoke(c, m.GetParameters().Length == 0 ? null : new[] { value }); }
-                catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
-            }
-        }
-
         internal static void Added(Component c)
         {
             if (c is not MonoBehaviour b) return;
@@ -463,17 +397,16 @@ namespace UnityEngine
 
     static class Clone
     {
-        internal static Object Make(Object src, Transform parent, bool place, Vector3 pos, Quaternion rot, bool worldStays = false)
+        internal static Object Make(Object src, Transform parent, bool worldStays, Action<Transform> place = null)
         {
-            GameObject root = src as GameObject ?? (src as Component)?.gameObject;
-            if (root is null) return src.Copy();
+            GameObject root = src as GameObject ?? ((Component)src).gameObject;
             var map = new Dictionary<Object, Object>();
             var copy = CopyTree(root, map);
             foreach (var kv in map) if (kv.Key is Component sc && sc is not Transform) CopyFields(sc, (Component)kv.Value, map);
             var t = copy.transform; t.CopyFrom(root.transform);
             if (parent && worldStays) { t.position = root.transform.position; t.rotation = root.transform.rotation; t.localScale = root.transform.lossyScale; }
             if (parent) t.SetParent(parent, worldStays);
-            if (place) { t.position = pos; t.rotation = rot; }
+            place?.Invoke(t);
             copy.name = root.name + "(Clone)";
             var was = new HashSet<MonoBehaviour>();
             foreach (var b in copy.GetComponentsInChildren<MonoBehaviour>(true)) Frames.behaviours.Add(b);
