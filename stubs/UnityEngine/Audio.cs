@@ -14,7 +14,6 @@ namespace UnityEngine
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
             new() { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
         public bool SetData(float[] d, int offset) { Array.Copy(d, 0, data, offset * channels, Math.Min(d.Length, data.Length - offset * channels)); return true; }
-        public bool GetData(float[] d, int offset) { Array.Copy(data, offset * channels, d, 0, Math.Min(d.Length, data.Length - offset * channels)); return true; }
     }
 
     public sealed class AudioSource : Behaviour
@@ -27,13 +26,9 @@ namespace UnityEngine
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
-        public bool mute { get; set; }
-        public bool isPlaying => clip != null && playing && (loop || Time.time - started < clip.length / Mathf.Max(0.01f, Mathf.Abs(pitch)));
-        bool playing; float started;
-        public void Play() { playing = true; started = Time.time; played.Add(new() { clip = clip, volume = volume, pitch = pitch, time = Time.time }); }
-        public void PlayDelayed(float delay) { Play(); started += delay; var p = played[played.Count - 1]; p.time = started; played[played.Count - 1] = p; }
+        public void Play() => PlayDelayed(0);
+        public void PlayDelayed(float delay) => played.Add(new() { clip = clip, volume = volume, pitch = pitch, time = Time.time + delay });
         public void PlayOneShot(AudioClip c, float volumeScale = 1) => played.Add(new() { clip = c, volume = volume * volumeScale, pitch = pitch, time = Time.time });
-        public void Stop() => playing = false;
-        public void Pause() => playing = false;
+        public void Stop() { }
     }
 }

@@ -101,9 +101,10 @@ namespace UnityEngine
         }
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type t) => comps.FirstOrDefault(c => !c.destroyed && t.IsInstanceOfType(c));
-        public T[] GetComponents<T>() => comps.Where(c => !c.destroyed && c is T).Cast<T>().ToArray();
-        internal Component[] GetComponents(Type t) => comps.Where(c => !c.destroyed && t.IsInstanceOfType(c)).ToArray();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        public T[] GetComponents<T>() => GetComponents(typeof(T)).Cast<T>().ToArray();
+        public Component[] GetComponents(Type t) => comps.Where(c => !c.destroyed && t.IsInstanceOfType(c)).ToArray();
+        public T GetComponentInChildren<T>(bool includeInactive = false) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
+        public Component GetComponentInChildren(Type t, bool includeInactive = false) => GetComponentsInChildren(t, includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
         public Component[] GetComponentsInChildren(Type t, bool includeInactive = false)
         {
@@ -117,11 +118,15 @@ namespace UnityEngine
             Walk(this);
             return res.ToArray();
         }
-        public T GetComponentInParent<T>(bool includeInactive = false)
+        public T GetComponentInParent<T>(bool includeInactive = false) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
+        public Component GetComponentInParent(Type t, bool includeInactive = false) => GetComponentsInParent(t, includeInactive).FirstOrDefault();
+        public T[] GetComponentsInParent<T>(bool includeInactive = false) => GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray();
+        public Component[] GetComponentsInParent(Type t, bool includeInactive = false)
         {
+            var res = new List<Component>();
             for (var tr = transform; tr is not null; tr = tr.parent)
-                if ((includeInactive || tr.gameObject.activeInHierarchy) && tr.gameObject.GetComponent(typeof(T)) is T c) return c;
-            return default;
+                if (includeInactive || tr.gameObject.activeInHierarchy) res.AddRange(tr.gameObject.GetComponents(t));
+            return res.ToArray();
         }
         public static GameObject Find(string name) => Frames.objects.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && (name.Contains('/') ? Transform.PathMatches(g.transform, name) : g.name == name));
     }
@@ -135,10 +140,15 @@ namespace UnityEngine
         public T GetComponent<T>() => go.GetComponent<T>();
         public Component GetComponent(Type t) => go.GetComponent(t);
         public T[] GetComponents<T>() => go.GetComponents<T>();
+        public Component[] GetComponents(Type t) => go.GetComponents(t);
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
+        public Component GetComponentInChildren(Type t, bool includeInactive = false) => go.GetComponentInChildren(t, includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
         public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) => go.GetComponentsInChildren(t, includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => go.GetComponentInParent<T>(includeInactive);
+        public Component GetComponentInParent(Type t, bool includeInactive = false) => go.GetComponentInParent(t, includeInactive);
+        public T[] GetComponentsInParent<T>(bool includeInactive = false) => go.GetComponentsInParent<T>(includeInactive);
+        public Component[] GetComponentsInParent(Type t, bool includeInactive = false) => go.GetComponentsInParent(t, includeInactive);
         public bool CompareTag(string t) => go.tag == t;
     }
 

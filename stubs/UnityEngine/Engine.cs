@@ -20,14 +20,11 @@ namespace UnityEngine
         public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
-        public static float timeSinceLevelLoad => time - levelLoadTime;
-        internal static float levelLoadTime;
         public static int frameCount { get; internal set; }
     }
 
     public static class Debug
     {
-        public static void Log(object m) => Console.WriteLine(m);
         public static void LogWarning(object m) => Console.WriteLine("Warning: " + m);
         public static void LogError(object m) => Console.WriteLine("Error: " + m);
         public static void LogException(Exception e) => Console.WriteLine("Exception: " + e);
@@ -42,13 +39,6 @@ namespace UnityEngine
         public static int height { get; set; } = 1080;
     }
 
-    public static class Application
-    {
-        public static string dataPath { get; set; } = AppContext.BaseDirectory;
-        public static string persistentDataPath { get; set; } = AppContext.BaseDirectory;
-        public static bool isPlaying => true;
-    }
-
     public static class Resources
     {
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Frames.Live(typeof(T), true).Cast<T>().ToArray();
@@ -60,7 +50,6 @@ namespace UnityEngine
         internal static readonly List<string> names = new() { "Default", "MapParticle", "Front", "MostFront" };
         public int id { get; private set; }
         public string name => names[id];
-        public int value => id;
         public static SortingLayer[] layers => names.Select((n, i) => new SortingLayer { id = i }).ToArray();
         public static int NameToID(string n) => Math.Max(0, names.IndexOf(n));
         public static string IDToName(int id) => id >= 0 && id < names.Count ? names[id] : "";
@@ -86,29 +75,11 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static Scene GetActiveScene() => active;
         public static void MoveGameObjectToScene(GameObject go, Scene s) { go.keep = s.name == "DontDestroyOnLoad"; }
-        internal static void Loaded() { Time.levelLoadTime = Time.time; sceneLoaded?.Invoke(active, LoadSceneMode.Single); }
+        internal static void Loaded() => sceneLoaded?.Invoke(active, LoadSceneMode.Single);
     }
 }
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 a);
     public delegate void UnityAction<T0, T1>(T0 a, T1 b);
-    public class UnityEvent
-    {
-        readonly List<UnityAction> calls = new();
-        public void AddListener(UnityAction a) => calls.Add(a);
-        public void RemoveListener(UnityAction a) => calls.Remove(a);
-        public void RemoveAllListeners() => calls.Clear();
-        public void Invoke() { foreach (var c in calls.ToArray()) c(); }
-    }
-    public class UnityEvent<T0>
-    {
-        readonly List<UnityAction<T0>> calls = new();
-        public void AddListener(UnityAction<T0> a) => calls.Add(a);
-        public void RemoveListener(UnityAction<T0> a) => calls.Remove(a);
-        public void RemoveAllListeners() => calls.Clear();
-        public void Invoke(T0 v) { foreach (var c in calls.ToArray()) c(v); }
-    }
 }
