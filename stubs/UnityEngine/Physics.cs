@@ -7,30 +7,19 @@ namespace UnityEngine
 {
     public enum ForceMode2D { Force, Impulse }
     public enum RigidbodyType2D { Dynamic, Kinematic, Static }
-    [Flags] public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezePosition = 3, FreezeRotation = 4, FreezeAll = 7 }
 
     public sealed class Rigidbody2D : Component
     {
         public Vector2 velocity { get; set; }
         public float angularVelocity { get; set; }
         public float mass { get; set; } = 1;
-        public float gravityScale { get; set; } = 1;
-        public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
-        public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         public RigidbodyType2D bodyType { get; set; }
-        public bool simulated { get; set; } = true;
-        public RigidbodyConstraints2D constraints { get; set; }
         public Vector2 position { get => transform.position; set => transform.position = value; }
         public float rotation { get => transform.eulerAngles.z; set => transform.rotation = Quaternion.Euler(0, 0, value); }
-        public void AddForce(Vector2 f) => AddForce(f, ForceMode2D.Force);
         public void AddForce(Vector2 f, ForceMode2D mode) => velocity += mode == ForceMode2D.Impulse ? f / mass : f / mass * Time.fixedDeltaTime;
-        public void AddTorque(float t, ForceMode2D mode = ForceMode2D.Force) => angularVelocity += mode == ForceMode2D.Impulse ? t / mass : t / mass * Time.fixedDeltaTime;
         public Vector2 centerOfMass { get; set; }
         public Vector2 worldCenterOfMass => transform.TransformPoint(centerOfMass);
         public void WakeUp() { }
-        public void MovePosition(Vector2 p) => position = p;
-        public void MoveRotation(float a) => rotation = a;
     }
 
     public class Collider2D : Behaviour
@@ -50,14 +39,11 @@ namespace UnityEngine
         }
         internal virtual Vector2[] WorldPoints() => new Vector2[0];
         internal bool Queryable(int mask) => isActiveAndEnabled && (mask & (1 << gameObject.layer)) != 0;
-        public bool OverlapPoint(Vector2 p) => Physics2D.Contains(this, p);
-        public Vector2 ClosestPoint(Vector2 p) => Physics2D.Closest(this, p);
     }
 
     public sealed class BoxCollider2D : Collider2D
     {
         public Vector2 size { get; set; } = Vector2.one;
-        public float edgeRadius { get; set; }
         internal override Vector2[] WorldPoints()
         {
             Vector2 h = size / 2;
@@ -74,11 +60,8 @@ namespace UnityEngine
     public sealed class PolygonCollider2D : Collider2D
     {
         readonly List<Vector2[]> paths = new() { new Vector2[0] };
-        public Vector2[] points { get => paths[0]; set => paths[0] = value; }
         public int pathCount { get => paths.Count; set { while (paths.Count < value) paths.Add(new Vector2[0]); if (paths.Count > value) paths.RemoveRange(value, paths.Count - value); } }
-        public Vector2[] GetPath(int i) => paths[i];
         public void SetPath(int i, Vector2[] p) { pathCount = Math.Max(pathCount, i + 1); paths[i] = p; }
-        public void SetPath(int i, List<Vector2> p) => SetPath(i, p.ToArray());
         internal IEnumerable<Vector2[]> WorldPaths() => paths.Select(p => p.Select(q => (Vector2)transform.TransformPoint(q + offset)).ToArray());
         internal override Vector2[] WorldPoints() => WorldPaths().SelectMany(p => p).ToArray();
     }
@@ -92,7 +75,6 @@ namespace UnityEngine
         public Vector2 centroid { get; set; }
         public Collider2D collider { get; set; }
         public Transform transform => collider ? collider.transform : null;
-        public Rigidbody2D rigidbody => collider ? collider.attachedRigidbody : null;
         public static implicit operator bool(RaycastHit2D h) => h.collider != null;
     }
 
@@ -104,14 +86,11 @@ namespace UnityEngine
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new() { value = v };
         public static int NameToLayer(string n) => n == "" ? -1 : names.IndexOf(n);
-        public static string LayerToName(int l) => l >= 0 && l < names.Count ? names[l] : "";
-        public static int GetMask(params string[] ns) => ns.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | 1 << l);
     }
 
     public static class Physics2D
     {
-        public const int DefaultRaycastLayers = ~4, AllLayers = -1;
-        public static Vector2 gravity { get; set; } = new(0, -9.81f);
+        public const int DefaultRaycastLayers = ~4;
         public static bool queriesStartInColliders { get; set; } = true;
         public static bool queriesHitTriggers { get; set; } = true;
         static IEnumerable<Collider2D> All(int mask) => Frames.Live(typeof(Collider2D), false).Cast<Collider2D>().Where(c => c.Queryable(mask) && (queriesHitTriggers || !c.isTrigger));
@@ -176,34 +155,12 @@ namespace UnityEngine
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => RaycastAll(origin, direction, distance, layerMask).FirstOrDefault();
         public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Fill(RaycastAll(origin, direction, distance, layerMask), results);
         public static RaycastHit2D Linecast(Vector2 a, Vector2 b, int layerMask = DefaultRaycastLayers) => Raycast(a, b - a, (b - a).magnitude, layerMask);
-        public static RaycastHit2D[] LinecastAll(Vector2 a, Vector2 b, int layerMask = DefaultRaycastLayers) => RaycastAll(a, b - a, (b - a).magnitude, layerMask);
 
         public static Collider2D[] OverlapCircleAll(Vector2 p, float r, int layerMask = DefaultRaycastLayers) => All(layerMask).Where(c => (Closest(c, p) - p).sqrMagnitude <= r * r).ToArray();
         public static Collider2D OverlapCircle(Vector2 p, float r, int layerMask = DefaultRaycastLayers) => OverlapCircleAll(p, r, layerMask).FirstOrDefault();
         public static int OverlapCircleNonAlloc(Vector2 p, float r, Collider2D[] results, int layerMask = DefaultRaycastLayers) => Fill(OverlapCircleAll(p, r, layerMask), results);
         public static Collider2D[] OverlapPointAll(Vector2 p, int layerMask = DefaultRaycastLayers) => All(layerMask).Where(c => Contains(c, p)).ToArray();
         public static Collider2D OverlapPoint(Vector2 p, int layerMask = DefaultRaycastLayers) => OverlapPointAll(p, layerMask).FirstOrDefault();
-        public static Collider2D[] OverlapBoxAll(Vector2 p, Vector2 size, float angle, int layerMask = DefaultRaycastLayers)
-        {
-            var q = Quaternion.Euler(0, 0, angle); Vector2 h = size / 2;
-            var box = new[] { new Vector2(-h.x, -h.y), new Vector2(h.x, -h.y), new Vector2(h.x, h.y), new Vector2(-h.x, h.y) }.Select(v => p + (Vector2)(q * v)).ToArray();
-            return All(layerMask).Where(c => Contains(c, p) || box.Any(v => Contains(c, v)) || c.WorldPoints().Any(v => InPoly(box, v)) || (c is CircleCollider2D cc && Touches(box, cc))).ToArray();
-        }
-        static bool InPoly(Vector2[] pts, Vector2 p)
-        {
-            bool inside = false;
-            for (int i = 0, j = pts.Length - 1; i < pts.Length; j = i++)
-                if ((pts[i].y > p.y) != (pts[j].y > p.y) && p.x < (pts[j].x - pts[i].x) * (p.y - pts[i].y) / (pts[j].y - pts[i].y) + pts[i].x) inside = !inside;
-            return inside;
-        }
-        static bool Touches(Vector2[] box, CircleCollider2D c)
-        {
-            var (o, r) = c.World(); if (InPoly(box, o)) return true;
-            for (int i = 0; i < 4; i++) if ((OnSegment(box[i], box[(i + 1) % 4], o) - o).sqrMagnitude <= r * r) return true;
-            return false;
-        }
-        public static Collider2D OverlapBox(Vector2 p, Vector2 size, float angle, int layerMask = DefaultRaycastLayers) => OverlapBoxAll(p, size, angle, layerMask).FirstOrDefault();
         static int Fill<T>(T[] src, T[] dst) { int n = Math.Min(src.Length, dst.Length); Array.Copy(src, dst, n); return n; }
-        public static void IgnoreCollision(Collider2D a, Collider2D b, bool ignore = true) { }
     }
 }
