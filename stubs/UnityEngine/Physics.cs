@@ -14,9 +14,6 @@ namespace UnityEngine
         public float angularVelocity { get; set; }
         public float mass { get; set; } = 1;
         public RigidbodyType2D bodyType { get; set; }
-        public Vector2 position { get => transform.position; set => transform.position = value; }
-        public float rotation { get => transform.eulerAngles.z; set => transform.rotation = Quaternion.Euler(0, 0, value); }
-        public void AddForce(Vector2 f, ForceMode2D mode) => velocity += mode == ForceMode2D.Impulse ? f / mass : f / mass * Time.fixedDeltaTime;
         public Vector2 centerOfMass { get; set; }
         public Vector2 worldCenterOfMass => transform.TransformPoint(centerOfMass);
         public void WakeUp() { }
@@ -154,13 +151,9 @@ namespace UnityEngine
         }
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => RaycastAll(origin, direction, distance, layerMask).FirstOrDefault();
         public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Fill(RaycastAll(origin, direction, distance, layerMask), results);
-        public static RaycastHit2D Linecast(Vector2 a, Vector2 b, int layerMask = DefaultRaycastLayers) => Raycast(a, b - a, (b - a).magnitude, layerMask);
 
         public static Collider2D[] OverlapCircleAll(Vector2 p, float r, int layerMask = DefaultRaycastLayers) => All(layerMask).Where(c => (Closest(c, p) - p).sqrMagnitude <= r * r).ToArray();
-        public static Collider2D OverlapCircle(Vector2 p, float r, int layerMask = DefaultRaycastLayers) => OverlapCircleAll(p, r, layerMask).FirstOrDefault();
         public static int OverlapCircleNonAlloc(Vector2 p, float r, Collider2D[] results, int layerMask = DefaultRaycastLayers) => Fill(OverlapCircleAll(p, r, layerMask), results);
-        public static Collider2D[] OverlapPointAll(Vector2 p, int layerMask = DefaultRaycastLayers) => All(layerMask).Where(c => Contains(c, p)).ToArray();
-        public static Collider2D OverlapPoint(Vector2 p, int layerMask = DefaultRaycastLayers) => OverlapPointAll(p, layerMask).FirstOrDefault();
         static int Fill<T>(T[] src, T[] dst) { int n = Math.Min(src.Length, dst.Length); Array.Copy(src, dst, n); return n; }
     }
 }

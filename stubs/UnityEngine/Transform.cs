@@ -57,7 +57,6 @@ namespace UnityEngine
             var r = Quaternion.Inverse(localRotation) * (l - localPosition);
             return new(D(r.x, localScale.x), D(r.y, localScale.y), D(r.z, localScale.z));
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
         public void Rotate(float x, float y, float z) => localRotation *= Quaternion.Euler(x, y, z);
         public Transform Find(string n)

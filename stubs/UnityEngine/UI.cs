@@ -21,11 +21,6 @@ namespace UnityEngine
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
     }
-
-    public sealed class Font : Object
-    {
-        public Font(string name) { this.name = name; }
-    }
 }
 
 namespace UnityEngine.UI
