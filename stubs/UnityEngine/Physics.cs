@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         public Vector2 velocity { get; set; }
         public float angularVelocity { get; set; }
-        public float mass { get; set; } = 1;
         public RigidbodyType2D bodyType { get; set; }
         public Vector2 centerOfMass { get; set; }
         public Vector2 worldCenterOfMass => transform.TransformPoint(centerOfMass);
@@ -54,15 +53,6 @@ namespace UnityEngine
         internal (Vector2, float) World() { var s = transform.lossyScale; return (transform.TransformPoint(offset), radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y))); }
     }
 
-    public sealed class PolygonCollider2D : Collider2D
-    {
-        readonly List<Vector2[]> paths = new() { new Vector2[0] };
-        public int pathCount { get => paths.Count; set { while (paths.Count < value) paths.Add(new Vector2[0]); if (paths.Count > value) paths.RemoveRange(value, paths.Count - value); } }
-        public void SetPath(int i, Vector2[] p) { pathCount = Math.Max(pathCount, i + 1); paths[i] = p; }
-        internal IEnumerable<Vector2[]> WorldPaths() => paths.Select(p => p.Select(q => (Vector2)transform.TransformPoint(q + offset)).ToArray());
-        internal override Vector2[] WorldPoints() => WorldPaths().SelectMany(p => p).ToArray();
-    }
-
     public struct RaycastHit2D
     {
         public Vector2 point { get; set; }
@@ -95,17 +85,15 @@ namespace UnityEngine
         internal static bool Contains(Collider2D c, Vector2 p)
         {
             if (c is CircleCollider2D cc) { var (o, r) = cc.World(); return (p - o).sqrMagnitude <= r * r; }
-            var paths = c is PolygonCollider2D pc ? pc.WorldPaths() : new[] { c.WorldPoints() };
-            bool inside = false;
-            foreach (var pts in paths)
-                for (int i = 0, j = pts.Length - 1; i < pts.Length; j = i++)
+            var pts = c.WorldPoints(); bool inside = false;
+            for (int i = 0, j = pts.Length - 1; i < pts.Length; j = i++)
                     if ((pts[i].y > p.y) != (pts[j].y > p.y) && p.x < (pts[j].x - pts[i].x) * (p.y - pts[i].y) / (pts[j].y - pts[i].y) + pts[i].x) inside = !inside;
             return inside;
         }
         static IEnumerable<(Vector2 a, Vector2 b)> Edges(Collider2D c)
         {
-            var paths = c is PolygonCollider2D pc ? pc.WorldPaths() : new[] { c.WorldPoints() };
-            foreach (var pts in paths) for (int i = 0; i < pts.Length; i++) yield return (pts[i], pts[(i + 1) % pts.Length]);
+            var pts = c.WorldPoints();
+            for (int i = 0; i < pts.Length; i++) yield return (pts[i], pts[(i + 1) % pts.Length]);
         }
         static Vector2 OnSegment(Vector2 a, Vector2 b, Vector2 p) { var d = b - a; float t = d.sqrMagnitude == 0 ? 0 : Mathf.Clamp01(Vector2.Dot(p - a, d) / d.sqrMagnitude); return a + d * t; }
         internal static Vector2 Closest(Collider2D c, Vector2 p)
@@ -149,7 +137,6 @@ namespace UnityEngine
             foreach (var c in All(layerMask)) if (Cast(c, origin, d, distance, out var h)) res.Add(h);
             return res.OrderBy(h => h.distance).ToArray();
         }
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => RaycastAll(origin, direction, distance, layerMask).FirstOrDefault();
         public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Fill(RaycastAll(origin, direction, distance, layerMask), results);
 
         public static Collider2D[] OverlapCircleAll(Vector2 p, float r, int layerMask = DefaultRaycastLayers) => All(layerMask).Where(c => (Closest(c, p) - p).sqrMagnitude <= r * r).ToArray();

@@ -86,8 +86,6 @@ namespace UnityEngine
         static Texture2D white;
         public static Texture2D whiteTexture { get { if (white is null) { white = new Texture2D(4, 4) { name = "UnityWhite" }; white.SetPixels32(Enumerable.Repeat(new Color32(255, 255, 255, 255), 16).ToArray()); } return white; } }
         internal void Resize(int w, int h) { width = w; height = h; pixels = new Color32[w * h]; }
-        int Idx(int x, int y) => Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1);
-        public Color GetPixel(int x, int y) => pixels[Idx(x, y)];
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
         public Color[] GetPixels() => pixels.Select(p => (Color)p).ToArray();
         public Color32[] GetPixels32() => (Color32[])pixels.Clone();
@@ -132,7 +130,6 @@ namespace UnityEngine
         public Texture mainTexture { get; set; }
         public int renderQueue { get; set; } = 3000;
         public void SetColor(string n, Color c) { if (n == "_Color") color = c; props[n] = c; }
-        public float GetFloat(string n) => props.TryGetValue(n, out var v) && v is float f ? f : 0;
         public void SetInt(string n, int i) => props[n] = (float)i;
         public bool SetPass(int pass) => true;
     }
@@ -162,12 +159,6 @@ namespace UnityEngine
         public int cullingMask { get; set; } = -1;
         public float depth { get; set; }
         public RenderTexture targetTexture { get; set; }
-        public Vector3 ScreenToWorldPoint(Vector3 p)
-        {
-            float h = orthographicSize, w = h * aspect;
-            var l = new Vector3((p.x / pixelWidth * 2 - 1) * w, (p.y / pixelHeight * 2 - 1) * h, p.z);
-            return transform.TransformPoint(l);
-        }
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
             var l = transform.InverseTransformPoint(p); float h = orthographicSize, w = h * aspect;
@@ -215,7 +206,6 @@ namespace UnityEngine
         public void MarkDynamic() { }
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public int[] triangles { get; set; } = new int[0];
-        public Vector2[] uv { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
     }
 
