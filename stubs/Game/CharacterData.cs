@@ -48,8 +48,9 @@ public class CharacterData : MonoBehaviour
     {
         float dt = TimeHandler.deltaTime;
         sinceGrounded += dt; sinceJump += dt; sinceWallGrab += dt;
-        if (input != null && input.aimDirection != Vector3.zero) aimDirection = input.aimDirection;
     }
+
+    void LateUpdate() { if (input != null) aimDirection = input.lastAimDirection; }
 }
 
 public class CharacterStatModifiers : MonoBehaviour

@@ -80,7 +80,8 @@ public class Gun : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public Quaternion getShootRotation(int bulletID, int numOfProj, float charge)
     {
-        Vector3 dir = forceShootDir != Vector3.zero ? forceShootDir : player.data.aimDirection;
+        var input = player.data.input;
+        Vector3 dir = forceShootDir != Vector3.zero ? forceShootDir : input.aimDirection != Vector3.zero ? input.aimDirection : input.lastAimDirection;
         if (dir == Vector3.zero) dir = Vector3.right;
         float a = numOfProj > 1 ? Mathf.Lerp(-1f, 1f, bulletID / (numOfProj - 1f)) * (5f + spread * 45f) : 0f;
         return Quaternion.AngleAxis(a, Vector3.forward) * Quaternion.LookRotation(dir.normalized, Vector3.forward);
