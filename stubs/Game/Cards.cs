@@ -24,7 +24,7 @@ public class CardInfo : MonoBehaviour
 [Serializable]
 public class CardInfoStat
 {
-    public enum SimpleAmount { notAssigned, aLittleBitOf, Some, aLotOf, aHugeAmountOf, slightlyLower, lower, aLotLower, slightlySmaller, smaller }
+    public enum SimpleAmount { notAssigned }
     public bool positive;
     public string amount;
     public string stat;
@@ -34,9 +34,6 @@ public class CardInfoStat
 public class CardThemeColor
 {
     public enum CardThemeColorType { DestructiveRed, FirepowerYellow, DefensiveBlue, TechWhite, EvilPurple, PoisonGreen, NatureBrown, ColdBlue, MagicPink }
-    public CardThemeColorType themeType;
-    public Color bgColor;
-    public Color targetColor;
 }
 
 // The pick: a card's Gun, CharacterStatModifiers and Block hold the changes it makes to its picker.
@@ -58,11 +55,8 @@ public class ApplyCardStats : MonoBehaviour
         if (g != null)
         {
             gun.damage *= g.damage; gun.projectileSpeed *= g.projectileSpeed; gun.attackSpeed *= g.attackSpeed;
-            gun.knockback *= g.knockback; gun.gravity *= g.gravity; gun.dmgMOnBounce *= g.dmgMOnBounce;
-            gun.speedMOnBounce *= g.speedMOnBounce; gun.projectielSimulatonSpeed *= g.projectielSimulatonSpeed;
-            gun.reflects += g.reflects; gun.bursts += g.bursts; gun.spread += g.spread; gun.size += g.size;
-            gun.timeBetweenBullets += g.timeBetweenBullets; gun.dontAllowAutoFire |= g.dontAllowAutoFire;
-            ammo.reloadTimeMultiplier *= g.reloadTime; ammo.reloadTimeAdd += g.reloadTimeAdd;
+            gun.reloadTime *= g.reloadTime; gun.knockback *= g.knockback; gun.gravity *= g.gravity;
+            gun.dmgMOnBounce *= g.dmgMOnBounce; gun.reflects += g.reflects;
             ammo.maxAmmo = Mathf.Max(1, ammo.maxAmmo + g.ammo); ammo.currentAmmo = ammo.maxAmmo;
         }
         var s = GetComponent<CharacterStatModifiers>();
@@ -71,19 +65,10 @@ public class ApplyCardStats : MonoBehaviour
             var st = data.stats;
             data.maxHealth *= s.health; data.health = data.maxHealth;
             st.movementSpeed *= s.movementSpeed; st.jump *= s.jump; st.gravity *= s.gravity;
-            st.sizeMultiplier *= s.sizeMultiplier; st.attackSpeedMultiplier *= s.attackSpeedMultiplier;
-            st.lifeSteal += s.lifeSteal; st.regen += s.regen; st.secondsToTakeDamageOver += s.secondsToTakeDamageOver;
-            st.numberOfJumps += s.numberOfJumps; data.jumps += s.numberOfJumps;
-            st.respawns += s.respawns; st.remainingRespawns += s.respawns;
-            st.ConfigureMassAndSize();
+            st.lifeSteal += s.lifeSteal; st.numberOfJumps += s.numberOfJumps; data.jumps += s.numberOfJumps;
         }
         var b = GetComponent<Block>();
-        if (b != null)
-        {
-            var blk = data.block;
-            blk.cdMultiplier *= b.cdMultiplier; blk.cdAdd += b.cdAdd; blk.additionalBlocks += b.additionalBlocks;
-            blk.healing += b.healing; blk.forceToAdd += b.forceToAdd; blk.forceToAddUp += b.forceToAddUp;
-        }
+        if (b != null) data.block.healing += b.healing;
         var info = GetComponent<CardInfo>();
         data.currentCards.Add(info.sourceCard != null ? info.sourceCard : info);
         GetComponent<CustomCard>()?.OnAddCard(player, gun, ammo, data, data.healthHandler, player.GetComponent<Gravity>(), data.block, data.stats);
@@ -102,15 +87,14 @@ public class CardChoice : MonoBehaviour
     public CardInfo[] cards = new CardInfo[0];
     public int pickrID = -1;
     PickerType pickerType;
-    public List<GameObject> spawnedCards = new List<GameObject>();
 
     // Starts a pick for a player or a team: draws the offered cards, as many as asked.
     public List<GameObject> StartPick(int picksToSet, int pickerIDToSet, PickerType pType = PickerType.Player)
     {
         pickrID = pickerIDToSet; pickerType = pType;
-        spawnedCards.Clear();
-        for (int i = 0; i < picksToSet; i++) { var c = GetRanomCard(); if (c != null) spawnedCards.Add(c); }
-        return spawnedCards;
+        var offers = new List<GameObject>();
+        for (int i = 0; i < picksToSet; i++) { var c = GetRanomCard(); if (c != null) offers.Add(c); }
+        return offers;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

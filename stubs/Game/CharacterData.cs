@@ -61,20 +61,12 @@ public class CharacterStatModifiers : MonoBehaviour
     public float gravity = 1f;
     public float sizeMultiplier = 1f;
     public float lifeSteal;
-    public float regen;
-    public float secondsToTakeDamageOver;
     public float attackSpeedMultiplier = 1f;
     public int numberOfJumps;
-    public int respawns;
-    public int remainingRespawns;
     public float slow;
     public float slowSlow;
     public float fastSlow;
-    public Action<Vector2, bool> DealtDamageAction;
     public Action<Vector2, bool> WasDealtDamageAction;
-    public Action<int> OnReloadDoneAction;
-    public Action<int> OutOfAmmpAction;
-    public List<GameObject> objectsAddedToPlayer = new List<GameObject>();
     CharacterData data;
 
     void Awake() { data = GetComponent<CharacterData>(); }
@@ -83,7 +75,6 @@ public class CharacterStatModifiers : MonoBehaviour
     {
         slow = Mathf.MoveTowards(slow, 0f, TimeHandler.deltaTime * (fastSlow > 0f ? 2f : 0.5f));
         if (slow <= 0f) fastSlow = 0f;
-        if (regen > 0f && data != null && !data.dead) data.healthHandler.Heal(regen * TimeHandler.deltaTime);
     }
 
     public void RPCA_AddSlow(float slowToAdd, bool isFastSlow = false)
@@ -95,16 +86,9 @@ public class CharacterStatModifiers : MonoBehaviour
     public void DealtDamage(Vector2 damage, bool selfDamage, Player damagedPlayer = null)
     {
         if (lifeSteal != 0f && !selfDamage && data != null) data.healthHandler.Heal(damage.magnitude * lifeSteal);
-        DealtDamageAction?.Invoke(damage, selfDamage);
     }
 
     public void WasDealtDamage(Vector2 damage, bool selfDamage) { WasDealtDamageAction?.Invoke(damage, selfDamage); }
-
-    public void ConfigureMassAndSize()
-    {
-        if (data == null) return;
-        transform.localScale = Vector3.one * Mathf.Pow(data.maxHealth / 100f, 0.2f) * sizeMultiplier;
-    }
 }
 
 public abstract class Damagable : MonoBehaviour
@@ -116,11 +100,8 @@ public abstract class Damagable : MonoBehaviour
 
 public class HealthHandler : Damagable
 {
-    public float regeneration;
     public bool isRespawning;
     public float flyingFor;
-    public Action reviveAction;
-    public Action delayedReviveAction;
     CharacterData data;
 
     void Awake() { data = GetComponent<CharacterData>(); }
@@ -155,7 +136,6 @@ public class HealthHandler : Damagable
         if (data.health <= 0f)
         {
             if (!lethal) data.health = 1f;
-            else if (data.stats.remainingRespawns > 0) RPCA_Die_Phoenix(damage);
             else RPCA_Die(damage);
         }
     }
@@ -190,20 +170,6 @@ public class HealthHandler : Damagable
         if (data.dead) return;
         data.dead = true;
         data.health = 0f;
-    }
-
-    public void RPCA_Die_Phoenix(Vector2 deathDirection)
-    {
-        data.stats.remainingRespawns--;
-        Revive(true);
-    }
-
-    public void Revive(bool isFullRevive = true)
-    {
-        data.dead = false;
-        if (isFullRevive) data.stats.remainingRespawns = data.stats.respawns;
-        data.health = data.maxHealth;
-        reviveAction?.Invoke();
     }
 }
 

@@ -16,24 +16,15 @@ public class Gun : MonoBehaviour
     public float projectileSpeed = 1f;
     public float attackSpeed = 0.3f;
     public float reloadTime = 1f;
-    public float reloadTimeAdd;
     public float gravity = 1f;
     public float knockback = 1f;
-    public float spread;
-    public float size;
-    public float drag;
     public float dmgMOnBounce = 1f;
-    public float speedMOnBounce = 1f;
     public float timeBetweenBullets;
-    public float projectielSimulatonSpeed = 1f;
     public int ammo;
     public int reflects;
     public int bursts;
-    public int numberOfProjectiles = 1;
-    public bool dontAllowAutoFire;
     public bool isReloading;
     public float sinceAttack = 10f;
-    public Color projectileColor = Color.black;
     public Action<GameObject> ShootPojectileAction;
     Vector3 forceShootDir;
 
@@ -63,18 +54,10 @@ public class Gun : MonoBehaviour
 
     void FireBurst(float charge, float damageM, bool useAmmo)
     {
-        int n = Mathf.Max(1, numberOfProjectiles);
-        for (int i = 0; i < n; i++)
-        {
-            var bullet = PhotonNetwork.Instantiate("Bullet_Base", shootPosition.position, getShootRotation(i, n, charge));
-            if (bullet.GetComponent<ProjectileHit>() == null) bullet.AddComponent<ProjectileHit>();
-            if (bullet.GetComponent<MoveTransform>() == null) bullet.AddComponent<MoveTransform>();
-            if (bullet.GetComponent<RayCastTrail>() == null) bullet.AddComponent<RayCastTrail>();
-            if (bullet.GetComponent<RayHitReflect>() == null) bullet.AddComponent<RayHitReflect>();
-            if (bullet.GetComponent<SpawnedAttack>() == null) bullet.AddComponent<SpawnedAttack>();
-            if (bullet.GetComponent<RemoveAfterSeconds>() == null) bullet.AddComponent<RemoveAfterSeconds>();
-            BulletInit(bullet, n, damageM, UnityEngine.Random.value, useAmmo && i == 0);
-        }
+        var bullet = PhotonNetwork.Instantiate("Bullet_Base", shootPosition.position, getShootRotation(0, 1, charge));
+        foreach (var t in new[] { typeof(ProjectileHit), typeof(MoveTransform), typeof(RayCastTrail), typeof(RayHitReflect), typeof(SpawnedAttack), typeof(RemoveAfterSeconds) })
+            if (bullet.GetComponent(t) == null) bullet.AddComponent(t);
+        BulletInit(bullet, 1, damageM, UnityEngine.Random.value, useAmmo);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -82,9 +65,7 @@ public class Gun : MonoBehaviour
     {
         var input = player.data.input;
         Vector3 dir = forceShootDir != Vector3.zero ? forceShootDir : input.aimDirection != Vector3.zero ? input.aimDirection : input.lastAimDirection;
-        if (dir == Vector3.zero) dir = Vector3.right;
-        float a = numOfProj > 1 ? Mathf.Lerp(-1f, 1f, bulletID / (numOfProj - 1f)) * (5f + spread * 45f) : 0f;
-        return Quaternion.AngleAxis(a, Vector3.forward) * Quaternion.LookRotation(dir.normalized, Vector3.forward);
+        return Quaternion.LookRotation(dir == Vector3.zero ? Vector3.right : dir.normalized, Vector3.forward);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -104,18 +85,14 @@ public class Gun : MonoBehaviour
         hit.damage *= damage * bulletDamageMultiplier * damageM;
         hit.AddPlayerToHeld(player.data.healthHandler);
         hit.force *= knockback;
-        hit.projectileColor = projectileColor;
         var move = obj.GetComponent<MoveTransform>();
         move.localForce *= projectileSpeed;
         move.gravity *= gravity;
-        move.drag = drag;
-        move.multiplier = projectielSimulatonSpeed;
         obj.GetComponent<SpawnedAttack>().spawner = player;
         var trail = obj.GetComponent<RayCastTrail>();
         if (trail != null) trail.teamID = player.playerID;
         var reflect = obj.GetComponent<RayHitReflect>();
-        if (reflect != null) { reflect.reflects = reflects; reflect.dmgM = dmgMOnBounce; reflect.speedM = speedMOnBounce; }
-        obj.transform.localScale *= 1f + size;
+        if (reflect != null) { reflect.reflects = reflects; reflect.dmgM = dmgMOnBounce; }
     }
 }
 
@@ -123,8 +100,6 @@ public class GunAmmo : MonoBehaviour
 {
     public int maxAmmo = 3;
     public float reloadTime = 1.5f;
-    public float reloadTimeMultiplier = 1f;
-    public float reloadTimeAdd;
     public GameObject populate;
     public GameObject reloadAnim;
     internal Gun gun;
@@ -133,7 +108,7 @@ public class GunAmmo : MonoBehaviour
 
     void Start() { if (gun == null) gun = GetComponentInParent<Gun>(); if (currentAmmo < 0) currentAmmo = maxAmmo; }
 
-    public float ReloadTime() => Mathf.Max(0f, (reloadTime + reloadTimeAdd) * reloadTimeMultiplier);
+    public float ReloadTime() => Mathf.Max(0f, reloadTime * gun.reloadTime);
 
     public void Shoot(GameObject projectile)
     {
@@ -141,7 +116,6 @@ public class GunAmmo : MonoBehaviour
         if (currentAmmo > 0) return;
         gun.isReloading = true;
         reloadCounter = ReloadTime();
-        gun.player.data.stats.OutOfAmmpAction?.Invoke(currentAmmo);
     }
 
     void Update()
@@ -155,7 +129,6 @@ public class GunAmmo : MonoBehaviour
     {
         currentAmmo = maxAmmo;
         gun.isReloading = false;
-        gun.player.data.stats.OnReloadDoneAction?.Invoke(currentAmmo);
     }
 }
 
@@ -169,7 +142,7 @@ public class WeaponHandler : MonoBehaviour
     void Update()
     {
         if (!data.isPlaying || data.dead || data.isStunned || gun == null) return;
-        if (data.input.shootWasPressed || (data.input.shootIsPressed && !gun.dontAllowAutoFire)) Attack();
+        if (data.input.shootWasPressed || data.input.shootIsPressed) Attack();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -46,8 +46,6 @@ public class PlayerSkin : MonoBehaviour
 {
     public Color color;
     public Color backgroundColor;
-    public Color winText;
-    public Color particleEffect;
 }
 
 public static class PlayerSkinBank
@@ -63,7 +61,6 @@ public static class PlayerSkinBank
             skins[i] = new GameObject("PlayerSkin_" + i).AddComponent<PlayerSkin>();
             skins[i].color = palette[i];
             skins[i].backgroundColor = palette[i] * 0.6f;
-            skins[i].winText = skins[i].particleEffect = palette[i];
         }
         return skins[i];
     }

@@ -16,7 +16,6 @@ public class GeneralInput : MonoBehaviour
     public bool jumpWasPressed, jumpIsPressed;
     public bool shieldWasPressed;
     public bool stunnedInput;
-    public bool silencedInput;
     CharacterData data;
     bool lastShoot, lastJump, lastShield;
 
@@ -51,7 +50,6 @@ public class PlayerVelocity : MonoBehaviour
 {
     internal Vector2 velocity;
     public float mass = 100f;
-    public float angularVelocity;
     internal bool simulated = true;
     internal bool isKinematic;
     CharacterData data;
@@ -79,7 +77,7 @@ public class PlayerVelocity : MonoBehaviour
 
 public class Gravity : MonoBehaviour
 {
-    public float gravityForce = 40f;
+    const float GravityForce = 40f;
     CharacterData data;
 
     void Awake() { data = GetComponent<CharacterData>(); }
@@ -88,14 +86,14 @@ public class Gravity : MonoBehaviour
     void FixedUpdate()
     {
         if (data.isGrounded) return;
-        data.playerVel.AddForce(Vector2.down * gravityForce * data.stats.gravity * data.playerVel.mass, ForceMode2D.Force);
+        data.playerVel.AddForce(Vector2.down * GravityForce * data.stats.gravity * data.playerVel.mass, ForceMode2D.Force);
     }
 }
 
 public class PlayerJump : MonoBehaviour
 {
     public Action JumpAction;
-    public float upForce = 20f;
+    const float UpForce = 20f;
     CharacterData data;
 
     void Awake() { data = GetComponent<CharacterData>(); }
@@ -113,14 +111,14 @@ public class PlayerJump : MonoBehaviour
         data.sinceJump = 0f;
         data.isGrounded = false;
         data.playerVel.velocity.y = 0f;
-        data.playerVel.AddForce(Vector2.up * upForce * multiplier * data.stats.jump * data.playerVel.mass, ForceMode2D.Impulse);
+        data.playerVel.AddForce(Vector2.up * UpForce * multiplier * data.stats.jump * data.playerVel.mass, ForceMode2D.Impulse);
         JumpAction?.Invoke();
     }
 }
 
 public class PlayerMovement : MonoBehaviour
 {
-    public float force = 45f;
+    const float Force = 45f;
     CharacterData data;
 
     void Awake() { data = GetComponent<CharacterData>(); }
@@ -134,7 +132,7 @@ public class PlayerMovement : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Move(Vector2 direction)
     {
-        float f = direction.x * force * data.stats.movementSpeed * (1f - data.stats.slow);
+        float f = direction.x * Force * data.stats.movementSpeed * (1f - data.stats.slow);
         data.playerVel.AddForce(new Vector2(f * data.playerVel.mass, 0f), ForceMode2D.Force);
     }
 }

@@ -9,8 +9,6 @@ public class Player : MonoBehaviour
     public int playerID;
     public int teamID;
     public CharacterData data;
-    public void AssignPlayerID(int id) { playerID = id; }
-    public void AssignTeamID(int id) { teamID = id; }
     public int colorID() => teamID;
 }
 
@@ -26,7 +24,6 @@ public class PlayerManager : MonoBehaviour
 
     public Player GetPlayerWithID(int id) => players.FirstOrDefault(p => p != null && p.playerID == id);
     public Player[] GetPlayersInTeam(int team) => players.Where(p => p != null && p.teamID == team).ToArray();
-    public Player GetOtherPlayer(Player me) => players.FirstOrDefault(p => p != null && p != me && p.teamID != me.teamID);
 
     public Player GetClosestPlayer(Vector2 pos, bool needVision = false)
     {
@@ -86,8 +83,8 @@ public class PlayerAssigner : MonoBehaviour
         ammo.transform.SetParent(gunObj.transform, false);
         ammo.AddComponent<GunAmmo>().gun = gun;
         data.weaponHandler.gun = gun;
-        player.AssignPlayerID(id);
-        player.AssignTeamID(teamID < 0 ? id : teamID);
+        player.playerID = id;
+        player.teamID = teamID < 0 ? id : teamID;
         data.isPlaying = true;
         pm.players.Add(player);
         return player;

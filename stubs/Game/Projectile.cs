@@ -22,15 +22,9 @@ public class ProjectileHit : MonoBehaviour
     public float damage = 55f;
     public float dealDamageMultiplierr = 1f;
     public float force = 1f;
-    public float percentageDamage;
-    public float stun;
     public bool destroyOnBlock;
     public bool unblockable;
-    public bool bulletCanDealDeamage = true;
     public Color projectileColor = Color.black;
-    public Action hitAction;
-    public Action<HitInfo> hitActionWithData;
-    public Action deathEvent;
     public PhotonView view;
     public List<HealthHandler> playersHit = new List<HealthHandler>();
     internal bool hasControl = true;
@@ -39,9 +33,6 @@ public class ProjectileHit : MonoBehaviour
 
     public void AddPlayerToHeld(HealthHandler health) { if (!playersHit.Contains(health)) playersHit.Add(health); }
     public void RemoveOwnPlayerFromPlayersHit() { if (ownPlayer != null) playersHit.Remove(ownPlayer.data.healthHandler); }
-
-    public void AddHitAction(Action action) { hitAction += action; }
-    public void AddHitActionWithData(Action<HitInfo> action) { hitActionWithData += action; }
 
     public void Hit(HitInfo hit, bool forceCall = false)
     {
@@ -64,26 +55,14 @@ public class ProjectileHit : MonoBehaviour
         var view = viewID != -1 ? PhotonView.Find(viewID) : null;
         var hh = view != null ? view.GetComponent<HealthHandler>() : null;
         var info = new HitInfo { point = hitPoint, normal = hitNormal, transform = view != null ? view.transform : null };
-        if (hh != null)
+        if (hh != null && !wasBlocked)
         {
-            if (wasBlocked) hh.GetComponent<Block>().blockedProjectile(gameObject, vel, hitPoint);
-            else if (bulletCanDealDeamage)
-            {
-                var victim = hh.GetComponent<CharacterData>();
-                float dmg = damage * dealDamageMultiplierr + victim.maxHealth * percentageDamage;
-                hh.CallTakeDamage(vel.normalized * dmg, hitPoint, ownWeapon, ownPlayer);
-                if (force != 0f) hh.TakeForce(vel.normalized * force * dmg * 10f);
-                if (stun > 0f) victim.stunHandler.AddStun(stun);
-            }
+            float dmg = damage * dealDamageMultiplierr;
+            hh.CallTakeDamage(vel.normalized * dmg, hitPoint, ownWeapon, ownPlayer);
+            if (force != 0f) hh.TakeForce(vel.normalized * force * dmg * 10f);
         }
-        hitAction?.Invoke();
-        hitActionWithData?.Invoke(info);
-        if (hh == null && !wasBlocked)
-        {
-            var reflect = GetComponent<RayHitReflect>();
-            if (reflect != null && reflect.DoHitEffect(info) == HasToReturn.hasToReturn) return;
-        }
-        deathEvent?.Invoke();
+        var reflect = GetComponent<RayHitReflect>();
+        if (hh == null && reflect != null && reflect.DoHitEffect(info) == HasToReturn.hasToReturn) return;
         Destroy(gameObject);
     }
 }
@@ -92,15 +71,11 @@ public class MoveTransform : MonoBehaviour
 {
     public Vector3 velocity;
     public Vector3 localForce = new Vector3(0f, 0f, 60f);
-    public Vector3 worldForce;
     public float gravity = 30f;
-    public float drag;
     public float multiplier = 1f;
-    public int simulateGravity;
-    public float distanceTravelled;
     internal float simulationSpeed = 1f;
 
-    void Start() { velocity += transform.rotation * localForce + worldForce; }
+    void Start() { velocity += transform.rotation * localForce; }
 
     public float GetUpwardsCompensation(Vector2 start, Vector2 end)
     {
@@ -113,11 +88,8 @@ public class MoveTransform : MonoBehaviour
     void Update()
     {
         float dt = TimeHandler.deltaTime * simulationSpeed * multiplier;
-        if (simulateGravity == 0) velocity += Vector3.down * gravity * dt;
-        velocity -= velocity * Mathf.Clamp01(drag * dt);
-        var step = velocity * dt;
-        transform.position += step;
-        distanceTravelled += step.magnitude;
+        velocity += Vector3.down * gravity * dt;
+        transform.position += velocity * dt;
         if (velocity != Vector3.zero) transform.rotation = Quaternion.LookRotation(velocity, Vector3.forward);
     }
 }
@@ -125,7 +97,6 @@ public class MoveTransform : MonoBehaviour
 // Finds what the bullet passed through since the last frame: a player's body or the floor.
 public class RayCastTrail : MonoBehaviour
 {
-    public float size;
     public LayerMask mask = Physics2D.DefaultRaycastLayers;
     public LayerMask ignoreWallsMask;
     public int teamID = -1;
@@ -153,7 +124,7 @@ public class RayCastTrail : MonoBehaviour
             Vector2 c = p.transform.position, ab = b - a;
             float t = ab.sqrMagnitude > 0f ? Mathf.Clamp01(Vector2.Dot(c - a, ab) / ab.sqrMagnitude) : 0f;
             Vector2 q = a + ab * t;
-            if (Vector2.Distance(q, c) > 0.5f * p.transform.localScale.x + size) continue;
+            if (Vector2.Distance(q, c) > 0.5f * p.transform.localScale.x) continue;
             hit.Hit(new HitInfo { point = q, normal = (q - c).normalized, transform = p.transform });
             return;
         }
@@ -170,10 +141,8 @@ public class RayCastTrail : MonoBehaviour
 public class RayHitReflect : MonoBehaviour
 {
     public int reflects;
-    public float speedM = 1f;
     public float dmgM = 1f;
     public float timeOfBounce = -1f;
-    public Action<HitInfo> reflectAction;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public HasToReturn DoHitEffect(HitInfo hit)
@@ -182,11 +151,10 @@ public class RayHitReflect : MonoBehaviour
         reflects--;
         timeOfBounce = Time.time;
         var move = GetComponent<MoveTransform>();
-        move.velocity = Vector2.Reflect(move.velocity, hit.normal) * speedM;
+        move.velocity = Vector2.Reflect(move.velocity, hit.normal);
         transform.position = hit.point + hit.normal * 0.05f;
         GetComponent<RayCastTrail>().lastPos = transform.position;
         GetComponent<ProjectileHit>().damage *= dmgM;
-        reflectAction?.Invoke(hit);
         return HasToReturn.hasToReturn;
     }
 }

@@ -5,7 +5,6 @@ using UnityEngine.SceneManagement;
 public class Map : MonoBehaviour
 {
     public bool hasEntered;
-    public bool wasSpawned;
 }
 
 public class MapWrapper
