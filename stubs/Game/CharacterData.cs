@@ -61,7 +61,6 @@ public class CharacterStatModifiers : MonoBehaviour
     public float gravity = 1f;
     public float sizeMultiplier = 1f;
     public float lifeSteal;
-    public float attackSpeedMultiplier = 1f;
     public int numberOfJumps;
     public float slow;
     public float slowSlow;
