@@ -35,7 +35,7 @@ public class CharacterData : MonoBehaviour
     public bool isWallGrab;
     public Vector2 wallNormal;
     public float sinceGrounded;
-    public float sinceJump;
+    public float sinceJump = 1f;
     public float sinceWallGrab;
     public float stunTime;
     public float silenceTime;
