@@ -13,7 +13,8 @@ namespace UnityEngine
         internal static bool inFixed;
         public static float time { get; internal set; }
         public static float deltaTime { get => inFixed ? fixedDeltaTime : dt; internal set => dt = value; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        // FixedUpdate runs once per frame, so the fixed step defaults to the frame's 1/60 s.
+        public static float fixedDeltaTime { get; set; } = Frames.FrameTime;
         public static float fixedTime { get; internal set; }
         public static float timeScale { get; set; } = 1;
         public static float unscaledTime { get; internal set; }
@@ -75,6 +76,7 @@ namespace UnityEngine.SceneManagement
         public string name { get; }
         public bool isLoaded => name != null;
         public bool IsValid() => name != null;
+        public GameObject[] GetRootGameObjects() { var n = name; return Frames.objects.Where(g => !g.destroyed && g.transform.parent is null && g.scene.name == n).ToArray(); }
     }
     public enum LoadSceneMode { Single, Additive }
 
