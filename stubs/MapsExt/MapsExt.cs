@@ -33,6 +33,37 @@ namespace MapsExt
         public AnimationKeyframe(Properties.ILinearProperty[] componentValues) { ComponentValues = componentValues; }
     }
 
+    public static class MapsExtended
+    {
+        /// <summary>Places each map object under <paramref name="container"/> (named by kind, at its position, scale and
+        /// rotation, with a renderer and collider for solid pieces, and its MapObjectInstance id), and makes
+        /// <paramref name="mapData"/> MapManager.instance's current custom map. Animations are not played.</summary>
+        public static void LoadMap(GameObject container, CustomMap mapData)
+        {
+            foreach (var d in mapData.MapObjects)
+            {
+                var go = new GameObject(d.GetType().Name.Replace("Data", ""));
+                go.transform.SetParent(container.transform, false);
+                go.SetActive(d.Active);
+                go.AddComponent<MapObjectInstance>().MapObjectId = d.MapObjectId;
+                switch (d)
+                {
+                    case SpatialMapObjectData s:
+                        go.transform.position = s.Position.Value;
+                        go.transform.localScale = new Vector3(s.Scale.Value.x, s.Scale.Value.y, 1f);
+                        go.transform.rotation = Quaternion.Euler(0f, 0f, s.Rotation.Value);
+                        go.AddComponent<SpriteRenderer>();
+                        if (d is GroundCircleData || d is BallData || d is SawData || d is SawDynamicData) go.AddComponent<CircleCollider2D>();
+                        else go.AddComponent<BoxCollider2D>();
+                        break;
+                    case RopeData r: go.transform.position = r.Position.StartPosition; break;
+                    case SpawnData sp: go.transform.position = sp.Position.Value; break;
+                }
+            }
+            MapManager.instance.SetCurrentCustomMap(mapData);
+        }
+    }
+
     public static class MapManagerExtensions
     {
         private sealed class Box { public CustomMap Map; }
