@@ -27,7 +27,7 @@ namespace StandverseCards.Util
                 {
                     Sprite s = Fx.Sprite(l.Sprite);
                     if (s == null) continue;
-                    var go = new GameObject(l.Sprite, typeof(RectTransform), typeof(CanvasRenderer), typeof(Image));
+                    var go = new GameObject(l.Sprite, typeof(RectTransform), typeof(Image));
                     var r = (RectTransform)go.transform;
                     r.SetParent(root.transform, false);
                     r.anchoredPosition = l.At;
