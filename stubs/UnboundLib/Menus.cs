@@ -38,7 +38,7 @@ namespace UnboundLib
             if (!built)
             {
                 built = true;
-                Root ??= new GameObject(Name + " Menu");
+                if (Root == null) { Root = new GameObject(Name + " Menu"); UnityEngine.Object.DontDestroyOnLoad(Root); }
                 guiAction?.Invoke(Root);
             }
             buttonAction?.Invoke();
