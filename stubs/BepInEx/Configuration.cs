@@ -23,8 +23,6 @@ namespace BepInEx.Configuration
 
     public abstract class AcceptableValueBase
     {
-        public Type ValueType { get; }
-        protected AcceptableValueBase(Type valueType) { ValueType = valueType; }
         public abstract object Clamp(object value);
         public abstract bool IsValid(object value);
         public abstract string ToDescriptionString();
@@ -33,7 +31,7 @@ namespace BepInEx.Configuration
     public class AcceptableValueList<T> : AcceptableValueBase where T : IEquatable<T>
     {
         public T[] AcceptableValues { get; }
-        public AcceptableValueList(params T[] acceptableValues) : base(typeof(T))
+        public AcceptableValueList(params T[] acceptableValues)
         {
             if (acceptableValues == null || acceptableValues.Length == 0) throw new ArgumentException("No acceptable values");
             AcceptableValues = acceptableValues;
@@ -47,9 +45,8 @@ namespace BepInEx.Configuration
     {
         public string Description { get; }
         public AcceptableValueBase AcceptableValues { get; }
-        public object[] Tags { get; }
-        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
-        { Description = description ?? ""; AcceptableValues = acceptableValues; Tags = tags; }
+        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null)
+        { Description = description ?? ""; AcceptableValues = acceptableValues; }
         public static ConfigDescription Empty { get; } = new ConfigDescription("");
     }
 
@@ -122,7 +119,6 @@ namespace BepInEx.Configuration
         public string ConfigFilePath { get; }
         public ICollection<ConfigDefinition> Keys => entries.Keys;
         public ConfigEntryBase this[ConfigDefinition key] => entries[key];
-        public ConfigEntryBase this[string section, string key] => entries[new ConfigDefinition(section, key)];
 
         public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null) { }
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
