@@ -103,7 +103,7 @@ static class TimeStop
             | (o.FreezeBullets ? 2 : 0)
             | (o.DeferKnockback ? 4 : 0)
             | (o.ScreenTint ? 8 : 0)
-            | (Cine.Mode != CineMode.Full ? ShortCineFlag : 0);
+            | (Cine.Mode != Cine.ModeFull ? ShortCineFlag : 0);
         float hang = Mathf.Clamp(o.HangAfter, 0f, 1f);
         string beginSound = o.BeginSound ?? "";
         string endSound = o.EndSound ?? "";

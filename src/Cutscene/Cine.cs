@@ -371,7 +371,7 @@ namespace StandverseCards.Cutscene {
         public static void RPCA_DalvovikCineResolve(int casterID, int seq, int outcome, float margin, string extra) {
             var run = Cine.Find(casterID, seq);
             if (run != null)
-                run.OnResolve(outcome, margin, extra, asHost: false);
+                run.OnResolve(outcome, margin, extra, local: false);
         }
 
         [UnboundRPC]
@@ -389,9 +389,9 @@ namespace StandverseCards.Cutscene {
         }
 
         internal static void SendResolve(CineRun run, int outcome, float margin, string extra) {
-            // asHost true marks this seat as the one that decided; others then get the same
+            // local true marks this seat as the one that decided; others then get the same
             // outcome.
-            run.OnResolve(outcome, margin, extra, asHost: true);
+            run.OnResolve(outcome, margin, extra, local: true);
             if (Cine.Networked)
                 NetworkingManager.RPC_Others(typeof(CineNet), nameof(RPCA_DalvovikCineResolve), run.CasterID, run.Seq, outcome, margin, extra ?? "");
         }
@@ -406,6 +406,7 @@ namespace StandverseCards.Cutscene {
         private float lastEpoch = -1f;
 
         private void LateUpdate() {
+            CineFreeze.Tick();
             // Slot 11 is read as the round epoch; the first reading is only stored, so starting up
             // never aborts.
             float epoch = CineHostLink.Get(11);

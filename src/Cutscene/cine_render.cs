@@ -30,28 +30,28 @@ internal sealed class CineLayer
         SignalName = CineJson.StrOf(p["name"], SignalName); Preview = CineJson.StrOf(p["preview"], Preview);
         CineJson a = p["pivot"]; if (a!=null && a.Count==2){PivotX=CineJson.NumOf(a.At(0),0.5);PivotY=CineJson.NumOf(a.At(1),0.5);}
         string sh = CineJson.StrOf(p["shape"],null);
-        if (Type==CineK.T_BURST) BurstShape = sh=="spark"?1:(sh=="square"?2:0);
+        if (Type==CineK.Burst) BurstShape = sh=="spark"?1:(sh=="square"?2:0);
         else ShapeKind = CineK.Index(CineK.ShapeNames, sh, 0);
-        N=(int)CineJson.NumOf(p["n"],Type==CineK.T_BURST?24:(Type==CineK.T_LINES?32:(Type==CineK.T_SHARDS?16:5)));
+        N=(int)CineJson.NumOf(p["n"],Type==CineK.Burst?24:(Type==CineK.Speedlines?32:(Type==CineK.Shatter?16:5)));
         LineMode = CineJson.StrOf(p["mode"],"radial")=="dir"?1:0;
         Region = CineJson.StrOf(p["region"],"screen")=="disc"?1:0;
         Emit=CineJson.NumOf(p["emit"],Emit); Life=CineJson.NumOf(p["life"],Life);
-        Speed=CineJson.NumOf(p["speed"],Type==CineK.T_LINES?40:(Type==CineK.T_SHARDS?8:Speed));
+        Speed=CineJson.NumOf(p["speed"],Type==CineK.Speedlines?40:(Type==CineK.Shatter?8:Speed));
         Speed2=CineJson.NumOf(p["speed2"],Speed2);
-        Angle=CineJson.NumOf(p["angle"],Type==CineK.T_LINES?0:Angle); Spread=CineJson.NumOf(p["spread"],Spread);
-        Gravity=CineJson.NumOf(p["gravity"],Type==CineK.T_SHARDS?14:Gravity);
+        Angle=CineJson.NumOf(p["angle"],Type==CineK.Speedlines?0:Angle); Spread=CineJson.NumOf(p["spread"],Spread);
+        Gravity=CineJson.NumOf(p["gravity"],Type==CineK.Shatter?14:Gravity);
         Drag=CineJson.NumOf(p["drag"],Drag); SpawnR=CineJson.NumOf(p["spawn_r"],SpawnR);
         RIn=CineJson.NumOf(p["r_in"],RIn); ROut=CineJson.NumOf(p["r_out"],ROut);
         Band=CineJson.NumOf(p["band"],Band); R=CineJson.NumOf(p["r"],R);
         Spin=CineJson.NumOf(p["spin"],Spin);
-        CineJson tb=p["t_break"]; TBreak = (tb!=null && tb.Kind==JK.Num) ? tb.N : double.NaN;
+        CineJson tb=p["t_break"]; TBreak = (tb!=null && tb.Kind==CineJson.JNum) ? tb.N : double.NaN;
         CineJson pts=p["points"];
-        if (pts!=null && pts.Kind==JK.Arr)
+        if (pts!=null && pts.Kind==CineJson.JArr)
         { Points=new double[pts.Count*2]; for (int i=0;i<pts.Count;i++){Points[2*i]=CineJson.NumOf(pts.At(i).At(0),0);Points[2*i+1]=CineJson.NumOf(pts.At(i).At(1),0);} }
         ReadColor(p["invert_color"],InvertColor); ReadColor(p["desat_color"],DesatColor);
     }
     private static void ReadColor(CineJson j,double[] dst)
-    { if (j==null||j.Kind!=JK.Arr||j.Count<4)return; for(int i=0;i<4;i++)dst[i]=CineJson.NumOf(j.At(i),dst[i]); }
+    { if (j==null||j.Kind!=CineJson.JArr||j.Count<4)return; for(int i=0;i<4;i++)dst[i]=CineJson.NumOf(j.At(i),dst[i]); }
 }
 
 internal sealed class CineCue
@@ -139,7 +139,7 @@ internal sealed class CineDoc
             for (int v = 0; v < d.Variants.Length; v++)
                 d.Dur[c][v] = CineJson.NumOf(du != null ? du.At(Math.Min(v, du.Count - 1)) : null, 1);
             CineJson rt = cc["retime"];
-            if (rt != null && rt.Kind == JK.Arr)
+            if (rt != null && rt.Kind == CineJson.JArr)
             {
                 d.Retime[c] = new double[rt.Count * 2];
                 for (int k = 0; k < rt.Count; k++)
@@ -162,7 +162,7 @@ internal sealed class CineDoc
 
     private static string[] Strings(CineJson a)
     {
-        if (a == null || a.Kind != JK.Arr) return Array.Empty<string>();
+        if (a == null || a.Kind != CineJson.JArr) return Array.Empty<string>();
         string[] r = new string[a.Count];
         for (int i = 0; i < r.Length; i++) r[i] = CineJson.StrOf(a.At(i), "");
         return r;
@@ -178,25 +178,25 @@ internal sealed class CineDoc
             var L = new CineLayer
             {
                 Index = i, Id = CineJson.StrOf(e["id"], "l" + i),
-                Type = CineK.Index(CineK.TypeNames, CineJson.StrOf(e["type"], "shape"), CineK.T_SHAPE),
-                Space = CineJson.StrOf(e["space"], "world") == "screen" ? CineK.S_SCREEN : CineK.S_WORLD,
-                Anchor = CineK.Index(CineK.AnchorNames, CineJson.StrOf(e["anchor"], "caster"), CineK.A_CASTER),
+                Type = CineK.Index(CineK.TypeNames, CineJson.StrOf(e["type"], "shape"), CineK.Shape),
+                Space = CineJson.StrOf(e["space"], "world") == "screen" ? CineK.Screen : CineK.World,
+                Anchor = CineK.Index(CineK.AnchorNames, CineJson.StrOf(e["anchor"], "caster"), CineK.ACaster),
                 Follow = CineJson.BoolOf(e["follow"], false), Mirror = CineJson.BoolOf(e["mirror"], true),
                 Parent = (int)CineJson.NumOf(e["parent"], -1),
                 Clip = CineJson.BoolOf(e["clip"], false),
                 T0 = CineJson.NumOf(e["t0"], 0), T1 = CineJson.NumOf(e["t1"], 1e6),
-                Tier = CineK.Index(CineK.TierNames, CineJson.StrOf(e["tier"], "full"), CineK.TI_FULL),
+                Tier = CineK.Index(CineK.TierNames, CineJson.StrOf(e["tier"], "full"), CineK.TFull),
                 Seed = (uint)(long)CineJson.NumOf(e["seed"], i + 1),
                 Sil = CineJson.BoolOf(e["sil"], false),
                 Rank = (int)CineJson.NumOf(e["rank"], i),
                 Filter = CineFilter.Read(e, d.Outcomes)
             };
             string cut = CineJson.StrOf(e["cut"], "both");
-            L.Cut = cut == "full" ? CineK.C_FULLONLY : (cut == "quick" ? CineK.C_QUICKONLY : CineK.C_BOTH);
+            L.Cut = cut == "full" ? CineK.CutFull : (cut == "quick" ? CineK.CutQuick : CineK.CutBoth);
             string sh = CineJson.StrOf(e["show"], "all");
-            L.Show = sh == "participants" ? CineK.SH_PART : (sh == "caster" ? CineK.SH_CASTER : (sh == "target" ? CineK.SH_TARGET : CineK.SH_ALL));
+            L.Show = sh == "participants" ? CineK.ShowParticipants : (sh == "caster" ? CineK.ShowCaster : (sh == "target" ? CineK.ShowTarget : CineK.ShowAll));
             CineJson at = e["at"]; if (at != null && at.Count == 2) { L.AtX = CineJson.NumOf(at.At(0), 0.5); L.AtY = CineJson.NumOf(at.At(1), 0.5); }
-            CineJson j2 = e["jitter"]; if (j2 != null && j2.Kind == JK.Arr && j2.Count == 2) { L.HasJitter = true; L.JitAmp = CineJson.NumOf(j2.At(0), 0); L.JitHz = CineJson.NumOf(j2.At(1), 0); }
+            CineJson j2 = e["jitter"]; if (j2 != null && j2.Kind == CineJson.JArr && j2.Count == 2) { L.HasJitter = true; L.JitAmp = CineJson.NumOf(j2.At(0), 0); L.JitHz = CineJson.NumOf(j2.At(1), 0); }
             L.ReadProps(e["p"]);
             CineJson ch = e["ch"];
             if (ch != null && ch.Keys != null)
@@ -221,18 +221,18 @@ internal sealed class CineDoc
             CineJson e = a.At(i);
             string ty = CineJson.StrOf(e["type"], "sfx");
             var c = new CineCue { T = CineJson.NumOf(e["t"], 0),
-                Type = ty == "flash" ? CineK.C_FLASH : (ty == "impact" ? CineK.C_IMPACT : (ty == "shake" ? CineK.C_SHAKE : CineK.C_SFX)),
-                Tier = CineK.Index(CineK.TierNames, CineJson.StrOf(e["tier"], "full"), CineK.TI_FULL),
+                Type = ty == "flash" ? CineK.CFlash : (ty == "impact" ? CineK.CImpact : (ty == "shake" ? CineK.CShake : CineK.CSfx)),
+                Tier = CineK.Index(CineK.TierNames, CineJson.StrOf(e["tier"], "full"), CineK.TFull),
                 Alpha = CineJson.NumOf(e["alpha"], ty == "impact" ? 0.92 : 0.35),
                 Dur = CineJson.NumOf(e["dur"], ty == "impact" ? 0.07 : (ty == "shake" ? 0.15 : 0.12)),
                 Big = CineJson.BoolOf(e["big"], ty == "impact"),
                 X = CineJson.NumOf(e["x"], 0), Y = CineJson.NumOf(e["y"], 0),
-                Anchor = CineK.Index(CineK.AnchorNames, CineJson.StrOf(e["anchor"], "caster"), CineK.A_CASTER),
+                Anchor = CineK.Index(CineK.AnchorNames, CineJson.StrOf(e["anchor"], "caster"), CineK.ACaster),
                 Amp = CineJson.NumOf(e["amp"], 1), Name = CineJson.StrOf(e["name"], null),
                 Vol = CineJson.NumOf(e["vol"], 1), Pitch = CineJson.NumOf(e["pitch"], 1),
                 Filter = CineFilter.Read(e, outcomes)
             };
-            CineJson rj = e["r"]; c.R = rj != null && rj.Kind == JK.Num ? rj.N : double.NaN;
+            CineJson rj = e["r"]; c.R = rj != null && rj.Kind == CineJson.JNum ? rj.N : double.NaN;
             Copy(e["color"], c.Color, 0.847, 0.824, 0.769, 1.0);
             Copy(e["field"], c.Field, 0.165, 0.125, 0.149, 1.0);
             Copy(e["sil"], c.SilColor, 0.043, 0.043, 0.051, 1.0);
@@ -247,7 +247,7 @@ internal sealed class CineDoc
     private static void Copy(CineJson j, double[] dst, double r, double g, double b, double a)
     {
         dst[0] = r; dst[1] = g; dst[2] = b; dst[3] = a;
-        if (j == null || j.Kind != JK.Arr) return;
+        if (j == null || j.Kind != CineJson.JArr) return;
         for (int i = 0; i < 4 && i < j.Count; i++) dst[i] = CineJson.NumOf(j.At(i), dst[i]);
     }
 
@@ -259,8 +259,8 @@ internal sealed class CineDoc
         {
             CineJson e = a.At(i); CineJson arg = e["arg"];
             r[i] = new CineEvent { T = CineJson.NumOf(e["t"], 0), Name = CineJson.StrOf(e["name"], "?"),
-                ArgNum = arg != null && arg.Kind == JK.Num ? arg.N : double.NaN,
-                ArgStr = arg != null && arg.Kind == JK.Str ? arg.S : null,
+                ArgNum = arg != null && arg.Kind == CineJson.JNum ? arg.N : double.NaN,
+                ArgStr = arg != null && arg.Kind == CineJson.JStr ? arg.S : null,
                 Filter = CineFilter.Read(e, outcomes) };
         }
         return r;
@@ -284,7 +284,7 @@ internal sealed class CineDoc
         {
             CineJson e = a.At(i); CineJson h = e["hold"];
             r[i] = new CinePath { Variant = (int)CineJson.NumOf(e["variant"], 0), Dur = CineJson.NumOf(e["dur"], 1),
-                WaitMax = CineJson.NumOf(e["wait_max"], 0), HasHold = h != null && h.Kind == JK.Obj };
+                WaitMax = CineJson.NumOf(e["wait_max"], 0), HasHold = h != null && h.Kind == CineJson.JObj };
             if (r[i].HasHold)
             {
                 r[i].On = CineJson.NumOf(h["on"], 0); r[i].Off = CineJson.NumOf(h["off"], 0);
@@ -321,15 +321,15 @@ internal static class CineMath
     {
         switch (e)
         {
-            case CineK.E_HOLD: return 0;
-            case CineK.E_IN: return u * u;
-            case CineK.E_OUT: return 1 - (1 - u) * (1 - u);
-            case CineK.E_IOX: return u < 0.5 ? 2 * u * u : 1 - 2 * (1 - u) * (1 - u);
-            case CineK.E_IN3: return u * u * u;
-            case CineK.E_OUT3: { double a = 1 - u; return 1 - a * a * a; }
-            case CineK.E_IOX3: { if (u < 0.5) return 4 * u * u * u; double b = 1 - u; return 1 - 4 * b * b * b; }
-            case CineK.E_SMOOTH: return u * u * (3 - 2 * u);
-            case CineK.E_BACK: { double b = 1.70158, t = u - 1; return 1 + (b + 1) * t * t * t + b * t * t; }
+            case CineK.EStep: return 0;
+            case CineK.EIn: return u * u;
+            case CineK.EOut: return 1 - (1 - u) * (1 - u);
+            case CineK.EInOut: return u < 0.5 ? 2 * u * u : 1 - 2 * (1 - u) * (1 - u);
+            case CineK.EIn3: return u * u * u;
+            case CineK.EOut3: { double a = 1 - u; return 1 - a * a * a; }
+            case CineK.EInOut3: { if (u < 0.5) return 4 * u * u * u; double b = 1 - u; return 1 - 4 * b * b * b; }
+            case CineK.ESmooth: return u * u * (3 - 2 * u);
+            case CineK.EBack: { double b = 1.70158, t = u - 1; return 1 + (b + 1) * t * t * t + b * t * t; }
             default: return u;
         }
     }
@@ -356,9 +356,9 @@ internal static class CineMath
     {
         switch (c.Kind)
         {
-            case CineK.K_CONST: o[off] = c.V; return;
-            case CineK.K_COL: o[off] = c.C[0]; o[off + 1] = c.C[1]; o[off + 2] = c.C[2]; o[off + 3] = c.C[3]; return;
-            case CineK.K_IN: o[off] = (c.BindIndex >= 0 && inputs != null && c.BindIndex < inputs.Length ? inputs[c.BindIndex] : 0) * c.Mul + c.Add; return;
+            case CineChan.ConstNum: o[off] = c.V; return;
+            case CineChan.ConstColor: o[off] = c.C[0]; o[off + 1] = c.C[1]; o[off + 2] = c.C[2]; o[off + 3] = c.C[3]; return;
+            case CineChan.Bind: o[off] = (c.BindIndex >= 0 && inputs != null && c.BindIndex < inputs.Length ? inputs[c.BindIndex] : 0) * c.Mul + c.Add; return;
             default: EvalKeys(c, t, o, off); return;
         }
     }
@@ -425,8 +425,8 @@ internal static class CineMath
     internal static int Burst(CineLayer L, double[] ch, int chOff, double t0, double tl, uint seed, CinePart[] buf)
     {
         int n = Math.Min(L.N, buf.Length), k = 0;
-        int cR = chOff + CineK.C_COLR, cE = chOff + CineK.C_COLE;
-        double s0 = ch[chOff + CineK.C_SIZE], s1 = ch[chOff + CineK.C_SIZEE];
+        int cR = chOff + CineK.Color * 4, cE = chOff + CineK.Color2 * 4;
+        double s0 = ch[chOff + CineK.Size * 4], s1 = ch[chOff + CineK.Size2 * 4];
         for (int i = 0; i < n; i++)
         {
             uint a = (uint)i;
@@ -456,8 +456,8 @@ internal static class CineMath
     internal static int Lines(CineLayer L, double[] ch, int chOff, double t0, double tl, uint seed, CineSeg[] buf)
     {
         int n = Math.Min(L.N, buf.Length);
-        double len0 = ch[chOff + CineK.C_LEN0], len1 = ch[chOff + CineK.C_LEN1];
-        double w0 = ch[chOff + CineK.C_W];
+        double len0 = ch[chOff + CineK.Len * 4], len1 = ch[chOff + CineK.Len2 * 4];
+        double w0 = ch[chOff + CineK.W * 4];
         for (int i = 0; i < n; i++)
         {
             uint a = (uint)i;
