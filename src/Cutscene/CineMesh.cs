@@ -114,7 +114,7 @@ namespace StandverseCards.Cutscene
         }
 
         /// <summary>A convex polygon given in the layer's local frame, filled and optionally feathered out.</summary>
-        internal void ConvexLocal(double[] lx, double[] ly, int n, Color32 c, double f)
+        internal void ConvexLocal(double[] lx, double[] ly, int n, Color32 c, double f = 0)
         {
             Room(n);
             for (int i = 0; i < n; i++) Map(lx[i], ly[i], out sx[i], out sy[i]);
@@ -287,7 +287,7 @@ namespace StandverseCards.Cutscene
             }
         }
 
-        internal void Line(double x0, double y0, double x1, double y1, double w, Color32 c, double f)
+        internal void Line(double x0, double y0, double x1, double y1, double w, Color32 c, double f = 0)
         {
             double dx = x1 - x0, dy = y1 - y0, l = Math.Sqrt(dx * dx + dy * dy);
             // Zero-length or zero-width lines draw nothing.
