@@ -3,7 +3,6 @@ using HarmonyLib;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.Rendering;
-using DalvovikMapKit;
 using Photon.Pun;
 using System.Linq;
 
