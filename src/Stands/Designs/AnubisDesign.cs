@@ -19,7 +19,7 @@ namespace StandverseCards.Stands.Designs
             {   // torso
                 Part("torso", -1, 0, 0, 0, 0, false, 4, true, NoMotion, 218, 216, 36, 36, .50556f, .49444f, 128f, 0, 0, 0, 0, 0f, 0f, 0f),
                 // the sweeping blade - fires in the strike phase
-                Part("arc", 0, 0, 0, 0, 0, false, 6, true, new[] { 9, 0, 0, 0, 0 }, 4, 260, 147, 248, .15782f, .49919f, 128f, 0, 0, 0, 0, 0f, 0f, 0f),
+                Part("arc", 0, 0, 0, 0, 0, false, 6, true, new float[] { 9, 0, 0, 0, 0 }, 4, 260, 147, 248, .15782f, .49919f, 128f, 0, 0, 0, 0, 0f, 0f, 0f),
                 // head
                 Part("head", 0, 0, 0, 0, 0, false, 10, true, new[] { 7, 1.5f, .4f, 0, 0 }, 159, 426, 270, 82, .01185f, .53415f, 128f, 4, 194, 144, 58, .01458f, .52414f, 64f),
                 Part("tassel", 2, 0.36f, -.075f, 0, 0, false, 9, true, new[] { 0, 6, .4f, 0, 0, 8, 2.2f, .3f, .9f, 40 }, 156, 208, 19, 44, .69895f, .89091f, 128f, 183, 213, 27, 39, .56074f, .72051f, 64f),

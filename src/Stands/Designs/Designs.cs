@@ -36,7 +36,7 @@ namespace StandverseCards.Stands.Designs
                 Part("arm_f_upper", 3, 0.27f, 0.60f, 0.27f, 0.40f, true, 17, true, NoMotion, 253, 190, 19, 44, 0.51368f, 0.78636f, 128f, 448, 195, 27, 39, 0.49556f, 0.66154f, 64f),
                 Part("arm_f_lower", 11, 0.27f, 0.40f, 0.27f, 0.18f, true, 18, true, NoMotion, 199, 189, 18, 45, 0.48667f, 0.80000f, 128f, 379, 194, 26, 40, 0.49538f, 0.67500f, 64f),
                 Part("fist_f", 12, 0.27f, 0.18f, 0.27f, -0.02f, true, 19, true, NoMotion, 198, 129, 30, 37, 0.49200f, 0.80649f, 128f, 348, 130, 32, 36, 0.49625f, 0.66444f, 64f),
-                Part("wire", 12, 0.29f, 0.08f, 0f, 0f, false, 21, true, new[] { 9f, 0f, 0f, 0f, 0f }, 92, 352, 17, 156, 0.48941f, 0.97462f, 128f),
+                Part("wire", 12, 0.29f, 0.08f, 0f, 0f, false, 21, true, new[] { 9f, 0f, 0f, 0f, 0f }, 92, 352, 17, 156, 0.48941f, 0.97462f, 128f, 0, 0, 0, 0, 0f, 0f, 0f),
                 Part("panel", -1, 0f, 0.40f, 0f, 0f, false, 22, true, new[] { 9f, 0f, 0f, 0f, 0f }, 4, 242, 80, 266, 0.50250f, 0.50000f, 128f, 117, 358, 57, 150, 0.50175f, 0.50000f, 64f),
             };
             // The second pair of angles is hidden at rest while the wire clip plays. Changing Idle
@@ -96,8 +96,8 @@ namespace StandverseCards.Stands.Designs
             // independently through their own motion arrays.
             Parts = new[]
             {
-                Part("rays", -1, 0f, 0f, 0f, 0f, false, 1, true, new[] { 3f, -6f, 0f, 0f, 0f, 4f, 0.05f, 0.25f, 0f, 0f }, 4, 282, 229, 226, 0.50131f, 0.50088f, 96f),
-                Part("corona_b", -1, 0f, 0f, 0f, 0f, false, 3, true, new[] { 3f, -14f, 0f, 0f, 0f, 4f, 0.03f, 0.40f, 0.30f, 0f }, 4, 113, 161, 161, 0.50186f, 0.49814f, 96f),
+                Part("rays", -1, 0f, 0f, 0f, 0f, false, 1, true, new[] { 3f, -6f, 0f, 0f, 0f, 4f, 0.05f, 0.25f, 0f, 0f }, 4, 282, 229, 226, 0.50131f, 0.50088f, 96f, 0, 0, 0, 0, 0f, 0f, 0f),
+                Part("corona_b", -1, 0f, 0f, 0f, 0f, false, 3, true, new[] { 3f, -14f, 0f, 0f, 0f, 4f, 0.03f, 0.40f, 0.30f, 0f }, 4, 113, 161, 161, 0.50186f, 0.49814f, 96f, 0, 0, 0, 0, 0f, 0f, 0f),
                 Part("corona_a", -1, 0f, 0f, 0f, 0f, false, 4, true, new[] { 3f, 10f, 0f, 0f, 0f, 4f, 0.04f, 0.33f, 0f, 0f }, 241, 312, 186, 196, 0.49892f, 0.50102f, 96f, 323, 163, 106, 111, 0.50377f, 0.49640f, 48f),
                 Part("torso", -1, 0f, 0f, 0f, 0f, false, 10, true, new[] { 7f, 2f, 0.2f, 0f, 0f }, 173, 132, 142, 142, 0.49859f, 0.50141f, 96f, 4, 20, 85, 85, 0.49882f, 0.50118f, 48f),
             };

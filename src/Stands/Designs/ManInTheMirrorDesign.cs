@@ -28,7 +28,7 @@ namespace StandverseCards.Stands.Designs
             {
                 Part("leg_far",     -1,  0.09f, -0.02f, 0, 0f, false, 4, true, new float[]{ 0, 2.0f, 0.30f, 0.4f, 0, 2.0f, -3.0f, 0, 7.0f, 0f, 8.0f, 2.6f, 0.45f, 0.6f, 12f }, 297,372, 46,136, 0.45043f, 0.85471f, 128, 102,225, 40,80, 0.4715f, 0.77025f, 64),
                 Part("leg_near",    -1, -0.09f, -0.02f, 0, 0f, false, 5, true, new float[]{ 0, 2.4f, 0.30f, 0.2f, 0, 2.0f, -4.0f, 0, 8.0f, 0f, 8.0f, 2.6f, 0.45f, 0.6f, 12f }, 237,371, 52,137, 0.59f,  0.84847f, 128, 52,224, 42,81, 0.54381f, 0.76691f, 64),
-                Part("mirror",      -1,  1.05f, 0.35f, 0, 0f, false, 2, true, new float[]{ 9, 0f,0f,0f,0f,4f, 0.015f,0.7f,0f,0f }, 4,313, 115,195, 0.50087f, 0.50051f, 128),
+                Part("mirror",      -1,  1.05f, 0.35f, 0, 0f, false, 2, true, new float[]{ 9, 0f,0f,0f,0f,4f, 0.015f,0.7f,0f,0f }, 4,313, 115,195, 0.50087f, 0.50051f, 128, 0, 0, 0, 0, 0f, 0f, 0f),
                 Part("torso",       -1,  0.00f, 0.00f, 0, 0f, false, 10, true, new float[]{ 7, 1.0f, 0.33f, 0f, 0f }, 127,368, 102,140, 0.51176f, 0.14857f, 128, 351,421, 68,87, 0.50882f, 0.21724f, 64),
                 Part("arm_b_upper", 3, -0.29f, 0.72f, -0.29f, 0.34f, true,  11, true, StandDesign.NoMotion, 4,223, 40,82, 0.477f, 0.78f, 128, 418,247, 37,58, 0.48757f, 0.69793f, 64),
                 Part("arm_b_lower", 4, -0.29f, 0.34f, -0.29f, -0.01f, true,  12, true, StandDesign.NoMotion, 246,231, 34,74, 0.50235f, 0.78811f, 128, 73,161, 34,54, 0.50118f, 0.69741f, 64),
@@ -40,7 +40,7 @@ namespace StandverseCards.Stands.Designs
                 Part("arm_f_lower", 10, 0.27f, 0.35f,  0.27f, 0f, true,    18, true, StandDesign.NoMotion, 288,231, 34,74, 0.49294f, 0.79189f, 128, 115,161, 34,54, 0.49647f, 0.7f, 64),
                 Part("fist_f",      11, 0.27f, 0f,     0.27f, -0.155f, true, 19, true, StandDesign.NoMotion, 430,181, 36,34, 0.46556f, 0.75882f, 128, 47,119, 35,34, 0.48229f, 0.62941f, 64),
                 Part("hand_f_open", 11, 0.27f, 0f, 0, 0f, false, 19, true, new float[]{ 9, 0f,0f,0f,0f }, 201,168, 42,47, 0.42286f, 0.80426f, 128, 294,174, 38,41, 0.45737f, 0.68049f, 64),
-                Part("shard",       11, 0.27f, 0f, 0, 0f, false, 20, true, new float[]{ 9, 0f,0f,0f,0f }, 330,244, 35,61, 0.39314f, 0.94754f, 128),
+                Part("shard",       11, 0.27f, 0f, 0, 0f, false, 20, true, new float[]{ 9, 0f,0f,0f,0f }, 330,244, 35,61, 0.39314f, 0.94754f, 128, 0, 0, 0, 0, 0f, 0f, 0f),
                 Part("pad_f",       3,  0.27f, 0.73f,  0, 0f, false, 20, true, StandDesign.NoMotion, 90,120, 42,33, 0.39905f, 0.34061f, 128, 340,181, 38,34, 0.44421f, 0.43f, 64)
             };
 
@@ -74,10 +74,10 @@ namespace StandverseCards.Stands.Designs
             // All of them are 0 on the last key, so edit those values as a set.
             Clips = new[]
             {
-                new StandClipDef("pull", pingPong:false, kick:0f, predict:4, dpsWrist:true,
-                    ignoreFire:false,
-                    parts: new[]{ "mirror", "fist_f", "hand_f_open" },
-                    tracks: new float[]{
+                new StandClipDef("pull", loop:false, cycle:0f, anchor:4, front:true,
+                    align:false,
+                    partNames: new[]{ "mirror", "fist_f", "hand_f_open" },
+                    keys: new float[]{
                         0f,   3f,  0, 0, 0, 0,       0, 0, 0, 0,          -3f,  0f,  -1.15f, -0.4f, 0f, 1f, 0f,
                               0, 0, 0, 0.3f, 0.3f, 1f,    0, 0, 0, 1f, 1f, 0,     0, 0, 0, 1f, 1f, 0,
                         0.2f, 2f,  1f, 0, -40f, 60f,  1f, 0, -110f, -80f,  6f,   0f,  -1.15f, -0.4f, 0f, 1f, 1f,
@@ -89,10 +89,10 @@ namespace StandverseCards.Stands.Designs
                         1f,   3f,  0, 0, 0, 0,       0, 0, 0, 0,          -3f,  0f,  -1.2f, -0.4f, 0f, 1f, 0f,
                               0, 0, 0, 0.4f, 0.4f, 0,     0, 0, 0, 1f, 1f, 0,     0, 0, 0, 1f, 1f, 0
                     }),
-                new StandClipDef("summon", pingPong:false, kick:0f, predict:0, dpsWrist:false,
-                    ignoreFire:false,
-                    parts: new[]{ "mirror" },
-                    tracks: new float[]{
+                new StandClipDef("summon", loop:false, cycle:0f, anchor:0, front:false,
+                    align:false,
+                    partNames: new[]{ "mirror" },
+                    keys: new float[]{
                         0f,    3f,  1f, 0, -92f, -88f,  1f, 0, -88f, -92f,   6f, -8f,  -0.6f, 0, 0, 0.85f, 0,
                                -1.65f, 0, 0, 0.5f, 0.5f, 1f,
                         0.45f, 2f,  1f, 0, 10f, 40f,    1f, 0, -150f, -120f, -6f, 4f,  -0.2f, 0, 0, 1f, 1f,
@@ -102,10 +102,10 @@ namespace StandverseCards.Stands.Designs
                         1f,    3f,  0, 0, 0, 0,         0, 0, 0, 0,          -3f, 0,   0, 0, 0, 1f, 1f,
                                -1.65f, 0, 0, 0.6f, 0.6f, 0
                     }),
-                new StandClipDef("reflect", pingPong:false, kick:0f, predict:1, dpsWrist:true,
-                    ignoreFire:false,
-                    parts: new[]{ "fist_f", "hand_f_open", "shard" },
-                    tracks: new float[]{
+                new StandClipDef("reflect", loop:false, cycle:0f, anchor:1, front:true,
+                    align:false,
+                    partNames: new[]{ "fist_f", "hand_f_open", "shard" },
+                    keys: new float[]{
                         0f,   3f,  0, 0, 0, 0,       0, 0, 0, 0,          -3f, 0f,  0, 0, 0, 1f, 1f,
                               0, 0, 0, 1f, 1f, 0,     0, 0, 0, 1f, 1f, 0,     0, 0, 0, 1f, 1f, 0,
                         0.3f, 5f,  1f, 0, 30f, 90f,   1f, 0, -110f, -80f,  -8f, -6f, -0.15f, 0, 0, 1f, 1f,

@@ -83,10 +83,10 @@ namespace StandverseCards.Stands.Designs
             // burst's 0.5 offsets.
             Clips = new[]
             {
-                new StandClipDef("burst", pingPong:false, kick:0, predict:4, dpsWrist:true, ignoreFire:false,
-                    parts:new[]{ "unit_0","unit_1","unit_2","unit_3","unit_4","unit_5",
+                new StandClipDef("burst", loop:false, cycle:0, anchor:4, front:true, align:false,
+                    partNames:new[]{ "unit_0","unit_1","unit_2","unit_3","unit_4","unit_5",
                                  "iron_0","iron_1","iron_2","iron_3","iron_4" },
-                    tracks: new float[]{
+                    keys: new float[]{
                          0.00f,3f, 0,0,0,0, 0,0,0,0, -3f,0, -1.4f,-0.6f,0,0.9f,0.85f,
                              0,0,0,1,1,0,  0,0,0,1,1,0,  0,0,0,1,1,0,  0,0,0,1,1,0,  0,0,0,1,1,0,  0,0,0,1,1,0,
                              0,0,0,1,1,0,  0,0,0,1,1,0,  0,0,0,1,1,0,  0,0,0,1,1,0,  0,0,0,1,1,0,
@@ -131,10 +131,10 @@ namespace StandverseCards.Stands.Designs
                              0,0,0,1,1,0,  0,0,0,1,1,0,  0,0,0,1,1,0,  0,0,0,1,1,0,  0,0,0,1,1,0
                     }),
 
-                new StandClipDef("camo", pingPong:false, kick:0, predict:0, dpsWrist:false, ignoreFire:false,
-                    parts:new[]{ "unit_0","unit_1","unit_2","unit_3","unit_4","unit_5",
+                new StandClipDef("camo", loop:false, cycle:0, anchor:0, front:false, align:false,
+                    partNames:new[]{ "unit_0","unit_1","unit_2","unit_3","unit_4","unit_5",
                                  "iron_0","iron_1","iron_2","iron_3","iron_4" },
-                    tracks: new float[]{
+                    keys: new float[]{
                          0.00f,3f, 0,0,0,0, 0,0,0,0, -3f,0, 0,0,0,1,1,
                              0,0,0,1,1,0,  0,0,0,1,1,0,  0,0,0,1,1,0,  0,0,0,1,1,0,  0,0,0,1,1,0,  0,0,0,1,1,0,
                              0,0,0,1,1,0,  0,0,0,1,1,0,  0,0,0,1,1,0,  0,0,0,1,1,0,  0,0,0,1,1,0,
