@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using HarmonyLib;
+using StandverseCards.Core;
+using StandverseCards.Util;
+using UnboundLib.Networking;
+using UnityEngine;
+
+namespace StandverseCards.Sections.StoneOcean
+{
+    // Every live instance of one technique type, for the section's resets.
+    internal static class SoRegistry<T> where T : class
+    {
+        internal static readonly List<T> All = new List<T>();
+
+        // Runs over a copy, so an action that adds or removes instances does not break the loop.
+        internal static void ForEach(Action<T> action)
+        {
+            foreach (T t in All.ToArray())
+                if (t != null)
+                    try { action(t); }
+                    catch (Exception e) { SoLog.Warn(typeof(T).Name + " reset", e); }
+        }
+    }
+
+    // A Stone Ocean technique, listed in SoRegistry<T> while it lives.
+    public abstract class SoTechnique<T> : Technique where T : SoTechnique<T>
+    {
+        protected override void Awake()
+        {
+            base.Awake();
+            SoRegistry<T>.All.Add((T)this);
+        }
+
+        protected virtual void OnDestroy() { SoRegistry<T>.All.Remove((T)this); }
+
+        protected bool Has(string title) { return CardGate.Has(player, title); }
+    }
+
+    // As SoTechnique, driven by the block button (OnBlock, Started).
+    public abstract class SoBlockTechnique<T> : BlockTechnique where T : SoBlockTechnique<T>
+    {
+        protected override void Awake()
+        {
+            base.Awake();
+            SoRegistry<T>.All.Add((T)this);
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            SoRegistry<T>.All.Remove((T)this);
+        }
+
+        protected bool Has(string title) { return CardGate.Has(player, title); }
+    }
+
+    // ---- Targets, damage, heals and launches, sent to every client ----------
+    internal static class SoNet
+    {
+        // Null when the field is not found; launches then do nothing.
+        internal static readonly FieldInfo VelocityField = AccessTools.Field(typeof(PlayerVelocity), "velocity");
+
+        internal static bool IsEnemy(Player owner, Player t)
+        {
+            return owner != null && t != null && t != owner && t.data != null && !t.data.dead
+                && t.teamID != owner.teamID && t.gameObject.activeInHierarchy;
+        }
+
+        // A block raised within the last 0.3 seconds counts.
+        internal static bool Blocking(Player t)
+        {
+            return t != null && t.data != null && t.data.block != null && t.data.block.sinceBlock < 0.3f;
+        }
+
+        internal static bool CanAct(Player p)
+        {
+            return p != null && p.data != null && !p.data.dead && p.gameObject.activeInHierarchy && !TimeStop.IsFrozen(p);
+        }
+
+        internal static float Scale(Player p)
+        {
+            return Technique.DamageScale(p != null && p.data != null && p.data.weaponHandler != null
+                ? p.data.weaponHandler.gun : null);
+        }
+
+        // Blockable: the game's own damage call.
+        internal static void Damage(Player owner, Player target, Vector2 dir, float dmg)
+        {
+            if (target == null || target.data == null || target.data.dead || dmg <= 0f) return;
+            HealthHandler health = target.data.healthHandler;
+            if (health == null) return;
+            Vector2 d = dir.sqrMagnitude > 0.0001f ? dir.normalized : Vector2.up;
+            health.CallTakeDamage(d * dmg, target.transform.position, null, owner, true);
+        }
+
+        // Damage no block cancels: applied here first, then on the other clients.
+        internal static void TrueDamage(Player target, Player dealer, Vector2 dir, float dmg)
+        {
+            if (target == null || dmg <= 0f) return;
+            Vector2 d = dir.sqrMagnitude > 0.0001f ? dir.normalized : Vector2.up;
+            int dealerID = dealer != null ? dealer.playerID : -1;
+            SoTrueDamageRpc(target.playerID, dealerID, d.x, d.y, dmg);
+            if (Players.Networked)
+                NetworkingManager.RPC_Others(typeof(SoNet), nameof(SoTrueDamageRpc), target.playerID, dealerID, d.x, d.y, dmg);
+        }
+
+        [UnboundRPC]
+        public static void SoTrueDamageRpc(int targetID, int dealerID, float dx, float dy, float dmg)
+        {
+            Player t = Players.ById(targetID);
+            if (t == null || t.data == null || t.data.dead || t.data.healthHandler == null) return;
+            try
+            {
+                t.data.healthHandler.TakeDamage(new Vector2(dx, dy) * dmg, t.transform.position, null,
+                    Players.ById(dealerID), true, true);
+            }
+            catch (Exception e) { SoLog.Warn("True damage", e); }
+        }
+
+        // Heals on this client only; callers run it from their own RPCs.
+        internal static void HealLocal(Player p, float amount)
+        {
+            if (p == null || p.data == null || p.data.dead || p.data.healthHandler == null || amount <= 0f) return;
+            try { p.data.healthHandler.Heal(amount); }
+            catch (Exception e) { SoLog.Warn("Heal", e); }
+        }
+
+        // replace: the push overwrites the current motion; otherwise it adds to it.
+        internal static void Launch(Player target, Vector2 velocity, float flying, bool replace = true, bool ignoreBlock = false)
+        {
+            if (target == null) return;
+            SoLaunchRpc(target.playerID, velocity.x, velocity.y, flying, replace, ignoreBlock);
+            if (Players.Networked)
+                NetworkingManager.RPC_Others(typeof(SoNet), nameof(SoLaunchRpc),
+                    target.playerID, velocity.x, velocity.y, flying, replace, ignoreBlock);
+        }
+
+        // Only the client that owns the body moves it.
+        [UnboundRPC]
+        public static void SoLaunchRpc(int targetID, float vx, float vy, float flying, bool replace = true, bool ignoreBlock = false)
+        {
+            Player t = Players.ById(targetID);
+            if (t == null || t.data == null || t.data.dead || !Players.IsLocal(t.data)) return;
+            if (!ignoreBlock && Blocking(t)) return;
+            Vector2 v = new Vector2(vx, vy);
+            if (TimeStop.Defer(t, v)) return;
+            PlayerVelocity vel = t.data.playerVel;
+            if (vel == null || VelocityField == null) return;
+            try
+            {
+                VelocityField.SetValue(vel, replace ? v : (Vector2)VelocityField.GetValue(vel) + v);
+                HealthHandler health = t.data.healthHandler;
+                if (health != null && flying > 0f) health.flyingFor = Mathf.Max(health.flyingFor, flying);
+            }
+            catch (Exception e) { SoLog.Warn("Launch", e); }
+        }
+
+        internal static Player Nearest(Player owner, Vector2 from, float range, bool needLine)
+        {
+            PlayerManager pm = PlayerManager.instance;
+            if (pm == null || pm.players == null || owner == null) return null;
+            Player best = null;
+            float bestSq = range * range;
+            foreach (Player p in pm.players)
+            {
+                if (!IsEnemy(owner, p)) continue;
+                Vector2 d = (Vector2)p.transform.position - from;
+                float sq = d.sqrMagnitude;
+                if (sq > bestSq) continue;
+                if (needLine && sq > 0.01f
+                    && Technique.CastTerrainHit(from, d.normalized, Mathf.Sqrt(sq), out _, out _)) continue;
+                best = p;
+                bestSq = sq;
+            }
+            return best;
+        }
+
+        // The first terrain straight below within depth: its point and surface normal.
+        internal static bool GroundBelow(Vector2 from, float depth, out Vector2 pos, out Vector2 normal)
+        {
+            return Technique.CastTerrainHit(from, Vector2.down, depth, out pos, out normal);
+        }
+
+        // Counter-clockwise by deg degrees.
+        internal static Vector2 Rotate(Vector2 v, float deg)
+        {
+            float rad = deg * Mathf.Deg2Rad, cos = Mathf.Cos(rad), sin = Mathf.Sin(rad);
+            return new Vector2(v.x * cos - v.y * sin, v.x * sin + v.y * cos);
+        }
+    }
+}
