@@ -54,7 +54,7 @@ namespace StandverseCards.Stands.Designs
                     0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 1f, 1f, 0f, 0f, 0f, 1f, 1f, 0f }),
                 new StandClipDef("summon", false, 0f, 0, false, false, new string[0],
                     new[] { 0f, 3, 0, 0, 0, 0, 0, 0, 0,
-                    0f, 0f, 0f, -.6f, 0f, 0f, .6f, 0f, 0.45f, 2, 0f, 0, 0f, 0, 0f, 0, 0f, 0, 0f, 0, 8, .06f, 0f, 0f, 1.04f, 1f, 1, 3, 0, 0, 0, 0, 0,
+                    0f, 0f, 0f, -.6f, 0f, 0f, .6f, 0f, 0.45f, 2, 0f, 0f, 0, 0f, 0, 0f, 0, 0f, 0, 8, .06f, 0f, 0f, 1.04f, 1f, 1, 3, 0, 0, 0, 0, 0,
                     0f, 0, 0f, 0, 0f, 0, 0f, 0, 1, 1f }),
             };
         }

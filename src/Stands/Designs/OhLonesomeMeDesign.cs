@@ -133,7 +133,7 @@ namespace StandverseCards.Stands.Designs
                     new[]
                     {
                         0f, 3f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f,
-                        1f, 1f, 0f, 0f, 0f, 1f, 1f, 0f, 0f, 0f, 0f, 1f, 1f, 0f, 0f, 0f, 0f, 1f, 1f, 0f, 0.25f, 2f,
+                        1f, 1f, 0f, 0f, 0f, 1f, 1f, 0f, 0f, 0f, 0f, 1f, 1f, 0f, 0.25f, 2f,
                         0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 16f,
                         0f, -0.1f, 0.1f, 0f, 1f, 1f, 0f, 0.55f, 0f, 1f, 1f, 1f, 0f, 0f, 160f,
                         1f, 1f, 0f, 0.52f, 2f,

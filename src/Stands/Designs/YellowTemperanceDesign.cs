@@ -100,7 +100,7 @@ namespace StandverseCards.Stands.Designs
                     {
                         0f, 3f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, -0.6f, -0.15f, 0f, 0.9f, 1f, 0f, 0f, 0f, 1f, 1f, 0f, 0f, 0f, 0f, 1f, 1f, 0f, 0f, 0f, 0f, 1f, 1f, 0f,
                         0.15f, 2f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, -18f, -10f, -0.15f, -0.25f, 0f, 1.25f, 1f, 0f, 0f, 28f, 1.25f, 1.1f, 0f, 0f, 0f, 40f, 1f, 1f, 0f, 0f, 0f, -30f, 1.2f, 1f, 0f,
-                        0.3f, 3f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 4f, 8f, 0f, -0.3f, 0f, 1.35f, 1f, 0f, 0f, -70f, 1.1f, 1f, 0f, 0f, 0f, -60f, 1f, 1f, 0f, 0f, 0f, 70f, 1.1f, 1f, 0f,
+                        0.3f, 3f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 4f, 8f, 0f, -0.3f, 0f, 1.35f, 1f, 0f, 0f, -70f, 1.1f, 1f, 0f, 0f, 0f, -60f, 1f, 1f, 0f, 0f, 0f, 70f, 1.1f, 1f, 0f,
                         0.65f, 3f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, -4f, -6f, 0f, -0.28f, 0f, 1.3f, 1f, 0f, 0f, -70f, 1.1f, 1f, 0f, 0f, 0f, -60f, 1f, 1f, 0f, 0f, 0f, 70f, 1.1f, 1f, 0f,
                         0.85f, 3f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 2f, 4f, 0f, -0.3f, 0f, 1.34f, 1f, 0f, 0f, -70f, 1.1f, 1f, 0f, 0f, 0f, -60f, 1f, 1f, 0f, 0f, 0f, 70f, 1.1f, 1f, 0f,
                         1f, 3f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, -0.4f, -0.2f, 0f, 1f, 0.6f, 0f, 0f, 0f, 1f, 1f, 0f, 0f, 0f, 0f, 1f, 1f, 0f, 0f, 0f, 0f, 1f, 1f, 0f,
