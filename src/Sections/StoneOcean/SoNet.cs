@@ -4,6 +4,7 @@ using System.Reflection;
 using HarmonyLib;
 using StandverseCards.Core;
 using StandverseCards.Util;
+using UnboundLib;
 using UnboundLib.Networking;
 using UnityEngine;
 
