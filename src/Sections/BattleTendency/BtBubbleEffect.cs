@@ -58,7 +58,7 @@ namespace StandverseCards.Sections.BattleTendency
                 var tag = bullet != null ? bullet.GetComponent<PbShotTag>() : null;
                 // A barrage needs the launcher component and a shot tagged by it, and has its own
                 // cooldown, separate from the normal volley interval.
-                bool barrage = launcher && tag != null && tag.Has(ShotSwitch.BtLauncher)
+                bool barrage = launcher && tag != null && tag.Has(PbShots.Ripple)
                                && Cine.Now >= nextBarrage;
                 if (barrage) nextBarrage = Cine.Now + PbShots.AttackSpan(player);
                 else if (Cine.Now < nextVolley) return;

@@ -109,7 +109,7 @@ namespace StandverseCards.Sections.Stardust
                 return;
             }
             // Sparks spawn at most every 0.04 s and only while the body is visible.
-            if (Cine.Now < next || !BodyVisibility.Visible(player)) return;
+            if (Cine.Now < next || !Core.BodyVisibility.Visible(player)) return;
             next = Cine.Now + 0.04f;
             float r = Players.Radius(player);
             var at = (Vector2)player.transform.position

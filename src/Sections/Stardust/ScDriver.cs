@@ -90,7 +90,7 @@ namespace StandverseCards.Sections.Stardust
                     owner.playerID, kind, a.x, a.y, b.x, b.y, radius, length, seconds);
         }
 
-        [Networking.UnboundRPC]
+        [UnboundLib.Networking.UnboundRPC]
         public static void ScGuardRpc(int ownerID, int kind, float ax, float ay, float bx, float by, float radius, float length, float seconds)
         {
             var o = Players.ById(ownerID);

@@ -305,7 +305,7 @@ namespace StandverseCards.Sections.Stardust
             {
                 ScNet.Damage(t, owner, dir, damage);
                 float knock = kind == ScOrbKind.Knife ? 3f : kind == ScOrbKind.Emerald ? 2f : 0f;
-                if (knock > 0f) { ScNet.Launch(t, dir * knock, 0f); }
+                if (knock > 0f) { ScNet.Launch(t, dir * knock, 0f, false, false); }
                 if ((flags & FlagBurn) != 0) { ScBurn.Apply(owner, t, damage, 1.5f); }
                 // Bind time has a floor of 0.1 seconds whatever the config says.
                 if ((flags & FlagBind) != 0) { ScBind.Apply(owner, t, Mathf.Max(0.1f, ScCfg.CsBindSeconds.Value)); }

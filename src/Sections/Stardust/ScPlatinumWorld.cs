@@ -178,9 +178,9 @@ namespace StandverseCards.Sections.Stardust
                 rushed = true;
                 // Clearing stopAt ends the sequence so the rush fires once per stop.
                 stopAt = -1f;
-                var target = ScAim.Nearest(player, transform.position, 6f, enemyOnly: true);
+                var target = ScAim.Nearest(player, transform.position, 6f, true);
                 // Without an enemy within 6 units the rush follows the aim captured at stop time.
-                Vector2 dir = target != null ? ((Vector2)target.transform.position - (Vector2)transform.position).normalized : AimOwner();
+                Vector2 dir = target != null ? ((Vector2)target.transform.position - (Vector2)transform.position).normalized : stopAim;
 
                 var spec = ScStarPlatinum.Spec();
                 spec.Hits = Mathf.Clamp(ScCfg.PwHits.Value, 1, 60);
@@ -207,7 +207,7 @@ namespace StandverseCards.Sections.Stardust
         {
             var from = (Vector2)transform.position;
             float range = Mathf.Max(2f, ScCfg.PwCloseRange.Value);
-            var target = ScAim.Nearest(player, from, range, enemyOnly: true);
+            var target = ScAim.Nearest(player, from, range, true);
             if (target == null) { return; }
 
             var to = (Vector2)target.transform.position - from;

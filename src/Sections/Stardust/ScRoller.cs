@@ -93,7 +93,7 @@ namespace StandverseCards.Sections.Stardust
 
         // ---- RPC ----
 
-        [Networking.UnboundRPC]
+        [UnboundLib.Networking.UnboundRPC]
         public static void ScRollerRpc(int ownerID, int rid, float x, float targetY,
                                        float top, float damage, bool merged,
                                        bool unblockable)
@@ -145,7 +145,7 @@ namespace StandverseCards.Sections.Stardust
                 0.5f, ScColors.A(ScColors.Gold, 0.8f), 0.25f);
         }
 
-        [Networking.UnboundRPC]
+        [UnboundLib.Networking.UnboundRPC]
         public static void ScRollerImpactRpc(int ownerID, int rid, float x, float y)
         {
             // Every client snaps its matching roll to rest on the impact point, so all screens

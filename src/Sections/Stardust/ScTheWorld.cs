@@ -84,7 +84,7 @@ namespace StandverseCards.Sections.Stardust
         /// <summary>Skins a bullet as a gold knife, not turned perpendicular.</summary>
         internal static void DressKnife(GameObject bullet)
         {
-            ScBulletSkin.Attach(bullet, ScSprites.Knife, ScColors.Gold, 1f, reference: true, perpendicular: false);
+            ScBulletSkin.Attach(bullet, ScSprites.Knife, ScColors.Gold, 1f, true, false);
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace StandverseCards.Sections.Stardust
                 DamageMult = Mathf.Clamp(ScCfg.TwShotDamage.Value, 0.1f, 5f),
                 SpeedMult = 1.1f,
                 Glow = Color.clear,
-                OnBullet = (b, o) => ScBulletSkin.Attach(b, ScSprites.Knife, ScColors.Gold, 1f, reference: true, perpendicular: false),
+                OnBullet = (b, o) => ScBulletSkin.Attach(b, ScSprites.Knife, ScColors.Gold, 1f, true, false),
             });
         }
 
@@ -185,7 +185,7 @@ namespace StandverseCards.Sections.Stardust
                     ScAim.SpiritOrigin(player, true), aim,
                     Mathf.Clamp(ScCfg.TwKnives.Value, 0, 16),
                     Mathf.Clamp(ScCfg.TwKnifeSpread.Value, 0f, 180f),
-                    ScCfg.TwKnifeSpeed.Value, damage, null);
+                    ScCfg.TwKnifeSpeed.Value, damage, null, 0);
                 ScLog.Once("tw_knives", "The World threw its knives in stopped time for the first time.");
             }
         }

@@ -143,7 +143,7 @@ namespace StandverseCards.Sections.Stardust
                             * (1f + Mathf.Max(0f, ScCfg.SfDamagePerCopy.Value) * (CopiesOf(player) - 1))
                             * ScNet.Scale(player);
                 ScNet.Damage(hit, player, aim, dmg);
-                ScNet.Launch(hit, aim * Mathf.Max(0f, ScCfg.SfKnock.Value), 0.2f);
+                ScNet.Launch(hit, aim * Mathf.Max(0f, ScCfg.SfKnock.Value), 0.2f, false, false);
                 // The drawn line is shortened to the target, at least 0.5 units so it never
                 // collapses onto the origin.
                 end = origin + aim * Mathf.Max(0.5f, along);

@@ -93,7 +93,7 @@ namespace StandverseCards.Sections.StardustFoes
                 // Blocking foes take no damage or knock; they only count as lessons.
                 if (SxNet.Blocking(p)) { taught++; continue; } // a blocked slash is a lesson
                 SxNet.Damage(p, player, d, damage);
-                if (kb > 0f) SxNet.Launch(p, d.normalized * kb + Vector2.up * 2f, 0.25f);
+                if (kb > 0f) SxNet.Launch(p, d.normalized * kb + Vector2.up * 2f, 0.25f, false, false);
                 hits++;
             }
             // Lessons are capped at MaxLearn. Each blocking foe in one swing adds one.

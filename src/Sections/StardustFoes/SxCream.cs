@@ -438,7 +438,7 @@ namespace StandverseCards.Sections.StardustFoes
                     SxNet.Damage(target, player, Vector2.up,
                         Mathf.Max(0f, SxCfg.GeDamage.Value) * SxNet.Scale(player));
                     SxNet.Launch(target, Vector2.up * Mathf.Clamp(SxCfg.GeLaunch.Value, 0f, 40f),
-                        duration: 0.5f, spent: true, clearGround: false);
+                        0.5f, true, false);
                 }
             }
 
