@@ -31,7 +31,7 @@ namespace StandverseCards.Sections
             // Purple Haze Feedback upgrades from Purple Haze, and Purple Haze is registered as a
             // base Stand just above.
             StandRules.Upgrade("Purple Haze Feedback", "Purple Haze",
-                color: new Color(1.00f, 0.45f, 0.85f));
+                tint: new Color(1.00f, 0.45f, 0.85f));
 
             CardGate.RequireAny("Muda Muda Muda",      "Gold Experience");
             CardGate.RequireAny("Arrivederci",         "Sticky Fingers");

@@ -61,7 +61,7 @@ namespace StandverseCards.Sections.Diamond
             // nothing.
             if (foe == null || foe.data == null || foe.data.dead) return;
             // the fold status
-            DiStatus.Apply(foe, DiStatus.Kind.Fold, ownerID, seconds);
+            DiStatus.Apply(foe, DiStatus.Kind.Fold, ownerID, seconds, 1f);
             // the stand's pose, then flash and pages
             var owner = Players.ById(ownerID);
             if (owner != null)

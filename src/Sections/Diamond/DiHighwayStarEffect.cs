@@ -308,7 +308,7 @@ public class DiLatchFx : MonoBehaviour
         while (prints.Count < spots.Count)
         {
             var r = Fx.MakeSprite("SV_DiPrint", sprite ?? Visuals.DotSprite, DiColors.A(DiColors.Highway, 0.9f), 18);
-            BodyVisibility.SortWithBody(player, r);
+            BodyVisibility.SortWithBody(player, r, false);
             prints.Add(r);
         }
         var visible = BodyVisibility.Visible(player);

@@ -407,7 +407,7 @@ namespace StandverseCards.Sections.Diamond
             return false;
         }
 
-        /// <summary>On their caster's machine only. Returns true when the shot is done.</summary>
+        /// <summary>On their caster's machine only. Returns true when the shot is done or has backed off.</summary>
         private bool Contact(Player t)
         {
             float scale = DiAim.Scale(Owner);
@@ -434,7 +434,7 @@ namespace StandverseCards.Sections.Diamond
                         if (Players.Networked) NetworkingManager.RPC_Others(typeof(DiMissile),
                             nameof(DiMsBounce), OwnerId, Id, Pos.x, Pos.y, back.x, back.y);
                         DiLog.Once("sha_block", "Sheer Heart Attack was blocked and bounced back to try again.");
-                        return false;
+                        return true;
                     }
                     DiBlast.Explode(Owner, Pos, DiCfg.ShaRadius.Value, DiCfg.ShaDamage.Value * scale,
                         DiCfg.ShaKnock.Value, false, DiBlast.Style.Tank);

@@ -1,6 +1,6 @@
 namespace StandverseCards.Sections.Diamond
 {
-    using System; using System.Collections; using System.Collections.Generic; using System.Linq; using System.Reflection; using BepInEx; using HarmonyLib; using UnboundLib; using UnboundLib.Cards; using UnboundLib.GameModes; using UnityEngine; using UnityEngine.UI; using TMPro; using StandverseCards.Core; using StandverseCards.Util; using StandverseCards.Content; using StandverseCards.Cutscene; using StandverseCards.P2P;
+    using System; using System.Collections; using System.Collections.Generic; using System.Linq; using System.Reflection; using BepInEx; using HarmonyLib; using UnboundLib; using UnboundLib.Cards; using UnboundLib.GameModes; using UnityEngine; using UnityEngine.UI; using TMPro; using StandverseCards.Core; using StandverseCards.Util; using StandverseCards.Cutscene;
     /// <summary>Stray Cat: shots release air bubbles toward the nearest target; a block pops every live bubble.</summary>
     public class DiStrayCatEffect : BlockTechnique
     {

@@ -1,6 +1,6 @@
 namespace StandverseCards.Sections.Diamond
 {
-    using System; using System.Collections; using System.Collections.Generic; using System.Linq; using BepInEx; using UnboundLib; using UnboundLib.Cards; using UnboundLib.GameModes; using UnityEngine; using UnityEngine.UI; using TMPro; using HarmonyLib; using System.Reflection; using StandverseCards.Core; using StandverseCards.Util; using StandverseCards.Content; using StandverseCards.Cutscene; using StandverseCards.P2P;
+    using System; using System.Collections; using System.Collections.Generic; using System.Linq; using BepInEx; using UnboundLib; using UnboundLib.Cards; using UnboundLib.GameModes; using UnityEngine; using UnityEngine.UI; using TMPro; using HarmonyLib; using System.Reflection; using StandverseCards.Core; using StandverseCards.Util; using StandverseCards.Cutscene;
     /// <summary>
     /// Marker for a timed bomb on the player it is attached to; the static list lets markers be
     /// cleared by owner or all at once.

@@ -15,7 +15,7 @@ namespace StandverseCards.Sections.GoldenWind
             // aborted before the cooldown starts.
             if (!CanAct || !Ready || GetComponent<GwStickyFingers>() == null) return;
             Vector2 aim = AimOwner();
-            if (!GwStickyFingers.Zip(player, aim, regen: true)) return;
+            if (!GwStickyFingers.Zip(player, aim, combo: true)) return;
             // The cooldown begins only after the zip succeeds.
             StartCooldown(GwCfg.AaCooldown.Value);
             StandRush.Start(player, aim, new RushSpec

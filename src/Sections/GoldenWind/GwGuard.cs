@@ -67,7 +67,7 @@ namespace StandverseCards.Sections.GoldenWind
 		/// Keeps the latest end time, plus one second of grace so hits still in flight are covered.
 		/// </summary>
 		internal static void Note(float until) { liveUntil = Mathf.Max(liveUntil, until + 1f); }
-		internal static bool Live { get { return Cine.Now < liveUntil; } }
+		internal static bool Live { get { return Cutscene.Cine.Now < liveUntil; } }
 
 		internal static bool Enemy(Player victim, Player dealer)
 		{

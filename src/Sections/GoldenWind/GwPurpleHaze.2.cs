@@ -174,7 +174,7 @@ namespace StandverseCards.Sections.GoldenWind
             float speed = Mathf.Clamp(GwCfg.PfbHunt.Value, 0f, 8f);
             // Waits 0.25 s, the same span as the grow-in, before moving.
             if (speed <= 0f || age < 0.25f) return;
-            Player target = GwAim.Nearest(owner, at, 12f);
+            Player target = GwAim.Nearest(owner, at, 12f, false);
             if (target == null) return;
             Vector2 d = (Vector2)target.transform.position - at;
             float m = d.magnitude;

@@ -161,7 +161,7 @@ namespace StandverseCards.Sections.GoldenWind
 			// cooldowns.
 			if (Cine.Now < nextLash || lashes >= Mathf.Max(1, GwCfg.GeLashes.Value) || TimeStop.IsFrozen(owner)) return;
 			var tip = Tip;
-			var target = GwAim.Nearest(owner, tip, Mathf.Max(0.5f, GwCfg.GeRange.Value));
+			var target = GwAim.Nearest(owner, tip, Mathf.Max(0.5f, GwCfg.GeRange.Value), true);
 			// With nobody in range the sprout checks again after 0.1 s rather than on every frame.
 			if (target == null) { nextLash = Cine.Now + 0.1f; return; }
 			lashes++;
