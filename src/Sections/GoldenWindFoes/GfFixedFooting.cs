@@ -44,7 +44,7 @@ namespace StandverseCards.Sections.GoldenWindFoes
             {
                 // A card removed mid-hang would otherwise leave its owner locked in place with
                 // nothing left to end it.
-                GfMove.End(player, GfMove.Lock);
+                GfMove.End(player, GfMove.KindHang);
                 // Kraft hold state is cleared only when Kraft Work is absent, so a Kraft Work card
                 // still on the player keeps its own fix.
                 if (player.GetComponent<GfKraftWork>() == null) GfKraftHold.ClearPlayer(player);
@@ -101,9 +101,9 @@ namespace StandverseCards.Sections.GoldenWindFoes
                 && Cine.Now - hangStart > 0.15f; // ignore the press that began the hang
             // The hang lasts until a fresh jump, the lock expiring or death, whichever comes
             // first.
-            if (!jumped && GfMove.Has(player, GfMove.Lock) && Alive) return;
+            if (!jumped && GfMove.Has(player, GfMove.KindHang) && Alive) return;
             hanging = false;
-            GfMove.End(player, GfMove.Lock);
+            GfMove.End(player, GfMove.KindHang);
             GfFfDropRpc(player.playerID);
             if (Players.Networked)
                 NetworkingManager.RPC_Others(typeof(GfFixedFooting), nameof(GfFfDropRpc), player.playerID);

@@ -136,7 +136,7 @@ namespace StandverseCards.Sections.GoldenWindFoes
                 blocked = !GfNet.Hit(player, target, GfCfg.KcStrikeDamage.Value * Core.Technique.DamageScale(Gun), dir);
                 // The 0.35 upward bias lifts the knockback off the ground before the vector is
                 // normalized.
-                if (!blocked) GfNet.Launch(target, (dir + Vector2.up * 0.35f).normalized * GfCfg.KcLaunch.Value, 0.5f, true);
+                if (!blocked) GfNet.Launch(target, (dir + Vector2.up * 0.35f).normalized * GfCfg.KcLaunch.Value, 0.5f, true, false);
             }
             GfKcStrike(player.playerID, targetID, blocked);
             if (Players.Networked) NetworkingManager.RPC_Others(typeof(GfKingCrimsonEffect), nameof(GfKcStrike), player.playerID, targetID, blocked);
@@ -197,7 +197,7 @@ namespace StandverseCards.Sections.GoldenWindFoes
                 Fx.Sparks(tPos - dir * 0.5f, -dir, 120f, 8, 5f, 11f, new Color(1f, 1f, 1f, 0.9f), 0.2f, 0.1f);
                 return;
             }
-            Core.StandFx.Impact(tPos, dir, 1.3f, GfColors.A(GfColors.Crimson, 0.95f));
+            Core.StandFx.Impact(tPos, dir, 1.3f, GfColors.A(GfColors.Crimson, 0.95f), true);
             Vector2 perp = new Vector2(-dir.y, dir.x);
             Fx.Beam(tPos - dir * 1.6f + perp * 1.2f, tPos + dir * 1.6f - perp * 1.2f, 0.3f, GfColors.A(GfColors.Crimson, 0.95f), 0.25f);
             Fx.Beam(tPos - dir * 1.6f - perp * 0.6f, tPos + dir * 1.6f + perp * 0.6f, 0.18f, GfColors.A(GfColors.Mirror, 0.85f), 0.2f);

@@ -16,15 +16,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using StandverseCards.Util;
 using StandverseCards.Core;
-using StandverseCards.Settings;
 using StandverseCards.Cutscene;
-using StandverseCards.Lobby;
 using StandverseCards.Weapons;
-using StandverseCards.Storyline;
-using Weapons = StandverseCards.Weapons.Weapons;
 using StandverseCards.Cards;
-using StandverseCards.Patterns;
-using Cards = StandverseCards.Cards.Cards;
 
 namespace StandverseCards.Sections.GoldenWindFoes {
 // GoldenWindFoes.cs — Golden Wind: the foes' techniques.

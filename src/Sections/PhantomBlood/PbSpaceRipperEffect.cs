@@ -41,6 +41,7 @@ namespace StandverseCards.Sections.PhantomBlood
 
             // lock onto whoever you're already pointing at
             float best = Mathf.Cos(14f * Mathf.Deg2Rad);
+            Vector2 aim = dir;
             foreach (Player e in PbAim.Enemies(p))
             {
                 Vector2 to = (Vector2)e.transform.position - origin;
@@ -49,7 +50,7 @@ namespace StandverseCards.Sections.PhantomBlood
                 {
                     continue;
                 }
-                float dot = Vector2.Dot(to / dist, dir);
+                float dot = Vector2.Dot(to / dist, aim);
                 if (dot <= best || PbAim.Blocked(origin, e.transform.position))
                 {
                     continue;
