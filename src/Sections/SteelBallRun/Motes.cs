@@ -162,7 +162,7 @@ namespace StandverseCards.Sections.SteelBallRun
             // Every client builds the same System.Random from the shared seed, so all rng draws
             // must stay in the same order and count on every client or the volleys drift apart.
             System.Random rng = new System.Random(seed);
-            SbNeedleKind k = kind == 2 ? SbNeedleKind.Knife : (kind == 1 ? SbNeedleKind.DiscoDrop : SbNeedleKind.Needle);
+            SbNeedleKind k = kind == 1 ? SbNeedleKind.Knife : (kind == 2 ? SbNeedleKind.DiscoDrop : SbNeedleKind.Needle);
             float angle = Mathf.Atan2(dy, dx) * Mathf.Rad2Deg;
             // Count is clamped to 1..24 here as well, so a replicated value cannot spawn an
             // unbounded volley.

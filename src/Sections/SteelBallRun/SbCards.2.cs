@@ -250,7 +250,7 @@ namespace StandverseCards.Sections.SteelBallRun
                 // With 18 bullets, 12 copies each take 18/12 = 1.5 times the damage.
                 each *= (float)g.Count / copies;
                 SbNeedleOrb.Volley(player, SbNeedleKind.DiscoDrop, hover, Vector2.down, copies, 24f,
-                    Mathf.Clamp(SbP7Cfg.CdDropSpeed.Value, 5f, 80f), each, g.Shooter);
+                    Mathf.Clamp(SbP7Cfg.CdDropSpeed.Value, 5f, 80f), each, g.Shooter, 0);
                 SbDiscoSquare(player.playerID, hover.x, hover.y);
                 if (Players.Networked)
                     NetworkingManager.RPC_Others(typeof(SbChocolateDiscoEffect), nameof(SbDiscoSquare),
@@ -301,7 +301,7 @@ namespace StandverseCards.Sections.SteelBallRun
                             Fx.Ring(at, 0.9f, 0.1f, SbColors.A(Color.white, 0.8f), 0.18f);
                         }
                     }
-            StandSpirit.Play(p, "grid");
+            StandSpirit.Play(p, "grid", 0.75f);
             SbDiscoGridFx.Show(p, Mathf.Clamp(SbP7Cfg.CdRange.Value, 2f, 40f));
             // The pitch drops to 0.9 when nothing was destroyed on this client.
             Sfx.Play("sb_grid", 0.8f, n > 0 ? 1f : 0.9f);

@@ -130,7 +130,7 @@ namespace StandverseCards.Sections.SteelBallRun
             // Blocking is checked before damage is applied. A blocked claw still deals damage but
             // never knocks back and never counts toward the dinosaur.
             bool blocked = SbAim.Blocking(t);
-            SbNet.Damage(player, t, Mathf.Max(0f, SbCfg.ScClawDamage.Value) * (1f + 0.5f * SbHoly.F(player)) * SbAim.DamageScale(player), dir);
+            SbNet.Damage(player, t, Mathf.Max(0f, SbCfg.ScClawDamage.Value) * (1f + 0.5f * SbHoly.F(player)) * SbAim.DamageScale(player), dir, false);
             if (!blocked) SbNet.Knock(t, (dir + Vector2.up * 0.4f).normalized * 10f, false, 0.3f);
 
             bool dino = false;

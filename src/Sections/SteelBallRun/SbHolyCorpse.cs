@@ -268,9 +268,9 @@ namespace StandverseCards.Sections.SteelBallRun
                 return;
             // Love Train's own beat, else the Act beat when this was an act up.
             if (form == "D4C Love Train")
-                SbHolyFx.Awaken(p, "LOVE TRAIN", OhColors.Light, white: true);
+                SbHolyFx.Awaken(p, "LOVE TRAIN", OhColors.Light, true);
             else if (tier > prevTier && tier >= 2)
-                SbHolyFx.Awaken(p, "ACT " + tier, Gold, white: false);
+                SbHolyFx.Awaken(p, "ACT " + tier, Gold, false);
         }
 
         private static bool GrantIf<T>(Player p, int kind, bool want) where T : Component

@@ -102,7 +102,7 @@ namespace StandverseCards.Sections.SteelBallRun
                 new Vector2(vx, vy), Players.ById(targetID));
             // The hole clip plays on every client, the caster included, because this runs for both
             // the local call and the RPC.
-            if (kind == (int)SbOrbKind.TuskHole)
+            if (kind == (int)SbOrbKind.SpinHole)
                 SbTusk.HoleClip(owner, new Vector2(x, y));
         }
 

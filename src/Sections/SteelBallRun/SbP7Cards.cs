@@ -6,7 +6,6 @@ using InControl;
 using UnityEngine;
 using StandverseCards.Cards;
 using StandverseCards.Core;
-using StandverseCards.Sections.Sb;
 using ModdingUtils.Extensions;
 using ModdingUtils.MonoBehaviours;
 using ModdingUtils.RoundsEffects;

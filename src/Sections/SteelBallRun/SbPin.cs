@@ -172,7 +172,7 @@ namespace StandverseCards.Sections.SteelBallRun
                     // Blocking is read before the damage call, so a foe who was blocking at the
                     // blast takes no knockback.
                     bool blocking = SbAim.Blocking(e);
-                    SbNet.Damage(owner, e, dmg, push);
+                    SbNet.Damage(owner, e, dmg, push, false);
                     if (!blocking && kb > 0f) SbNet.Knock(e, push.normalized * kb, default(bool), 0.35f);
                     hit++;
                 }

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnboundLib.Cards;
 using StandverseCards.Cards;
 using StandverseCards.Core;
-using StandverseCards.Sections.Sb;
 using ModdingUtils.Extensions;
 using ModdingUtils.RoundsEffects;
 

@@ -6,7 +6,6 @@ using UnboundLib.Networking;
 using UnityEngine;
 using UnityEngine.UI;
 using StandverseCards.Core;
-using StandverseCards.Sections.Official;
 
 namespace StandverseCards.Sections.SteelBallRun
 {

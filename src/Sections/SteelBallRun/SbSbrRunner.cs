@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnboundLib.Networking;
 using StandverseCards.Core;
-using StandverseCards.Sections.Official;
 
 namespace StandverseCards.Sections.SteelBallRun
 {

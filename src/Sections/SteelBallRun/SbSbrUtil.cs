@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using StandverseCards.Core;
-using StandverseCards.Sections.Official;
 
 namespace StandverseCards.Sections.SteelBallRun
 {

@@ -205,11 +205,11 @@ namespace StandverseCards.Sections.SteelBallRun
             switch (kind)
             {
                 case Cut:
-                    SbNet.Damage(owner, t, Mathf.Max(0f, SbSbrCfg.IwCut.Value) * amp, dir);
+                    SbNet.Damage(owner, t, Mathf.Max(0f, SbSbrCfg.IwCut.Value) * amp, dir, false);
                     if (!blocked) SbNet.Status(t, 0.6f, 0f, 0f, 0f);
                     break;
                 case Burn:
-                    SbNet.Damage(owner, t, Mathf.Max(0f, SbSbrCfg.IwBurn.Value) * amp, dir);
+                    SbNet.Damage(owner, t, Mathf.Max(0f, SbSbrCfg.IwBurn.Value) * amp, dir, false);
                     if (!blocked)
                     {
                         // Tick damage is set at hit time, so later changes to DamageScale don't
@@ -221,12 +221,12 @@ namespace StandverseCards.Sections.SteelBallRun
                             SbLater.After(0.5f * k, delegate
                             {
                                 if (SbAim.IsEnemy(owner, t) && owner.data != null && !owner.data.dead)
-                                    SbNet.Damage(owner, t, tick, Vector2.up);
+                                    SbNet.Damage(owner, t, tick, Vector2.up, false);
                             });
                     }
                     break;
                 default:
-                    SbNet.Damage(owner, t, Mathf.Max(0f, SbSbrCfg.IwBoom.Value) * amp, dir);
+                    SbNet.Damage(owner, t, Mathf.Max(0f, SbSbrCfg.IwBoom.Value) * amp, dir, false);
                     if (!blocked)
                         SbNet.Knock(t, (dir + Vector2.up * 0.4f).normalized *
                                     Mathf.Clamp(SbSbrCfg.IwKnock.Value, 0f, 40f), false, 0.35f);

@@ -127,7 +127,7 @@ namespace StandverseCards.Sections.SteelBallRun
                     Vector2 dir = (d.sqrMagnitude > 0.01f ? d.normalized : Vector2.up) + Vector2.up * 0.5f;
                     bool blocking = SbAim.Blocking(p);
                     // Bursts of 0.5 or less deal no damage, but they can still knock.
-                    if (damage > 0.5f) SbNet.Damage(player, p, damage, dir);
+                    if (damage > 0.5f) SbNet.Damage(player, p, damage, dir, false);
                     // Blocking foes still take the damage and are only spared the knock-up.
                     if (!blocking && knock > 0f) SbNet.Knock(p, dir.normalized * knock, true, 0.35f);
                     hits++;

@@ -202,7 +202,7 @@ namespace StandverseCards.Sections.SteelBallRun
         {
             bool blocking = SbAim.Blocking(t); // a foe holding block is not hauled
             float dmg = Mathf.Max(0f, SbSbrCfg.WdDamage.Value) * SbAim.DamageScale(owner);
-            SbNet.Damage(owner, t, dmg, Vector2.up);
+            SbNet.Damage(owner, t, dmg, Vector2.up, false);
             if (!blocking)
             {
                 // Hauled up. Scale the haul down when the foe is already near the ceiling so it
