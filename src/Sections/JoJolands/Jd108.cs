@@ -380,7 +380,7 @@ namespace StandverseCards.Sections.JoJolands
                 JdNet.Damage(owner, foe, Mathf.Max(0f, JdCfg.NrBarrierDamage.Value) * JdAim.DamageScale(owner), Vector2.down);
                 // A blocking foe still takes the damage, but not the downward knock.
                 if (!JdAim.Blocking(foe))
-                    JdNet.Knock(foe, Vector2.down * Mathf.Max(0f, JdCfg.NrKnock.Value) * 0.6f);
+                    JdNet.Knock(foe, Vector2.down * Mathf.Max(0f, JdCfg.NrKnock.Value) * 0.6f, false);
                 JdLog.Once("nov_barrier_hit", "November Rain: a foe inside the rain barrier was pelted for the first time.");
             }
         }
@@ -498,7 +498,7 @@ namespace StandverseCards.Sections.JoJolands
             while (dropped < drops && age >= dropped * secs / drops)
             {
                 float x = ((float)rng.NextDouble() - 0.5f) * width;
-                JdOrb.Create(owner, baseId + dropped, pos + new Vector2(x, -0.4f), new Vector2(0f, -14f));
+                JdOrb.Create(owner, baseId + dropped, pos + new Vector2(x, -0.4f), new Vector2(0f, -14f), null);
                 dropped++;
             }
             streakTimer -= dt;

@@ -7,10 +7,8 @@ using UnboundLib.Utils;
 using UnityEngine;
 using StandverseCards.Core;
 using StandverseCards.Cutscene;
-using StandverseCards.Storyline;
 using StandverseCards.Util;
 using StandverseCards.Weapons;
-using Weapons = StandverseCards.Weapons.Weapons;
 
 namespace StandverseCards.Sections.JoJolands {
 // Smooth Operators (Block): on block, the nearest foe in range slides sideways,

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnboundLib.Networking;
 using UnityEngine;
-using StandverseCards.Comic;
 using StandverseCards.Core;
 using StandverseCards.Cutscene;
-using StandverseCards.Stats;
 using StandverseCards.Util;
 
 namespace StandverseCards.Sections.JoJolion

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using UnboundLib;
 using UnboundLib.Networking;
 using UnityEngine;
-using StandverseCards.Comic;
 using StandverseCards.Core;
 using StandverseCards.Cutscene;
-using StandverseCards.Stats;
 using StandverseCards.Util;
 
 namespace StandverseCards.Sections.JoJolion

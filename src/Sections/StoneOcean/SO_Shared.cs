@@ -28,7 +28,7 @@ namespace StandverseCards.Sections.StoneOcean
         {
             // Falls back to the star sprite when the sticker sprite is not loaded, so callers get
             // a sprite whenever the star is set.
-            get { return Fx.Sprite("so_sticker") ?? Visuals.StarSprite; }
+            get { return Fx.Sprite("so_sticker") ?? Util.Visuals.StarSprite; }
         }
 
         internal static SpriteRenderer Make(string name, Sprite s, Color c, int order, Transform parent = null)

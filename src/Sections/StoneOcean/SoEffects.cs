@@ -78,7 +78,7 @@ namespace StandverseCards.Sections.StoneOcean
                 // inside its thrower.
                 Vector2 from = Technique.Ahead(origin, aim, Players.Radius(player) + 0.4f);
                 // A null target with homing off makes it fly straight along the aim and back.
-                SoDiscs.Throw(player, from, aim, null, homing: false);
+                SoDiscs.Throw(player, from, aim, null, false);
                 SoLog.Once("standdisc", "Stand Disc flung for the first time.");
             }
             catch (Exception e)
@@ -146,7 +146,7 @@ namespace StandverseCards.Sections.StoneOcean
                 // The nearest foe is measured from the throw point; with none in range the target
                 // is null and the disc still flies along the aim.
                 Player target = SoNet.Nearest(player, from, Mathf.Max(3f, SoCfg.MdRange.Value), false);
-                SoDiscs.Throw(player, from, AimOwner(), target, homing: true);
+                SoDiscs.Throw(player, from, AimOwner(), target, true);
                 SoLog.Once("memorydisc", "Memory Disc hurled (target "
                     + (target != null ? target.playerID.ToString() : "none") + ").");
             }

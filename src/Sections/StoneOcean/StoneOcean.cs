@@ -3,8 +3,6 @@ using UnityEngine;
 using StandverseCards.Cards;
 using StandverseCards.Core;
 using StandverseCards.Cutscene;
-using StandverseCards.Sections.Ages;
-using StandverseCards.Sections.HalfEaten;
 
 namespace StandverseCards.Sections.StoneOcean
 {
