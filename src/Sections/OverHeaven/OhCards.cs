@@ -1,6 +1,5 @@
 using UnboundLib.Cards;
 using UnityEngine;
-using Pigeon;
 using StandverseCards.Core;
 using StandverseCards.Maps;
 using StandverseCards.Stands;
@@ -8,14 +7,6 @@ using StandverseCards.Util;
 
 namespace StandverseCards.Sections.OverHeaven
 {
-    /// <summary>
-    /// Called to reset state between points; battleStart marks the first point of a battle.
-    /// </summary>
-    internal interface IOhReset
-    {
-        void ResetPoint(bool battleStart);
-    }
-
     /// <summary>
     /// None is 0, so the default value means no mode.
     /// </summary>

@@ -202,7 +202,7 @@ namespace StandverseCards.Sections.OverHeaven
                     s.StrikeAt(target, 0.35f);
             }
             Sfx.Play("oh_overwrite");
-            StandFx.Impact(tp, dir, 1.4f, OhColors.A(OhColors.Heaven, 0.95f));
+            StandFx.Impact(tp, dir, 1.4f, OhColors.A(OhColors.Heaven, 0.95f), true);
             for (int i = 0; i < 7; i++)
             {
                 // Seven rays about 51.4 degrees apart (360/7) with up to 12 degrees of random
