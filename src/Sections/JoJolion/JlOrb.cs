@@ -5,7 +5,6 @@ using StandverseCards.Util;
 using UnityEngine;
 using UnboundLib;
 using UnboundLib.Networking;
-using Player = global::Player;
 
 namespace StandverseCards.Sections.JoJolion
 {

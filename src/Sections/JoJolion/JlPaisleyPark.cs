@@ -4,7 +4,6 @@ using StandverseCards.Cutscene;
 using StandverseCards.Core;
 using StandverseCards.Util;
 using UnityEngine;
-using Player = global::Player;
 
 namespace StandverseCards.Sections.JoJolion
 {

@@ -5,7 +5,6 @@ using StandverseCards.Core;
 using StandverseCards.Cutscene;
 using StandverseCards.Util;
 using UnityEngine;
-using Player = global::Player;
 
 namespace StandverseCards.Sections.JoJolion
 {
