@@ -94,7 +94,7 @@ namespace StandverseCards.Sections.OverHeaven
                 OhArrowReady(player.playerID);
                 if (Players.Networked)
                 {
-                    NetworkingManager.RPC_Others(typeof(OhArrowEffect), nameof(OhArrowReady), player.playerID);
+                    UnboundLib.NetworkingManager.RPC_Others(typeof(OhArrowEffect), nameof(OhArrowReady), player.playerID);
                 }
                 OhLog.Once("arrow", "Stand Arrow armed a golden arrow shot.");
             }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using StandverseCards.Core;
+using StandverseCards.Cutscene;
 using StandverseCards.Sections.Stardust;
 using StandverseCards.Util;
 using UnityEngine;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using StandverseCards.Cards;
 using StandverseCards.Core;
+using StandverseCards.Cutscene;
 using StandverseCards.Util;
 using UnityEngine;
 
