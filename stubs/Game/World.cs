@@ -1,4 +1,4 @@
-// Stand-in for ROUNDS (host game): the map holder, the main camera and the game's time scale.
+// Stand-in for ROUNDS (host game): the map holder and its art, the main camera, the time scale, game feel and sound options.
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -52,4 +52,27 @@ public class CharacterCreatorItemEquipper : MonoBehaviour
     public GameObject defaultEyes;
     public GameObject defaultMouth;
     public float scaleM = 1f;
+}
+
+public class ArtInstance
+{
+    public ParticleSystem[] parts;
+}
+
+public class ArtHandler : MonoBehaviour
+{
+    public static ArtHandler instance;
+    public ArtInstance[] arts = new ArtInstance[0];
+    void Awake() { instance = this; }
+}
+
+public static class GamefeelManager
+{
+    public static void GameFeel(Vector2 direction) { }
+}
+
+public static class Optionshandler
+{
+    public static float vol_Master = 1f;
+    public static float vol_Sfx = 1f;
 }
