@@ -4,6 +4,7 @@ using System.Collections;
 using System.Runtime.CompilerServices;
 using Photon.Pun;
 using UnityEngine;
+using UnityEngine.UI;
 
 public class Gun : MonoBehaviour
 {
@@ -103,10 +104,23 @@ public class GunAmmo : MonoBehaviour
     public GameObject populate;
     public GameObject reloadAnim;
     internal Gun gun;
+    internal Image reloadRing;
     public int currentAmmo = -1;
     float reloadCounter;
 
-    void Start() { if (gun == null) gun = GetComponentInParent<Gun>(); if (currentAmmo < 0) currentAmmo = maxAmmo; }
+    void Start()
+    {
+        if (gun == null) gun = GetComponentInParent<Gun>();
+        if (currentAmmo < 0) currentAmmo = maxAmmo;
+        var canvas = new GameObject("AmmoCanvas");
+        canvas.transform.SetParent(transform, false);
+        canvas.AddComponent<Canvas>();
+        populate = new GameObject("Populate");
+        populate.transform.SetParent(canvas.transform, false);
+        reloadAnim = new GameObject("ReloadRing");
+        reloadAnim.transform.SetParent(canvas.transform, false);
+        reloadRing = reloadAnim.AddComponent<Image>();
+    }
 
     public float ReloadTime() => Mathf.Max(0f, reloadTime * gun.reloadTime);
 
@@ -122,6 +136,7 @@ public class GunAmmo : MonoBehaviour
     {
         if (!gun.isReloading) return;
         reloadCounter -= TimeHandler.deltaTime;
+        if (reloadRing != null) reloadRing.fillAmount = 1f - reloadCounter / Mathf.Max(0.01f, ReloadTime());
         if (reloadCounter <= 0f) ReloadAmmo();
     }
 
