@@ -35,7 +35,7 @@ public class CharacterData : MonoBehaviour
     public bool isWallGrab;
     public Vector2 wallNormal;
     public float sinceGrounded;
-    public float sinceJump;
+    public float sinceJump = 1f;
     public float sinceWallGrab;
     public float stunTime;
     public float silenceTime;
@@ -48,8 +48,9 @@ public class CharacterData : MonoBehaviour
     {
         float dt = TimeHandler.deltaTime;
         sinceGrounded += dt; sinceJump += dt; sinceWallGrab += dt;
-        if (input != null && input.aimDirection != Vector3.zero) aimDirection = input.aimDirection;
     }
+
+    void LateUpdate() { if (input != null) aimDirection = input.lastAimDirection; }
 }
 
 public class CharacterStatModifiers : MonoBehaviour
@@ -60,20 +61,11 @@ public class CharacterStatModifiers : MonoBehaviour
     public float gravity = 1f;
     public float sizeMultiplier = 1f;
     public float lifeSteal;
-    public float regen;
-    public float secondsToTakeDamageOver;
-    public float attackSpeedMultiplier = 1f;
     public int numberOfJumps;
-    public int respawns;
-    public int remainingRespawns;
     public float slow;
     public float slowSlow;
     public float fastSlow;
-    public Action<Vector2, bool> DealtDamageAction;
     public Action<Vector2, bool> WasDealtDamageAction;
-    public Action<int> OnReloadDoneAction;
-    public Action<int> OutOfAmmpAction;
-    public List<GameObject> objectsAddedToPlayer = new List<GameObject>();
     CharacterData data;
 
     void Awake() { data = GetComponent<CharacterData>(); }
@@ -82,7 +74,6 @@ public class CharacterStatModifiers : MonoBehaviour
     {
         slow = Mathf.MoveTowards(slow, 0f, TimeHandler.deltaTime * (fastSlow > 0f ? 2f : 0.5f));
         if (slow <= 0f) fastSlow = 0f;
-        if (regen > 0f && data != null && !data.dead) data.healthHandler.Heal(regen * TimeHandler.deltaTime);
     }
 
     public void RPCA_AddSlow(float slowToAdd, bool isFastSlow = false)
@@ -94,16 +85,9 @@ public class CharacterStatModifiers : MonoBehaviour
     public void DealtDamage(Vector2 damage, bool selfDamage, Player damagedPlayer = null)
     {
         if (lifeSteal != 0f && !selfDamage && data != null) data.healthHandler.Heal(damage.magnitude * lifeSteal);
-        DealtDamageAction?.Invoke(damage, selfDamage);
     }
 
     public void WasDealtDamage(Vector2 damage, bool selfDamage) { WasDealtDamageAction?.Invoke(damage, selfDamage); }
-
-    public void ConfigureMassAndSize()
-    {
-        if (data == null) return;
-        transform.localScale = Vector3.one * Mathf.Pow(data.maxHealth / 100f, 0.2f) * sizeMultiplier;
-    }
 }
 
 public abstract class Damagable : MonoBehaviour
@@ -115,11 +99,8 @@ public abstract class Damagable : MonoBehaviour
 
 public class HealthHandler : Damagable
 {
-    public float regeneration;
     public bool isRespawning;
     public float flyingFor;
-    public Action reviveAction;
-    public Action delayedReviveAction;
     CharacterData data;
 
     void Awake() { data = GetComponent<CharacterData>(); }
@@ -154,7 +135,6 @@ public class HealthHandler : Damagable
         if (data.health <= 0f)
         {
             if (!lethal) data.health = 1f;
-            else if (data.stats.remainingRespawns > 0) RPCA_Die_Phoenix(damage);
             else RPCA_Die(damage);
         }
     }
@@ -189,20 +169,6 @@ public class HealthHandler : Damagable
         if (data.dead) return;
         data.dead = true;
         data.health = 0f;
-    }
-
-    public void RPCA_Die_Phoenix(Vector2 deathDirection)
-    {
-        data.stats.remainingRespawns--;
-        Revive(true);
-    }
-
-    public void Revive(bool isFullRevive = true)
-    {
-        data.dead = false;
-        if (isFullRevive) data.stats.remainingRespawns = data.stats.respawns;
-        data.health = data.maxHealth;
-        reviveAction?.Invoke();
     }
 }
 
