@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnboundLib;
+using UnboundLib.Cards;
+using UnityEngine;
+
+namespace Example
+{
+    /// <summary>
+    /// dotnet run --project example -- "&lt;card&gt;" ... [--vs "&lt;card&gt;" ...] [--map &lt;key&gt;] [--menu "&lt;name&gt;"]
+    /// </summary>
+    public static class Program
+    {
+        static HashSet<GameObject> seen = new HashSet<GameObject>();
+
+        public static int Main(string[] args)
+        {
+            var mine = new List<string>();
+            var theirs = new List<string>();
+            string map = null, menu = null;
+            var side = mine;
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--vs") side = theirs;
+                else if (args[i] == "--map" && i + 1 < args.Length) map = args[++i];
+                else if (args[i] == "--menu" && i + 1 < args.Length) menu = args[++i];
+                else side.Add(args[i]);
+            }
+
+            var root = Path.Combine(Path.GetTempPath(), "standverse-example");
+            if (Directory.Exists(root)) Directory.Delete(root, true);
+            Host.Load(root);
+            Say("plug-in loaded; config: " + Host.Plugin.Config.ConfigFilePath);
+            foreach (var g in CardChoice.instance.cards.GroupBy(c => c.GetComponent<CustomCard>().GetModName()))
+                Console.WriteLine($"  {g.Key} ({g.Count()}): {string.Join(", ", g.Select(c => c.cardName))}");
+            Console.WriteLine($"  {CardChoice.instance.cards.Length} cards in all");
+
+            if (menu != null)
+            {
+                var m = Unbound.FindMenu(menu);
+                if (m == null) Console.WriteLine($"no menu '{menu}'; menus: {string.Join(", ", Unbound.Menus.Select(x => x.Name))}");
+                else
+                {
+                    m.Open();
+                    Console.WriteLine($"menu '{m.Name}':");
+                    foreach (var c in m.Controls) Console.WriteLine("  " + c);
+                }
+            }
+
+            var players = Host.NewRound();
+            // if (map != null) Say(Maps.Place(map) ? "map placed: " + map : "unknown map: " + map);
+            seen = Host.Objects();
+            PickAll(players[0], mine);
+            PickAll(players[1], theirs);
+            foreach (var p in players)
+                Console.WriteLine($"offers for player {p.playerID}: {string.Join(", ", Host.Offers(p, 5))}");
+
+            Host.BattleStart();
+            Say("battle start");
+            Round(players[0], players[1]);
+            Host.PointEnd();
+            Say("point end");
+            return 0;
+        }
+
+        static void PickAll(Player p, List<string> titles)
+        {
+            foreach (var t in titles)
+                Say(Host.Pick(p, t) ? $"player {p.playerID} picked '{t}'" : $"unknown card '{t}': skipped");
+        }
+
+        /// <summary>One short fixed round of input for both players.</summary>
+        static void Round(Player a, Player b)
+        {
+            Host.Aim(a, b); Host.Aim(b, a);
+            Host.Shoot(a); Frames.Run(0.5f); Say("player 0 shoots at player 1");
+            Host.Shoot(b); Frames.Run(0.5f); Say("player 1 shoots at player 0");
+            Host.Shoot(a); Frames.Run(0.05f); Host.Block(b); Frames.Run(0.5f); Say("player 0 shoots, player 1 blocks");
+            Host.Block(a); Frames.Run(0.1f); Host.Block(a); Frames.Run(0.5f); Say("player 0 double-taps block");
+            Host.Jump(a); Frames.Run(0.2f); Host.Jump(a); Frames.Run(0.8f); Say("player 0 jumps, then jumps in the air");
+            for (int i = 0; i < 3; i++) { Host.Aim(b, a); Host.Shoot(b); Frames.Run(0.35f); }
+            Say("player 1 empties the gun");
+            b.data.weaponHandler.gun.GetComponentInChildren<GunAmmo>().ReloadAmmo();
+            Frames.Step(); Say("player 1 reloads");
+            Frames.Run(3f); Say("idle 3 s");
+        }
+
+        /// <summary>Prints an action and what followed (the plug-in's log prints as it comes): objects spawned and removed,
+        /// both players' health and position.</summary>
+        static void Say(string what)
+        {
+            Console.WriteLine($"[{Time.time:0.00}s] {what}");
+            var now = Host.Objects();
+            var spawned = now.Where(g => !seen.Contains(g)).Select(g => g.name).ToList();
+            var removed = seen.Where(g => !now.Contains(g)).Select(g => g.name).ToList();
+            if (spawned.Count > 0) Console.WriteLine("    spawned: " + Names(spawned));
+            if (removed.Count > 0) Console.WriteLine("    removed: " + Names(removed));
+            seen = now;
+            foreach (var p in PlayerManager.instance.players)
+                Console.WriteLine($"    player {p.playerID}: health {p.data.health:0.#}/{p.data.maxHealth:0.#}{(p.data.dead ? " DEAD" : "")} at {p.transform.position}");
+        }
+
+        static string Names(List<string> names) =>
+            string.Join(", ", names.GroupBy(n => n).Select(g => g.Count() > 1 ? $"{g.Key} x{g.Count()}" : g.Key));
+    }
+}
