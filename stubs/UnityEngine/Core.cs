@@ -219,16 +219,18 @@ namespace UnityEngine
         internal bool done;
         internal object wait;
         internal float until;
+        internal int since;
         internal Coroutine(MonoBehaviour o, IEnumerator e) { owner = o; stack.Add(e); }
         internal void Stop() { done = true; owner.routines.Remove(this); }
-        // Phase: 0 = after Update (null, WaitForSeconds, nested), 1 = fixed, 2 = end of frame.
+        // Phase: 0 = after Update (null, WaitForSeconds, nested; from the next frame on), 1 = fixed, 2 = end of frame.
         internal bool Ready(int phase) => wait switch
         {
             WaitForFixedUpdate => phase == 1,
             WaitForEndOfFrame => phase == 2,
-            WaitForSeconds => phase == 0 && Time.time >= until,
-            Coroutine c => phase == 0 && c.done,
-            _ => phase == 0,
+            _ when phase != 0 || Time.frameCount <= since => false,
+            WaitForSeconds => Time.time >= until,
+            Coroutine c => c.done,
+            _ => true,
         };
         internal void Advance()
         {
@@ -243,8 +245,8 @@ namespace UnityEngine
                 if (!more) { stack.RemoveAt(stack.Count - 1); if (stack.Count == 0) { Stop(); return; } continue; }
                 var cur = top.Current;
                 if (cur is IEnumerator ie) { stack.Add(ie); continue; }
-                if (cur is Coroutine cr && cr.done) { wait = null; return; }
-                wait = cur;
+                wait = cur is Coroutine cr && cr.done ? null : cur;
+                since = Time.frameCount;
                 if (cur is WaitForSeconds ws) until = Time.time + ws.t;
                 return;
             }
