@@ -265,15 +265,13 @@ namespace UnityEngine
         public static void Step()
         {
             Time.unscaledDeltaTime = FrameTime;
-            Time.unscaledTime += FrameTime;
-            Time.realtimeSinceStartup += FrameTime;
-            Time.deltaTime = FrameTime * Time.timeScale;
-            Time.time += Time.deltaTime;
+            Time.ut += FrameTime;
+            Time.t += Time.deltaTime;
             Time.frameCount++;
             foreach (var b in Snapshot()) if (!b.started && b.isActiveAndEnabled) RunStart(b);
             if (Time.timeScale > 0)
             {
-                Time.fixedTime += Time.fixedDeltaTime;
+                Time.ft += Time.fixedDeltaTime;
                 Time.inFixed = true;
                 Call("FixedUpdate");
                 Time.inFixed = false;

@@ -9,17 +9,17 @@ namespace UnityEngine
 {
     public static class Time
     {
-        static float dt;
+        internal static double t, ft, ut;
         internal static bool inFixed;
-        public static float time { get; internal set; }
-        public static float deltaTime { get => inFixed ? fixedDeltaTime : dt; internal set => dt = value; }
+        public static float time => (float)t;
+        public static float deltaTime { get => inFixed ? fixedDeltaTime : unscaledDeltaTime * timeScale; }
         // FixedUpdate runs once per frame, so the fixed step defaults to the frame's 1/60 s.
         public static float fixedDeltaTime { get; set; } = Frames.FrameTime;
-        public static float fixedTime { get; internal set; }
+        public static float fixedTime => (float)ft;
         public static float timeScale { get; set; } = 1;
-        public static float unscaledTime { get; internal set; }
+        public static float unscaledTime => (float)ut;
         public static float unscaledDeltaTime { get; internal set; }
-        public static float realtimeSinceStartup { get; internal set; }
+        public static float realtimeSinceStartup => (float)ut;
         public static int frameCount { get; internal set; }
     }
 
