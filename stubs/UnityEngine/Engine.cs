@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (host engine): Time, Debug, Application, Screen, scenes and other engine statics.
+// Stand-in for UnityEngine (host engine): Time, Debug, Screen, quality and sorting-layer settings, scenes.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -58,8 +58,6 @@ namespace UnityEngine
         public Vector2 point { get; set; }
         public Vector2 normal { get; set; }
         public float distance { get; set; }
-        public float fraction { get; set; }
-        public Vector2 centroid { get; set; }
         public Collider2D collider { get; set; }
         public Transform transform => collider ? collider.transform : null;
         public static implicit operator bool(RaycastHit2D h) => h.collider != null;
@@ -78,16 +76,14 @@ namespace UnityEngine
     public static class Physics2D
     {
         public const int DefaultRaycastLayers = ~4;
-        public static bool queriesStartInColliders { get; set; } = true;
-        public static bool queriesHitTriggers { get; set; } = true;
-        static IEnumerable<Collider2D> All(int mask) => Frames.Live(typeof(Collider2D), false).Cast<Collider2D>().Where(c => c.Queryable(mask) && (queriesHitTriggers || !c.isTrigger));
+        static IEnumerable<Collider2D> All(int mask) => Frames.Live(typeof(Collider2D), false).Cast<Collider2D>().Where(c => c.Queryable(mask));
 
         internal static bool Contains(Collider2D c, Vector2 p)
         {
             if (c is CircleCollider2D cc) { var (o, r) = cc.World(); return (p - o).sqrMagnitude <= r * r; }
             var pts = c.WorldPoints(); bool inside = false;
             for (int i = 0, j = pts.Length - 1; i < pts.Length; j = i++)
-                    if ((pts[i].y > p.y) != (pts[j].y > p.y) && p.x < (pts[j].x - pts[i].x) * (p.y - pts[i].y) / (pts[j].y - pts[i].y) + pts[i].x) inside = !inside;
+                if ((pts[i].y > p.y) != (pts[j].y > p.y) && p.x < (pts[j].x - pts[i].x) * (p.y - pts[i].y) / (pts[j].y - pts[i].y) + pts[i].x) inside = !inside;
             return inside;
         }
         static IEnumerable<(Vector2 a, Vector2 b)> Edges(Collider2D c)
@@ -105,13 +101,9 @@ namespace UnityEngine
 
         static bool Cast(Collider2D c, Vector2 o, Vector2 d, float max, out RaycastHit2D hit)
         {
-            hit = default;
-            if (Contains(c, o))
-            {
-                if (!queriesStartInColliders) return false;
-                hit = new() { point = o, normal = Vector2.zero, distance = 0, fraction = 0, collider = c, centroid = o };
-                return true;
-            }
+            // A ray that starts inside a collider hits it at distance 0 with a zero normal.
+            hit = new() { point = o, collider = c };
+            if (Contains(c, o)) return true;
             float best = float.MaxValue; Vector2 n = default;
             if (c is CircleCollider2D cc)
             {
@@ -127,17 +119,17 @@ namespace UnityEngine
                 }
             if (best > max) return false;
             var pt = o + d * best;
-            hit = new() { point = pt, normal = n, distance = best, fraction = max > 0 && !float.IsInfinity(max) ? best / max : 0, collider = c, centroid = pt };
+            hit = new() { point = pt, normal = n, distance = best, collider = c };
             return true;
         }
 
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        static RaycastHit2D[] Hits(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             var d = direction.normalized; var res = new List<RaycastHit2D>();
             foreach (var c in All(layerMask)) if (Cast(c, origin, d, distance, out var h)) res.Add(h);
             return res.OrderBy(h => h.distance).ToArray();
         }
-        public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Fill(RaycastAll(origin, direction, distance, layerMask), results);
+        public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Fill(Hits(origin, direction, distance, layerMask), results);
 
         public static Collider2D[] OverlapCircleAll(Vector2 p, float r, int layerMask = DefaultRaycastLayers) => All(layerMask).Where(c => (Closest(c, p) - p).sqrMagnitude <= r * r).ToArray();
         public static int OverlapCircleNonAlloc(Vector2 p, float r, Collider2D[] results, int layerMask = DefaultRaycastLayers) => Fill(OverlapCircleAll(p, r, layerMask), results);
