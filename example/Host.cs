@@ -4,6 +4,9 @@ using System.IO;
 using System.Linq;
 using BepInEx;
 using BepInEx.Bootstrap;
+using MapsExt;
+using Sirenix.Serialization;
+using UnityEngine.SceneManagement;
 using StandverseCards;
 using UnboundLib.GameModes;
 using UnityEngine;
@@ -47,6 +50,26 @@ namespace Example
             var b = PlayerAssigner.instance.CreatePlayer(1, new Vector3(6f, 0.5f, 0f));
             Frames.Step();
             return new[] { a, b };
+        }
+
+        /// <summary>Loads one of the plug-in's map files as MapsExtended would, makes it the current map
+        /// and puts the players on its spawn points; false for an unknown key.</summary>
+        public static bool PlaceMap(string key)
+        {
+            var file = Path.Combine(Paths.PluginPath, "dalvovik-StandverseCards", key + ".map");
+            if (!File.Exists(file)) return false;
+            var data = SerializationUtility.DeserializeValue<CustomMap>(File.ReadAllBytes(file), DataFormat.JSON);
+            var go = new GameObject(key);
+            var map = go.AddComponent<Map>();
+            MapsExtended.LoadMap(go, data);
+            MapManager.instance.currentMap = new MapWrapper(map, SceneManager.GetActiveScene());
+            map.hasEntered = true;
+            var spawns = go.GetComponentsInChildren<Transform>().Where(t => t.name == "Spawn").ToList();
+            var players = PlayerManager.instance.players;
+            for (int i = 0; i < players.Count && spawns.Count > 0; i++)
+                players[i].transform.position = spawns[i % spawns.Count].position;
+            Frames.Run(0.05f);
+            return true;
         }
 
         public static CardInfo Card(string title) =>

@@ -50,7 +50,7 @@ namespace Example
             }
 
             var players = Host.NewRound();
-            // if (map != null) Say(Maps.Place(map) ? "map placed: " + map : "unknown map: " + map);
+            if (map != null) Say(Host.PlaceMap(map) ? "map placed: " + map : "unknown map: " + map);
             seen = Host.Objects();
             PickAll(players[0], mine);
             PickAll(players[1], theirs);
