@@ -1,5 +1,13 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using BepInEx;
+using BepInEx.Bootstrap;
+using BepInEx.Configuration;
 using Example;
+using HarmonyLib;
+using StandverseCards.Maps;
+using UnityEngine;
 using Xunit;
 
 namespace StandverseCards.Tests
@@ -11,6 +19,97 @@ namespace StandverseCards.Tests
         {
             Assert.Equal(166, CardChoice.instance.cards.Length);
             Assert.Contains(Host.Log, l => l.Contains("Standverse Cards 0.5.0 loaded"));
+        }
+
+        // ---- Load: the config-version migration, each branch on its own file ----
+
+        [Fact]
+        public void UnversionedFileResetsEveryEntryButMeta()
+        {
+            var (cfg, saved) = AwakeOn(null,
+                "[Sound]", "Volume = 0.5",
+                "[STARDUST CRUSADERS - The World]", "TimeStopSeconds = 1.7",
+                "[STAND CORE]", "SpiritOpacity = 0.5",
+                "[STEEL BALL RUN - Next Valentine]", "SavesPerPoint = 2");
+            foreach (var def in cfg.Keys.Where(d => d.Section != "Meta"))
+                Assert.Equal(Host.Plugin.Config[def].DefaultValue, cfg[def]);
+            Assert.Equal(5, Val(cfg, "Meta", "ConfigVersion"));
+            Assert.DoesNotContain("TimeStopSeconds = 1.7", saved);
+            Assert.Contains("ConfigVersion = 5", saved);
+        }
+
+        [Fact]
+        public void Version1FileMovesOnlyValuesAtAnOldDefault()
+        {
+            var (cfg, saved) = AwakeOn(1,
+                "[STARDUST CRUSADERS - The World]", "TimeStopSeconds = 1.7",
+                "[STEEL BALL RUN - The World Diego]", "StopSeconds = 1.4",
+                "[STEEL BALL RUN - Next Valentine]", "SafeSeconds = 0.6",
+                "[STAND FUSION - Za Warudo Stopwatch]", "Cooldown = 5",
+                "[STEEL BALL RUN - Tusk Act 2]", "HoleDamage = 16", "HoleCrawlSpeed = 10",
+                "[Sound]", "Volume = 0.5");
+            Assert.Equal(1.7f, Val(cfg, "STARDUST CRUSADERS - The World", "TimeStopSeconds"));
+            Assert.Equal(2.5f, Val(cfg, "STEEL BALL RUN - The World Diego", "StopSeconds"));      // v1->v2
+            Assert.Equal(0.7f, Val(cfg, "STEEL BALL RUN - Next Valentine", "SafeSeconds"));      // v2->v3
+            Assert.Equal(3f, Val(cfg, "STAND FUSION - Za Warudo Stopwatch", "Cooldown"));        // v3->v4
+            Assert.Equal(13f, Val(cfg, "STEEL BALL RUN - Tusk Act 2", "HoleDamage"));            // v4->v5
+            Assert.Equal(10f, Val(cfg, "STEEL BALL RUN - Tusk Act 2", "HoleCrawlSpeed"));
+            Assert.Equal(0.5f, Val(cfg, "Sound", "Volume"));
+            Assert.Contains("ConfigVersion = 5", saved);
+            Assert.Contains("TimeStopSeconds = 1.7", saved);
+            Assert.DoesNotContain("HoleDamage = 16", saved);
+        }
+
+        [Fact]
+        public void RequiemHealFloorsAtOne()
+        {
+            Assert.Equal(1f, Val(AwakeOn(1, "[STEEL BALL RUN - Next Valentine]", "HealthShare = 0.4").cfg, "STEEL BALL RUN - Next Valentine", "HealthShare"));
+        }
+
+        [Fact]
+        public void Version5FileIsLeftAsItIsAndNotSaved()
+        {
+            string[] lines = { "[OVER HEAVEN - Config]", "SectionVersion = 4", "[STARDUST CRUSADERS - The World]", "TimeStopSeconds = 1.6",
+                "[STEEL BALL RUN - Next Valentine]", "HealthShare = 0.4" };
+            var (cfg, saved) = AwakeOn(5, lines);
+            Assert.Equal(1.6f, Val(cfg, "STARDUST CRUSADERS - The World", "TimeStopSeconds"));
+            Assert.Equal(0.4f, Val(cfg, "STEEL BALL RUN - Next Valentine", "HealthShare"));
+            Assert.Equal(string.Join("\n", new[] { "[Meta]", "ConfigVersion = 5" }.Concat(lines)), saved);
+        }
+
+        static object Val(Dictionary<ConfigDefinition, object> cfg, string section, string key) => cfg[new ConfigDefinition(section, key)];
+
+        /// <summary>Runs Awake of a second plug-in on a config file of these lines (under [Meta] ConfigVersion when given) and
+        /// returns its config and the file after. The sections' config now reads that file: its entries go back to their
+        /// defaults, as the shared plug-in's fresh file holds; the rest Awake set globally goes back to the shared plug-in.</summary>
+        static (Dictionary<ConfigDefinition, object> cfg, string saved) AwakeOn(int? version, params string[] lines)
+        {
+            var dir = Path.Combine(Root, "cfg-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var file = Path.Combine(dir, Plugin.ModId + ".cfg");
+            File.WriteAllText(file, string.Join("\n", (version == null ? lines : new[] { "[Meta]", "ConfigVersion = " + version }.Concat(lines))));
+            var configPath = Paths.ConfigPath;
+            var maps = MapKit.Maps.ToList();
+            var log = Plugin.Log;
+            var mapsExtended = Chainloader.PluginInfos[Host.MapsExtendedGuid];
+            // Without MapsExtended listed the map kit writes no map files; its discovery starts from an empty list.
+            Chainloader.PluginInfos.Remove(Host.MapsExtendedGuid);
+            MapKit.Maps.Clear();
+            Paths.ConfigPath = dir;
+            new Harmony(Plugin.ModId).UnpatchAll(Plugin.ModId);
+            var go = new GameObject("second plug-in");
+            var cfg = go.AddComponent<Plugin>().Config;
+            Object.DestroyImmediate(go);
+            var values = cfg.Keys.ToDictionary(d => d, d => cfg[d].BoxedValue);
+            foreach (var def in cfg.Keys) cfg[def].BoxedValue = cfg[def].DefaultValue;
+            Paths.ConfigPath = configPath;
+            Chainloader.PluginInfos[Plugin.ModId] = Host.Plugin.Info;
+            Chainloader.PluginInfos[Host.MapsExtendedGuid] = mapsExtended;
+            Plugin.Instance = Host.Plugin;
+            Plugin.Log = MapKit.Log = log;
+            MapKit.Maps.Clear();
+            MapKit.Maps.AddRange(maps);
+            return (values, File.ReadAllText(file).Replace("\r", "").TrimEnd());
         }
     }
 }
