@@ -6,7 +6,13 @@ using BepInEx.Bootstrap;
 using BepInEx.Configuration;
 using Example;
 using HarmonyLib;
+using StandverseCards.Cards;
+using StandverseCards.Core;
 using StandverseCards.Maps;
+using StandverseCards.Sections.GoldenWind;
+using StandverseCards.Sections.Stardust;
+using StandverseCards.Weapons;
+using UnboundLib.Cards;
 using UnityEngine;
 using Xunit;
 
@@ -18,7 +24,198 @@ namespace StandverseCards.Tests
         public void StartBuildsEveryCardAndLogsLoaded()
         {
             Assert.Equal(166, CardChoice.instance.cards.Length);
+            Assert.All(CardChoice.instance.cards, c => Assert.Equal(typeof(Plugin).Assembly, c.GetComponent<CustomCard>().GetType().Assembly));
+            Assert.Equal(11, CardChoice.instance.cards.Select(c => c.GetComponent<CustomCard>().GetModName()).Distinct().Count());
+            Assert.NotNull(StandDirector.Instance);
+            var drivers = GameObject.Find("dalvovik-mapkit-StandverseCards");
+            Assert.NotNull(drivers.GetComponent<MapKitPadDriver>() ?? (Component)drivers.GetComponent<MapKitBreakDriver>());
             Assert.Contains(Host.Log, l => l.Contains("Standverse Cards 0.5.0 loaded"));
+        }
+
+        // ---- Card offers: CardGate filters CardChoice's draw ----
+
+        [Fact]
+        public void GatedCardIsOfferedOnlyToAPlayerWhoMeetsItsGate()
+        {
+            Host.Pick(me, "Hamon Breathing");
+            Assert.True(Offered(me, "Zoom Punch"));
+            Assert.False(Offered(foe, "Zoom Punch"));
+            Assert.True(Offered(foe, "Hamon Breathing"));
+        }
+
+        [Fact]
+        public void RequireEachNeedsACardFromEveryGroup()
+        {
+            Host.Pick(me, "Crazy Diamond");
+            Assert.False(Offered(me, "Shining Diamond"));
+            Host.Pick(me, "Dorarara");
+            Assert.True(Offered(me, "Shining Diamond"));
+        }
+
+        [Fact]
+        public void ExclusiveCardsShutEachOtherOut()
+        {
+            Host.Pick(me, "Stone Mask");
+            Assert.True(Offered(me, "Boiling Blood Veins"));
+            Host.Pick(me, "Divine Sandstorm");
+            Assert.False(Offered(me, "Boiling Blood Veins"));
+        }
+
+        [Fact]
+        public void PlayerRuleDecidesTheOffer()
+        {
+            Assert.False(Offered(me, "Saint's Corpse"));
+            Host.Pick(me, "D4C");
+            Assert.True(Offered(me, "Saint's Corpse"));
+        }
+
+        [Fact]
+        public void StandRulesCapBasesAndNeedParentsAndOneOverHeaven()
+        {
+            Assert.False(Offered(me, "Tusk Act 2"));
+            Host.Pick(me, "Tusk Act 1");
+            Assert.True(Offered(me, "Tusk Act 2"));
+            foreach (var t in new[] { "Magician's Red", "Hermit Purple", "Killer Queen" }) Host.Pick(me, t);
+            Assert.False(Offered(me, "The World"));
+            Assert.True(Offered(foe, "The World"));
+            foreach (var t in new[] { "The World", "Stand Arrow" }) Host.Pick(foe, t);
+            Assert.True(Offered(foe, "The World Over Heaven"));
+            Host.Pick(foe, "Gold Experience Requiem");
+            Assert.False(Offered(foe, "The World Over Heaven"));
+        }
+
+        [Fact]
+        public void SingleCopyCardIsOfferedOnceAndAStackingCardAgain()
+        {
+            Host.Pick(me, "Stone Mask");
+            Host.Pick(me, "Ladybug Brooch");
+            Assert.False(Offered(me, "Stone Mask"));
+            Assert.True(Offered(me, "Ladybug Brooch"));
+        }
+
+        [Fact]
+        public void GunReplacersShutEachOtherOut()
+        {
+            Host.Pick(me, "Emperor");
+            Assert.False(Offered(me, "Anubis"));
+            Assert.False(Offered(me, "Beach Boy"));
+            Assert.True(Offered(foe, "Anubis"));
+        }
+
+        [Fact]
+        public void CardCopiesAreCounted()
+        {
+            Host.Pick(me, "Ladybug Brooch");
+            Host.Pick(me, "Ladybug Brooch");
+            Assert.Equal(2, Copies.Of<GwLadybug>(me));
+            Assert.Single(me.GetComponents<GwLadybug>());
+        }
+
+        /// <summary>Whether draws from a pool of only this card and an ungated filler ever offer the card to the player.</summary>
+        static bool Offered(Player p, string card, string filler = "Your Next Line Is")
+        {
+            var all = CardChoice.instance.cards;
+            CardChoice.instance.cards = new[] { Host.Card(card), Host.Card(filler) };
+            UnityEngine.Random.InitState(7);
+            try { return Host.Offers(p, 20).Contains(card); }
+            finally { CardChoice.instance.cards = all; }
+        }
+
+        // ---- Battle start and point end ----
+
+        [Fact]
+        public void PointEndResetsTimeStopRushGuardsArmedShotsAndCounters()
+        {
+            Host.Pick(me, "The World");
+            Host.Pick(foe, "Star Platinum");
+            Host.BattleStart();
+            foe.transform.position = new Vector3(-4f, 0.5f, 0f);
+            Host.Aim(foe, me);
+            Host.Block(foe);
+            Host.Block(me);
+            Frames.Run(0.2f);
+            StandCounters.SilenceStand(foe.playerID, Cutscene.Cine.Now + 30f);
+            Assert.True(TimeStop.IsFrozen(foe) && StandGun.IsArmed(me) && StandRush.IsRushing(foe) && ScGuard.Count > 0 && StandCounters.IsStandSilenced(foe));
+            Host.PointEnd();
+            Assert.False(TimeStop.IsStopping(me) || TimeStop.IsFrozen(foe));
+            Assert.False(StandGun.IsArmed(me) || StandRush.IsRushing(foe) || StandCounters.IsStandSilenced(foe));
+            Assert.Equal(0, ScGuard.Count);
+        }
+
+        // ---- The core's shared machinery as cards use it ----
+
+        [Fact]
+        public void StandSpiritComesWithAStandCardAndGoesWhenItIsLost()
+        {
+            Host.Pick(me, "Star Platinum");
+            Frames.Run(0.2f);
+            Assert.NotNull(me.GetComponent<StandSpirit>());
+            me.data.currentCards.RemoveAll(c => c.cardName == "Star Platinum");
+            Frames.Run(0.2f);
+            Assert.Null(me.GetComponent<StandSpirit>());
+        }
+
+        [Fact]
+        public void TimeStopFreezesTheFoeAndItsBulletsThenResumes()
+        {
+            Host.Pick(me, "The World");
+            Host.BattleStart();
+            Host.Aim(foe, me);
+            Host.Shoot(foe);
+            Host.Block(me);
+            Frames.Run(0.1f);
+            var bullet = Object.FindObjectsOfType<ProjectileHit>().Single().transform;
+            Vector3 foeAt = foe.transform.position, bulletAt = bullet.position;
+            Frames.Run(1f);
+            Assert.True(TimeStop.IsFrozen(foe));
+            Assert.Equal(foeAt, foe.transform.position);
+            Assert.Equal(bulletAt, bullet.position);
+            Frames.Run(4f);
+            Assert.False(TimeStop.IsFrozen(foe));
+            Assert.True(bullet == null || bullet.position != bulletAt);
+        }
+
+        [Fact]
+        public void RushLandsItsVolley()
+        {
+            Host.Pick(me, "Star Platinum");
+            Host.BattleStart();
+            foe.transform.position = new Vector3(-4f, 0.5f, 0f);
+            Host.Aim(me, foe);
+            Host.Block(me);
+            Frames.Run(1.5f);
+            Assert.True(foe.data.health < foe.data.maxHealth - 20f);
+        }
+
+        [Fact]
+        public void ArmedStandShotCarriesItsKindToItsHit()
+        {
+            Host.Pick(me, "Magician's Red");
+            Host.BattleStart();
+            Frames.Run(0.1f);
+            Assert.True(StandGun.IsArmed(me, ScMagiciansRed.CrossfireKind));
+            Host.Aim(me, foe);
+            Host.Shoot(me);
+            Assert.Equal(ScMagiciansRed.CrossfireKind, StandGun.KindOf(Object.FindObjectsOfType<ProjectileHit>().Single().gameObject));
+            Frames.Run(0.6f);
+            float afterHit = foe.data.health;
+            Assert.True(afterHit < foe.data.maxHealth);
+            Frames.Run(1f);
+            Assert.True(foe.data.health < afterHit);
+        }
+
+        [Fact]
+        public void WeaponKitClaimsTheGunAndDrawsItsHud()
+        {
+            foreach (var card in new[] { "Emperor", "Anubis", "Foo Fighters", "Tusk Act 1", "Tusk Act 4", "Cream Starter", "Beach Boy" })
+            {
+                var p = Host.NewRound()[0];
+                Host.Pick(p, card);
+                Host.BattleStart();
+                Frames.Run(0.2f);
+                Assert.True(WeaponKit.IsClaimed(p), card);
+                Assert.Contains(p.data.weaponHandler.gun.GetComponentsInChildren<Transform>(), t => t.name == "DalvovikWeaponHud");
+            }
         }
 
         // ---- Load: the config-version migration, each branch on its own file ----
