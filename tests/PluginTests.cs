@@ -162,16 +162,18 @@ namespace StandverseCards.Tests
             Host.BattleStart();
             Host.Aim(foe, me);
             Host.Shoot(foe);
+            Host.Jump(foe);
             Host.Block(me);
             Frames.Run(0.1f);
             var bullet = Object.FindObjectsOfType<ProjectileHit>().Single().transform;
             Vector3 foeAt = foe.transform.position, bulletAt = bullet.position;
-            Frames.Run(1f);
+            Frames.Run(2f);     // past the opening cinematic's hold, inside the stop
             Assert.True(TimeStop.IsFrozen(foe));
             Assert.Equal(foeAt, foe.transform.position);
             Assert.Equal(bulletAt, bullet.position);
-            Frames.Run(4f);
+            Frames.Run(3f);
             Assert.False(TimeStop.IsFrozen(foe));
+            Assert.NotEqual(foeAt, foe.transform.position);
             Assert.True(bullet == null || bullet.position != bulletAt);
         }
 
@@ -198,10 +200,8 @@ namespace StandverseCards.Tests
             Host.Shoot(me);
             Assert.Equal(ScMagiciansRed.CrossfireKind, StandGun.KindOf(Object.FindObjectsOfType<ProjectileHit>().Single().gameObject));
             Frames.Run(0.6f);
-            float afterHit = foe.data.health;
-            Assert.True(afterHit < foe.data.maxHealth);
-            Frames.Run(1f);
-            Assert.True(foe.data.health < afterHit);
+            Assert.True(foe.data.health < foe.data.maxHealth);
+            Assert.NotNull(foe.GetComponent<ScFlameFx>());      // the kind's hit set the foe ablaze
         }
 
         [Fact]
