@@ -112,11 +112,13 @@ namespace StandverseCards.Tests
         // ---- Battle start and point end ----
 
         [Fact]
-        public void PointEndResetsTimeStopRushGuardsArmedShotsAndCounters()
+        public void BattleStartAndPointEndResetTimeStopRushGuardsArmedShotsAndCounters()
         {
             Host.Pick(me, "The World");
             Host.Pick(foe, "Star Platinum");
+            StandCounters.SilenceStand(foe.playerID, Cutscene.Cine.Now + 30f);
             Host.BattleStart();
+            Assert.False(StandCounters.IsStandSilenced(foe));
             foe.transform.position = new Vector3(-4f, 0.5f, 0f);
             Host.Aim(foe, me);
             Host.Block(foe);
