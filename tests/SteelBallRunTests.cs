@@ -32,6 +32,17 @@ namespace StandverseCards.Tests
             Frames.Run(wait);
         }
 
+        /// <summary>Shoots into the floor just ahead: a trigger pull (and a landed bullet) that hits no one.</summary>
+        void FireAtFloor()
+        {
+            me.data.input.holdAim = new Vector3(0.3f, -1f, 0f);
+            Host.Shoot(me);
+            Frames.Run(0.5f);
+        }
+
+        /// <summary>A foe that lives through the big shot, so what it does after the damage shows.</summary>
+        void Tough() => foe.data.maxHealth = foe.data.health = 1000f;
+
         static T[] All<T>() where T : Object => Object.FindObjectsOfType<T>();
         static int Count(string name) => Host.Objects().Count(g => g.name == name);
 
@@ -46,6 +57,18 @@ namespace StandverseCards.Tests
             Assert.True(hit < 100f);
             Frames.Run(2f);
             Assert.True(foe.data.health < hit, $"drill: {hit} -> {foe.data.health}");
+        }
+
+        [Fact]
+        public void TuskAct2NailInTheFloorOpensAHoleThatCrawlsToTheFoe()
+        {
+            Start("Tusk Act 1", "Tusk Act 2");
+            // A map's ground under the floor line, for the hole to crawl along.
+            var ground = new GameObject("Ground");
+            ground.transform.position = new Vector3(0f, -0.5f, 0f);
+            ground.AddComponent<BoxCollider2D>().size = new Vector2(40f, 1f);
+            FireAtFloor();
+            Assert.True(RunUntil(() => foe.data.health < 100f, 4f), "the spin hole reached the foe");
         }
 
         [Fact]
@@ -64,6 +87,50 @@ namespace StandverseCards.Tests
             Start("Golden Spin", "Wrecking Ball");
             Host.Block(me);
             Assert.True(RunUntil(() => foe.data.health < 100f, 2f));
+        }
+
+        [Fact]
+        public void GoldenSpinThirdShotIsASteelBallThatLocksTheFoe()
+        {
+            Start("Golden Spin");
+            Tough();
+            FireAtFloor(); FireAtFloor();
+            Fire(me, 0f);
+            Assert.True(RunUntil(() => foe.data.isStunned, 1f), "spin lock");
+        }
+
+        [Fact]
+        public void GoldenRotationThirdShotIsAGoldenNailThatBoresThroughWalls()
+        {
+            Start("Tusk Act 1", "Golden Spin", "Golden Rotation");
+            Tough();
+            FireAtFloor(); FireAtFloor();
+            Fire(me, 0f);
+            var nail = All<ProjectileHit>().Single(h => h.ownPlayer == me);
+            Assert.Equal(SbSpin.GoldenRotationKind, Core.StandGun.KindOf(nail.gameObject));
+            var ray = nail.GetComponent<RayCastTrail>();
+            Assert.Equal(ray.ignoreWallsMask, ray.mask);
+            Assert.True(RunUntil(() => foe.data.isStunned, 1f), "spin lock");
+        }
+
+        [Fact]
+        public void BallBreakerThirdShotSilencesAndLocksTheBlock()
+        {
+            Start("Golden Spin", "Ball Breaker");
+            Tough();
+            FireAtFloor(); FireAtFloor();
+            Fire(me, 0f);
+            Assert.True(RunUntil(() => foe.data.isSilenced, 1f), "silenced");
+            Assert.True(foe.data.block.IsOnCD());
+        }
+
+        [Fact]
+        public void TubularBellsThirdShotIsABalloonThatPopsIntoNeedles()
+        {
+            Start("Tubular Bells");
+            FireAtFloor(); FireAtFloor();
+            Fire(me, 0f);
+            Assert.True(RunUntil(() => All<SbNeedleOrb>().Length > 0, 2f), "needles");
         }
 
         // ---- D4C and its cards ----
@@ -99,6 +166,16 @@ namespace StandverseCards.Tests
             Fire(foe);
             Assert.False(me.data.dead);
             Assert.Equal(me.data.maxHealth, me.data.health);
+        }
+
+        [Fact]
+        public void ParallelCrossfireFourthShotTheDoubleFiresFromBehindTheFoe()
+        {
+            Start("D4C", "Parallel Crossfire");
+            FireAtFloor(); FireAtFloor(); FireAtFloor();
+            Frames.Run(1.5f);
+            FireAtFloor();
+            Assert.True(RunUntil(() => foe.data.health < 100f, 2f), "the Double's shot");
         }
 
         // ---- Part 7 Stands ----
@@ -192,6 +269,106 @@ namespace StandverseCards.Tests
             Assert.Equal(100f, me.data.health);
             Assert.True(RunUntil(() => foe.data.health < 100f, 2f), "drops fell on the shooter");
             Assert.Equal(100f, me.data.health);
+        }
+
+        // ---- the other Steel Ball Run Stands ----
+
+        [Fact]
+        public void OhLonesomeMeBlockLassosTheFoeAndReelsItIn()
+        {
+            Start("Oh! Lonesome Me");
+            Host.Block(me);
+            Frames.Run(1f);
+            Assert.True(foe.data.health < 100f);
+            Assert.True(foe.transform.position.x < 0f, "reeled to " + foe.transform.position);
+        }
+
+        [Fact]
+        public void InASilentWaySoundsGoOffWhenTheFoeTouchesThem()
+        {
+            Start("In a Silent Way");
+            foe.transform.position = new Vector3(-2f, 0.5f, 0f);
+            Host.Aim(me, foe);
+            Host.Block(me);
+            Assert.Equal(3, Count("SV_SbSound"));
+            Assert.True(RunUntil(() => foe.data.health < 100f, 2f));
+        }
+
+        [Fact]
+        public void WiredBlockDropsHooksThatHaulTheFoeUp()
+        {
+            Start("Wired");
+            Host.Block(me);
+            Assert.True(RunUntil(() => foe.transform.position.y > 2f, 1f), "hauled to " + foe.transform.position);
+            Assert.True(foe.data.health < 100f);
+        }
+
+        [Fact]
+        public void TombOfTheBoomHitMagnetisesAndBlockSendsIronShards()
+        {
+            Start("Tomb of the Boom");
+            Fire(me);
+            float hit = foe.data.health;
+            Host.Block(me);
+            Assert.True(RunUntil(() => foe.data.health < hit, 1f), "shards");
+        }
+
+        [Fact]
+        public void ListenToMyRhythmThirdBulletSticksAPinThatBlowsWhenTheFoeMoves()
+        {
+            Start("Listen to My Rhythm");
+            FireAtFloor(); FireAtFloor();
+            Fire(me);
+            float hit = foe.data.health;
+            Assert.True(hit < 100f);
+            Host.Jump(foe);
+            Assert.True(RunUntil(() => foe.data.health < hit, 1f), "boom");
+        }
+
+        [Fact]
+        public void SaintsCorpsePartPickedUpRaisesShotDamage()
+        {
+            Start("Mandom", "Saint's Corpse");
+            Assert.True(RunUntil(() => Count("SV_SbRelic") == 1, 5f), "a part appears");
+            me.transform.position = GameObject.Find("SV_SbRelic").transform.position;
+            try
+            {
+                Assert.True(RunUntil(() => Count("SV_SbRelic") == 0, 0.5f), "picked up");
+                Fire(me);
+                Assert.True(foe.data.health < 100f - Plain, "stronger shot: " + foe.data.health);
+            }
+            finally { Host.Hook(UnboundLib.GameModes.GameModeHooks.HookGameEnd); }
+        }
+
+        // ---- Gyro Zeppeli ----
+
+        [Fact]
+        public void GyroZeppeliBlockThrowsASteelBallThatSpinsTheFoe()
+        {
+            Start("Gyro Zeppeli");
+            Host.Block(me);
+            Assert.True(RunUntil(() => foe.data.health < 100f, 1f));
+            Assert.True(foe.data.isStunned);
+        }
+
+        [Fact]
+        public void ZeppeliHealingCaughtBallHeals()
+        {
+            Start("Gyro Zeppeli", "Zeppeli Healing");
+            Fire(foe);
+            float hurt = me.data.health;
+            Host.Block(me);
+            Assert.True(RunUntil(() => me.data.health > hurt, 3f), "healed");
+        }
+
+        [Fact]
+        public void SpinRicochetBallBouncesOnToTheNextFoe()
+        {
+            Start("Gyro Zeppeli", "Spin Ricochet");
+            var third = PlayerAssigner.instance.CreatePlayer(2, new Vector3(10f, 0.5f, 0f));
+            Frames.Step();
+            Host.Block(me);
+            Assert.True(RunUntil(() => third.data.health < 100f, 2f), "ricochet");
         }
 
         /// <summary>Motes.cs decoded the volley kinds swapped (1 as drops, 2 as knives): Diego's knives
