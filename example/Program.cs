@@ -29,8 +29,7 @@ namespace Example
                 else side.Add(args[i]);
             }
 
-            var root = Path.Combine(Path.GetTempPath(), "standverse-example");
-            if (Directory.Exists(root)) Directory.Delete(root, true);
+            var root = Path.Combine(Path.GetTempPath(), "standverse-example-" + Environment.ProcessId);
             Host.Load(root);
             Say("plug-in loaded; config: " + Host.Plugin.Config.ConfigFilePath);
             foreach (var g in CardChoice.instance.cards.GroupBy(c => c.GetComponent<CustomCard>().GetModName()))
@@ -62,6 +61,8 @@ namespace Example
             Round(players[0], players[1]);
             Host.PointEnd();
             Say("point end");
+            Directory.SetCurrentDirectory(Path.GetTempPath());
+            Directory.Delete(root, true);
             return 0;
         }
 
