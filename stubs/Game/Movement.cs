@@ -137,7 +137,7 @@ public class PlayerMovement : MonoBehaviour
     }
 }
 
-// The ground: the level floor at y = 0 holds the player's feet and gives back the jumps.
+// The ground: the tops of the current map's solid colliders (without a map, the floor at y = 0) hold the player's feet and give back the jumps.
 public class PlayerCollision : MonoBehaviour
 {
     internal const float Floor = 0f;
@@ -154,7 +154,7 @@ public class PlayerCollision : MonoBehaviour
         if (ignoreWallFor > 0) { ignoreWallFor--; lastPos = transform.position; return; }
         var pos = (Vector2)transform.position;
         var vel = data.playerVel;
-        float feet = Floor + 0.5f * transform.localScale.y;
+        float half = 0.5f * transform.localScale.y, feet = Ground(pos.x, Mathf.Max(pos.y, lastPos.y) - half) + half;
         if (pos.y <= feet && vel.velocity.y <= 0f)
         {
             transform.position = new Vector3(pos.x, feet, transform.position.z);
@@ -164,6 +164,20 @@ public class PlayerCollision : MonoBehaviour
         }
         else if (pos.y > feet + 0.01f) data.isGrounded = false;
         lastPos = transform.position;
+    }
+
+    // The highest top under x that the feet were on or above; the floor without a map.
+    static float Ground(float x, float feetY)
+    {
+        var solids = Map.Solids();
+        if (solids == null) return Floor;
+        float top = float.NegativeInfinity;
+        foreach (var c in solids)
+        {
+            var b = c.bounds;
+            if (x >= b.min.x && x <= b.max.x && b.max.y <= feetY + 0.05f) top = Mathf.Max(top, b.max.y);
+        }
+        return top;
     }
 
     public void IgnoreWallForFrames(int frames) { ignoreWallFor = frames; }

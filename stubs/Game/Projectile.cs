@@ -46,7 +46,7 @@ public class ProjectileHit : MonoBehaviour
             wasBlocked = !unblockable && block != null && block.IsBlocking();
         }
         var move = GetComponent<MoveTransform>();
-        RPCA_DoHit(hit.point, hit.normal, move != null ? (Vector2)move.velocity : Vector2.zero, viewID, -1, wasBlocked);
+        RPCA_DoHit(hit.point, hit.normal, move != null ? (Vector2)move.velocity : Vector2.zero, viewID, hh == null && hit.collider != null ? hit.collider.GetInstanceID() : -1, wasBlocked);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -54,13 +54,15 @@ public class ProjectileHit : MonoBehaviour
     {
         var view = viewID != -1 ? PhotonView.Find(viewID) : null;
         var hh = view != null ? view.GetComponent<HealthHandler>() : null;
-        var info = new HitInfo { point = hitPoint, normal = hitNormal, transform = view != null ? view.transform : null };
+        var col = view == null && colliderID != -1 ? Array.Find(Map.Solids() ?? new Collider2D[0], c => c.GetInstanceID() == colliderID) : null;
+        var info = new HitInfo { point = hitPoint, normal = hitNormal, collider = col, transform = view != null ? view.transform : col != null ? col.transform : null };
+        float dmg = damage * dealDamageMultiplierr;
         if (hh != null && !wasBlocked)
         {
-            float dmg = damage * dealDamageMultiplierr;
             hh.CallTakeDamage(vel.normalized * dmg, hitPoint, ownWeapon, ownPlayer);
             if (force != 0f) hh.TakeForce(vel.normalized * force * dmg * 10f);
         }
+        else if (hh == null && info.transform != null) info.transform.GetComponentInParent<Damagable>()?.CallTakeDamage(vel.normalized * dmg, hitPoint, ownWeapon, ownPlayer);
         var reflect = GetComponent<RayHitReflect>();
         if (hh == null && reflect != null && reflect.DoHitEffect(info) == HasToReturn.hasToReturn) return;
         Destroy(gameObject);
@@ -94,7 +96,7 @@ public class MoveTransform : MonoBehaviour
     }
 }
 
-// Finds what the bullet passed through since the last frame: a player's body or the floor.
+// Finds what the bullet passed through since the last frame: a player's body, a map piece or (without a map) the floor.
 public class RayCastTrail : MonoBehaviour
 {
     public LayerMask mask = Physics2D.DefaultRaycastLayers;
@@ -104,6 +106,7 @@ public class RayCastTrail : MonoBehaviour
     internal float timeAtSpawn;
     GameObject ignored;
     float ignoredUntil;
+    static readonly RaycastHit2D[] found = new RaycastHit2D[32];
 
     public void IgnoreRigFor(Rigidbody2D rig, float time) { ignored = rig.gameObject; ignoredUntil = Time.time + time; }
     public void WasBlocked() { timeAtSpawn = Time.time; }
@@ -117,6 +120,8 @@ public class RayCastTrail : MonoBehaviour
         lastPos = transform.position;
         var hit = GetComponent<ProjectileHit>();
         if (Time.time - timeAtSpawn >= 0.1f) hit.RemoveOwnPlayerFromPlayersHit();
+        var solids = Map.Solids();
+        var wall = solids != null && b != a ? Wall(a, b, solids) : default;
         foreach (var p in PlayerManager.instance.players)
         {
             if (p == null || p.data == null || p.data.dead || hit.playersHit.Contains(p.data.healthHandler)) continue;
@@ -124,17 +129,30 @@ public class RayCastTrail : MonoBehaviour
             Vector2 c = p.transform.position, ab = b - a;
             float t = ab.sqrMagnitude > 0f ? Mathf.Clamp01(Vector2.Dot(c - a, ab) / ab.sqrMagnitude) : 0f;
             Vector2 q = a + ab * t;
-            if (Vector2.Distance(q, c) > 0.5f * p.transform.localScale.x) continue;
+            if (Vector2.Distance(q, c) > 0.5f * p.transform.localScale.x || (wall && t * ab.magnitude > wall.distance)) continue;
             hit.Hit(new HitInfo { point = q, normal = (q - c).normalized, transform = p.transform });
             return;
         }
-        if (b.y <= PlayerCollision.Floor && a.y > PlayerCollision.Floor)
+        if (wall)
+        {
+            transform.position = wall.point;
+            hit.Hit(new HitInfo { point = wall.point, normal = wall.normal, collider = wall.collider, transform = wall.transform });
+        }
+        else if (solids == null && b.y <= PlayerCollision.Floor && a.y > PlayerCollision.Floor)
         {
             float t = (a.y - PlayerCollision.Floor) / (a.y - b.y);
             transform.position = Vector2.Lerp(a, b, t);
             hit.Hit(new HitInfo { point = transform.position, normal = Vector2.up });
         }
         else if (b.y < PlayerCollision.Floor - 50f || Mathf.Abs(b.x) > 500f) Destroy(gameObject);
+    }
+
+    // The first of the map's solid colliders on the way from a to b.
+    RaycastHit2D Wall(Vector2 a, Vector2 b, Collider2D[] solids)
+    {
+        int n = Physics2D.RaycastNonAlloc(a, b - a, found, (b - a).magnitude, mask);
+        for (int i = 0; i < n; i++) if (Array.IndexOf(solids, found[i].collider) >= 0) return found[i];
+        return default;
     }
 }
 

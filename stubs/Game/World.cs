@@ -5,6 +5,13 @@ using UnityEngine.SceneManagement;
 public class Map : MonoBehaviour
 {
     public bool hasEntered;
+
+    // The current map's enabled solid colliders (players stand on them, bullets hit them); null without a map.
+    internal static Collider2D[] Solids()
+    {
+        var m = MapManager.Current;
+        return m == null ? null : System.Array.FindAll(m.GetComponentsInChildren<Collider2D>(), c => c.enabled && !c.isTrigger);
+    }
 }
 
 public class MapWrapper
@@ -23,6 +30,7 @@ public class MapManager : MonoBehaviour
         set { inst = value; }
     }
     public MapWrapper currentMap;
+    internal static Map Current => inst != null && inst.currentMap != null && inst.currentMap.Map != null ? inst.currentMap.Map : null;
 }
 
 public class MainCam : MonoBehaviour
