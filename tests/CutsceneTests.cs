@@ -1,0 +1,86 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BepInEx;
+using Example;
+using StandverseCards.Core;
+using StandverseCards.Cutscene;
+using StandverseCards.Sections.Stardust;
+using UnboundLib;
+using UnityEngine;
+using Xunit;
+
+namespace StandverseCards.Tests
+{
+    public class CutsceneTests : RoundTest
+    {
+        /// <summary>Steps until the run ends (at most 4 s) and returns the ids of the layers it drew.</summary>
+        static HashSet<string> PlayOut(CineRun run)
+        {
+            var drawn = new HashSet<string>();
+            for (int i = 0; i < 240 && !run.Ended; i++)
+            {
+                for (int l = 0; l < run.Doc.Layers.Length; l++)
+                    if (run.Play.Drawn[l]) drawn.Add(run.Doc.Layers[l].Id);
+                Frames.Step();
+            }
+            return drawn;
+        }
+
+        static void Done(CineRun run, double dur)
+        {
+            Assert.True(run.Ended && !run.Aborted, run.EndReason);
+            Assert.Equal(dur, run.Clock, 3);
+        }
+
+        [Fact]
+        public void TheWorldsBlockPlaysZaWarudoHoldsTheGameThenTheStopRuns()
+        {
+            Host.Pick(me, "The World");
+            Host.BattleStart();
+            Host.Block(me);
+            var run = Cine.RunOf(me.playerID);
+            Assert.Equal(("sv_za_warudo", 0, Cine.Full), (run.Id, run.Variant, run.Cut));
+            Assert.True(TimeStop.IsStopping(me) && CineHostLink.Held && TimeStop.IsFrozen(foe));
+            float left = TimeStop.Remaining(me), y = me.transform.position.y;
+            Host.Jump(me);
+            Frames.Run(1f);
+            // The hold: the caster is held too and the stop's clock stands still.
+            Assert.Equal(left, TimeStop.Remaining(me), 3);
+            Assert.Equal(y, me.transform.position.y, 3);
+            var drawn = PlayOut(run);
+            Done(run, 1.6);
+            Assert.Equal(new[] { "grade", "cam", "dome", "stand", "bust_tw", "title" }.OrderBy(s => s), drawn.OrderBy(s => s));
+            Assert.DoesNotContain(Host.Log, l => l.Contains("failed and is off"));
+            Assert.False(CineHostLink.Held || Cine.Frozen);
+            // The stop resumes: its clock runs, the foe stays stopped, and its end plays the resume act.
+            Assert.True(TimeStop.IsStopping(me) && TimeStop.IsFrozen(foe) && TimeStop.Remaining(me) < left);
+            Frames.Run(left);
+            Assert.False(TimeStop.IsStopping(me));
+            var resume = Cine.RunOf(me.playerID);
+            Assert.Equal(3, resume?.Variant);
+        }
+
+        [Fact]
+        public void RoadRollerDasOpenerPlaysTheRollerWhoseHooksStopTimeAndDealTheCappedDamage()
+        {
+            foreach (var t in new[] { "The World", "Road Roller", "Road Roller Da" }) Assert.True(Host.Pick(me, t), t);
+            Host.BattleStart();
+            foe.transform.position = new Vector3(-2f, 0.5f, 0f);
+            foe.data.maxHealth = foe.data.health = 80f;
+            Host.Aim(me, foe);
+            Host.Block(me);
+            Frames.Run(0.25f);
+            var run = Cine.RunOf(me.playerID);
+            Assert.Equal(("sv_road_roller", foe), (run?.Id, run.Target));
+            Frames.Step();
+            Assert.True(TimeStop.IsStopping(me) && Cine.Frozen);
+            PlayOut(run);
+            Done(run, 2.0);
+            // (55 + 20) * 1 is capped at 75% of the foe's 80: 60, landed inside the full freeze.
+            Assert.Equal(20f, foe.data.health, 2);
+            Assert.Contains(Host.Log, l => l.Contains("Road Roller Da cinematic: 60 unblockable damage"));
+            Assert.False(TimeStop.IsStopping(me));
+        }
+    }
+}
