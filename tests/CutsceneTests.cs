@@ -82,5 +82,56 @@ namespace StandverseCards.Tests
             Assert.Contains(Host.Log, l => l.Contains("Road Roller Da cinematic: 60 unblockable damage"));
             Assert.False(TimeStop.IsStopping(me));
         }
+
+        [Fact]
+        public void OverHeavensCutscenesPlayFromTuskAct4sInfiniteRotationAndTheWorldOverHeavensBlock()
+        {
+            foreach (var t in new[] { "The World", "Stand Arrow", "The World Over Heaven" }) Assert.True(Host.Pick(me, t), t);
+            foreach (var t in new[] { "Tusk Act 1", "Stand Arrow", "Golden Spin", "Tusk Act 4" }) Assert.True(Host.Pick(foe, t), t);
+            me.data.maxHealth = me.data.health = 1000f;
+            Host.BattleStart();
+            Frames.Run(3.2f);
+            Host.Aim(foe, me);
+            Host.Press(foe, i => i.holdShoot = i.holdShield = true);
+            var spin = Cine.RunOf(foe.playerID);
+            Assert.Equal(("sv_golden_spin", Cine.Full, me), (spin?.Id, spin.Cut, spin.Target));
+            Assert.True(Cine.Frozen);
+            Assert.Equal(new[] { "bust", "cam", "grade", "nail", "ring", "spin", "stand" }, PlayOut(spin).OrderBy(s => s));
+            Done(spin, 1.8);
+
+            Host.Block(me);
+            var stop = Cine.RunOf(me.playerID);
+            Assert.Equal(("sv_za_warudo", 2), (stop?.Id, stop.Variant));
+            Assert.Contains("bust_twh", PlayOut(stop));
+            Done(stop, 1.6);
+            Assert.True(TimeStop.IsStopping(me));
+            Assert.DoesNotContain(Host.Log, l => l.Contains("failed and is off"));
+        }
+
+        [Fact]
+        public void TheCinematicsMenuSetsTheBoundConfigAndTheModeChangesWhatPlays()
+        {
+            string cfg = Path.Combine(Paths.ConfigPath, "com.dalvovik.cinematics.cfg");
+            Assert.True(File.Exists(cfg));
+            var menu = Unbound.FindMenu("DALVOVIK CINEMATICS");
+            menu.Open();
+            MenuControl Button(string label) => menu.Controls.Single(c => c.Kind == "Button" && c.Label == label);
+            try
+            {
+                Button("SHORT").Click();
+                Assert.Contains(menu.Controls, c => c.Label == "NOW: SHORT");
+                Assert.Contains("Ultimate cinematics = Short", File.ReadAllText(cfg));
+                Host.Pick(me, "The World");
+                Host.BattleStart();
+                Host.Block(me);
+                var run = Cine.RunOf(me.playerID);
+                Assert.Equal(("sv_za_warudo", Cine.Quick), (run?.Id, run.Cut));
+                Assert.Equal(new[] { "cam", "dome", "grade", "stand" }, PlayOut(run).OrderBy(s => s));
+                Done(run, 0.6);
+            }
+            finally { Button("FULL").Click(); }
+            Assert.Contains("Ultimate cinematics = Full", File.ReadAllText(cfg));
+            Assert.Equal(Cine.ModeFull, Cine.Mode);
+        }
     }
 }
