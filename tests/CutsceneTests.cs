@@ -133,5 +133,49 @@ namespace StandverseCards.Tests
             Assert.Contains("Ultimate cinematics = Full", File.ReadAllText(cfg));
             Assert.Equal(Cine.ModeFull, Cine.Mode);
         }
+
+        [Fact]
+        public void CineJsonReadsTheDocumentsShapesAndRejectsBrokenText()
+        {
+            var j = CineJson.Parse(" {\"ch\":[[0,[0.5,-1.2e1,0,1]],[0.2,1,\"out\"]],\"follow\":true,\"p\":{\"src\":\"a\\\"b\\u0041\"},\"n\":null,\"w\":420} ");
+            Assert.Equal(new[] { "ch", "follow", "p", "n", "w" }, j.Keys);
+            var key = j["ch"].At(0).At(1);
+            Assert.Equal((CineJson.JArr, 4, -12.0), (key.Kind, key.Count, key.At(1).N));
+            Assert.Equal("out", CineJson.StrOf(j["ch"].At(1).At(2), null));
+            Assert.True(CineJson.BoolOf(j["follow"], false) && j["n"].IsNull);
+            Assert.Equal("a\"bA", j["p"]["src"].S);
+            Assert.Equal(7.0, CineJson.NumOf(j["p"]["src"], 7.0));
+            Assert.Null(j["missing"]);
+            Assert.All(CineData.Ids, id => Assert.True(Cine.Has(id), id));
+            Assert.False(Cine.Has("sv_none"));
+            foreach (var bad in new[] { "{\"a\":1,}", "[1 2]", "{\"a\":\"x", "{} x", "" })
+                Assert.Throws<System.FormatException>(() => CineJson.Parse(bad));
+        }
+
+        [Fact]
+        public void AFullFreezeDropsDamageOutsideTheEventWindowAndStandsCineTimeStill()
+        {
+            float h = foe.data.health;
+            void Hit() => foe.data.healthHandler.TakeDamage(Vector2.up * 10f, foe.transform.position);
+            CineFreeze.Begin(9999, 0.5f);
+            try
+            {
+                float now = Cine.Now;
+                Frames.Run(0.3f);
+                Assert.Equal(now, Cine.Now, 3);
+                Hit();
+                Assert.Equal(h, foe.data.health);
+                CineFreeze.Window(true);
+                Hit();
+                CineFreeze.Window(false);
+                Assert.Equal(h - 10f, foe.data.health);
+                Frames.Run(0.3f);
+                Assert.False(Cine.Frozen);
+                Assert.True(Cine.Now > now);
+                Hit();
+                Assert.Equal(h - 20f, foe.data.health);
+            }
+            finally { CineFreeze.End(9999); }
+        }
     }
 }
