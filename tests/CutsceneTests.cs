@@ -5,7 +5,6 @@ using BepInEx;
 using Example;
 using StandverseCards.Core;
 using StandverseCards.Cutscene;
-using StandverseCards.Sections.Stardust;
 using UnboundLib;
 using UnityEngine;
 using Xunit;
@@ -43,11 +42,12 @@ namespace StandverseCards.Tests
             Assert.Equal(("sv_za_warudo", 0, Cine.Full), (run.Id, run.Variant, run.Cut));
             Assert.True(TimeStop.IsStopping(me) && CineHostLink.Held && TimeStop.IsFrozen(foe));
             float left = TimeStop.Remaining(me), y = me.transform.position.y;
-            Host.Jump(me);
-            Frames.Run(1f);
             // The hold: the caster is held too and the stop's clock stands still.
-            Assert.Equal(left, TimeStop.Remaining(me), 3);
+            Host.Jump(me);
+            Frames.Run(0.2f);
             Assert.Equal(y, me.transform.position.y, 3);
+            Frames.Run(0.8f);
+            Assert.Equal(left, TimeStop.Remaining(me), 3);
             var drawn = PlayOut(run);
             Done(run, 1.6);
             Assert.Equal(new[] { "grade", "cam", "dome", "stand", "bust_tw", "title" }.OrderBy(s => s), drawn.OrderBy(s => s));
@@ -55,6 +55,9 @@ namespace StandverseCards.Tests
             Assert.False(CineHostLink.Held || Cine.Frozen);
             // The stop resumes: its clock runs, the foe stays stopped, and its end plays the resume act.
             Assert.True(TimeStop.IsStopping(me) && TimeStop.IsFrozen(foe) && TimeStop.Remaining(me) < left);
+            Host.Jump(me);
+            Frames.Run(0.2f);
+            Assert.True(me.transform.position.y > y + 0.5f);
             Frames.Run(left);
             Assert.False(TimeStop.IsStopping(me));
             var resume = Cine.RunOf(me.playerID);
