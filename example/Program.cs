@@ -75,6 +75,10 @@ namespace Example
         /// <summary>One short fixed round of input for both players.</summary>
         static void Round(Player a, Player b)
         {
+            a.data.input.holdDirection = Vector3.right;
+            for (float end = Time.time + 2f; Time.time < end && b.transform.position.x - a.transform.position.x > 4.5f;) Frames.Step();
+            a.data.input.holdDirection = Vector3.zero;
+            Frames.Run(0.3f); Say("player 0 walks up to player 1");
             Host.Aim(a, b); Host.Aim(b, a);
             Host.Shoot(a); Frames.Run(0.5f); Say("player 0 shoots at player 1");
             Host.Shoot(b); Frames.Run(0.5f); Say("player 1 shoots at player 0");
@@ -85,6 +89,7 @@ namespace Example
             Say("player 1 empties the gun");
             b.data.weaponHandler.gun.GetComponentInChildren<GunAmmo>().ReloadAmmo();
             Frames.Step(); Say("player 1 reloads");
+            Host.Aim(b, a); Host.Press(b, i => i.holdShoot = i.holdShield = true); Frames.Run(0.5f); Say("player 1 fires and blocks at once");
             Frames.Run(3f); Say("idle 3 s");
         }
 
