@@ -1,0 +1,217 @@
+using System;
+using System.Linq;
+using Example;
+using StandverseCards.Sections.Diamond;
+using StandverseCards.Util;
+using UnityEngine;
+using Xunit;
+
+namespace StandverseCards.Tests
+{
+    /// <summary>DIAMOND IS UNBREAKABLE and GOLDEN WIND: one test a card, plus the Sheer Heart Attack back-off.</summary>
+    public class DiamondGoldenWindTests : RoundTest
+    {
+        void Start(params string[] cards)
+        {
+            foreach (var c in cards) Assert.True(Host.Pick(me, c), c);
+            Host.BattleStart();
+            Host.Aim(me, foe);
+            Host.Aim(foe, me);
+        }
+
+        /// <summary>Puts the foe this far to my right and aims both at each other.</summary>
+        void Near(float gap)
+        {
+            foe.transform.position = me.transform.position + new Vector3(gap, 0f, 0f);
+            Host.Aim(me, foe);
+            Host.Aim(foe, me);
+        }
+
+        static void Tough(Player p) => p.data.health = p.data.maxHealth = 1000f;
+
+        static bool RunUntil(Func<bool> done, float seconds)
+        {
+            for (float t = 0; t < seconds; t += Time.deltaTime) { if (done()) return true; Frames.Step(); }
+            return done();
+        }
+
+        // ---- DIAMOND IS UNBREAKABLE ----
+
+        [Fact]
+        public void CrazyDiamondBlockStrikesAFoeInReach()
+        {
+            Start("Crazy Diamond");
+            Near(3f);
+            Host.Block(me);
+            Frames.Run(0.2f);
+            Assert.True(foe.data.health < 100f);
+        }
+
+        [Fact]
+        public void KillerQueenBlockDetonatesTheBombAShotPlanted()
+        {
+            Start("Killer Queen");
+            Host.Shoot(me); Frames.Run(0.5f);
+            float shot = foe.data.health;
+            Host.Block(me); Frames.Run(0.5f);
+            Assert.True(foe.data.health <= shot - 20f, $"{shot} -> {foe.data.health}");
+        }
+
+        [Fact]
+        public void TheHandBlockPullsTheUserAlongTheAim()
+        {
+            Start("The Hand");
+            Host.Block(me); Frames.Run(0.3f);
+            Assert.True(me.transform.position.x > -2f, me.transform.position.ToString());
+        }
+
+        [Fact]
+        public void EchoesAct1HitSticksASoundThatBooms()
+        {
+            Start("Echoes Act 1");
+            Host.Shoot(me); Frames.Run(0.5f);
+            float shot = foe.data.health;
+            Frames.Run(1.5f);
+            Assert.True(foe.data.health < shot, $"{shot} -> {foe.data.health}");
+        }
+
+        [Fact]
+        public void HeavensDoorBlockOpensAndSilencesAFoeInRange()
+        {
+            Start("Heaven's Door");
+            Near(6f);
+            Assert.False(foe.data.isSilenced);
+            Host.Block(me); Frames.Run(0.1f);
+            Assert.True(foe.data.isSilenced);
+        }
+
+        [Fact]
+        public void RedHotChiliPepperBlockZipsAlongTheAim()
+        {
+            Start("Red Hot Chili Pepper");
+            Host.Block(me); Frames.Run(0.3f);
+            Assert.True(me.transform.position.x > -2f, me.transform.position.ToString());
+        }
+
+        [Fact]
+        public void BadCompanyEveryThirdShotFiresAVolley()
+        {
+            Start("Bad Company");
+            Tough(foe);
+            for (int i = 0; i < 2; i++) { Host.Shoot(me); Frames.Run(0.4f); }
+            Assert.Equal(0, DiMissile.Count(me, DiMissileKind.Rifle));
+            Host.Shoot(me);
+            Assert.True(DiMissile.Count(me, DiMissileKind.Rifle) > 0);
+        }
+
+        [Fact]
+        public void HarvestSwarmStingsAndMakesTheFoeDrunkOnReload()
+        {
+            Start("Harvest");
+            Near(6f);
+            me.data.weaponHandler.gun.GetComponentInChildren<GunAmmo>().currentAmmo = 1;
+            Host.Shoot(me); Frames.Run(0.3f);
+            Assert.True(DiStatus.Has(foe, DiStatus.Kind.Drunk));
+        }
+
+        [Fact]
+        public void DorararaDoubleTapBlockThrowsABarrage()
+        {
+            Start("Crazy Diamond", "Dorarara");
+            Near(2.5f);
+            Host.Block(foe);
+            Host.Block(me); Frames.Run(0.1f);
+            Assert.Equal(100f, foe.data.health);
+            Host.Block(me); Frames.Run(1.5f);
+            Assert.True(foe.data.health < 100f);
+        }
+
+        [Fact]
+        public void SheerHeartAttackTankHuntsAndBlowsUpTheFoe()
+        {
+            Start("Killer Queen", "Sheer Heart Attack");
+            Assert.True(RunUntil(() => foe.data.health < 100f, 4f));
+        }
+
+        [Fact]
+        public void SheerHeartAttackBlockedBacksOffThenComesAgain()
+        {
+            Start("Killer Queen", "Sheer Heart Attack");
+            DiMissile Tank() => DiMissile.Of(me, DiMissileKind.Tank).FirstOrDefault();
+            float Gap() => Vector2.Distance(Tank().Pos, foe.transform.position);
+            Assert.True(RunUntil(() => Tank() != null && Gap() < 3f, 4f));
+            Host.Block(foe);
+            Assert.True(RunUntil(() => Tank().Dir.x < 0f, 0.3f));
+            Assert.Equal(100f, foe.data.health);
+            Assert.True(Gap() > Players.Radius(foe) + 0.5f, "backed off: " + Gap());
+            Assert.True(RunUntil(() => foe.data.health < 100f, 3f));
+        }
+
+        [Fact]
+        public void EchoesAct2BlockStampsABoingPadThatLaunchesTheUser()
+        {
+            Start("Echoes Act 1", "Echoes Act 2");
+            Host.Block(me); Frames.Run(0.4f);
+            Assert.True(me.transform.position.y > 3f, me.transform.position.ToString());
+        }
+
+        [Fact]
+        public void EchoesAct3BlockFreezesAFoeHeavy()
+        {
+            Start("Echoes Act 1", "Echoes Act 2", "Echoes Act 3");
+            Near(5f);
+            Host.Block(me); Frames.Run(0.1f);
+            Assert.True(DiHeavy.IsHeavy(foe));
+        }
+
+        [Fact]
+        public void ShiningDiamondBlockBarrageFusesTheFoe()
+        {
+            Start("Crazy Diamond", "Dorarara", "Shining Diamond");
+            Near(1f);
+            Host.Block(me);
+            Assert.True(RunUntil(() => DiHeavy.IsHeavy(foe), 2f));
+            Assert.True(foe.data.health < 100f);
+        }
+
+        [Fact]
+        public void StrayCatShotsReleaseBubblesThatBlockPops()
+        {
+            Start("Killer Queen", "Sheer Heart Attack", "Stray Cat");
+            Tough(foe);
+            Host.Shoot(me); Frames.Run(0.1f);
+            Assert.True(DiMissile.Count(me, DiMissileKind.Bubble) > 0);
+            Host.Block(me); Frames.Run(0.1f);
+            Assert.Equal(0, DiMissile.Count(me, DiMissileKind.Bubble));
+        }
+
+        [Fact]
+        public void HighwayStarFootprintsLatchAndDrainTheFoe()
+        {
+            Start("Highway Star");
+            me.data.health = 50f;
+            Frames.Run(4f);
+            Assert.True(foe.data.health < 100f);
+            Assert.True(me.data.health > 50f);
+        }
+
+        [Fact]
+        public void RattBlockPlantsATurretThatMeltsTheFoe()
+        {
+            Start("Ratt");
+            Host.Block(me);
+            Assert.True(RunUntil(() => DiStatus.Has(foe, DiStatus.Kind.Melt), 2f));
+            Assert.True(foe.data.health < 100f);
+        }
+
+        [Fact]
+        public void EnigmaFoldsAFoeWhoBlocksTheShot()
+        {
+            Start("Enigma");
+            Host.Shoot(me); Frames.Run(0.05f);
+            Host.Block(foe);
+            Assert.True(RunUntil(() => DiStatus.Has(foe, DiStatus.Kind.Fold), 0.5f));
+            Assert.Equal(100f, foe.data.health);
+        }
+    }
+}
