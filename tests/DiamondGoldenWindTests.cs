@@ -29,6 +29,15 @@ namespace StandverseCards.Tests
 
         static void Tough(Player p) => p.data.health = p.data.maxHealth = 1000f;
 
+        /// <summary>Damage one of my shots deals to the foe (full ammo first).</summary>
+        float ShotDamage()
+        {
+            me.data.weaponHandler.gun.GetComponentInChildren<GunAmmo>().ReloadAmmo();
+            float before = foe.data.health;
+            Host.Shoot(me); Frames.Run(0.6f);
+            return before - foe.data.health;
+        }
+
         static bool RunUntil(Func<bool> done, float seconds)
         {
             for (float t = 0; t < seconds; t += Time.deltaTime) { if (done()) return true; Frames.Step(); }
@@ -212,6 +221,156 @@ namespace StandverseCards.Tests
             Host.Block(foe);
             Assert.True(RunUntil(() => DiStatus.Has(foe, DiStatus.Kind.Fold), 0.5f));
             Assert.Equal(100f, foe.data.health);
+        }
+        // ---- GOLDEN WIND ----
+
+        [Fact]
+        public void GoldExperienceBlockFrogReturnsTheFoesShot()
+        {
+            Start("Gold Experience");
+            Host.Block(me); Frames.Run(0.35f);
+            Host.Shoot(foe); Frames.Run(0.6f);
+            Assert.Equal(100f, me.data.health);
+            Assert.True(foe.data.health < 100f);
+        }
+
+        [Fact]
+        public void StickyFingersBlockZipsTheUserAlongTheAim()
+        {
+            Start("Sticky Fingers");
+            Host.Block(me); Frames.Run(0.6f);
+            Assert.True(me.transform.position.x > -1f, me.transform.position.ToString());
+        }
+
+        [Fact]
+        public void SexPistolsKickAShotForMoreDamage()
+        {
+            Start("Sex Pistols");
+            Tough(foe);
+            Assert.True(ShotDamage() > 60f);
+        }
+
+        [Fact]
+        public void PurpleHazeCapsuleLeavesAVirusCloudThatKeepsHurting()
+        {
+            Start("Purple Haze");
+            Host.Shoot(me); Frames.Run(0.6f);
+            float hit = foe.data.health;
+            Frames.Run(1f);
+            Assert.True(foe.data.health < hit - 5f, $"{hit} -> {foe.data.health}");
+        }
+
+        [Fact]
+        public void MoodyBluesBlockReplaysTheLastShots()
+        {
+            Start("Moody Blues");
+            Tough(foe);
+            Near(5f);
+            Host.Shoot(me); Frames.Run(0.6f);
+            float hit = foe.data.health;
+            Host.Block(me); Frames.Run(1.5f);
+            Assert.True(foe.data.health < hit, $"{hit} -> {foe.data.health}");
+        }
+
+        [Fact]
+        public void AerosmithStrafesTheFoe()
+        {
+            Start("Aerosmith");
+            Assert.True(RunUntil(() => foe.data.health < 100f, 3f));
+        }
+
+        [Fact]
+        public void SpiceGirlBlockSoftensTheUserAndShotsBounceBack()
+        {
+            Start("Spice Girl");
+            Host.Block(me); Frames.Run(0.35f);
+            Host.Shoot(foe); Frames.Run(0.6f);
+            Assert.Equal(100f, me.data.health);
+            Assert.True(foe.data.health < 100f);
+        }
+
+        [Fact]
+        public void TetraphobiaEveryFourthShotHitsHarder()
+        {
+            Start("Tetraphobia");
+            Tough(foe);
+            ShotDamage(); ShotDamage();
+            float third = ShotDamage();
+            Assert.True(ShotDamage() > third * 1.5f);
+        }
+
+        [Fact]
+        public void LadybugBroochHitsHealTheUser()
+        {
+            Start("Ladybug Brooch");
+            me.data.health = 50f;
+            Host.Shoot(me);
+            Assert.True(RunUntil(() => me.data.health > 50f, 1.5f));
+        }
+
+        [Fact]
+        public void MudaMudaMudaBlockBarrageHurtsAndSlowsTheFoe()
+        {
+            Start("Gold Experience", "Muda Muda Muda");
+            Near(2f);
+            Host.Block(me); Frames.Run(0.3f);
+            Assert.True(foe.data.health < 100f);
+            Assert.True(foe.data.stats.slow > 0f);
+        }
+
+        [Fact]
+        public void ArrivederciEnoughZipsBurstTheFoe()
+        {
+            Start("Sticky Fingers", "Arrivederci");
+            Tough(foe);
+            float dealt = ShotDamage() + ShotDamage() + ShotDamage();
+            Assert.True(dealt > 180f, dealt.ToString());
+        }
+
+        [Fact]
+        public void BulletRelayKickedShotIsKickedAgainHarder()
+        {
+            Start("Sex Pistols", "Bullet Relay");
+            Tough(foe);
+            Near(30f);
+            Assert.True(ShotDamage() > 70f);
+        }
+
+        [Fact]
+        public void PurpleHazeFeedbackCloudSparesTheUser()
+        {
+            Start("Purple Haze", "Purple Haze Feedback");
+            Near(2.5f);
+            Host.Shoot(me); Frames.Run(1.5f);
+            Assert.Equal(100f, me.data.health);
+            Assert.True(foe.data.health < 100f - 55f);
+        }
+
+        [Fact]
+        public void VolareViaBlockDiveBombsTheFoe()
+        {
+            Start("Aerosmith", "Volare Via");
+            Host.Block(me);
+            Assert.True(RunUntil(() => foe.data.health < 100f, 1f));
+            Assert.True(foe.data.health <= 70f, foe.data.health.ToString());
+        }
+
+        [Fact]
+        public void AriAriAriBlockZipsIntoABarrage()
+        {
+            Start("Sticky Fingers", "Arrivederci", "Ari Ari Ari");
+            Near(9f);
+            Host.Block(me); Frames.Run(1.2f);
+            Assert.True(foe.data.health < 80f, foe.data.health.ToString());
+        }
+
+        [Fact]
+        public void PistolsFormationFourthShotGetsAllSixPistols()
+        {
+            Start("Sex Pistols", "Tetraphobia", "Pistols Formation");
+            Tough(foe);
+            ShotDamage(); ShotDamage(); ShotDamage();
+            Assert.True(ShotDamage() > 150f);
         }
     }
 }
