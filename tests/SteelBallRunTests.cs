@@ -250,6 +250,7 @@ namespace StandverseCards.Tests
         public void TheWorldDiegoStopsTimeAndItsKnivesCutTheFrozenFoe()
         {
             Start("The World (Diego)");
+            foe.transform.position = new Vector3(-1f, 0.5f, 0f);   // in reach of the middle knives
             Host.Block(me);
             Frames.Run(0.2f);
             Vector3 at = foe.transform.position;
