@@ -203,11 +203,19 @@ namespace StandverseCards.Tests
         }
 
         [Fact]
-        public void CreamStarterBlockSealsWounds()
+        public void CreamStarterSprayCutsTheFoeAndMendsYouAndBlockSealsWounds()
         {
             Start("Cream Starter");
             Fire(foe);
             float hurt = me.data.health;
+            foe.transform.position = new Vector3(-1f, 0.5f, 0f);   // in the spray's reach
+            Host.Aim(me, foe);
+            me.data.input.holdShoot = true;
+            Frames.Run(0.6f);
+            me.data.input.holdShoot = false;
+            Assert.True(foe.data.health < 100f, "sprayed: " + foe.data.health);
+            Assert.True(me.data.health > hurt, $"mended: {hurt} -> {me.data.health}");
+            hurt = me.data.health;
             Host.Block(me);
             Frames.Run(0.5f);
             Assert.True(me.data.health > hurt, $"sealed: {hurt} -> {me.data.health}");
