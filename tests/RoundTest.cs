@@ -15,6 +15,9 @@ namespace StandverseCards.Tests
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "standverse-tests-" + System.Environment.ProcessId);
         protected readonly Player me, foe;
 
+        static RoundTest() =>
+            System.AppDomain.CurrentDomain.ProcessExit += (_, _) => { Directory.SetCurrentDirectory(Path.GetTempPath()); Directory.Delete(Root, true); };
+
         protected RoundTest()
         {
             Host.Load(Root);
