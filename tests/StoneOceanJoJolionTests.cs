@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Example;
+using StandverseCards.Sections.StoneOcean;
 using UnityEngine;
 using Xunit;
 
@@ -11,7 +12,7 @@ namespace StandverseCards.Tests
     {
         void Start(params string[] cards)
         {
-            foreach (var c in Environment.GetEnvironmentVariable("SKIPLAST") != null ? cards.Take(cards.Length - 1) : cards) Assert.True(Host.Pick(me, c), c);
+            foreach (var c in cards) Assert.True(Host.Pick(me, c), c);
             Host.BattleStart();
             Host.Aim(me, foe);
             Host.Aim(foe, me);
@@ -82,13 +83,12 @@ namespace StandverseCards.Tests
         }
 
         [Fact]
-        public void FooFightersShotsStealLife()
+        public void FooFightersPlanktonHealsAtLowHealth()
         {
             Start("Foo Fighters");
-            me.data.health = 50f;
-            Tough(foe);
-            Shot(me, foe);
-            Assert.True(me.data.health > 50f, me.data.health.ToString());
+            me.data.health = 20f;
+            Frames.Run(0.2f);
+            Assert.True(me.data.health >= 45f, me.data.health.ToString());
         }
 
         [Fact]
@@ -242,7 +242,7 @@ namespace StandverseCards.Tests
         {
             Start("Paisley Park");
             me.data.input.holdAim = new Vector3(0.3f, -1f, 0f).normalized;
-            Assert.True(Shot(me, foe, 1f) > 0f, foe.data.health.ToString());
+            Assert.True(Shot(me, foe, 1f) > 56f, foe.data.health.ToString());
         }
 
         [Fact]
@@ -347,6 +347,56 @@ namespace StandverseCards.Tests
             Start("Big Mouth Strikes");
             float taken = Shot(foe, me);
             Assert.True(taken > 0f && taken < 40f, taken.ToString());
+        }
+
+        // ---- the rules the Stone Ocean cards rest on ----
+
+        /// <summary>Frog Rain and the fog hurt through SoNet.Damage (a block stops it); Kiss and C-Moon through TrueDamage (it doesn't).</summary>
+        [Fact]
+        public void SoNetDamageRespectsABlockButTrueDamageDoesNot()
+        {
+            Host.BattleStart();
+            Host.Block(foe);
+            SoNet.Damage(me, foe, Vector2.right, 20f);
+            Assert.Equal(100f, foe.data.health);
+            SoNet.TrueDamage(foe, me, Vector2.right, 20f);
+            Assert.Equal(80f, foe.data.health);
+        }
+
+        /// <summary>Launches spare a blocker unless told (the gale is), add when not replacing (the gale), and the
+        /// three-argument form replaces the motion (Diver Down, Stone Free's yank, C-Moon's wave lift even a falling foe).</summary>
+        [Fact]
+        public void SoNetLaunchSparesABlockerAddsOrReplaces()
+        {
+            Host.BattleStart();
+            var vel = foe.data.playerVel;
+            Vector2 V() => (Vector2)SoNet.VelocityField.GetValue(vel);
+            Host.Block(foe);
+            SoNet.VelocityField.SetValue(vel, new Vector2(0f, 4f));
+            SoNet.Launch(foe, new Vector2(10f, 0f), 0.2f);
+            Assert.Equal(new Vector2(0f, 4f), V());
+            SoNet.Launch(foe, new Vector2(10f, 0f), 0.2f, false, true);
+            Assert.Equal(new Vector2(10f, 4f), V());
+            Frames.Run(0.4f);
+            SoNet.VelocityField.SetValue(vel, new Vector2(0f, -30f));
+            SoNet.Launch(foe, new Vector2(0f, 4f), 0.5f);
+            Assert.Equal(new Vector2(0f, 4f), V());
+            Assert.True(foe.data.healthHandler.flyingFor >= 0.5f);
+        }
+
+        /// <summary>Battle start rearms each copy through SoRegistry: the rainbow, on its 6 s cooldown, is ready again.</summary>
+        [Fact]
+        public void BattleStartRearmsHeavyWeatherThroughTheRegistry()
+        {
+            Start("Weather Report", "Heavy Weather");
+            bool Rainbow() => Host.Objects().Any(g => g.name == "SV_SoRainbow");
+            Host.Block(me);
+            Assert.True(Rainbow());
+            Frames.Run(4.1f);
+            Assert.False(Rainbow());
+            Host.BattleStart();
+            Host.Block(me);
+            Assert.True(Rainbow());
         }
     }
 }
