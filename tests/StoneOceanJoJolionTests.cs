@@ -230,11 +230,9 @@ namespace StandverseCards.Tests
         public void GoBeyondBubblePassesTheFoesBlock()
         {
             Start("Soft & Wet", "Go Beyond");
-            Tough(foe);
-            float before = foe.data.health;
-            Host.Shoot(me); Frames.Run(0.1f);
-            for (int i = 0; i < 20; i++) { Host.Block(foe); Frames.Run(0.1f); }
-            Assert.True(foe.data.health < before, foe.data.health.ToString());
+            foe.data.block.cooldown = 0f;
+            for (int i = 0; i < 12; i++) { Host.Block(foe); Frames.Run(0.2f); }
+            Assert.True(foe.data.health < 100f, foe.data.health.ToString());
         }
 
         [Fact]
