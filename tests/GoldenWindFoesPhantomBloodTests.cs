@@ -150,8 +150,9 @@ namespace StandverseCards.Tests
             Tough(foe);
             Frames.Run(1f);
             Host.Shoot(me);
-            Frames.Run(0.6f);
-            Assert.True(Object.FindObjectsOfType<GfOrb>().Length > 0 || Lost(foe) > Plain * 1.6f + 20f, "lost " + Lost(foe));
+            for (int i = 0; i < 60 && Lost(foe) == 0f; i++) Frames.Step();
+            Frames.Run(0.15f);
+            Assert.True(Lost(foe) > Plain * 1.6f + 40f, "lost " + Lost(foe)); // the ambush shot and its razors, before the first bleed tick
         }
 
         [Fact]
@@ -306,6 +307,68 @@ namespace StandverseCards.Tests
             Start(6f, "Stone Mask", "Space Ripper Eyes");
             Host.Shoot(me);
             Assert.True(Lost(foe) >= 20f, "lost " + Lost(foe));
+        }
+
+        // ---- rules and the mended slip ----
+
+        [Fact]
+        public void Gates_TechniquesNeedTheirStandAndCombosBoth()
+        {
+            Assert.True(Host.Pick(me, "White Album"));
+            Assert.True(CardGate.Allowed(Host.Card("Gently Weeps"), me));
+            Assert.False(CardGate.Allowed(Host.Card("Absolute Zero"), me));
+            Assert.False(CardGate.Allowed(Host.Card("Gently Weeps"), foe));
+            Assert.True(Host.Pick(me, "Gently Weeps"));
+            Assert.True(CardGate.Allowed(Host.Card("Absolute Zero"), me));
+            Assert.False(CardGate.Allowed(Host.Card("Zoom Punch"), me));
+            Assert.False(CardGate.Allowed(Host.Card("Space Ripper Eyes"), me));
+            Assert.True(Host.Pick(foe, "Stone Mask"));
+            Assert.True(CardGate.Allowed(Host.Card("Space Ripper Eyes"), foe));
+        }
+
+        [Fact]
+        public void HamonRippleKind_ReachesItsHit_DoubleOnAVampire()
+        {
+            Assert.True(Host.Pick(foe, "Stone Mask"));
+            Start(6f, "Hamon Breathing");
+            Tough(foe);
+            Frames.Run(0.1f);
+            Host.Shoot(me);
+            Assert.Equal(PbShots.RippleKind, StandGun.KindOf(ShotsOf(me).Single().Go));
+            Frames.Run(0.6f);
+            Assert.Equal(Plain * PbCfg.HbDamage.Value * PbCfg.HbVampire.Value, Lost(foe), 0);
+        }
+
+        [Fact]
+        public void CalledShotKind_ReachesItsHit_PiercesABlock()
+        {
+            Start(6f, "Your Next Line Is");
+            Host.Block(foe);
+            Frames.Run(0.5f);
+            Host.Shoot(me);
+            var shot = ShotsOf(me).Single();
+            Assert.Equal(PbShots.CalledKind, StandGun.KindOf(shot.Go));
+            for (int i = 0; i < 60 && shot.Go != null && Vector2.Distance(shot.Go.transform.position, foe.transform.position) > 3f; i++) Frames.Step();
+            Host.Block(foe);
+            Frames.Run(0.5f);
+            Assert.True(Lost(foe) > Plain, "lost " + Lost(foe));
+        }
+
+        // The lock-on once overwrote the aim with each accepted foe's direction, so a later, better-aligned foe lost out.
+        [Fact]
+        public void SpaceRipperEyes_LockOnPicksTheFoeClosestToTheAim()
+        {
+            Start(6f, "Stone Mask", "Space Ripper Eyes");
+            var third = PlayerAssigner.instance.CreatePlayer(2, Vector3.zero);
+            Frames.Step();
+            Vector2 origin = (Vector2)me.transform.position + Vector2.up * StandverseCards.Util.Players.Radius(me) * 0.35f;
+            Vector2 At(float deg) => origin + 8f * new Vector2(Mathf.Cos(deg * Mathf.Deg2Rad), Mathf.Sin(deg * Mathf.Deg2Rad));
+            foe.transform.position = At(40f);   // within the lock cone, listed first
+            third.transform.position = At(25f); // closer to the aim
+            me.data.input.holdAim = At(30f) - origin;
+            Host.Shoot(me);
+            Assert.True(Lost(third) >= PbCfg.SrDamage.Value, "third lost " + Lost(third));
+            Assert.Equal(0f, Lost(foe));
         }
     }
 }
