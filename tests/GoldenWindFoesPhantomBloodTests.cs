@@ -256,16 +256,21 @@ namespace StandverseCards.Tests
         }
 
         [Fact]
-        public void StoneMask_LifeStealButNoRegenUnderTheSun()
+        public void StoneMask_LifeStealAndRegenOnlyUnderARoof()
         {
             Start(6f, "Stone Mask");
             me.data.health = 50f;
             Host.Shoot(me);
-            Frames.Run(0.6f);
+            Frames.Run(1f);
             float healed = me.data.health - 50f;
             Assert.True(healed > 15f, "healed " + healed);
             Frames.Run(1f);
-            Assert.Equal(50f + healed, me.data.health, 1);
+            Assert.Equal(50f + healed, me.data.health, 1); // no regen under the open sky
+            var roof = new GameObject("Roof").AddComponent<BoxCollider2D>();
+            roof.size = new Vector2(6f, 1f);
+            roof.transform.position = me.transform.position + Vector3.up * 4f;
+            Frames.Run(1f);
+            Assert.True(me.data.health > 50f + healed + 3f, "regen " + (me.data.health - 50f - healed));
         }
 
         [Fact]

@@ -141,7 +141,7 @@ public class PlayerMovement : MonoBehaviour
 public class PlayerCollision : MonoBehaviour
 {
     internal const float Floor = 0f;
-    public LayerMask mask;
+    public LayerMask mask = Physics2D.DefaultRaycastLayers;
     Vector2 lastPos;
     int ignoreWallFor;
     CharacterData data;
