@@ -94,6 +94,7 @@ namespace StandverseCards.Tests
             Assert.Equal(0f, Lost(me));
             Frames.Run(1.2f);
             Assert.True(Lost(foe) >= 40f, "foe lost " + Lost(foe));
+            Assert.True(foe.transform.position.x > 0f, "foe at " + foe.transform.position.x); // the strike throws the foe
         }
 
         [Fact]
