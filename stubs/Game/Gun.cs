@@ -72,8 +72,8 @@ public class Gun : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void BulletInit(GameObject bullet, int usedNumberOfProjectiles, float damageM, float randomSeed, bool useAmmo = true)
     {
-        ShootPojectileAction?.Invoke(bullet);
         ApplyProjectileStats(bullet, usedNumberOfProjectiles, damageM, randomSeed);
+        ShootPojectileAction?.Invoke(bullet);
         if (useAmmo) GetComponentInChildren<GunAmmo>()?.Shoot(bullet);
     }
 
