@@ -136,6 +136,19 @@ namespace StandverseCards.Tests
         }
 
         [Fact]
+        public void PlatinumTheWorld_RushOpensAlongTheAimHeldWhenTimeStopped()
+        {
+            // No foe within close-in or rush reach: the rush takes the stop's aim, then follows the live aim.
+            Start(8f, "Star Platinum", "Platinum: The World");
+            Host.Block(me);
+            me.data.input.holdAim = new Vector3(-1f, 0f, 0f);
+            for (int i = 0; i < 360 && !StandRush.IsRushing(me); i++) Frames.Step();
+            var spirit = StandSpirit.Of(me);
+            Assert.True(StandRush.IsRushing(me));
+            Assert.True(spirit.Front.x > spirit.Position.x);
+        }
+
+        [Fact]
         public void RoadRoller_AirJumpDropsARoller()
         {
             Start(6f, "The World", "Road Roller");
@@ -257,9 +270,10 @@ namespace StandverseCards.Tests
         }
 
         [Fact]
-        public void Anubis_SlashCutsANearFoe()
+        public void Anubis_SlashArcCutsANearFoeOffTheAim()
         {
             Start(-2f, "Anubis");
+            AimAbove(me, foe, 4f);
             Host.Shoot(me);
             Frames.Run(1f);
             Assert.True(Lost(foe) > 0f);
