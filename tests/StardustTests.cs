@@ -25,6 +25,8 @@ namespace StandverseCards.Tests
 
         protected static float Lost(Player p) => p.data.maxHealth - p.data.health;
 
+        protected bool Offerable(string title) => CardGate.Allowed(Host.Card(title), me);
+
         /// <summary>Aims a player off the line to the target by the given height at the target's distance.</summary>
         protected void AimAbove(Player p, Player at, float rise) =>
             p.data.input.holdAim = ((at.transform.position + Vector3.up * rise) - p.transform.position).normalized;
@@ -191,6 +193,21 @@ namespace StandverseCards.Tests
             Assert.NotEmpty(Object.FindObjectsOfType<ScOrb>());
             Frames.Run(0.5f);
             Assert.True(ScMove.IsBound(foe));
+        }
+
+        [Fact]
+        public void Gates_CombosWaitForEveryPartnerAndTheUpgradeForItsStand()
+        {
+            Assert.False(Offerable("Platinum: The World"));
+            Assert.False(Offerable("Red Bind"));
+            Host.Pick(me, "Magician's Red");
+            Assert.True(Offerable("Red Bind"));
+            Assert.False(Offerable("Crossfire Special"));
+            Host.Pick(me, "Red Bind");
+            Assert.True(Offerable("Crossfire Special"));
+            Assert.False(Offerable("Magician's Red"));
+            Host.Pick(me, "Star Platinum");
+            Assert.True(Offerable("Platinum: The World"));
         }
 
         [Fact]
@@ -370,6 +387,20 @@ namespace StandverseCards.Tests
             Host.Block(me);
             Frames.Run(1.5f);
             Assert.True(breath.Ready);
+        }
+
+        [Fact]
+        public void Gates_PillarMenNeedTheMaskAndExcludeEachOtherLauncherNeedsCutterAndBreath()
+        {
+            Assert.False(Offerable("Shining Arm Blades"));
+            Host.Pick(me, "Stone Mask");
+            Assert.True(Offerable("Shining Arm Blades"));
+            Host.Pick(me, "Divine Sandstorm");
+            Assert.False(Offerable("Shining Arm Blades"));
+            Host.Pick(me, "Bubble Cutter");
+            Assert.False(Offerable("Bubble Launcher"));
+            Host.Pick(me, "Hamon Breathing");
+            Assert.True(Offerable("Bubble Launcher"));
         }
 
         [Fact]

@@ -344,10 +344,9 @@ namespace StandverseCards.Sections.PhantomBlood
             {
                 return;
             }
-            // A missing entry gives 0, so the first Ripple always fires the beam.
-            LastBeam.TryGetValue(owner.playerID, out float last);
+            // Without an entry the first Ripple always fires the beam.
             // Bullets from one burst share a single Heat Impulse beam, not one beam each.
-            if (Cine.Now - last < AttackSpan(owner))
+            if (LastBeam.TryGetValue(owner.playerID, out float last) && Cine.Now - last < AttackSpan(owner))
             {
                 return;
             }
