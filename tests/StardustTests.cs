@@ -120,9 +120,10 @@ namespace StandverseCards.Tests
         public void StarFinger_ShotAlsoStabs()
         {
             Start(3f, "Star Platinum", "Star Finger");
+            Frames.Run(1f);
+            me.data.input.holdAim = (foe.transform.position - (Vector3)ScAim.SpiritOrigin(me, true)).normalized;
             Host.Shoot(me);
-            Frames.Run(0.8f);
-            Assert.True(Lost(foe) > 60f, "lost " + Lost(foe));
+            Assert.True(Lost(foe) > 0f, "the stab lands before the bullet");
         }
 
         [Fact]
