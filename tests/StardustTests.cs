@@ -1,10 +1,8 @@
-using System.Linq;
 using Example;
 using StandverseCards.Core;
 using StandverseCards.Sections.BattleTendency;
 using StandverseCards.Sections.PhantomBlood;
 using StandverseCards.Sections.Stardust;
-using StandverseCards.Sections.StardustFoes;
 using UnityEngine;
 using Xunit;
 
