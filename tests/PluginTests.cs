@@ -193,7 +193,7 @@ namespace StandverseCards.Tests
 
         /// <summary>Runs Awake of a second plug-in on a config file of these lines (under [Meta] ConfigVersion when given) and
         /// returns its config and the file after. The sections' config now reads that file: its entries go back to their
-        /// defaults, as the shared plug-in's fresh file holds; the rest Awake set globally goes back to the shared plug-in.</summary>
+        /// defaults, as the shared plug-in's fresh file holds; the rest Awake set globally (the map kit's too) goes back to the shared plug-in.</summary>
         static (Dictionary<ConfigDefinition, object> cfg, string saved) AwakeOn(int? version, params string[] lines)
         {
             var dir = Path.Combine(Root, "cfg-" + System.Guid.NewGuid().ToString("N"));
@@ -202,7 +202,7 @@ namespace StandverseCards.Tests
             File.WriteAllText(file, string.Join("\n", (version == null ? lines : new[] { "[Meta]", "ConfigVersion = " + version }.Concat(lines))));
             var configPath = Paths.ConfigPath;
             var maps = MapKit.Maps.ToList();
-            var log = Plugin.Log;
+            var (log, art, mapsOn) = (Plugin.Log, MapKit.ArtEnabled, MapKit.MapsEnabled);
             var mapsExtended = Chainloader.PluginInfos[Host.MapsExtendedGuid];
             // Without MapsExtended listed the map kit writes no map files; its discovery starts from an empty list.
             Chainloader.PluginInfos.Remove(Host.MapsExtendedGuid);
@@ -214,11 +214,12 @@ namespace StandverseCards.Tests
             Object.DestroyImmediate(go);
             var values = cfg.Keys.ToDictionary(d => d, d => cfg[d].BoxedValue);
             foreach (var def in cfg.Keys) cfg[def].BoxedValue = cfg[def].DefaultValue;
-            Paths.ConfigPath = configPath;
+            Paths.ConfigPath = configPath == Path.Combine(Paths.BepInExRootPath, "config") ? null : configPath;   // derived again, as before
             Chainloader.PluginInfos[Plugin.ModId] = Host.Plugin.Info;
             Chainloader.PluginInfos[Host.MapsExtendedGuid] = mapsExtended;
             Plugin.Instance = Host.Plugin;
             Plugin.Log = MapKit.Log = log;
+            (MapKit.ArtEnabled, MapKit.MapsEnabled) = (art, mapsOn);
             MapKit.Maps.Clear();
             MapKit.Maps.AddRange(maps);
             return (values, File.ReadAllText(file).Replace("\r", "").TrimEnd());
