@@ -1,6 +1,8 @@
 using Example;
 using StandverseCards.Core;
+using StandverseCards.Sections.Diamond;
 using StandverseCards.Sections.OverHeaven;
+using StandverseCards.Sections.StandFusion;
 using UnityEngine;
 using Xunit;
 
@@ -31,6 +33,7 @@ namespace StandverseCards.Tests
         public void StandArrowArmsAGoldenArrowThatHitsHarder()
         {
             Start("Stand Arrow");
+            foe.data.maxHealth = foe.data.health = 1000f;
             Assert.True(StandGun.IsArmed(me, OhShots.ArrowKind));
             float arrow = Shot(me, foe);
             Assert.False(StandGun.IsArmed(me, OhShots.ArrowKind));
@@ -125,6 +128,132 @@ namespace StandverseCards.Tests
             float h = foe.data.health;
             Assert.Equal(0f, Shot(foe, me));
             Assert.True(foe.data.health < h - 40f, $"{h} -> {foe.data.health}");
+        }
+            [Fact]
+        public void ZaWarudoStopwatchStopsTimeAndTurnsEnemyBulletsIntoKnives()
+        {
+            Start("The World", "Za Warudo Stopwatch");
+            Near(foe, 4f);
+            foe.data.maxHealth = foe.data.health = 1000f;
+            Host.Aim(foe, me);
+            Host.Shoot(foe);
+            Frames.Run(0.05f);
+            Host.Block(me);
+            Assert.True(TimeStop.IsFrozen(foe));
+            Frames.Run(6f);
+            Assert.Equal(me.data.maxHealth, me.data.health);
+            Assert.True(foe.data.health <= 1000f - SfCfg.ZwKnifeDamage.Value, foe.data.health.ToString());
+        }
+
+        [Fact]
+        public void OraKamehamehaBarrageChargesKiShots()
+        {
+            Start("Star Platinum", "Ora Kamehameha");
+            Near(foe, -4f);
+            foe.data.maxHealth = foe.data.health = 1000f;
+            Host.Aim(me, foe);
+            Host.Block(me);
+            Frames.Run(1.5f);
+            Assert.True(foe.data.health < 1000f - 10 * SfCfg.OkDamagePerHit.Value, foe.data.health.ToString());
+            Assert.True(StandGun.IsArmed(me, SfOraKameEffect.KiKind));
+        }
+
+        [Fact]
+        public void ThermalFirstBombDetonatesItsChargesOnBlock()
+        {
+            Start("Killer Queen", "Thermal First Bomb");
+            foe.data.maxHealth = foe.data.health = 1000f;
+            Shot(me, foe);
+            float h = foe.data.health;
+            Host.Block(me);
+            Frames.Run(0.3f);
+            Assert.True(h - foe.data.health >= DiCfg.KqDamage.Value + SfCfg.TbDamagePerCharge.Value - 1f, $"{h} -> {foe.data.health}");
+        }
+
+        [Fact]
+        public void SerratedNailSpinRipsAtAFullStack()
+        {
+            Start("Tusk Act 1", "Serrated Nail Spin");
+            foe.data.maxHealth = foe.data.health = 1000f;
+            float first = Shot(me, foe, 0.6f);
+            for (int i = 0; i < 3; i++) Shot(me, foe, 0.6f);
+            float fifth = Shot(me, foe, 0.6f);
+            Assert.True(fifth > first + SfCfg.SnRipDamage.Value - 1f, $"{first} {fifth}");
+        }
+
+        [Fact]
+        public void BlackFlameAnkhBurnsMaxHealth()
+        {
+            Start("Magician's Red", "Black Flame Ankh");
+            foe.data.maxHealth = foe.data.health = 1000f;
+            Assert.True(StandGun.IsArmed(me, SfBlackAnkhEffect.AnkhKind));
+            Shot(me, foe, 0.3f);
+            float h = foe.data.health;
+            Frames.Run(3f);
+            Assert.True(h - foe.data.health >= 120f, $"{h} -> {foe.data.health}");
+        }
+
+        [Fact]
+        public void LifeTransfigurationBloomsOnTheLastSeed()
+        {
+            Start("Gold Experience", "Life Transfiguration");
+            foe.data.maxHealth = foe.data.health = 1000f;
+            me.data.health = 50f;
+            float first = Shot(me, foe);
+            Shot(me, foe);
+            float third = Shot(me, foe);
+            Assert.True(third > first + SfCfg.LtBloomDamage.Value - 1f, $"{first} {third}");
+            Assert.True(me.data.health >= 50f + SfCfg.LtBloomHeal.Value - 1f, me.data.health.ToString());
+        }
+
+        [Fact]
+        public void FourfoldJackpotLuckyHitRefillsTheGun()
+        {
+            Start("Tetraphobia", "Fourfold Jackpot");
+            foe.data.maxHealth = foe.data.health = 1000f;
+            var ammo = me.data.weaponHandler.gun.GetComponentInChildren<GunAmmo>();
+            for (int i = 0; i < 3; i++) Shot(me, foe);
+            ammo.ReloadAmmo();
+            Frames.Step();
+            Assert.True(StandGun.IsArmed(me, Sections.GoldenWind.GwTetraphobia.LuckyKind));
+            Shot(me, foe);
+            Assert.Equal(ammo.maxAmmo, ammo.currentAmmo);
+        }
+
+        [Fact]
+        public void KyberRapierAirJumpLungesThroughTheFoe()
+        {
+            Start("Silver Chariot", "Kyber Rapier");
+            Near(foe, 0f);
+            foe.data.maxHealth = foe.data.health = 1000f;
+            Host.Jump(me);
+            Frames.Run(0.2f);
+            Host.Aim(me, foe);
+            Host.Jump(me);
+            Frames.Run(1f);
+            Assert.True(me.transform.position.x > 0f && foe.data.health <= 1000f - 2 * SfCfg.KrDamagePerHit.Value, foe.data.health.ToString());
+        }
+
+        [Fact]
+        public void RivenDiscStealsAGunStat()
+        {
+            Start("Whitesnake", "Riven Disc");
+            Assert.True(StandGun.IsArmed(me, SfRivenEffect.DiscKind));
+            Shot(me, foe);
+            Assert.True(SfGunBuff.Has(me, "riven") && SfGunBuff.Has(foe, "riven_stolen"));
+        }
+
+        [Fact]
+        public void LifeFiberStringStitchesAFoeInLine()
+        {
+            Start("Stone Free", "Life Fiber String");
+            Near(foe, 2f);
+            me.data.health = 50f;
+            Host.Aim(me, foe);
+            Host.Block(me);
+            Frames.Run(0.2f);
+            Assert.True(foe.data.health <= foe.data.maxHealth - SfCfg.LfDamage.Value, foe.data.health.ToString());
+            Assert.True(me.data.health >= 50f + SfCfg.LfDamage.Value * 0.5f - 1f, me.data.health.ToString());
         }
     }
 }
