@@ -86,7 +86,7 @@ namespace StandverseCards.Tests
             Host.Block(me);
             Assert.True(TimeStop.IsFrozen(foe));
             Frames.Run(3.5f);
-            Assert.True(foe.data.health <= foe.data.maxHealth - 50f, foe.data.health.ToString());
+            Assert.True(foe.data.health <= foe.data.maxHealth - OhCfg.TwPunch.Value, foe.data.health.ToString());
         }
 
         [Fact]
