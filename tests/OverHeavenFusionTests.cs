@@ -129,7 +129,21 @@ namespace StandverseCards.Tests
             Assert.Equal(0f, Shot(foe, me));
             Assert.True(foe.data.health < h - 40f, $"{h} -> {foe.data.health}");
         }
-            [Fact]
+
+        [Fact]
+        public void SaintsCorpseSharesAHitBetweenTrainsAndNoTrainStartsRightAfterAPoint()
+        {
+            Start("D4C", "Stand Arrow", "Saint's Corpse", "D4C Love Train");
+            float h = foe.data.health;
+            float taken = Shot(foe, me), sent = h - foe.data.health;
+            Assert.True(taken > 0f && sent > 0f);
+            Assert.Equal(OhCfg.LtPassive.Value, sent / (taken + sent), 2);
+            Host.PointEnd();
+            Host.Block(me);
+            Assert.False(OhLoveTrainEffect.IsActive(me));
+        }
+
+        [Fact]
         public void ZaWarudoStopwatchStopsTimeAndTurnsEnemyBulletsIntoKnives()
         {
             Start("The World", "Za Warudo Stopwatch");

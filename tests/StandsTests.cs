@@ -69,6 +69,23 @@ namespace StandverseCards.Tests
             Assert.False(StandSpirit.IsPlaying(me, "parry"));
         }
 
+        [Fact]
+        public void TheDeepestStandIsDrawnAndLosingItFallsBackToTheBase()
+        {
+            Host.Pick(me, "Silver Chariot");
+            Host.Pick(me, "Stand Arrow");
+            Host.Pick(me, "Silver Chariot Requiem");
+            Host.BattleStart();
+            Frames.Run(1f);
+            Assert.Contains(Figure().GetComponentsInChildren<SpriteRenderer>(), r => r.sprite != null && r.sprite.name.StartsWith("SV_silver_chariot_requiem_"));
+            me.data.currentCards.RemoveAll(c => c.cardName == "Silver Chariot Requiem");
+            Frames.Run(0.3f);
+            var parts = Figure().GetComponentsInChildren<SpriteRenderer>().Where(r => r.name == "SV_StandPart").ToList();
+            Assert.Equal(StandDesigns.ByKey("silver_chariot").Count, parts.Count);
+            Assert.All(parts, r => Assert.StartsWith("SV_silver_chariot_", r.sprite.name));
+            Assert.DoesNotContain(parts, r => r.sprite.name.StartsWith("SV_silver_chariot_requiem_"));
+        }
+
         // The poser reads clip keys at a fixed stride (time at field 0, sorted): a key array that
         // is not a whole number of keys shifts every later field.
         [Fact]
