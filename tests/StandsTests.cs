@@ -33,12 +33,15 @@ namespace StandverseCards.Tests
             Assert.Equal(d.GhostSlots * (d.GhostParts[0].Length + d.GhostParts[1].Length), Named(root, "SV_StandGhost"));
 
             var fist = PartOf(root, "SV_star_platinum_fist_f");
-            var was = fist.position;
+            var was = fist.localPosition;
+            var turn = fist.localRotation;
             Frames.Step();
-            Assert.NotEqual(was, fist.position);
+            Assert.True(was != fist.localPosition || turn != fist.localRotation);
 
-            me.transform.position += new Vector3(5f, 2f, 0f);
+            float from = root.transform.position.x;
+            me.transform.position += new Vector3(5f, 0f, 0f);
             Frames.Run(1f);
+            Assert.Equal(5f, root.transform.position.x - from, 0);
             Assert.True(Vector2.Distance(root.transform.position, me.transform.position) < 2f);
 
             me.data.currentCards.RemoveAll(c => c.cardName == "Star Platinum");
