@@ -11,39 +11,6 @@ namespace StandverseCards.Tests
     /// <summary>DIAMOND IS UNBREAKABLE and GOLDEN WIND: one test a card, plus the Sheer Heart Attack back-off.</summary>
     public class DiamondGoldenWindTests : RoundTest
     {
-        void Start(params string[] cards)
-        {
-            foreach (var c in cards) Assert.True(Host.Pick(me, c), c);
-            Host.BattleStart();
-            Host.Aim(me, foe);
-            Host.Aim(foe, me);
-        }
-
-        /// <summary>Puts the foe this far to my right and aims both at each other.</summary>
-        void Near(float gap)
-        {
-            foe.transform.position = me.transform.position + new Vector3(gap, 0f, 0f);
-            Host.Aim(me, foe);
-            Host.Aim(foe, me);
-        }
-
-        static void Tough(Player p) => p.data.health = p.data.maxHealth = 1000f;
-
-        /// <summary>Damage one of my shots deals to the foe (full ammo first).</summary>
-        float ShotDamage()
-        {
-            me.data.weaponHandler.gun.GetComponentInChildren<GunAmmo>().ReloadAmmo();
-            float before = foe.data.health;
-            Host.Shoot(me); Frames.Run(0.6f);
-            return before - foe.data.health;
-        }
-
-        static bool RunUntil(Func<bool> done, float seconds)
-        {
-            for (float t = 0; t < seconds; t += Time.deltaTime) { if (done()) return true; Frames.Step(); }
-            return done();
-        }
-
         // ---- DIAMOND IS UNBREAKABLE ----
 
         [Fact]
@@ -247,7 +214,7 @@ namespace StandverseCards.Tests
         {
             Start("Sex Pistols");
             Tough(foe);
-            Assert.True(ShotDamage() > 60f);
+            Assert.True(Shot(me, foe) > 60f);
         }
 
         [Fact]
@@ -294,9 +261,9 @@ namespace StandverseCards.Tests
         {
             Start("Tetraphobia");
             Tough(foe);
-            ShotDamage(); ShotDamage();
-            float third = ShotDamage();
-            Assert.True(ShotDamage() > third * 1.5f);
+            Shot(me, foe); Shot(me, foe);
+            float third = Shot(me, foe);
+            Assert.True(Shot(me, foe) > third * 1.5f);
         }
 
         [Fact]
@@ -323,7 +290,7 @@ namespace StandverseCards.Tests
         {
             Start("Sticky Fingers", "Arrivederci");
             Tough(foe);
-            float dealt = ShotDamage() + ShotDamage() + ShotDamage();
+            float dealt = Shot(me, foe) + Shot(me, foe) + Shot(me, foe);
             Assert.True(dealt > 180f, dealt.ToString());
         }
 
@@ -333,7 +300,7 @@ namespace StandverseCards.Tests
             Start("Sex Pistols", "Bullet Relay");
             Tough(foe);
             Near(30f);
-            Assert.True(ShotDamage() > 70f);
+            Assert.True(Shot(me, foe) > 70f);
         }
 
         [Fact]
@@ -369,8 +336,8 @@ namespace StandverseCards.Tests
         {
             Start("Sex Pistols", "Tetraphobia", "Pistols Formation");
             Tough(foe);
-            ShotDamage(); ShotDamage(); ShotDamage();
-            Assert.True(ShotDamage() > 150f);
+            Shot(me, foe); Shot(me, foe); Shot(me, foe);
+            Assert.True(Shot(me, foe) > 150f);
         }
     }
 }

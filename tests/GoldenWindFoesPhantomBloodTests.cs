@@ -13,20 +13,6 @@ namespace StandverseCards.Tests
     {
         const float Plain = 55f; // a plain bullet's damage
 
-        /// <summary>Picks the cards for me (gate cards first), puts the foe at x, starts the battle, both aim at each other.</summary>
-        void Start(float foeX, params string[] cards)
-        {
-            foe.transform.position = new Vector3(foeX, 0.5f, 0f);
-            foreach (var c in cards) Assert.True(Host.Pick(me, c), c);
-            Host.BattleStart();
-            Host.Aim(me, foe);
-            Host.Aim(foe, me);
-        }
-
-        static float Lost(Player p) => p.data.maxHealth - p.data.health;
-
-        static void Tough(Player p) => p.data.maxHealth = p.data.health = 1000f;
-
         static Bullets.Entry[] ShotsOf(Player p) => Bullets.All().Where(e => e.Go != null && e.Owner == p).ToArray();
 
         // ---- Golden Wind foes ----

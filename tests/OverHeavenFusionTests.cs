@@ -10,7 +10,7 @@ namespace StandverseCards.Tests
 {
     public class OverHeavenFusionTests : RoundTest
     {
-        void Start(params string[] cards)
+        new void Start(params string[] cards)
         {
             foreach (var c in cards) Assert.True(Host.Pick(me, c), c);
             Host.BattleStart();
@@ -18,7 +18,7 @@ namespace StandverseCards.Tests
         }
 
         // Damage one shot from a player deals to the other.
-        static float Shot(Player from, Player to, float wait = 0.5f)
+        new static float Shot(Player from, Player to, float wait = 0.5f)
         {
             float h = to.data.health;
             Host.Aim(from, to);

@@ -11,18 +11,6 @@ namespace StandverseCards.Tests
     /// <summary>Shared round set-up for the STARDUST CRUSADERS, Stardust foes and BATTLE TENDENCY cards.</summary>
     public abstract class StardustRound : RoundTest
     {
-        /// <summary>Picks the cards for me (gate cards first), puts the foe at x, starts the battle, both aim at each other.</summary>
-        protected void Start(float foeX, params string[] cards)
-        {
-            foe.transform.position = new Vector3(foeX, 0.5f, 0f);
-            foreach (var c in cards) Assert.True(Host.Pick(me, c), c);
-            Host.BattleStart();
-            Host.Aim(me, foe);
-            Host.Aim(foe, me);
-        }
-
-        protected static float Lost(Player p) => p.data.maxHealth - p.data.health;
-
         protected bool Offerable(string title) => CardGate.Allowed(Host.Card(title), me);
 
         /// <summary>Aims a player off the line to the target by the given height at the target's distance.</summary>

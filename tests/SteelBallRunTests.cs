@@ -11,20 +11,6 @@ namespace StandverseCards.Tests
     {
         const float Plain = 55f;   // a plain shot's damage
 
-        void Start(params string[] cards)
-        {
-            foreach (var c in cards) Assert.True(Host.Pick(me, c), c);
-            Host.BattleStart();
-            Host.Aim(me, foe);
-            Host.Aim(foe, me);
-        }
-
-        static bool RunUntil(System.Func<bool> done, float seconds)
-        {
-            for (float t = 0; t < seconds; t += Time.deltaTime) { if (done()) return true; Frames.Step(); }
-            return done();
-        }
-
         void Fire(Player p, float wait = 0.5f)
         {
             Host.Aim(p, p == me ? foe : me);

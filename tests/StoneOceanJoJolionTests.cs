@@ -10,47 +10,12 @@ namespace StandverseCards.Tests
     /// <summary>STONE OCEAN, JOJOLION and THE JOJOLANDS: one test a card, then the rules SoNet rests on.</summary>
     public class StoneOceanJoJolionTests : RoundTest
     {
-        void Start(params string[] cards)
-        {
-            foreach (var c in cards) Assert.True(Host.Pick(me, c), c);
-            Host.BattleStart();
-            Host.Aim(me, foe);
-            Host.Aim(foe, me);
-        }
-
-        /// <summary>Puts the foe this far to my right and aims both at each other.</summary>
-        void Near(float gap)
-        {
-            foe.transform.position = me.transform.position + new Vector3(gap, 0f, 0f);
-            Host.Aim(me, foe);
-            Host.Aim(foe, me);
-        }
-
-        static void Tough(Player p) => p.data.health = p.data.maxHealth = 1000f;
-
-        static void Reload(Player p) => p.data.weaponHandler.gun.GetComponentInChildren<GunAmmo>().ReloadAmmo();
-
-        /// <summary>Health one shot of <paramref name="from"/> takes off <paramref name="to"/>.</summary>
-        static float Shot(Player from, Player to, float wait = 0.6f)
-        {
-            Reload(from);
-            float before = to.data.health;
-            Host.Shoot(from); Frames.Run(wait);
-            return before - to.data.health;
-        }
-
         /// <summary>Solid ground under the floor line, for cards that look for terrain below.</summary>
         static void Ground()
         {
             var g = new GameObject("Ground");
             g.AddComponent<BoxCollider2D>().size = new Vector2(60f, 1f);
             g.transform.position = new Vector3(0f, -0.5f, 0f);
-        }
-
-        static bool RunUntil(Func<bool> done, float seconds)
-        {
-            for (float t = 0; t < seconds; t += Time.deltaTime) { if (done()) return true; Frames.Step(); }
-            return done();
         }
 
         // ---- STONE OCEAN ----
