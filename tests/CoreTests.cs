@@ -49,27 +49,22 @@ namespace StandverseCards.Tests
         [Fact]
         public void RushLandsItsVolley()
         {
-            Host.Pick(me, "Star Platinum");
-            Host.BattleStart();
-            foe.transform.position = new Vector3(-4f, 0.5f, 0f);
-            Host.Aim(me, foe);
+            Start(-4f, "Star Platinum");
             Host.Block(me);
             Frames.Run(1.5f);
-            Assert.True(foe.data.health < foe.data.maxHealth - 20f);
+            Assert.True(Lost(foe) > 20f);
         }
 
         [Fact]
         public void ArmedStandShotCarriesItsKindToItsHit()
         {
-            Host.Pick(me, "Magician's Red");
-            Host.BattleStart();
+            Start("Magician's Red");
             Frames.Run(0.1f);
             Assert.True(StandGun.IsArmed(me, ScMagiciansRed.CrossfireKind));
-            Host.Aim(me, foe);
             Host.Shoot(me);
             Assert.Equal(ScMagiciansRed.CrossfireKind, StandGun.KindOf(Object.FindObjectsOfType<ProjectileHit>().Single().gameObject));
             Frames.Run(0.6f);
-            Assert.True(foe.data.health < foe.data.maxHealth);
+            Assert.True(Lost(foe) > 0f);
             Assert.NotNull(foe.GetComponent<ScFlameFx>());      // the kind's hit set the foe ablaze
         }
 
