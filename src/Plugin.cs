@@ -77,8 +77,8 @@ namespace StandverseCards
                 // Unversioned config: move the whole file to the current defaults once.
                 foreach (var def in new List<ConfigDefinition>(Config.Keys))
                 {
-                    // Meta and a section's own version entry are skipped so no version entry is reset to 0.
-                    if (def.Section == "Meta" || def.Key == "SectionVersion") continue;
+                    // Meta is skipped so the version entry itself is never reset to 0.
+                    if (def.Section == "Meta") continue;
                     Config[def].BoxedValue = Config[def].DefaultValue;
                 }
             }

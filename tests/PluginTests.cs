@@ -135,17 +135,16 @@ namespace StandverseCards.Tests
         // ---- Load: the config-version migration, each branch on its own file ----
 
         [Fact]
-        public void UnversionedFileResetsEveryEntryButTheVersions()
+        public void UnversionedFileResetsEveryNonMetaEntry()
         {
             var (cfg, saved) = AwakeOn(null,
                 "[Sound]", "Volume = 0.5",
                 "[STARDUST CRUSADERS - The World]", "TimeStopSeconds = 1.7",
                 "[STAND CORE]", "SpiritOpacity = 0.5",
                 "[STEEL BALL RUN - Next Valentine]", "SavesPerPoint = 2");
-            foreach (var def in cfg.Keys.Where(d => d.Section != "Meta" && d.Key != "SectionVersion"))
+            foreach (var def in cfg.Keys.Where(d => d.Section != "Meta"))
                 Assert.Equal(Host.Plugin.Config[def].DefaultValue, cfg[def]);
             Assert.Equal(5, Val(cfg, "Meta", "ConfigVersion"));
-            Assert.Contains("SectionVersion = 4", saved);   // OVER HEAVEN's own reset is not undone, or it would run again
             Assert.DoesNotContain("TimeStopSeconds = 1.7", saved);
             Assert.Contains("ConfigVersion = 5", saved);
         }
