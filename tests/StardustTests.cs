@@ -1,3 +1,4 @@
+using System.Linq;
 using Example;
 using StandverseCards.Core;
 using StandverseCards.Sections.BattleTendency;
@@ -33,8 +34,16 @@ namespace StandverseCards.Tests
         public void TheWorld_BlockStopsTimeThenKnivesLand()
         {
             Start(-1f, "The World");
-            Host.Block(me);
-            Frames.Run(0.3f);
+            Plugin.SoundVolume.Value = 0.5f;
+            try
+            {
+                Host.Block(me);
+                Frames.Run(0.3f);
+                // The stop's sound plays on the mod's own sources at the configured volume.
+                var stop = GameObject.Find("SV_Sfx").GetComponents<AudioSource>().SelectMany(a => a.played).Last(p => p.clip.name == "SV_sc_stop");
+                Assert.Equal(0.5f, stop.volume, 3);
+            }
+            finally { Plugin.SoundVolume.Value = 1f; }
             Assert.True(TimeStop.IsFrozen(foe));
             for (int i = 0; i < 360 && TimeStop.IsFrozen(foe); i++) Frames.Step();
             Frames.Run(1f);
@@ -214,10 +223,15 @@ namespace StandverseCards.Tests
         public void Cream_BlockRollsTheVoidThroughTheFoe()
         {
             Start(2f, "Cream");
+            var wall = new GameObject("Wall").AddComponent<BoxCollider2D>();
+            wall.size = new Vector2(0.5f, 4f);
+            wall.transform.position = new Vector3(-3f, 1f, 0f);
             Host.Block(me);
             Frames.Run(1.5f);
             Assert.True(Lost(foe) > 0f);
             Assert.True(me.transform.position.x > -6f);
+            // The void carves the wall in its path.
+            Assert.False(wall.gameObject.activeSelf);
         }
 
         [Fact]
