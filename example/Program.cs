@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using BepInEx.Configuration;
 using UnboundLib;
 using UnboundLib.Cards;
 using UnityEngine;
@@ -31,7 +32,8 @@ namespace Example
 
             var root = Path.Combine(Path.GetTempPath(), "standverse-example-" + Environment.ProcessId);
             Host.Load(root);
-            Say("plug-in loaded; config: " + Host.Plugin.Config.ConfigFilePath);
+            var cfg = Host.Plugin.Config;
+            Say($"plug-in loaded; config: {cfg.ConfigFilePath} ({cfg.Keys.Count} settings, version {cfg[new ConfigDefinition("Meta", "ConfigVersion")].BoxedValue})");
             foreach (var g in CardChoice.instance.cards.GroupBy(c => c.GetComponent<CustomCard>().GetModName()))
                 Console.WriteLine($"  {g.Key} ({g.Count()}): {string.Join(", ", g.Select(c => c.cardName))}");
             Console.WriteLine($"  {CardChoice.instance.cards.Length} cards in all");
