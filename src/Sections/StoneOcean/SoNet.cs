@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using HarmonyLib;
 using StandverseCards.Core;
-using StandverseCards.Util;
-using UnboundLib;
+using StandverseCards.Sections.StardustFoes;
 using UnboundLib.Networking;
 using UnityEngine;
 
@@ -57,68 +55,26 @@ namespace StandverseCards.Sections.StoneOcean
         protected bool Has(string title) { return CardGate.Has(player, title); }
     }
 
-    // ---- Targets, damage, heals and launches, sent to every client ----------
+    // ---- Targets, damage, heals and launches: the Stardust foes' SxNet does the same jobs -----
     internal static class SoNet
     {
         // Null when the field is not found; launches then do nothing.
-        internal static readonly FieldInfo VelocityField = AccessTools.Field(typeof(PlayerVelocity), "velocity");
+        internal static readonly FieldInfo VelocityField = SxNet.VelocityField;
 
-        internal static bool IsEnemy(Player owner, Player t)
-        {
-            return owner != null && t != null && t != owner && t.data != null && !t.data.dead
-                && t.teamID != owner.teamID && t.gameObject.activeInHierarchy;
-        }
+        internal static bool IsEnemy(Player owner, Player t) => SxNet.IsEnemy(owner, t);
 
         // A block raised within the last 0.3 seconds counts.
-        internal static bool Blocking(Player t)
-        {
-            return t != null && t.data != null && t.data.block != null && t.data.block.sinceBlock < 0.3f;
-        }
+        internal static bool Blocking(Player t) => SxNet.Blocking(t);
 
-        internal static bool CanAct(Player p)
-        {
-            return p != null && p.data != null && !p.data.dead && p.gameObject.activeInHierarchy && !TimeStop.IsFrozen(p);
-        }
+        internal static bool CanAct(Player p) => SxNet.Alive(p) && !TimeStop.IsFrozen(p);
 
-        internal static float Scale(Player p)
-        {
-            return Technique.DamageScale(p != null && p.data != null && p.data.weaponHandler != null
-                ? p.data.weaponHandler.gun : null);
-        }
+        internal static float Scale(Player p) => SxNet.Scale(p);
 
         // Blockable: the game's own damage call.
-        internal static void Damage(Player owner, Player target, Vector2 dir, float dmg)
-        {
-            if (target == null || target.data == null || target.data.dead || dmg <= 0f) return;
-            HealthHandler health = target.data.healthHandler;
-            if (health == null) return;
-            Vector2 d = dir.sqrMagnitude > 0.0001f ? dir.normalized : Vector2.up;
-            health.CallTakeDamage(d * dmg, target.transform.position, null, owner, true);
-        }
+        internal static void Damage(Player owner, Player target, Vector2 dir, float dmg) => SxNet.Damage(target, owner, dir, dmg);
 
-        // Damage no block cancels: applied here first, then on the other clients.
-        internal static void TrueDamage(Player target, Player dealer, Vector2 dir, float dmg)
-        {
-            if (target == null || dmg <= 0f) return;
-            Vector2 d = dir.sqrMagnitude > 0.0001f ? dir.normalized : Vector2.up;
-            int dealerID = dealer != null ? dealer.playerID : -1;
-            SoTrueDamageRpc(target.playerID, dealerID, d.x, d.y, dmg);
-            if (Players.Networked)
-                NetworkingManager.RPC_Others(typeof(SoNet), nameof(SoTrueDamageRpc), target.playerID, dealerID, d.x, d.y, dmg);
-        }
-
-        [UnboundRPC]
-        public static void SoTrueDamageRpc(int targetID, int dealerID, float dx, float dy, float dmg)
-        {
-            Player t = Players.ById(targetID);
-            if (t == null || t.data == null || t.data.dead || t.data.healthHandler == null) return;
-            try
-            {
-                t.data.healthHandler.TakeDamage(new Vector2(dx, dy) * dmg, t.transform.position, null,
-                    Players.ById(dealerID), true, true);
-            }
-            catch (Exception e) { SoLog.Warn("True damage", e); }
-        }
+        // Damage no block cancels, applied on every client.
+        internal static void TrueDamage(Player target, Player dealer, Vector2 dir, float dmg) => SxNet.TrueDamage(target, dealer, dir, dmg);
 
         // Heals on this client only; callers run it from their own RPCs.
         internal static void HealLocal(Player p, float amount)
@@ -129,34 +85,13 @@ namespace StandverseCards.Sections.StoneOcean
         }
 
         // replace: the push overwrites the current motion; otherwise it adds to it.
-        internal static void Launch(Player target, Vector2 velocity, float flying, bool replace = true, bool ignoreBlock = false)
-        {
-            if (target == null) return;
-            SoLaunchRpc(target.playerID, velocity.x, velocity.y, flying, replace, ignoreBlock);
-            if (Players.Networked)
-                NetworkingManager.RPC_Others(typeof(SoNet), nameof(SoLaunchRpc),
-                    target.playerID, velocity.x, velocity.y, flying, replace, ignoreBlock);
-        }
+        internal static void Launch(Player target, Vector2 velocity, float flying, bool replace = true, bool ignoreBlock = false) =>
+            SxNet.Launch(target, velocity, flying, replace, ignoreBlock);
 
         // Only the client that owns the body moves it.
         [UnboundRPC]
-        public static void SoLaunchRpc(int targetID, float vx, float vy, float flying, bool replace = true, bool ignoreBlock = false)
-        {
-            Player t = Players.ById(targetID);
-            if (t == null || t.data == null || t.data.dead || !Players.IsLocal(t.data)) return;
-            if (!ignoreBlock && Blocking(t)) return;
-            Vector2 v = new Vector2(vx, vy);
-            if (TimeStop.Defer(t, v)) return;
-            PlayerVelocity vel = t.data.playerVel;
-            if (vel == null || VelocityField == null) return;
-            try
-            {
-                VelocityField.SetValue(vel, replace ? v : (Vector2)VelocityField.GetValue(vel) + v);
-                HealthHandler health = t.data.healthHandler;
-                if (health != null && flying > 0f) health.flyingFor = Mathf.Max(health.flyingFor, flying);
-            }
-            catch (Exception e) { SoLog.Warn("Launch", e); }
-        }
+        public static void SoLaunchRpc(int targetID, float vx, float vy, float flying, bool replace = true, bool ignoreBlock = false) =>
+            SxNet.SxLaunchRpc(targetID, vx, vy, flying, replace, ignoreBlock);
 
         internal static Player Nearest(Player owner, Vector2 from, float range, bool needLine)
         {
