@@ -40,7 +40,7 @@ namespace StandverseCards.Tests
                 Host.Block(me);
                 Frames.Run(0.3f);
                 // The stop's sound plays on the mod's own sources at the configured volume.
-                var stop = GameObject.Find("SV_Sfx").GetComponents<AudioSource>().SelectMany(a => a.played).Last(p => p.clip.name == "SV_sc_stop");
+                var stop = GameObject.Find("SV_Sfx").GetComponents<AudioSource>().SelectMany(a => a.played).Where(p => p.clip.name == "SV_sc_stop").OrderBy(p => p.time).Last();
                 Assert.Equal(0.5f, stop.volume, 3);
             }
             finally { Plugin.SoundVolume.Value = 1f; }
