@@ -87,11 +87,15 @@ namespace Example
             Host.Shoot(a); Frames.Run(0.05f); Host.Block(b); Frames.Run(0.5f); Say("player 0 shoots, player 1 blocks");
             Host.Block(a); Frames.Run(0.1f); Host.Block(a); Frames.Run(0.5f); Say("player 0 double-taps block");
             Host.Jump(a); Frames.Run(0.2f); Host.Jump(a); Frames.Run(0.8f); Say("player 0 jumps, then jumps in the air");
-            for (int i = 0; i < 3; i++) { Host.Aim(b, a); Host.Shoot(b); Frames.Run(0.35f); }
-            Say("player 1 empties the gun");
+            b.data.input.holdAim = new Vector3(-0.3f, -1f, 0f);
+            for (int i = 0; i < 2; i++) { Host.Shoot(b); Frames.Run(0.35f); }
+            Say("player 1 empties the gun into the floor");
             b.data.weaponHandler.gun.GetComponentInChildren<GunAmmo>().ReloadAmmo();
-            Frames.Step(); Say("player 1 reloads");
-            Host.Aim(b, a); Host.Press(b, i => i.holdShoot = i.holdShield = true); Frames.Run(0.5f); Say("player 1 fires and blocks at once");
+            Frames.Run(2f); Say("player 1 reloads");
+            Host.Aim(b, a); Host.Block(a); Host.Press(b, i => i.holdShoot = i.holdShield = true); Frames.Run(0.5f);
+            Say("player 1 fires and blocks at once, player 0 blocks");
+            for (int i = 0; i < 2; i++) { Host.Aim(a, b); Host.Shoot(a); Frames.Run(0.4f); }
+            Say("player 0 fires twice more");
             Frames.Run(3f); Say("idle 3 s");
         }
 
