@@ -8,6 +8,7 @@ using MapsExt;
 using Sirenix.Serialization;
 using UnityEngine.SceneManagement;
 using StandverseCards;
+using StandverseCards.Maps;
 using UnboundLib.GameModes;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -18,7 +19,6 @@ namespace Example
     /// as the game does. The example and the tests both go through it.</summary>
     public static class Host
     {
-        public const string MapsExtendedGuid = "io.olavim.rounds.mapsextended";
         public static Plugin Plugin;
         public static readonly List<string> Log = new List<string>();
 
@@ -33,7 +33,7 @@ namespace Example
             Paths.BepInExRootPath = Path.Combine(root, "BepInEx");
             Directory.CreateDirectory(Paths.ConfigPath);
             Directory.CreateDirectory(Paths.PluginPath);
-            Chainloader.PluginInfos[MapsExtendedGuid] = new PluginInfo { Metadata = new BepInPlugin(MapsExtendedGuid, "MapsExtended", "1.0.0") };
+            Chainloader.PluginInfos[MapKit.MapsExtendedGuid] = new PluginInfo { Metadata = new BepInPlugin(MapKit.MapsExtendedGuid, "MapsExtended", "1.0.0") };
             BepInEx.Logging.Logger.LogEvent += (s, e) => Log.Add(e.ToString());
             var go = new GameObject("BepInEx_Manager");
             Object.DontDestroyOnLoad(go);

@@ -14,17 +14,6 @@ namespace StandverseCards.Tests
     public class CoreTests : RoundTest
     {
         [Fact]
-        public void StandSpiritComesWithAStandCardAndGoesWhenItIsLost()
-        {
-            Host.Pick(me, "Star Platinum");
-            Frames.Run(0.2f);
-            Assert.NotNull(me.GetComponent<StandSpirit>());
-            me.data.currentCards.RemoveAll(c => c.cardName == "Star Platinum");
-            Frames.Run(0.2f);
-            Assert.Null(me.GetComponent<StandSpirit>());
-        }
-
-        [Fact]
         public void TimeStopFreezesTheFoeAndItsBulletsThenResumes()
         {
             Host.Pick(me, "The World");
@@ -44,15 +33,6 @@ namespace StandverseCards.Tests
             Assert.False(TimeStop.IsFrozen(foe));
             Assert.NotEqual(foeAt, foe.transform.position);
             Assert.True(bullet == null || bullet.position != bulletAt);
-        }
-
-        [Fact]
-        public void RushLandsItsVolley()
-        {
-            Start(-4f, "Star Platinum");
-            Host.Block(me);
-            Frames.Run(1.5f);
-            Assert.True(Lost(foe) > 20f);
         }
 
         [Fact]

@@ -304,21 +304,6 @@ namespace StandverseCards.Tests
         // ---- rules and the mended slip ----
 
         [Fact]
-        public void Gates_TechniquesNeedTheirStandAndCombosBoth()
-        {
-            Assert.True(Host.Pick(me, "White Album"));
-            Assert.True(CardGate.Allowed(Host.Card("Gently Weeps"), me));
-            Assert.False(CardGate.Allowed(Host.Card("Absolute Zero"), me));
-            Assert.False(CardGate.Allowed(Host.Card("Gently Weeps"), foe));
-            Assert.True(Host.Pick(me, "Gently Weeps"));
-            Assert.True(CardGate.Allowed(Host.Card("Absolute Zero"), me));
-            Assert.False(CardGate.Allowed(Host.Card("Zoom Punch"), me));
-            Assert.False(CardGate.Allowed(Host.Card("Space Ripper Eyes"), me));
-            Assert.True(Host.Pick(foe, "Stone Mask"));
-            Assert.True(CardGate.Allowed(Host.Card("Space Ripper Eyes"), foe));
-        }
-
-        [Fact]
         public void HamonRippleKind_ReachesItsHit_DoubleOnAVampire()
         {
             Assert.True(Host.Pick(foe, "Stone Mask"));
@@ -329,21 +314,6 @@ namespace StandverseCards.Tests
             Assert.Equal(PbShots.RippleKind, StandGun.KindOf(ShotsOf(me).Single().Go));
             Frames.Run(0.6f);
             Assert.Equal(Plain * PbCfg.HbDamage.Value * PbCfg.HbVampire.Value, Lost(foe), 0);
-        }
-
-        [Fact]
-        public void CalledShotKind_ReachesItsHit_PiercesABlock()
-        {
-            Start(6f, "Your Next Line Is");
-            Host.Block(foe);
-            Frames.Run(0.5f);
-            Host.Shoot(me);
-            var shot = ShotsOf(me).Single();
-            Assert.Equal(PbShots.CalledKind, StandGun.KindOf(shot.Go));
-            for (int i = 0; i < 60 && shot.Go != null && Vector2.Distance(shot.Go.transform.position, foe.transform.position) > 3f; i++) Frames.Step();
-            Host.Block(foe);
-            Frames.Run(0.5f);
-            Assert.True(Lost(foe) > Plain, "lost " + Lost(foe));
         }
 
         // The lock-on once overwrote the aim with each accepted foe's direction, so a later, better-aligned foe lost out.

@@ -33,7 +33,7 @@ namespace StandverseCards.Tests
         public void StandArrowArmsAGoldenArrowThatHitsHarder()
         {
             Start("Stand Arrow");
-            foe.data.maxHealth = foe.data.health = 1000f;
+            Tough(foe);
             Assert.True(StandGun.IsArmed(me, OhShots.ArrowKind));
             float arrow = Shot(me, foe);
             Assert.False(StandGun.IsArmed(me, OhShots.ArrowKind));
@@ -109,7 +109,7 @@ namespace StandverseCards.Tests
             Near(foe, 0f);
             Frames.Run(3.5f);
             Host.Aim(me, foe);
-            foe.data.maxHealth = foe.data.health = 1000f;
+            Tough(foe);
             Host.Press(me, i => { i.holdShoot = true; i.holdShield = true; });
             Frames.Run(2.5f);
             Assert.True(OhRotations.IsTrapped(foe));
@@ -148,7 +148,7 @@ namespace StandverseCards.Tests
         {
             Start("The World", "Za Warudo Stopwatch");
             Near(foe, 4f);
-            foe.data.maxHealth = foe.data.health = 1000f;
+            Tough(foe);
             Host.Aim(foe, me);
             Host.Shoot(foe);
             Frames.Run(0.05f);
@@ -164,7 +164,7 @@ namespace StandverseCards.Tests
         {
             Start("Star Platinum", "Ora Kamehameha");
             Near(foe, -4f);
-            foe.data.maxHealth = foe.data.health = 1000f;
+            Tough(foe);
             Host.Aim(me, foe);
             Host.Block(me);
             Frames.Run(1.5f);
@@ -176,7 +176,7 @@ namespace StandverseCards.Tests
         public void ThermalFirstBombDetonatesItsChargesOnBlock()
         {
             Start("Killer Queen", "Thermal First Bomb");
-            foe.data.maxHealth = foe.data.health = 1000f;
+            Tough(foe);
             Shot(me, foe);
             float h = foe.data.health;
             Host.Block(me);
@@ -188,7 +188,7 @@ namespace StandverseCards.Tests
         public void SerratedNailSpinRipsAtAFullStack()
         {
             Start("Tusk Act 1", "Serrated Nail Spin");
-            foe.data.maxHealth = foe.data.health = 1000f;
+            Tough(foe);
             float first = Shot(me, foe, 0.6f);
             for (int i = 0; i < 3; i++) Shot(me, foe, 0.6f);
             float fifth = Shot(me, foe, 0.6f);
@@ -199,7 +199,7 @@ namespace StandverseCards.Tests
         public void BlackFlameAnkhBurnsMaxHealth()
         {
             Start("Magician's Red", "Black Flame Ankh");
-            foe.data.maxHealth = foe.data.health = 1000f;
+            Tough(foe);
             Assert.True(StandGun.IsArmed(me, SfBlackAnkhEffect.AnkhKind));
             Shot(me, foe, 0.3f);
             float h = foe.data.health;
@@ -211,7 +211,7 @@ namespace StandverseCards.Tests
         public void LifeTransfigurationBloomsOnTheLastSeed()
         {
             Start("Gold Experience", "Life Transfiguration");
-            foe.data.maxHealth = foe.data.health = 1000f;
+            Tough(foe);
             me.data.health = 50f;
             float first = Shot(me, foe);
             Shot(me, foe);
@@ -224,7 +224,7 @@ namespace StandverseCards.Tests
         public void FourfoldJackpotLuckyHitRefillsTheGun()
         {
             Start("Tetraphobia", "Fourfold Jackpot");
-            foe.data.maxHealth = foe.data.health = 1000f;
+            Tough(foe);
             var ammo = me.data.weaponHandler.gun.GetComponentInChildren<GunAmmo>();
             for (int i = 0; i < 3; i++) Shot(me, foe);
             ammo.ReloadAmmo();
@@ -239,7 +239,7 @@ namespace StandverseCards.Tests
         {
             Start("Silver Chariot", "Kyber Rapier");
             Near(foe, 0f);
-            foe.data.maxHealth = foe.data.health = 1000f;
+            Tough(foe);
             Host.Jump(me);
             Frames.Run(0.2f);
             Host.Aim(me, foe);

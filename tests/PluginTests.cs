@@ -202,9 +202,9 @@ namespace StandverseCards.Tests
             var configPath = Paths.ConfigPath;
             var maps = MapKit.Maps.ToList();
             var (log, art, mapsOn) = (Plugin.Log, MapKit.ArtEnabled, MapKit.MapsEnabled);
-            var mapsExtended = Chainloader.PluginInfos[Host.MapsExtendedGuid];
+            var mapsExtended = Chainloader.PluginInfos[Maps.MapKit.MapsExtendedGuid];
             // Without MapsExtended listed the map kit writes no map files; its discovery starts from an empty list.
-            Chainloader.PluginInfos.Remove(Host.MapsExtendedGuid);
+            Chainloader.PluginInfos.Remove(Maps.MapKit.MapsExtendedGuid);
             MapKit.Maps.Clear();
             Paths.ConfigPath = dir;
             new Harmony(Plugin.ModId).UnpatchAll(Plugin.ModId);
@@ -215,7 +215,7 @@ namespace StandverseCards.Tests
             foreach (var def in cfg.Keys) cfg[def].BoxedValue = cfg[def].DefaultValue;
             Paths.ConfigPath = configPath == Path.Combine(Paths.BepInExRootPath, "config") ? null : configPath;   // derived again, as before
             Chainloader.PluginInfos[Plugin.ModId] = Host.Plugin.Info;
-            Chainloader.PluginInfos[Host.MapsExtendedGuid] = mapsExtended;
+            Chainloader.PluginInfos[Maps.MapKit.MapsExtendedGuid] = mapsExtended;
             Plugin.Instance = Host.Plugin;
             Plugin.Log = MapKit.Log = log;
             (MapKit.ArtEnabled, MapKit.MapsEnabled) = (art, mapsOn);

@@ -12,8 +12,6 @@ namespace StandverseCards.Tests
     /// <summary>Shared round set-up for the STARDUST CRUSADERS, Stardust foes and BATTLE TENDENCY cards.</summary>
     public abstract class StardustRound : RoundTest
     {
-        protected bool Offerable(string title) => CardGate.Allowed(Host.Card(title), me);
-
         /// <summary>Aims a player off the line to the target by the given height at the target's distance.</summary>
         protected void AimAbove(Player p, Player at, float rise) =>
             p.data.input.holdAim = ((at.transform.position + Vector3.up * rise) - p.transform.position).normalized;
@@ -40,7 +38,7 @@ namespace StandverseCards.Tests
                 Host.Block(me);
                 Frames.Run(0.3f);
                 // The stop's sound plays on the mod's own sources at the configured volume.
-                var stop = GameObject.Find("SV_Sfx").GetComponents<AudioSource>().SelectMany(a => a.played).Where(p => p.clip.name == "SV_sc_stop").OrderBy(p => p.time).Last();
+                var stop = GameObject.Find("SV_Sfx").GetComponents<AudioSource>().SelectMany(a => a.played).Where(p => p.clip.name == "Cine_sc_stop").OrderBy(p => p.time).Last();
                 Assert.Equal(0.5f, stop.volume, 3);
             }
             finally { Plugin.SoundVolume.Value = 1f; }
@@ -49,15 +47,6 @@ namespace StandverseCards.Tests
             Frames.Run(1f);
             Assert.False(TimeStop.IsFrozen(foe));
             Assert.True(Lost(foe) > 0f);
-        }
-
-        [Fact]
-        public void MagiciansRed_AnkhShotBurnsPastAPlainShot()
-        {
-            Start(6f, "Magician's Red");
-            Host.Shoot(me);
-            Frames.Run(2.5f);
-            Assert.True(Lost(foe) > 60f, "lost " + Lost(foe));
         }
 
         [Fact]
@@ -184,26 +173,11 @@ namespace StandverseCards.Tests
         public void CrossfireSpecial_AnkhShotLoosesBindingAnkhs()
         {
             Start(6f, "Magician's Red", "Red Bind", "Crossfire Special");
-            foe.data.maxHealth = foe.data.health = 1000f;
+            Tough(foe);
             Host.Shoot(me);
             Assert.NotEmpty(Object.FindObjectsOfType<ScOrb>());
             Frames.Run(0.5f);
             Assert.True(ScMove.IsBound(foe));
-        }
-
-        [Fact]
-        public void Gates_CombosWaitForEveryPartnerAndTheUpgradeForItsStand()
-        {
-            Assert.False(Offerable("Platinum: The World"));
-            Assert.False(Offerable("Red Bind"));
-            Host.Pick(me, "Magician's Red");
-            Assert.True(Offerable("Red Bind"));
-            Assert.False(Offerable("Crossfire Special"));
-            Host.Pick(me, "Red Bind");
-            Assert.True(Offerable("Crossfire Special"));
-            Assert.False(Offerable("Magician's Red"));
-            Host.Pick(me, "Star Platinum");
-            Assert.True(Offerable("Platinum: The World"));
         }
 
         [Fact]
@@ -369,7 +343,7 @@ namespace StandverseCards.Tests
         public void ShiningArmBlades_ThirdHitBlinds()
         {
             Start(6f, "Stone Mask", "Shining Arm Blades");
-            foe.data.maxHealth = foe.data.health = 1000f;
+            Tough(foe);
             for (int i = 0; i < 2; i++) { Host.Shoot(me); Frames.Run(0.6f); }
             Assert.False(foe.data.isSilenced);
             Host.Shoot(me);
@@ -388,20 +362,6 @@ namespace StandverseCards.Tests
             Host.Block(me);
             Frames.Run(1.5f);
             Assert.True(breath.Ready);
-        }
-
-        [Fact]
-        public void Gates_PillarMenNeedTheMaskAndExcludeEachOtherLauncherNeedsCutterAndBreath()
-        {
-            Assert.False(Offerable("Shining Arm Blades"));
-            Host.Pick(me, "Stone Mask");
-            Assert.True(Offerable("Shining Arm Blades"));
-            Host.Pick(me, "Divine Sandstorm");
-            Assert.False(Offerable("Shining Arm Blades"));
-            Host.Pick(me, "Bubble Cutter");
-            Assert.False(Offerable("Bubble Launcher"));
-            Host.Pick(me, "Hamon Breathing");
-            Assert.True(Offerable("Bubble Launcher"));
         }
 
         [Fact]

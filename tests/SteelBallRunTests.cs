@@ -26,9 +26,6 @@ namespace StandverseCards.Tests
             Frames.Run(0.5f);
         }
 
-        /// <summary>A foe that lives through the big shot, so what it does after the damage shows.</summary>
-        void Tough() => foe.data.maxHealth = foe.data.health = 1000f;
-
         static T[] All<T>() where T : Object => Object.FindObjectsOfType<T>();
         static int Count(string name) => Host.Objects().Count(g => g.name == name);
 
@@ -79,7 +76,7 @@ namespace StandverseCards.Tests
         public void GoldenSpinThirdShotIsASteelBallThatLocksTheFoe()
         {
             Start("Golden Spin");
-            Tough();
+            Tough(foe);
             FireAtFloor(); FireAtFloor();
             Fire(me, 0f);
             Assert.True(RunUntil(() => foe.data.isStunned, 1f), "spin lock");
@@ -89,7 +86,7 @@ namespace StandverseCards.Tests
         public void GoldenRotationThirdShotIsAGoldenNailThatBoresThroughWalls()
         {
             Start("Tusk Act 1", "Golden Spin", "Golden Rotation");
-            Tough();
+            Tough(foe);
             FireAtFloor(); FireAtFloor();
             Fire(me, 0f);
             var nail = All<ProjectileHit>().Single(h => h.ownPlayer == me);
@@ -103,7 +100,7 @@ namespace StandverseCards.Tests
         public void BallBreakerThirdShotSilencesAndLocksTheBlock()
         {
             Start("Golden Spin", "Ball Breaker");
-            Tough();
+            Tough(foe);
             FireAtFloor(); FireAtFloor();
             Fire(me, 0f);
             Assert.True(RunUntil(() => foe.data.isSilenced, 1f), "silenced");

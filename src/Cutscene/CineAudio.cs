@@ -71,7 +71,7 @@ namespace StandverseCards.Cutscene
             return c;
         }
 
-        private static AudioClip Load(string res, string name)
+        internal static AudioClip Load(string res, string name)
         {
             using (Stream s = typeof(CineAudio).Assembly.GetManifestResourceStream(res))
             {

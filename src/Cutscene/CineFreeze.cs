@@ -30,14 +30,12 @@ namespace StandverseCards.Cutscene
         internal static void Begin(int token, float seconds)
         {
             EnsurePatched();
-            Tick();
             Until[token] = Time.unscaledTime + Mathf.Max(0f, seconds);
             Publish();
         }
 
         internal static void End(int token)
         {
-            Tick();
             Until.Remove(token);
             Publish();
         }

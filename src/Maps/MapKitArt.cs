@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using StandverseCards.Terrain;
 using UnityEngine;
 
 namespace StandverseCards.Maps
@@ -17,7 +18,6 @@ namespace StandverseCards.Maps
         /// <summary>Set by the driver while the theme particles are off for this map; the base colour shows only then.</summary>
         internal bool Hiding { get; set; }
 
-        private static Sprite white;
         private readonly List<Part> parts = new List<Part>();
         private readonly List<Sprite> sprites = new List<Sprite>();
         private MapKitMap spec;
@@ -109,7 +109,7 @@ namespace StandverseCards.Maps
                     p.Off = new Vector2(l.X - p.Piece.X, l.Y - p.Piece.Y);
                 }
                 Sprite s;
-                if (tex == null) { s = White(); p.Scale = new Vector3(l.W, l.H, 1f); }
+                if (tex == null) { s = CarveGfx.Square; p.Scale = new Vector3(l.W, l.H, 1f); }
                 else
                 {
                     s = Cut(tex, new Rect(0, 0, tex.width, tex.height), l.W);
@@ -230,19 +230,6 @@ namespace StandverseCards.Maps
             if (r == null) return map.transform.position;
             var pos = r.transform.position;
             return new Vector3(pos.x - spec.RefX, pos.y - spec.RefY, 0f);
-        }
-
-        private static Sprite White()
-        {
-            if (white != null) return white;
-            var t = new Texture2D(4, 4, TextureFormat.RGBA32, false) { wrapMode = TextureWrapMode.Clamp, name = "dalvovik-art-white" };
-            var px = new Color32[16];
-            for (int i = 0; i < px.Length; i++) px[i] = new Color32(255, 255, 255, 255);
-            t.SetPixels32(px);
-            t.Apply(false, true);
-            white = Sprite.Create(t, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f), 4f);
-            white.name = "dalvovik-art-white";
-            return white;
         }
     }
 }

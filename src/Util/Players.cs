@@ -1,4 +1,4 @@
-using Photon.Pun;
+using StandverseCards.Cutscene;
 using UnityEngine;
 
 namespace StandverseCards.Util
@@ -6,17 +6,10 @@ namespace StandverseCards.Util
     internal static class Players
     {
         // In an online room: what one machine does must be sent to the others.
-        internal static bool Networked => !PhotonNetwork.OfflineMode && PhotonNetwork.InRoom;
+        internal static bool Networked => Cine.Networked;
 
         // The player with this playerID, or null (-1 and unknown ids give null).
-        internal static Player ById(int id)
-        {
-            PlayerManager pm = PlayerManager.instance;
-            if (pm == null || pm.players == null) return null;
-            foreach (Player p in pm.players)
-                if (p != null && p.playerID == id) return p;
-            return null;
-        }
+        internal static Player ById(int id) => Cine.PlayerById(id);
 
         // Whether this machine controls the character (always, offline or without a view).
         internal static bool IsLocal(CharacterData data) => data != null && (data.view == null || data.view.IsMine);

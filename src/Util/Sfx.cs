@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using StandverseCards.Core;
+using StandverseCards.Cutscene;
 using UnityEngine;
 
 namespace StandverseCards.Util
@@ -54,35 +55,10 @@ namespace StandverseCards.Util
             if (key == null) return null;
             if (Clips.TryGetValue(key, out AudioClip c)) return c;
             string res = "StandverseCards.Sfx." + key + ".wav";
-            using (Stream s = typeof(Sfx).Assembly.GetManifestResourceStream(res))
-                c = s != null ? Wav(key, s) : null;
+            // A RIFF WAVE with 16-bit samples, read as the cutscenes read theirs.
+            c = CineAudio.Load(res, key);
             if (c == null) StandLog.Once("sfx_missing_" + key, "No sound '" + res + "': it stays silent.");
             return Clips[key] = c;
-        }
-
-        // A RIFF WAVE with 16-bit samples; chunks are walked, not assumed at fixed offsets.
-        private static AudioClip Wav(string key, Stream s)
-        {
-            var ms = new MemoryStream();
-            s.CopyTo(ms);
-            byte[] d = ms.ToArray();
-            if (d.Length < 44 || d[0] != 'R' || d[1] != 'I' || d[2] != 'F' || d[3] != 'F') return null;
-            int channels = 1, rate = 22050, bits = 16, at = -1, len = 0;
-            for (int p = 12; p + 8 <= d.Length;)
-            {
-                string tag = System.Text.Encoding.ASCII.GetString(d, p, 4);
-                int cl = BitConverter.ToInt32(d, p + 4);
-                if (cl < 0) break;
-                if (tag == "fmt ") { channels = BitConverter.ToInt16(d, p + 10); rate = BitConverter.ToInt32(d, p + 12); bits = BitConverter.ToInt16(d, p + 22); }
-                else if (tag == "data") { at = p + 8; len = Math.Min(cl, d.Length - at); break; }
-                p += 8 + cl + (cl & 1);
-            }
-            if (at < 0 || bits != 16 || channels < 1) return null;
-            var f = new float[len / 2];
-            for (int i = 0; i < f.Length; i++) f[i] = BitConverter.ToInt16(d, at + i * 2) / 32768f;
-            AudioClip c = AudioClip.Create("SV_" + key, Math.Max(1, f.Length / channels), channels, rate, false);
-            c.SetData(f, 0);
-            return c;
         }
     }
 }

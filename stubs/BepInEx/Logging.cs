@@ -19,35 +19,24 @@ namespace BepInEx.Logging
     public class ManualLogSource
     {
         public string SourceName { get; }
-        public event EventHandler<LogEventArgs> LogEvent;
         public ManualLogSource(string sourceName) { SourceName = sourceName; }
 
         public void Log(LogLevel level, object data)
         {
             var e = new LogEventArgs(data, level, this);
-            LogEvent?.Invoke(this, e);
             Logger.Raise(this, e);
             Console.WriteLine(e.ToString());
         }
-        public void LogFatal(object data) => Log(LogLevel.Fatal, data);
         public void LogError(object data) => Log(LogLevel.Error, data);
         public void LogWarning(object data) => Log(LogLevel.Warning, data);
-        public void LogMessage(object data) => Log(LogLevel.Message, data);
         public void LogInfo(object data) => Log(LogLevel.Info, data);
-        public void LogDebug(object data) => Log(LogLevel.Debug, data);
     }
 
     public static class Logger
     {
-        public static List<ManualLogSource> Sources { get; } = new List<ManualLogSource>();
         /// <summary>Every line of every source, for the host to read the whole log in one place.</summary>
         public static event EventHandler<LogEventArgs> LogEvent;
-        public static ManualLogSource CreateLogSource(string sourceName)
-        {
-            var s = new ManualLogSource(sourceName);
-            Sources.Add(s);
-            return s;
-        }
+        public static ManualLogSource CreateLogSource(string sourceName) => new ManualLogSource(sourceName);
         internal static void Raise(ManualLogSource s, LogEventArgs e) => LogEvent?.Invoke(s, e);
     }
 }

@@ -6,7 +6,6 @@ using UnityEngine;
 public class Block : MonoBehaviour
 {
     public float cooldown = 4f;
-    public float healing;
     public float sinceBlock = 10f;
     public float counter = 1000f;
     public Action<BlockTrigger.BlockTriggerType> BlockAction;
@@ -38,12 +37,11 @@ public class Block : MonoBehaviour
     {
         if (!onlyBlockEffects) sinceBlock = 0f;
         if (firstBlock && !dontSetCooldown) counter = 0f;
-        if (firstBlock && healing > 0f) data.healthHandler.Heal(healing);
         BlockAction?.Invoke(triggerType);
     }
 }
 
 public class BlockTrigger : MonoBehaviour
 {
-    public enum BlockTriggerType { Default, None, Empower, ShieldCharge, Echo }
+    public enum BlockTriggerType { Default }
 }

@@ -67,8 +67,6 @@ public class ApplyCardStats : MonoBehaviour
             st.movementSpeed *= s.movementSpeed; st.jump *= s.jump; st.gravity *= s.gravity;
             st.lifeSteal += s.lifeSteal; st.numberOfJumps += s.numberOfJumps; data.jumps += s.numberOfJumps;
         }
-        var b = GetComponent<Block>();
-        if (b != null) data.block.healing += b.healing;
         var info = GetComponent<CardInfo>();
         data.currentCards.Add(info.sourceCard != null ? info.sourceCard : info);
         GetComponent<CustomCard>()?.OnAddCard(player, gun, ammo, data, data.healthHandler, player.GetComponent<Gravity>(), data.block, data.stats);

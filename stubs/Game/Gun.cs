@@ -9,7 +9,6 @@ using UnityEngine.UI;
 public class Gun : MonoBehaviour
 {
     public Player player;
-    public Holdable holdable;
     public Transform shootPosition;
     public float damage = 1f;
     public float bulletDamageMultiplier = 1f;

@@ -3,7 +3,6 @@ using UnityEngine;
 
 public class Holdable : MonoBehaviour
 {
-    public CharacterData holder;
 }
 
 public class SpawnedAttack : MonoBehaviour

@@ -72,7 +72,6 @@ public class PlayerVelocity : MonoBehaviour
         velocity += force / mass;
     }
 
-    public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
 }
 
 public class Gravity : MonoBehaviour

@@ -74,7 +74,7 @@ public class PlayerAssigner : MonoBehaviour
         var gunObj = new GameObject("Gun");
         gunObj.transform.SetParent(go.transform, false);
         var gun = gunObj.AddComponent<Gun>();
-        gun.player = player; gun.holdable = gunObj.AddComponent<Holdable>(); gun.holdable.holder = data;
+        gun.player = player; gunObj.AddComponent<Holdable>();
         var shoot = new GameObject("ShootPosition").transform;
         shoot.SetParent(gunObj.transform, false);
         shoot.localPosition = new Vector3(0.9f, 0f, 0f);

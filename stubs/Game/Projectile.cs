@@ -179,23 +179,7 @@ public class RayHitReflect : MonoBehaviour
 
 public class Homing : MonoBehaviour
 {
-    public float amount = 1f;
-
+    // Nothing in the mod adds a homing part; its Update is a patch target only.
     [MethodImpl(MethodImplOptions.NoInlining)]
-    void Update()
-    {
-        var move = GetComponent<MoveTransform>();
-        var own = GetComponent<ProjectileHit>()?.ownPlayer;
-        if (move == null) return;
-        Player target = null; float best = float.MaxValue;
-        foreach (var p in PlayerManager.instance.players)
-        {
-            if (p == null || p == own || p.data.dead) continue;
-            float d = Vector2.Distance(p.transform.position, transform.position);
-            if (d < best) { best = d; target = p; }
-        }
-        if (target == null) return;
-        Vector3 to = (target.transform.position - transform.position).normalized * move.velocity.magnitude;
-        move.velocity = Vector3.RotateTowards(move.velocity, to, amount * TimeHandler.deltaTime * 3f, 0f);
-    }
+    void Update() { }
 }

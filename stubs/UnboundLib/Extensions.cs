@@ -1,10 +1,5 @@
-// Stand-in for UnboundLib's extension methods.
-using UnityEngine;
-
+// Stand-in for UnboundLib's extension methods: the mod imports the namespace and calls none of them.
 namespace UnboundLib.Extensions
 {
-    public static class GameObjectExtensions
-    {
-        public static T GetOrAddComponent<T>(this GameObject go) where T : Component => go.GetComponent<T>() ?? go.AddComponent<T>();
-    }
+    public static class GameObjectExtensions { }
 }

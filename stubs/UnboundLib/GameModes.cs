@@ -20,9 +20,6 @@ namespace UnboundLib.GameModes
         private static readonly Dictionary<string, List<Func<IGameModeHandler, IEnumerator>>> hooks =
             new Dictionary<string, List<Func<IGameModeHandler, IEnumerator>>>(StringComparer.OrdinalIgnoreCase);
 
-        /// <summary>The handler passed to hooks (null unless the host sets one).</summary>
-        public static IGameModeHandler CurrentHandler { get; set; }
-
         public static void AddHook(string key, Func<IGameModeHandler, IEnumerator> action)
         {
             if (action == null) return;
@@ -31,13 +28,13 @@ namespace UnboundLib.GameModes
         }
 
         /// <summary>A coroutine running every hook of <paramref name="key"/> in the order added, each to its end;
-        /// start it with any MonoBehaviour's StartCoroutine.</summary>
+        /// start it with any MonoBehaviour's StartCoroutine. No game mode runs here, so the hooks get no handler.</summary>
         public static IEnumerator TriggerHook(string key)
         {
             if (!hooks.TryGetValue(key, out var list)) yield break;
             foreach (var h in list.ToArray())
             {
-                var e = h(CurrentHandler);
+                var e = h(null);
                 if (e != null) yield return e;
             }
         }

@@ -14,7 +14,7 @@ namespace UnboundLib
         public static List<ModMenu> Menus { get; } = new List<ModMenu>();
 
         public static void RegisterMenu(string name, Action buttonAction, Action<GameObject> guiAction, GameObject menu = null, bool showInPauseMenu = false)
-            => Menus.Add(new ModMenu(name, buttonAction, guiAction, menu, showInPauseMenu));
+            => Menus.Add(new ModMenu(name, buttonAction, guiAction, menu));
 
         public static ModMenu FindMenu(string name) => Menus.FirstOrDefault(m => string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase));
     }
@@ -23,15 +23,14 @@ namespace UnboundLib
     public class ModMenu
     {
         public string Name { get; }
-        public bool ShowInPauseMenu { get; }
         public GameObject Root { get; private set; }
         public List<MenuControl> Controls { get; } = new List<MenuControl>();
         private bool built;
         private readonly Action buttonAction;
         private readonly Action<GameObject> guiAction;
 
-        internal ModMenu(string name, Action buttonAction, Action<GameObject> guiAction, GameObject root, bool pause)
-        { Name = name; this.buttonAction = buttonAction; this.guiAction = guiAction; Root = root; ShowInPauseMenu = pause; }
+        internal ModMenu(string name, Action buttonAction, Action<GameObject> guiAction, GameObject root)
+        { Name = name; this.buttonAction = buttonAction; this.guiAction = guiAction; Root = root; }
 
         public void Open()
         {
@@ -59,7 +58,6 @@ namespace UnboundLib
     public class MenuControl
     {
         public string Kind { get; internal set; }
-        public GameObject Object { get; internal set; }
         public TextMeshProUGUI Text { get; internal set; }
         public Action OnClick { get; internal set; }
         public string Label => Text != null ? Text.text : null;
@@ -85,7 +83,7 @@ namespace UnboundLib.Utils.UI
             uiText = go.AddComponent<TextMeshProUGUI>();
             uiText.text = forceUpper ? text?.ToUpperInvariant() : text;
             uiText.fontSize = fontSize;
-            ModMenu.Of(parent)?.Controls.Add(new MenuControl { Kind = kind, Object = go, Text = uiText, OnClick = click });
+            ModMenu.Of(parent)?.Controls.Add(new MenuControl { Kind = kind, Text = uiText, OnClick = click });
             return go;
         }
     }

@@ -136,9 +136,6 @@ namespace UnityEngine
 
     public sealed class Camera : Behaviour
     {
-        static readonly List<Camera> all = new();
-        public Camera() { all.RemoveAll(c => c.destroyed); all.Add(this); }
-        public static Camera main => all.FirstOrDefault(c => c && c.isActiveAndEnabled && c.CompareTag("MainCamera")) ?? all.FirstOrDefault(c => c && c.isActiveAndEnabled);
         public delegate void CameraCallback(Camera cam);
         public static CameraCallback onPreCull, onPreRender, onPostRender;
         public bool orthographic { get; set; }

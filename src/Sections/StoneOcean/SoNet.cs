@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using StandverseCards.Core;
+using StandverseCards.Sections.Stardust;
 using StandverseCards.Sections.StardustFoes;
 using UnboundLib.Networking;
 using UnityEngine;
@@ -93,25 +94,7 @@ namespace StandverseCards.Sections.StoneOcean
         public static void SoLaunchRpc(int targetID, float vx, float vy, float flying, bool replace = true, bool ignoreBlock = false) =>
             SxNet.SxLaunchRpc(targetID, vx, vy, flying, replace, ignoreBlock);
 
-        internal static Player Nearest(Player owner, Vector2 from, float range, bool needLine)
-        {
-            PlayerManager pm = PlayerManager.instance;
-            if (pm == null || pm.players == null || owner == null) return null;
-            Player best = null;
-            float bestSq = range * range;
-            foreach (Player p in pm.players)
-            {
-                if (!IsEnemy(owner, p)) continue;
-                Vector2 d = (Vector2)p.transform.position - from;
-                float sq = d.sqrMagnitude;
-                if (sq > bestSq) continue;
-                if (needLine && sq > 0.01f
-                    && Technique.CastTerrainHit(from, d.normalized, Mathf.Sqrt(sq), out _, out _)) continue;
-                best = p;
-                bestSq = sq;
-            }
-            return best;
-        }
+        internal static Player Nearest(Player owner, Vector2 from, float range, bool needLine) => ScAim.Nearest(owner, from, range, needLine);
 
         // The first terrain straight below within depth: its point and surface normal.
         internal static bool GroundBelow(Vector2 from, float depth, out Vector2 pos, out Vector2 normal)
@@ -120,10 +103,6 @@ namespace StandverseCards.Sections.StoneOcean
         }
 
         // Counter-clockwise by deg degrees.
-        internal static Vector2 Rotate(Vector2 v, float deg)
-        {
-            float rad = deg * Mathf.Deg2Rad, cos = Mathf.Cos(rad), sin = Mathf.Sin(rad);
-            return new Vector2(v.x * cos - v.y * sin, v.x * sin + v.y * cos);
-        }
+        internal static Vector2 Rotate(Vector2 v, float deg) => SxAim.Rotate(v, deg);
     }
 }
