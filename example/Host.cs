@@ -62,7 +62,7 @@ namespace Example
             var go = new GameObject(key);
             var map = go.AddComponent<Map>();
             MapsExtended.LoadMap(go, data);
-            MapManager.instance.currentMap = new MapWrapper(map, SceneManager.GetActiveScene());
+            MapManager.instance.currentMap = new MapWrapper(map);
             map.hasEntered = true;
             var spawns = go.GetComponentsInChildren<Transform>().Where(t => t.name == "Spawn").ToList();
             var players = PlayerManager.instance.players;

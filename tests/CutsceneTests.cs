@@ -91,7 +91,7 @@ namespace StandverseCards.Tests
         {
             foreach (var t in new[] { "The World", "Stand Arrow", "The World Over Heaven" }) Assert.True(Host.Pick(me, t), t);
             foreach (var t in new[] { "Tusk Act 1", "Stand Arrow", "Golden Spin", "Tusk Act 4" }) Assert.True(Host.Pick(foe, t), t);
-            me.data.maxHealth = me.data.health = 1000f;
+            Tough(me);
             Host.BattleStart();
             Frames.Run(3.2f);
             Host.Aim(foe, me);

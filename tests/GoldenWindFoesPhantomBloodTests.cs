@@ -88,7 +88,7 @@ namespace StandverseCards.Tests
         {
             Start(6f, "White Album", "Gently Weeps");
             Host.Shoot(foe);
-            for (int i = 0; i < 200 && !ShotsOf(foe).Any(b => Vector2.Distance(b.Go.transform.position, me.transform.position) < 5f); i++) Frames.Step();
+            RunUntil(() => ShotsOf(foe).Any(b => Vector2.Distance(b.Go.transform.position, me.transform.position) < 5f), 200 * Frames.FrameTime);
             Host.Block(me);
             Frames.Run(1f);
             Assert.Empty(ShotsOf(foe));
@@ -137,7 +137,7 @@ namespace StandverseCards.Tests
             Tough(foe);
             Frames.Run(1f);
             Host.Shoot(me);
-            for (int i = 0; i < 60 && Lost(foe) == 0f; i++) Frames.Step();
+            RunUntil(() => Lost(foe) > 0f, 1f);
             Frames.Run(0.15f);
             Assert.True(Lost(foe) > Plain * 1.6f + 40f, "lost " + Lost(foe)); // the ambush shot and its razors, before the first bleed tick
         }

@@ -190,7 +190,7 @@ namespace StandverseCards.Tests
         /// <summary>A full gun, one shot to the right, and 0.3 s.</summary>
         static void Fire(Player p)
         {
-            p.data.weaponHandler.gun.GetComponentInChildren<GunAmmo>().ReloadAmmo();
+            Reload(p);
             p.data.input.holdAim = Vector3.right;
             Host.Shoot(p);
             Frames.Run(0.3f);

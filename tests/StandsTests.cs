@@ -11,7 +11,7 @@ namespace StandverseCards.Tests
 {
     public class StandsTests : RoundTest
     {
-        static GameObject Figure() => Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == "SV_StandSpirit");
+        static GameObject Figure() => Host.Objects().FirstOrDefault(g => g.name == "SV_StandSpirit");
 
         static Transform PartOf(GameObject root, string sprite) =>
             root.GetComponentsInChildren<SpriteRenderer>().First(r => r.name == "SV_StandPart" && r.sprite != null && r.sprite.name == sprite).transform;

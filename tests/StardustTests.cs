@@ -43,7 +43,7 @@ namespace StandverseCards.Tests
             }
             finally { Plugin.SoundVolume.Value = 1f; }
             Assert.True(TimeStop.IsFrozen(foe));
-            for (int i = 0; i < 360 && TimeStop.IsFrozen(foe); i++) Frames.Step();
+            RunUntil(() => !TimeStop.IsFrozen(foe), 6f);
             Frames.Run(1f);
             Assert.False(TimeStop.IsFrozen(foe));
             Assert.True(Lost(foe) > 0f);
@@ -129,7 +129,7 @@ namespace StandverseCards.Tests
             Start(8f, "Star Platinum", "Platinum: The World");
             Host.Block(me);
             me.data.input.holdAim = new Vector3(-1f, 0f, 0f);
-            for (int i = 0; i < 360 && !StandRush.IsRushing(me); i++) Frames.Step();
+            RunUntil(() => StandRush.IsRushing(me), 6f);
             var spirit = StandSpirit.Of(me);
             Assert.True(StandRush.IsRushing(me));
             Assert.True(spirit.Front.x > spirit.Position.x);

@@ -31,11 +31,11 @@ namespace StandverseCards.Cutscene
             int p = 0;
             CineJson v = Value(text, ref p);
             Ws(text, ref p);
-            if (p < text.Length) throw Bad(text, p, "trailing text");
+            if (p < text.Length) throw Bad(p, "trailing text");
             return v;
         }
 
-        private static Exception Bad(string t, int p, string what) => new FormatException("JSON: " + what + " at " + p);
+        private static Exception Bad(int p, string what) => new FormatException("JSON: " + what + " at " + p);
 
         private static void Ws(string t, ref int p)
         {
@@ -45,7 +45,7 @@ namespace StandverseCards.Cutscene
         private static CineJson Value(string t, ref int p)
         {
             Ws(t, ref p);
-            if (p >= t.Length) throw Bad(t, p, "unexpected end");
+            if (p >= t.Length) throw Bad(p, "unexpected end");
             char c = t[p];
             if (c == '{')
             {
@@ -56,10 +56,10 @@ namespace StandverseCards.Cutscene
                 while (true)
                 {
                     Ws(t, ref p);
-                    if (p >= t.Length || t[p] != '"') throw Bad(t, p, "key expected");
+                    if (p >= t.Length || t[p] != '"') throw Bad(p, "key expected");
                     string k = Str(t, ref p);
                     Ws(t, ref p);
-                    if (p >= t.Length || t[p] != ':') throw Bad(t, p, "':' expected");
+                    if (p >= t.Length || t[p] != ':') throw Bad(p, "':' expected");
                     p++;
                     CineJson v = Value(t, ref p);
                     if (!o.map.ContainsKey(k)) o.Keys.Add(k);
@@ -67,7 +67,7 @@ namespace StandverseCards.Cutscene
                     Ws(t, ref p);
                     if (p < t.Length && t[p] == ',') { p++; continue; }
                     if (p < t.Length && t[p] == '}') { p++; return o; }
-                    throw Bad(t, p, "',' or '}' expected");
+                    throw Bad(p, "',' or '}' expected");
                 }
             }
             if (c == '[')
@@ -82,7 +82,7 @@ namespace StandverseCards.Cutscene
                     Ws(t, ref p);
                     if (p < t.Length && t[p] == ',') { p++; continue; }
                     if (p < t.Length && t[p] == ']') { p++; return a; }
-                    throw Bad(t, p, "',' or ']' expected");
+                    throw Bad(p, "',' or ']' expected");
                 }
             }
             if (c == '"') return new CineJson { Kind = JStr, S = Str(t, ref p) };
@@ -92,7 +92,7 @@ namespace StandverseCards.Cutscene
             int s = p;
             while (p < t.Length && "+-0123456789.eE".IndexOf(t[p]) >= 0) p++;
             if (p == s || !double.TryParse(t.Substring(s, p - s), NumberStyles.Float, CultureInfo.InvariantCulture, out double n))
-                throw Bad(t, s, "value expected");
+                throw Bad(s, "value expected");
             return new CineJson { Kind = JNum, N = n };
         }
 
@@ -122,14 +122,14 @@ namespace StandverseCards.Cutscene
                     case 'b': sb.Append('\b'); break;
                     case 'f': sb.Append('\f'); break;
                     case 'u':
-                        if (p + 4 > t.Length) throw Bad(t, p, "bad escape");
+                        if (p + 4 > t.Length) throw Bad(p, "bad escape");
                         sb.Append((char)Convert.ToInt32(t.Substring(p, 4), 16));
                         p += 4;
                         break;
                     default: sb.Append(e); break;
                 }
             }
-            throw Bad(t, p, "unterminated string");
+            throw Bad(p, "unterminated string");
         }
     }
 }

@@ -141,7 +141,7 @@ namespace StandverseCards.Cutscene
         internal const int Radial = 0, Dir = 1;
         internal const int CFlash = 0, CImpact = 1, CShake = 2, CSfx = 3;
         internal static readonly string[] EaseNames = { "linear", "step", "in", "out", "inout", "in3", "out3", "inout3", "smooth", "back" };
-        internal const int ELinear = 0, EStep = 1, EIn = 2, EOut = 3, EInOut = 4, EIn3 = 5, EOut3 = 6, EInOut3 = 7, ESmooth = 8, EBack = 9;
+        internal const int EStep = 1, EIn = 2, EOut = 3, EInOut = 4, EIn3 = 5, EOut3 = 6, EInOut3 = 7, ESmooth = 8, EBack = 9;
         /// <summary>
         /// These are indexed by the channel constants below, so both lists must change together;
         /// ChanCount is their length.

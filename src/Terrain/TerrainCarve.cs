@@ -69,7 +69,7 @@ namespace StandverseCards.Terrain
                 float xc = x0 + (i + 0.5f) * cw;
                 int j0 = -1, j1 = -1;
                 for (int j = 0; j < rows; j++)
-                    if (SegDist(new Vector2(xc, -hy + (j + 0.5f) * rh), la, lb) < r) { if (j0 < 0) j0 = j; j1 = j; }
+                    if (Bullets.DistanceToSegment(new Vector2(xc, -hy + (j + 0.5f) * rh), la, lb) < r) { if (j0 < 0) j0 = j; j1 = j; }
                 cut |= j0 >= 0;
                 Add(spans, new Vector4(x0 + i * cw, x0 + (i + 1) * cw, j0, j1));
             }
@@ -95,13 +95,6 @@ namespace StandverseCards.Terrain
             Vector4 last = spans.Count > 0 ? spans[spans.Count - 1] : Vector4.zero;
             if (spans.Count > 0 && last.z == s.z && last.w == s.w && Mathf.Abs(last.y - s.x) < 1e-4f) spans[spans.Count - 1] = new Vector4(last.x, s.y, s.z, s.w);
             else spans.Add(s);
-        }
-
-        private static float SegDist(Vector2 p, Vector2 a, Vector2 b)
-        {
-            Vector2 d = b - a;
-            float k = d.sqrMagnitude > 1e-8f ? Mathf.Clamp01(Vector2.Dot(p - a, d) / d.sqrMagnitude) : 0f;
-            return Vector2.Distance(p, a + d * k);
         }
 
         // A box from (x0, y0) to (x1, y1) in the source box's frame, beside it in the hierarchy.

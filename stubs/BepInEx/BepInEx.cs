@@ -22,33 +22,28 @@ namespace BepInEx
     public class BepInDependency : Attribute
     {
         [Flags] public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
-        public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
-        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
-        { this.DependencyGUID = DependencyGUID; this.Flags = Flags; }
+        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInProcess : Attribute
     {
-        public string ProcessName { get; }
-        public BepInProcess(string ProcessName) { this.ProcessName = ProcessName; }
+        public BepInProcess(string ProcessName) { }
     }
 
     public class PluginInfo
     {
         public BepInPlugin Metadata { get; set; }
-        public BaseUnityPlugin Instance { get; set; }
         public string Location { get; set; }
     }
 
     /// <summary>BepInEx's folders; the host sets BepInExRootPath (or each folder) before loading a plug-in.</summary>
     public static class Paths
     {
-        private static string config, plugins;
+        private static string config;
         public static string BepInExRootPath { get; set; } = Path.Combine(Directory.GetCurrentDirectory(), "BepInEx");
         public static string ConfigPath { get => config ?? Path.Combine(BepInExRootPath, "config"); set => config = value; }
-        public static string PluginPath { get => plugins ?? Path.Combine(BepInExRootPath, "plugins"); set => plugins = value; }
+        public static string PluginPath => Path.Combine(BepInExRootPath, "plugins");
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
@@ -61,7 +56,7 @@ namespace BepInEx
         {
             var meta = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin))
                 ?? throw new InvalidOperationException("BepInPlugin attribute missing on " + GetType().FullName);
-            Info = new PluginInfo { Metadata = meta, Instance = this, Location = GetType().Assembly.Location };
+            Info = new PluginInfo { Metadata = meta, Location = GetType().Assembly.Location };
             Bootstrap.Chainloader.PluginInfos[meta.GUID] = Info;
             Logger = Logging.Logger.CreateLogSource(meta.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, meta.GUID + ".cfg"), false, meta);

@@ -16,8 +16,6 @@ namespace BepInEx.Configuration
         public bool Equals(ConfigDefinition other) => other != null && Section == other.Section && Key == other.Key;
         public override bool Equals(object obj) => Equals(obj as ConfigDefinition);
         public override int GetHashCode() => (Section ?? "").GetHashCode() * 397 ^ (Key ?? "").GetHashCode();
-        public static bool operator ==(ConfigDefinition a, ConfigDefinition b) => a is null ? b is null : a.Equals(b);
-        public static bool operator !=(ConfigDefinition a, ConfigDefinition b) => !(a == b);
         public override string ToString() => Section + "." + Key;
     }
 
@@ -53,7 +51,6 @@ namespace BepInEx.Configuration
     public abstract class ConfigEntryBase
     {
         private static readonly Logging.ManualLogSource Log = Logging.Logger.CreateLogSource("BepInEx");
-        public ConfigFile ConfigFile { get; }
         public ConfigDefinition Definition { get; }
         public ConfigDescription Description { get; }
         public Type SettingType { get; }
@@ -61,7 +58,7 @@ namespace BepInEx.Configuration
         public abstract object BoxedValue { get; set; }
 
         protected internal ConfigEntryBase(ConfigFile file, ConfigDefinition def, Type type, object defaultValue, ConfigDescription desc)
-        { ConfigFile = file; Definition = def; SettingType = type; DefaultValue = defaultValue; Description = desc ?? ConfigDescription.Empty; }
+        { Definition = def; SettingType = type; DefaultValue = defaultValue; Description = desc ?? ConfigDescription.Empty; }
 
         protected object Clamp(object value) => Description.AcceptableValues != null ? Description.AcceptableValues.Clamp(value) : value;
 

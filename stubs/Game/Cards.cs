@@ -18,7 +18,6 @@ public class CardInfo : MonoBehaviour
     public CardThemeColor.CardThemeColorType colorTheme;
     public GameObject cardArt;
     public bool allowMultiple = true;
-    public CardInfo sourceCard;
 }
 
 [Serializable]
@@ -64,11 +63,10 @@ public class ApplyCardStats : MonoBehaviour
         {
             var st = data.stats;
             data.maxHealth *= s.health; data.health = data.maxHealth;
-            st.movementSpeed *= s.movementSpeed; st.jump *= s.jump; st.gravity *= s.gravity;
+            st.movementSpeed *= s.movementSpeed;
             st.lifeSteal += s.lifeSteal; st.numberOfJumps += s.numberOfJumps; data.jumps += s.numberOfJumps;
         }
-        var info = GetComponent<CardInfo>();
-        data.currentCards.Add(info.sourceCard != null ? info.sourceCard : info);
+        data.currentCards.Add(GetComponent<CardInfo>());
         GetComponent<CustomCard>()?.OnAddCard(player, gun, ammo, data, data.healthHandler, player.GetComponent<Gravity>(), data.block, data.stats);
     }
 }
@@ -80,7 +78,6 @@ public class CardChoice : MonoBehaviour
     public static CardChoice instance
     {
         get { if (inst == null) { inst = new GameObject("CardChoice").AddComponent<CardChoice>(); DontDestroyOnLoad(inst.gameObject); } return inst; }
-        set { inst = value; }
     }
     public CardInfo[] cards = new CardInfo[0];
     public int pickrID = -1;

@@ -18,7 +18,6 @@ public class CharacterData : MonoBehaviour
     public GeneralInput input;
     public PlayerVelocity playerVel;
     public PlayerJump jump;
-    public PlayerMovement movement;
     public SilenceHandler silenceHandler;
     public StunHandler stunHandler;
     public PlayerActions playerActions;
@@ -57,8 +56,6 @@ public class CharacterStatModifiers : MonoBehaviour
 {
     public float health = 1f;
     public float movementSpeed = 1f;
-    public float jump = 1f;
-    public float gravity = 1f;
     public float sizeMultiplier = 1f;
     public float lifeSteal;
     public int numberOfJumps;

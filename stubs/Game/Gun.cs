@@ -1,6 +1,5 @@
 // Stand-in for ROUNDS (host game): the gun, its ammo and the weapon handler that fires it.
 using System;
-using System.Collections;
 using System.Runtime.CompilerServices;
 using Photon.Pun;
 using UnityEngine;
@@ -42,14 +41,7 @@ public class Gun : MonoBehaviour
         if (!forceAttack && (sinceAttack < usedCooldown || isReloading)) return false;
         sinceAttack = 0f;
         FireBurst(charge, damageM, useAmmo);
-        for (int b = 1; b < bursts; b++) StartCoroutine(LaterBurst(b * timeBetweenBullets, charge, damageM));
         return true;
-    }
-
-    IEnumerator LaterBurst(float delay, float charge, float damageM)
-    {
-        yield return new WaitForSeconds(delay);
-        FireBurst(charge, damageM, false);
     }
 
     void FireBurst(float charge, float damageM, bool useAmmo)
@@ -109,7 +101,6 @@ public class GunAmmo : MonoBehaviour
 
     void Start()
     {
-        if (gun == null) gun = GetComponentInParent<Gun>();
         if (currentAmmo < 0) currentAmmo = maxAmmo;
         var canvas = new GameObject("AmmoCanvas");
         canvas.transform.SetParent(transform, false);

@@ -85,7 +85,7 @@ public class Gravity : MonoBehaviour
     void FixedUpdate()
     {
         if (data.isGrounded) return;
-        data.playerVel.AddForce(Vector2.down * GravityForce * data.stats.gravity * data.playerVel.mass, ForceMode2D.Force);
+        data.playerVel.AddForce(Vector2.down * GravityForce * data.playerVel.mass, ForceMode2D.Force);
     }
 }
 
@@ -110,7 +110,7 @@ public class PlayerJump : MonoBehaviour
         data.sinceJump = 0f;
         data.isGrounded = false;
         data.playerVel.velocity.y = 0f;
-        data.playerVel.AddForce(Vector2.up * UpForce * multiplier * data.stats.jump * data.playerVel.mass, ForceMode2D.Impulse);
+        data.playerVel.AddForce(Vector2.up * UpForce * multiplier * data.playerVel.mass, ForceMode2D.Impulse);
         JumpAction?.Invoke();
     }
 }

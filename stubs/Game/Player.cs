@@ -18,7 +18,6 @@ public class PlayerManager : MonoBehaviour
     public static PlayerManager instance
     {
         get { if (inst == null) { inst = new GameObject("PlayerManager").AddComponent<PlayerManager>(); } return inst; }
-        set { inst = value; }
     }
     public List<Player> players = new List<Player>();
 
@@ -45,7 +44,6 @@ public class PlayerAssigner : MonoBehaviour
     public static PlayerAssigner instance
     {
         get { if (inst == null) { inst = new GameObject("PlayerAssigner").AddComponent<PlayerAssigner>(); } return inst; }
-        set { inst = value; }
     }
 
     public Player CreatePlayer(int teamID, Vector3 position)
@@ -64,7 +62,7 @@ public class PlayerAssigner : MonoBehaviour
         data.playerVel = go.AddComponent<PlayerVelocity>();
         go.AddComponent<Gravity>();
         data.jump = go.AddComponent<PlayerJump>();
-        data.movement = go.AddComponent<PlayerMovement>();
+        go.AddComponent<PlayerMovement>();
         go.AddComponent<PlayerCollision>();
         data.healthHandler = go.AddComponent<HealthHandler>();
         data.block = go.AddComponent<Block>();

@@ -23,7 +23,6 @@ public class ProjectileHit : MonoBehaviour
     public float dealDamageMultiplierr = 1f;
     public float force = 1f;
     public bool destroyOnBlock;
-    public bool unblockable;
     public Color projectileColor = Color.black;
     public PhotonView view;
     public List<HealthHandler> playersHit = new List<HealthHandler>();
@@ -43,7 +42,7 @@ public class ProjectileHit : MonoBehaviour
         {
             viewID = hh.GetComponent<PhotonView>().ViewID;
             var block = hh.GetComponent<Block>();
-            wasBlocked = !unblockable && block != null && block.IsBlocking();
+            wasBlocked = block != null && block.IsBlocking();
         }
         var move = GetComponent<MoveTransform>();
         RPCA_DoHit(hit.point, hit.normal, move != null ? (Vector2)move.velocity : Vector2.zero, viewID, hh == null && hit.collider != null ? hit.collider.GetInstanceID() : -1, wasBlocked);

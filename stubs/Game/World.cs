@@ -1,6 +1,5 @@
 // Stand-in for ROUNDS (host game): the map holder and its art, the main camera, the time scale, game feel and sound options.
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 public class Map : MonoBehaviour
 {
@@ -17,8 +16,7 @@ public class Map : MonoBehaviour
 public class MapWrapper
 {
     public Map Map;
-    public Scene Scene;
-    public MapWrapper(Map map, Scene scene) { Map = map; Scene = scene; }
+    public MapWrapper(Map map) { Map = map; }
 }
 
 public class MapManager : MonoBehaviour
@@ -27,9 +25,9 @@ public class MapManager : MonoBehaviour
     public static MapManager instance
     {
         get { if (inst == null) inst = new GameObject("MapManager").AddComponent<MapManager>(); return inst; }
-        set { inst = value; }
     }
     public MapWrapper currentMap;
+    internal MapsExt.CustomMap customMap;
     internal static Map Current => inst != null && inst.currentMap != null && inst.currentMap.Map != null ? inst.currentMap.Map : null;
 }
 

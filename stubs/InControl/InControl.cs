@@ -3,7 +3,6 @@ namespace InControl
 {
     public class PlayerAction
     {
-        public bool IsPressed { get; private set; }
         public bool WasPressed { get; private set; }
     }
 

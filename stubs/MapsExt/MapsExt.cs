@@ -1,5 +1,4 @@
 // Stand-in for MapsExtended (custom maps): map data holders that serialize to its JSON, and the current map per MapManager.
-using System.Runtime.CompilerServices;
 using MapsExt.MapObjects;
 using UnityEngine;
 
@@ -66,12 +65,9 @@ namespace MapsExt
 
     public static class MapManagerExtensions
     {
-        private sealed class Box { public CustomMap Map; }
-        private static readonly ConditionalWeakTable<MapManager, Box> current = new ConditionalWeakTable<MapManager, Box>();
-
         /// <summary>The MapsExtended map the scene was built from, or null for a classic map.</summary>
-        public static CustomMap GetCurrentCustomMap(this MapManager instance) => current.TryGetValue(instance, out var b) ? b.Map : null;
-        public static void SetCurrentCustomMap(this MapManager instance, CustomMap map) => current.GetOrCreateValue(instance).Map = map;
+        public static CustomMap GetCurrentCustomMap(this MapManager instance) => instance.customMap;
+        public static void SetCurrentCustomMap(this MapManager instance, CustomMap map) => instance.customMap = map;
     }
 }
 

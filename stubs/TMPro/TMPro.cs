@@ -9,7 +9,7 @@ namespace TMPro
 
     public class TMP_FontAsset : Object { }
 
-    public abstract class TMP_Text : MonoBehaviour
+    public class TextMeshProUGUI : MonoBehaviour
     {
         public string text;
         public TMP_FontAsset font;
@@ -26,5 +26,4 @@ namespace TMPro
         public RectTransform rectTransform => transform as RectTransform ?? gameObject.AddComponent<RectTransform>();
     }
 
-    public class TextMeshProUGUI : TMP_Text { }
 }

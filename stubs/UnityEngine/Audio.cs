@@ -26,7 +26,6 @@ namespace UnityEngine
         public float spatialBlend { get; set; }
         public void Play() => PlayDelayed(0);
         public void PlayDelayed(float delay) => played.Add(new() { clip = clip, volume = volume, pitch = pitch, time = Time.time + delay });
-        public void PlayOneShot(AudioClip c, float volumeScale = 1) => played.Add(new() { clip = c, volume = volume * volumeScale, pitch = pitch, time = Time.time });
         public void Stop() { }
     }
 }

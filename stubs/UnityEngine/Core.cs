@@ -28,21 +28,18 @@ namespace UnityEngine
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public static void Destroy(Object o) => Destroy(o, 0);
-        public static void Destroy(Object o, float t)
+        public static void Destroy(Object o)
         {
             if (o is null || o.destroyed) return;
-            Frames.pendingDestroy.Add((o, Time.time + t));
+            Frames.pendingDestroy.Add(o);
         }
-        public static void DestroyImmediate(Object o) => DestroyImmediate(o, false);
-        public static void DestroyImmediate(Object o, bool allowAssets) => Frames.DestroyNow(o);
+        public static void DestroyImmediate(Object o) => Frames.DestroyNow(o);
         public static void DontDestroyOnLoad(Object o)
         {
             var go = o as GameObject ?? (o as Component)?.gameObject;
             if (go) go.transform.root.gameObject.keep = true;
         }
         public static T Instantiate<T>(T o, Transform parent, bool worldStays) where T : Object => (T)Clone.Make(o, parent, worldStays);
-        public static T Instantiate<T>(T o, Vector3 pos, Quaternion rot) where T : Object => (T)Clone.Make(o, null, false, t => { t.position = pos; t.rotation = rot; });
 
         public static T[] FindObjectsOfType<T>() where T : Object => Frames.Live(typeof(T), false).Cast<T>().ToArray();
         public static T FindObjectOfType<T>() where T : Object => Frames.Live(typeof(T), false).Cast<T>().FirstOrDefault();
@@ -120,7 +117,6 @@ namespace UnityEngine
         }
         public T GetComponentInParent<T>(bool includeInactive = false) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
         public Component GetComponentInParent(Type t, bool includeInactive = false) => GetComponentsInParent(t, includeInactive).FirstOrDefault();
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray();
         public Component[] GetComponentsInParent(Type t, bool includeInactive = false)
         {
             var res = new List<Component>();
@@ -140,16 +136,10 @@ namespace UnityEngine
         public T GetComponent<T>() => go.GetComponent<T>();
         public Component GetComponent(Type t) => go.GetComponent(t);
         public T[] GetComponents<T>() => go.GetComponents<T>();
-        public Component[] GetComponents(Type t) => go.GetComponents(t);
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type t, bool includeInactive = false) => go.GetComponentInChildren(t, includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
         public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) => go.GetComponentsInChildren(t, includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => go.GetComponentInParent<T>(includeInactive);
-        public Component GetComponentInParent(Type t, bool includeInactive = false) => go.GetComponentInParent(t, includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => go.GetComponentsInParent<T>(includeInactive);
-        public Component[] GetComponentsInParent(Type t, bool includeInactive = false) => go.GetComponentsInParent(t, includeInactive);
-        public bool CompareTag(string t) => go.tag == t;
     }
 
     public class Behaviour : Component
@@ -186,31 +176,6 @@ namespace UnityEngine
 
     public class YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction { internal float t; public WaitForSeconds(float seconds) { t = seconds; } }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSecondsRealtime(float t) { until = Time.realtimeSinceStartup + t; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> f; public WaitUntil(Func<bool> f) { this.f = f; }
-        public override bool keepWaiting => !f();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> f; public WaitWhile(Func<bool> f) { this.f = f; }
-        public override bool keepWaiting => f();
-    }
 
     public sealed class Coroutine : YieldInstruction
     {
@@ -222,12 +187,10 @@ namespace UnityEngine
         internal int since;
         internal Coroutine(MonoBehaviour o, IEnumerator e) { owner = o; stack.Add(e); }
         internal void Stop() { done = true; owner.routines.Remove(this); }
-        // Phase: 0 = after Update (null, WaitForSeconds, nested; from the next frame on), 1 = fixed, 2 = end of frame.
-        internal bool Ready(int phase) => wait switch
+        // Resumed after Update (null, WaitForSeconds, nested), from the next frame on.
+        internal bool Ready() => wait switch
         {
-            WaitForFixedUpdate => phase == 1,
-            WaitForEndOfFrame => phase == 2,
-            _ when phase != 0 || Time.frameCount <= since => false,
+            _ when Time.frameCount <= since => false,
             WaitForSeconds => Time.time >= until,
             Coroutine c => c.done,
             _ => true,
@@ -259,7 +222,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new();
         internal static readonly List<MonoBehaviour> behaviours = new();
         internal static readonly List<Coroutine> routines = new();
-        internal static readonly List<(Object o, float t)> pendingDestroy = new();
+        internal static readonly List<Object> pendingDestroy = new();
         public const float FrameTime = 1f / 60f;
 
         public static void Step()
@@ -271,18 +234,16 @@ namespace UnityEngine
             foreach (var b in Snapshot()) if (!b.started && b.isActiveAndEnabled) RunStart(b);
             if (Time.timeScale > 0)
             {
-                Time.ft += Time.fixedDeltaTime;
                 Time.inFixed = true;
                 Call("FixedUpdate");
                 Time.inFixed = false;
-                Resume(1);
             }
             Call("Update");
-            Resume(0);
+            Resume();
             Call("LateUpdate");
-            Resume(2);
-            var due = pendingDestroy.Where(p => p.t <= Time.time).ToList();
-            foreach (var p in due) { pendingDestroy.Remove(p); DestroyNow(p.o); }
+            var due = pendingDestroy.ToList();
+            pendingDestroy.Clear();
+            foreach (var o in due) DestroyNow(o);
         }
         public static void Run(float seconds)
         {
@@ -292,8 +253,7 @@ namespace UnityEngine
         public static void NewScene()
         {
             foreach (var g in objects.ToArray()) if (!g.destroyed && g.transform.parent is null && !g.keep) DestroyNow(g);
-            pendingDestroy.RemoveAll(p => p.o.destroyed);
-            SceneManager.Loaded();
+            pendingDestroy.RemoveAll(o => o.destroyed);
         }
 
         static List<MonoBehaviour> Snapshot() => behaviours.ToList();
@@ -302,12 +262,12 @@ namespace UnityEngine
             foreach (var b in Snapshot())
                 if (b.started && b.isActiveAndEnabled) Invoke(b, m);
         }
-        static void Resume(int phase)
+        static void Resume()
         {
             foreach (var c in routines.ToArray())
             {
                 if (c.done) { routines.Remove(c); continue; }
-                if (c.Ready(phase)) c.Advance();
+                if (c.Ready()) c.Advance();
                 if (c.done) routines.Remove(c);
             }
         }
@@ -407,7 +367,7 @@ namespace UnityEngine
 
     static class Clone
     {
-        internal static Object Make(Object src, Transform parent, bool worldStays, Action<Transform> place = null)
+        internal static Object Make(Object src, Transform parent, bool worldStays)
         {
             GameObject root = src as GameObject ?? ((Component)src).gameObject;
             var map = new Dictionary<Object, Object>();
@@ -416,7 +376,6 @@ namespace UnityEngine
             var t = copy.transform; t.CopyFrom(root.transform);
             if (parent && worldStays) { t.position = root.transform.position; t.rotation = root.transform.rotation; t.localScale = root.transform.lossyScale; }
             if (parent) t.SetParent(parent, worldStays);
-            place?.Invoke(t);
             copy.name = root.name + "(Clone)";
             var was = new HashSet<MonoBehaviour>();
             foreach (var b in copy.GetComponentsInChildren<MonoBehaviour>(true)) Frames.behaviours.Add(b);

@@ -2,24 +2,21 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
     public static class Time
     {
-        internal static double t, ft, ut;
+        internal static double t, ut;
         internal static bool inFixed;
         public static float time => (float)t;
         public static float deltaTime { get => inFixed ? fixedDeltaTime : unscaledDeltaTime * timeScale; }
         // FixedUpdate runs once per frame, so the fixed step defaults to the frame's 1/60 s.
         public static float fixedDeltaTime { get; set; } = Frames.FrameTime;
-        public static float fixedTime => (float)ft;
         public static float timeScale { get; set; } = 1;
         public static float unscaledTime => (float)ut;
         public static float unscaledDeltaTime { get; internal set; }
-        public static float realtimeSinceStartup => (float)ut;
         public static int frameCount { get; internal set; }
     }
 
@@ -67,19 +64,11 @@ namespace UnityEngine.SceneManagement
         public bool IsValid() => name != null;
         public GameObject[] GetRootGameObjects() { var n = name; return Frames.objects.Where(g => !g.destroyed && g.transform.parent is null && g.scene.name == n).ToArray(); }
     }
-    public enum LoadSceneMode { Single, Additive }
 
     public static class SceneManager
     {
         static Scene active = new("Main");
-        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static Scene GetActiveScene() => active;
         public static void MoveGameObjectToScene(GameObject go, Scene s) { go.keep = s.name == "DontDestroyOnLoad"; }
-        internal static void Loaded() => sceneLoaded?.Invoke(active, LoadSceneMode.Single);
     }
-}
-
-namespace UnityEngine.Events
-{
-    public delegate void UnityAction<T0, T1>(T0 a, T1 b);
 }

@@ -21,7 +21,6 @@ namespace UnityEngine
         public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
         public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) => new(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-        public static Vector2 Scale(Vector2 a, Vector2 b) => new(a.x * b.x, a.y * b.y);
         public static Vector2 Min(Vector2 a, Vector2 b) => new(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y));
         public static Vector2 Max(Vector2 a, Vector2 b) => new(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y));
         public static float Angle(Vector2 a, Vector2 b)
@@ -108,10 +107,6 @@ namespace UnityEngine
         public float x, y, z, w;
         public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
         public static Vector4 zero => new(0, 0, 0, 0);
-        public static implicit operator Vector4(Vector3 v) => new(v.x, v.y, v.z, 0);
-        public static implicit operator Vector3(Vector4 v) => new(v.x, v.y, v.z);
-        public static implicit operator Vector4(Vector2 v) => new(v.x, v.y, 0, 0);
-        public static implicit operator Vector4(Color c) => new(c.r, c.g, c.b, c.a);
     }
 
     public struct Quaternion : IEquatable<Quaternion>
@@ -126,7 +121,6 @@ namespace UnityEngine
         }
         // Unity's order: Z first, then X, then Y.
         public static Quaternion Euler(float x, float y, float z) => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-        public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
         public Vector3 eulerAngles
         {
             get
@@ -142,7 +136,6 @@ namespace UnityEngine
                 }
                 return new(Mathf.Repeat(ex, 360), Mathf.Repeat(ey, 360), Mathf.Repeat(ez, 360));
             }
-            set => this = Euler(value);
         }
         public Quaternion normalized { get { float m = Mathf.Sqrt(x * x + y * y + z * z + w * w); return m < 1e-9f ? identity : new(x / m, y / m, z / m, w / m); } }
         public static Quaternion Inverse(Quaternion q) => new(-q.x, -q.y, -q.z, q.w);
@@ -159,13 +152,6 @@ namespace UnityEngine
             if (m00 > m11 && m00 > m22) { float s = Mathf.Sqrt(1 + m00 - m11 - m22) * 2; return new(0.25f * s, (m01 + m10) / s, (m02 + m20) / s, (m21 - m12) / s); }
             if (m11 > m22) { float s = Mathf.Sqrt(1 + m11 - m00 - m22) * 2; return new((m01 + m10) / s, 0.25f * s, (m12 + m21) / s, (m02 - m20) / s); }
             { float s = Mathf.Sqrt(1 + m22 - m00 - m11) * 2; return new((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s); }
-        }
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
-        public static Quaternion FromToRotation(Vector3 a, Vector3 b)
-        {
-            var axis = Vector3.Cross(a, b); float ang = Vector3.Angle(a, b);
-            if (axis.sqrMagnitude < 1e-12f) axis = Mathf.Abs(a.normalized.z) < 0.9f ? Vector3.Cross(a, Vector3.forward) : Vector3.Cross(a, Vector3.up);
-            return AngleAxis(ang, axis);
         }
         public static Quaternion operator *(Quaternion a, Quaternion b) => new(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
@@ -295,18 +281,18 @@ namespace UnityEngine
     {
         public float x, y, width, height;
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        public Vector2 center { get => new(x + width / 2, y + height / 2); set { x = value.x - width / 2; y = value.y - height / 2; } }
-        public float xMin { get => Mathf.Min(x, x + width); set { float m = xMax; x = value; width = m - x; } }
-        public float yMin { get => Mathf.Min(y, y + height); set { float m = yMax; y = value; height = m - y; } }
-        public float xMax { get => Mathf.Max(x, x + width); set => width = value - x; }
-        public float yMax { get => Mathf.Max(y, y + height); set => height = value - y; }
+        public Vector2 center => new(x + width / 2, y + height / 2);
+        public float xMin => Mathf.Min(x, x + width);
+        public float yMin => Mathf.Min(y, y + height);
+        public float xMax => Mathf.Max(x, x + width);
+        public float yMax => Mathf.Max(y, y + height);
     }
 
     public struct Bounds
     {
         public Vector3 center, extents;
         public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-        public Vector3 size { get => extents * 2; set => extents = value * 0.5f; }
+        public Vector3 size => extents * 2;
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
     }

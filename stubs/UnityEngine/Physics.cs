@@ -13,8 +13,7 @@ namespace UnityEngine
         public Vector2 velocity { get; set; }
         public float angularVelocity { get; set; }
         public RigidbodyType2D bodyType { get; set; }
-        public Vector2 centerOfMass { get; set; }
-        public Vector2 worldCenterOfMass => transform.TransformPoint(centerOfMass);
+        public Vector2 worldCenterOfMass => transform.position;
         public void WakeUp() { }
     }
 
@@ -66,11 +65,9 @@ namespace UnityEngine
     public struct LayerMask
     {
         // Unity's built-in layers; the game's own are added by name (layer index = position).
-        internal static readonly List<string> names = new() { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
         public int value { get; set; }
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new() { value = v };
-        public static int NameToLayer(string n) => n == "" ? -1 : names.IndexOf(n);
     }
 
     public static class Physics2D
@@ -131,7 +128,7 @@ namespace UnityEngine
         }
         public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Fill(Hits(origin, direction, distance, layerMask), results);
 
-        public static Collider2D[] OverlapCircleAll(Vector2 p, float r, int layerMask = DefaultRaycastLayers) => All(layerMask).Where(c => (Closest(c, p) - p).sqrMagnitude <= r * r).ToArray();
+        static Collider2D[] OverlapCircleAll(Vector2 p, float r, int layerMask = DefaultRaycastLayers) => All(layerMask).Where(c => (Closest(c, p) - p).sqrMagnitude <= r * r).ToArray();
         public static int OverlapCircleNonAlloc(Vector2 p, float r, Collider2D[] results, int layerMask = DefaultRaycastLayers) => Fill(OverlapCircleAll(p, r, layerMask), results);
         static int Fill<T>(T[] src, T[] dst) { int n = Math.Min(src.Length, dst.Length); Array.Copy(src, dst, n); return n; }
     }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (host engine): renderers, sprites, textures, materials and cameras as plain data.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
@@ -10,9 +9,8 @@ namespace UnityEngine
         public UnityEngine.Rendering.ShadowCastingMode shadowCastingMode { get; set; } = UnityEngine.Rendering.ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
         public bool enabled { get; set; } = true;
-        public Material material { get => materials.Length > 0 ? materials[0] : null; set => materials = new[] { value }; }
+        public Material material { get; set; } = new Material(Shader.Find("Sprites/Default"));
         public Material sharedMaterial { get => material; set => material = value; }
-        public Material[] materials { get; set; } = { new Material(Shader.Find("Sprites/Default")) };
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get => SortingLayer.IDToName(sortingLayerID); set => sortingLayerID = SortingLayer.NameToID(value); }
@@ -80,11 +78,10 @@ namespace UnityEngine
     {
         internal Color32[] pixels;
         public TextureFormat format { get; private set; }
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height, format, mipChain, false) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain, bool linear) { Resize(width, height); this.format = format; }
         static Texture2D white;
-        public static Texture2D whiteTexture { get { if (white is null) { white = new Texture2D(4, 4) { name = "UnityWhite" }; white.SetPixels32(Enumerable.Repeat(new Color32(255, 255, 255, 255), 16).ToArray()); } return white; } }
+        public static Texture2D whiteTexture { get { if (white is null) { white = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = "UnityWhite" }; white.SetPixels32(Enumerable.Repeat(new Color32(255, 255, 255, 255), 16).ToArray()); } return white; } }
         internal void Resize(int w, int h) { width = w; height = h; pixels = new Color32[w * h]; }
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
         public Color[] GetPixels() => pixels.Select(p => (Color)p).ToArray();
@@ -122,15 +119,14 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        readonly Dictionary<string, object> props = new();
         public Shader shader { get; set; }
         public Material(Shader s) { shader = s; name = s?.name ?? ""; }
-        public Material(Material m) { shader = m.shader; name = m.name; color = m.color; renderQueue = m.renderQueue; mainTexture = m.mainTexture; foreach (var kv in m.props) props[kv.Key] = kv.Value; }
+        public Material(Material m) { shader = m.shader; name = m.name; color = m.color; renderQueue = m.renderQueue; mainTexture = m.mainTexture; }
         public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
         public int renderQueue { get; set; } = 3000;
-        public void SetColor(string n, Color c) { if (n == "_Color") color = c; props[n] = c; }
-        public void SetInt(string n, int i) => props[n] = (float)i;
+        public void SetColor(string n, Color c) { if (n == "_Color") color = c; }
+        public void SetInt(string n, int i) { }
         public bool SetPass(int pass) => true;
     }
 
@@ -149,9 +145,7 @@ namespace UnityEngine
         public bool allowMSAA { get; set; } = true;
         public bool useOcclusionCulling { get; set; } = true;
         public float fieldOfView { get; set; } = 60;
-        public float aspect => pixelWidth / (float)pixelHeight;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
+        public float aspect => Screen.width / (float)Screen.height;
         public Color backgroundColor { get; set; }
         public int cullingMask { get; set; } = -1;
         public float depth { get; set; }
@@ -159,7 +153,7 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
             var l = transform.InverseTransformPoint(p); float h = orthographicSize, w = h * aspect;
-            return new((l.x / w + 1) / 2 * pixelWidth, (l.y / h + 1) / 2 * pixelHeight, l.z);
+            return new((l.x / w + 1) / 2 * Screen.width, (l.y / h + 1) / 2 * Screen.height, l.z);
         }
     }
 
@@ -188,9 +182,7 @@ namespace UnityEngine
         Vector3[] points = new Vector3[2];
         public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
         public bool useWorldSpace { get; set; } = true;
-        public float startWidth { get; set; } = 1;
-        public float endWidth { get; set; } = 1;
-        public float widthMultiplier { get => startWidth; set { startWidth = endWidth = value; } }
+        public float widthMultiplier { get; set; } = 1;
         public AnimationCurve widthCurve { get; set; } = new(new Keyframe(0, 1));
         public Gradient colorGradient { get; set; } = new();
         public int numCapVertices { get; set; }
@@ -219,7 +211,7 @@ namespace UnityEngine
 
     public sealed class ParticleSystem : Component
     {
-        public struct MinMaxGradient { public Color color, colorMin, colorMax; public Gradient gradient; public MinMaxGradient(Color c) { color = colorMin = colorMax = c; gradient = null; } public MinMaxGradient(Color min, Color max) { color = colorMax = max; colorMin = min; gradient = null; } public MinMaxGradient(Gradient g) { color = colorMin = colorMax = Color.white; gradient = g; } public static implicit operator MinMaxGradient(Color c) => new(c); public static implicit operator MinMaxGradient(Gradient g) => new(g); }
+        public struct MinMaxGradient { public Color color, colorMin, colorMax; public MinMaxGradient(Color c) { color = colorMin = colorMax = c; } public MinMaxGradient(Color min, Color max) { color = colorMax = max; colorMin = min; } public static implicit operator MinMaxGradient(Color c) => new(c); }
         public struct MinMaxCurve { public float constant, constantMin, constantMax; public MinMaxCurve(float c) { constant = constantMin = constantMax = c; } public MinMaxCurve(float a, float b) { constant = b; constantMin = a; constantMax = b; } public static implicit operator MinMaxCurve(float c) => new(c); }
         internal sealed class Data { public float lifetime = 5, speed = 5, size = 1, rate = 10; public int maxParticles = 1000; public MinMaxGradient color = Color.white; public ParticleSystemSimulationSpace space; }
         internal readonly Data d = new();
