@@ -53,6 +53,7 @@ namespace StandverseCards.Cutscene {
         private static Func<string, string> jsonOf;
         private static readonly Dictionary<string, CineDoc> Docs = new Dictionary<string, CineDoc>();
         private static readonly Dictionary<string, CineHooks> HooksById = new Dictionary<string, CineHooks>();
+        private static CineHooks defaultHooks;
         internal static readonly Dictionary<string, CineProvider> Providers = new Dictionary<string, CineProvider>();
 
         internal static event Action<CineRun, string> OnEvent;
@@ -95,9 +96,11 @@ namespace StandverseCards.Cutscene {
 
         /// <summary>Install this card's hooks for one cinematic by id. Pass null for <paramref name="id"/> to set the card default.</summary>
         internal static void SetHooks(string id, CineHooks hooks) {
-            // A null id stores nothing here; only the freeze patch check below still runs.
+            // A null id stores the hooks as the default for every cinematic without its own.
             if (id != null)
                 HooksById[id] = hooks;
+            else
+                defaultHooks = hooks;
             // Hooks that override Freeze get the freeze patch installed now rather than at the first freeze.
             try {
                 var freeze = hooks?.GetType().GetMethod(nameof(CineHooks.Freeze), BindingFlags.NonPublic | BindingFlags.Instance);
@@ -274,7 +277,8 @@ namespace StandverseCards.Cutscene {
                     return null;
                 if (hooks == null)
                     HooksById.TryGetValue(id, out hooks);
-                // Explicit hooks win, then those set for the id, then the default CineHooks.
+                hooks = hooks ?? defaultHooks;
+                // Explicit hooks win, then those set for the id, then the card default, then the default CineHooks.
                 var run = new CineRun(doc, caster, PlayerById(targetID), targetID, seq, cut, variant, seed, hold, x0, y0, x1, y1, flags, extra, hooks ?? new CineHooks());
                 Runs.Add(run);
                 run.Begin();
