@@ -43,7 +43,7 @@ internal static class CineHostLink
             float t = Time.unscaledTime;
             // Both the hold end and the hard deadline must lie ahead; whichever is earlier ends
             // the hold.
-            return t < state[SHoldUntil] && t < state[SHoldDeadline];
+            return t < Get(SHoldUntil) && t < Get(SHoldDeadline);
         }
     }
     internal static float BlockFrame(int playerID)
@@ -134,7 +134,7 @@ internal static class CineHostLink
     {
         // Only the token currently owning the screen may move the camera; SCamFrame stamps the
         // frame of the last write.
-        if (!Alive() || token <= 0 || state[SScreen] != token) return;
+        if (!Alive() || token <= 0 || state.Length <= SCamFrame || state[SScreen] != token) return;
         state[SCamZoom] = zoom;
         state[SCamX] = x;
         state[SCamY] = y;
