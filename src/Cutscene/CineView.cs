@@ -76,7 +76,7 @@ namespace StandverseCards.Cutscene
             nodes = new Node[doc.Layers.Length];
             slotKind = new byte[doc.Layers.Length];
             for (var c = 0; c < slotKind.Length; c++)
-                slotKind[c] = (byte)(doc.Layers[c].Id.Contains("~a") ? 1 : doc.Layers[c].Id.Contains("~b") ? 2 : 0);
+                slotKind[c] = (byte)(doc.Layers[c].Id.Contains("^a") ? 1 : doc.Layers[c].Id.Contains("^b") ? 2 : 0);
 
             var weatherRoot = CineHostLink.Root(0);
             var vfxRoot = CineHostLink.Root(1);
