@@ -143,6 +143,14 @@ namespace StandverseCards.Sections.Bizarre
         {
             if (TimeStop.IsFrozen(owner))
             {
+                // A frozen blob stays put but keeps reporting, so other clients do not time it out.
+                sendTimer -= dt;
+                if (sendTimer <= 0f && Players.Networked)
+                {
+                    sendTimer = 0.08f;
+                    NetworkingManager.RPC_Others(typeof(BzNotoriousBig), nameof(BzNotoriousBig.BzNbPosRpc), new object[] { owner.playerID, pos.x, pos.y, radius });
+                }
+
                 return;
             }
 
