@@ -40,7 +40,7 @@ namespace StandverseCards.Sections.Bizarre
             e.PerTick = Mathf.Max(e.PerTick * (Time.time < e.Until ? 1f : 0f), total / ticks);
             // The extra 0.01s keeps the last tick, which is due exactly at the end, from being
             // dropped by the now >= Until check.
-            e.Until = Mathf.Max(e.Until, Time.time + seconds + 0.01f);
+            e.Until = Mathf.Max(e.Until, Time.time + ticks * TickEvery + 0.01f);
         }
 
         internal static void Tick()
