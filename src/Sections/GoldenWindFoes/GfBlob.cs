@@ -114,9 +114,9 @@ namespace StandverseCards.Sections.GoldenWindFoes {
         }
 
         private void Simulate(float dt) {
-            // While the owner is frozen, the blob does not move, bite or send its position, though
-            // it still eats bullets.
-            if (Core.TimeStop.IsFrozen(owner)) { return; }
+            // While the owner is frozen, the blob does not move or bite, though it still sends its
+            // position and eats bullets.
+            if (Core.TimeStop.IsFrozen(owner)) { goto send; }
             var seek = Mathf.Clamp(GfCfg.NbSeek.Value, 2f, 40f);
             var target = (Vector2) owner.transform.position;
             // Starts below any possible score, so the first bullet or foe in range always becomes
@@ -172,6 +172,7 @@ namespace StandverseCards.Sections.GoldenWindFoes {
                 GfLog.Once("nb_bite", "Notorious B.I.G bit a foe for the first time.");
             }
 
+            send:
             sendTimer -= dt;
             if (sendTimer > 0f || !Util.Players.Networked) { return; }
             // Position updates go out at most every 0.08 s, about 12 per second, and only from the
