@@ -73,7 +73,7 @@ namespace StandverseCards.Sections.GoldenWindFoes
         {
             float now = Cutscene.Cine.Now;
             if (now < mouseUntil) return Mathf.Clamp(GfCfg.LfMouseScale.Value, 0.2f, 1f);
-            if (now < stacksUntil) return Mathf.Clamp01(1f - Mathf.Clamp(GfCfg.LfShrinkPerStack.Value, 0f, 0.3f) * stacks);
+            if (now < stacksUntil) return Mathf.Clamp(1f - Mathf.Clamp(GfCfg.LfShrinkPerStack.Value, 0f, 0.3f) * stacks, 0.2f, 1f);
             return 1f;
         }
 
