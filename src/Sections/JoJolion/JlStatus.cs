@@ -316,12 +316,14 @@ namespace StandverseCards.Sections.JoJolion
                 input.jumpWasPressed = true;
                 jumpHold = 0.25f;
             }
+            else input.jumpWasPressed = false;
             if (jumpHold > 0f)
             {
                 jumpHold -= UnityEngine.Time.deltaTime;
                 // The held jump lasts only while the puppeteer is still rising faster than 1 u/s.
                 input.jumpIsPressed = pv.y > 1f;
             }
+            else input.jumpIsPressed = false;
         }
     }
 
