@@ -239,7 +239,9 @@ namespace StandverseCards.Sections.OverHeaven
         [HarmonyPriority(Priority.VeryLow)]
         static bool Prefix(HealthHandler __instance, CharacterData ___data, Vector2 damage, Player damagingPlayer, bool lethal, bool ignoreBlock, bool __runOriginal)
         {
-            if (!__runOriginal || ___data == null || __instance == null || __instance.isRespawning)
+            if (!__runOriginal)
+                return false;
+            if (___data == null || __instance == null || __instance.isRespawning)
                 return true;
             OhBtdEffect btd = ___data.GetComponent<OhBtdEffect>();
             if (btd == null)
