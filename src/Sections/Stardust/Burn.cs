@@ -44,7 +44,7 @@ namespace StandverseCards.Sections.Stardust
             e.PerTick = Mathf.Max(e.PerTick, total / ticks);
             // The small margin lets the last tick, due exactly at the end, still fire before
             // removal.
-            e.Until = Mathf.Max(e.Until, Cine.Now + seconds + 0.01f);
+            e.Until = Mathf.Max(e.Until, Cine.Now + ticks * TickEvery + 0.01f);
             ScFlameFx.ScFlameRpc(target.playerID, seconds);
             if (Players.Networked)
                 NetworkingManager.RPC_Others(typeof(ScFlameFx), nameof(ScFlameFx.ScFlameRpc), target.playerID, seconds);
@@ -61,7 +61,7 @@ namespace StandverseCards.Sections.Stardust
                 var e = All[i];
                 var t = e.Target;
                 if (e.Dealer == null || t == null || t.data == null || t.data.dead
-                    || !t.gameObject.activeInHierarchy || now >= e.Until)
+                    || !t.gameObject.activeInHierarchy || e.Next > e.Until)
                 {
                     All.RemoveAt(i);
                     continue;
