@@ -191,7 +191,7 @@ namespace StandverseCards.Sections.Stardust
             Zones.Add(new Zone
             {
                 Owner = owner, At = at, Radius = radius,
-                Until = Cine.Now + seconds, PerTick = perTick, Next = Cine.Now + TickEvery
+                Until = Cine.Now + (ticks + 0.5f) * TickEvery, PerTick = perTick, Next = Cine.Now + TickEvery
             });
             // The fire is logged only on this client, which does the damage; the call runs locally
             // first and the others receive only the visual.
@@ -212,7 +212,7 @@ namespace StandverseCards.Sections.Stardust
             for (int i = Zones.Count - 1; i >= 0; i--)
             {
                 Zone z = Zones[i];
-                if (z.Owner == null || now >= z.Until) { Zones.RemoveAt(i); continue; }
+                if (z.Owner == null || z.Next > z.Until) { Zones.RemoveAt(i); continue; }
                 if (now < z.Next) continue;
                 // Adding to the scheduled time rather than to now keeps ticks on a fixed
                 // 0.25-second grid even when frames run late.
