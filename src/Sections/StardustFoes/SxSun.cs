@@ -39,6 +39,12 @@ namespace StandverseCards.Sections.StardustFoes
       beamAt = Cine.Now + 2f;
     }
 
+    /// <summary>A dead owner's body is switched off, so Update no longer clears the burning flags.</summary>
+    private void OnDisable()
+    {
+      if (IsLocal) Unlight();
+    }
+
     private void OnDestroy()
     {
       All.Remove(this);
@@ -107,7 +113,11 @@ namespace StandverseCards.Sections.StardustFoes
       // Hang runs on every peer, before the local and alive checks, so the sun's visual stays up
       // everywhere.
       Hang();
-      if (!IsLocal || !Alive || StandRules.Evolved(player, "The Sun")) return;
+      if (!IsLocal || !Alive || StandRules.Evolved(player, "The Sun"))
+      {
+        if (IsLocal) Unlight();
+        return;
+      }
       if (TimeStop.IsFrozen(player)) return;              // frozen beams do not advance
       Vector2 sun = SunPos();
 
@@ -153,6 +163,20 @@ namespace StandverseCards.Sections.StardustFoes
       SxSuAimRpc(player.playerID, beamFrom.x, beamFrom.y, beamTo.x, beamTo.y, telegraph);
       if (Players.Networked) NetworkingManager.RPC_Others(typeof(SxSun), nameof(SxSuAimRpc),
         new object[] { player.playerID, beamFrom.x, beamFrom.y, beamTo.x, beamTo.y, telegraph });
+    }
+
+    /// <summary>Clears the burning flag on every player this Sun marked, once it stops shining.</summary>
+    private void Unlight()
+    {
+      if (lastLit.Count == 0) return;
+      foreach (KeyValuePair<int, bool> kv in lastLit)
+      {
+        if (!kv.Value) continue;
+        SxSuLitRpc(kv.Key, false);
+        if (Players.Networked) NetworkingManager.RPC_Others(typeof(SxSun), nameof(SxSuLitRpc),
+          new object[] { kv.Key, false });
+      }
+      lastLit.Clear();
     }
 
     private void Heat(Vector2 sun)
