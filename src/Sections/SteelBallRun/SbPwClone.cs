@@ -193,6 +193,8 @@ namespace StandverseCards.Sections.SteelBallRun
                     pos = Vector2.Lerp(pos, remotePos, 1f - Mathf.Exp(-14f * dt));
                 }
             }
+            // A frozen clone stands still but keeps reporting, so remote copies do not crumble.
+            else if (isOwner) Send(dt, Vector2.zero);
             // Simulate can end the clone, and End calls Finish synchronously, so the checks after
             // each step prevent use after Destroy.
             if (finished) return;
@@ -275,6 +277,11 @@ namespace StandverseCards.Sections.SteelBallRun
             Touch(r);
             if (finished) return;
 
+            Send(dt, vel);
+        }
+
+        private void Send(float dt, Vector2 v)
+        {
             sendTimer -= dt;
             if (sendTimer <= 0f && Players.Networked)
             {
@@ -282,7 +289,7 @@ namespace StandverseCards.Sections.SteelBallRun
                 // velocity in between.
                 sendTimer = 0.08f;
                 NetworkingManager.RPC_Others(typeof(SbPwSelfEffect), nameof(SbPwSelfEffect.SbPwPos),
-                    owner.playerID, OriginalID, pos.x, pos.y, vel.x, vel.y);
+                    owner.playerID, OriginalID, pos.x, pos.y, v.x, v.y);
             }
         }
 
