@@ -250,7 +250,11 @@ internal static class SbPwNextPatch
 	{
 		// Skips when a higher-priority prefix already cancelled the call or the player is
 		// respawning.
-		if (!__runOriginal || (Object)___data == (Object)null || (Object)__instance == (Object)null || __instance.isRespawning)
+		if (!__runOriginal)
+		{
+			return false;
+		}
+		if ((Object)___data == (Object)null || (Object)__instance == (Object)null || __instance.isRespawning)
 		{
 			return true;
 		}
