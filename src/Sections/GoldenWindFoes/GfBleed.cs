@@ -47,7 +47,7 @@ namespace StandverseCards.Sections.GoldenWindFoes
             e.PerTick = Mathf.Max(e.PerTick * (Cine.Now < e.Until ? 1f : 0f), total / ticks);
             // The extra 0.01 seconds keeps the last tick from being lost when Next and Until land
             // on the same instant.
-            e.Until = Mathf.Max(e.Until, Cine.Now + seconds + 0.01f);
+            e.Until = Mathf.Max(e.Until, Cine.Now + ticks * TickEvery + 0.01f);
         }
 
         // Called from GfDriver.Update. Iterating backwards lets finished entries be removed in place.
@@ -61,7 +61,7 @@ namespace StandverseCards.Sections.GoldenWindFoes
                 Player p = e.Target;
                 // Entries for a dead, missing or inactive target, or a dealer gone, are dropped
                 // rather than left to tick later.
-                if (e.Dealer == null || p == null || p.data == null || p.data.dead || !p.gameObject.activeInHierarchy || now >= e.Until)
+                if (e.Dealer == null || p == null || p.data == null || p.data.dead || !p.gameObject.activeInHierarchy || e.Next > e.Until)
                 {
                     All.RemoveAt(i);
                     continue;
