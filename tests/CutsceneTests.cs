@@ -137,6 +137,27 @@ namespace StandverseCards.Tests
             Assert.Equal(Cine.ModeFull, Cine.Mode);
         }
 
+        sealed class CountEnds : CineHooks
+        {
+            internal int Ends;
+            internal override void OnEnd(CineRun run, bool aborted, string reason) => Ends++;
+        }
+
+        [Fact]
+        public void HooksSetWithANullIdAreTheDefaultForACinematicWithoutItsOwn()
+        {
+            var hooks = new CountEnds();
+            Cine.SetHooks(null, hooks);
+            try
+            {
+                var run = Cine.Start(me, null, "sv_ult_king_crimson");
+                PlayOut(run);
+                Done(run, 1.5);
+                Assert.Equal(1, hooks.Ends);
+            }
+            finally { Cine.SetHooks(null, null); }
+        }
+
         [Fact]
         public void CineJsonReadsTheDocumentsShapesAndRejectsBrokenText()
         {

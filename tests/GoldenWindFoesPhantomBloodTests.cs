@@ -44,6 +44,16 @@ namespace StandverseCards.Tests
         }
 
         [Fact]
+        public void Bleed_ShortBleedDealsItsWholeTotal()
+        {
+            Start(6f, "Metallica");
+            Tough(foe);
+            GfBleed.Apply(me, foe, 80f, 0.4f);
+            Frames.Run(1f);
+            Assert.Equal(80f, Lost(foe), 1);
+        }
+
+        [Fact]
         public void WhiteAlbum_ThreeChillsFreezeTheFoe()
         {
             Start(6f, "White Album");
@@ -228,6 +238,23 @@ namespace StandverseCards.Tests
             Assert.True(Lost(me) > 0f && Lost(me) < Plain * 0.95f, "me lost " + Lost(me));
             Frames.Run(3f);
             Assert.True(foe.transform.localScale.x > shrunk * 1.1f, shrunk + " -> " + foe.transform.localScale.x);
+        }
+
+        [Fact]
+        public void LittleFeet_ManyStacksNeverShrinkTheFoeToNothing()
+        {
+            float per = GfCfg.LfShrinkPerStack.Value;
+            int cap = GfCfg.LfMaxStacks.Value;
+            GfCfg.LfShrinkPerStack.Value = 0.3f;
+            GfCfg.LfMaxStacks.Value = 6;
+            try
+            {
+                Start(6f, "Little Feet");
+                Tough(foe);
+                for (int i = 0; i < 4; i++) { Host.Aim(me, foe); Shot(me, foe, 0.3f); }
+                Assert.True(foe.transform.localScale.x > 0.1f, foe.transform.localScale.ToString());
+            }
+            finally { GfCfg.LfShrinkPerStack.Value = per; GfCfg.LfMaxStacks.Value = cap; }
         }
 
         // ---- PHANTOM BLOOD ----

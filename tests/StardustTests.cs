@@ -4,6 +4,7 @@ using StandverseCards.Core;
 using StandverseCards.Sections.BattleTendency;
 using StandverseCards.Sections.PhantomBlood;
 using StandverseCards.Sections.Stardust;
+using StandverseCards.Sections.StardustFoes;
 using UnityEngine;
 using Xunit;
 
@@ -181,6 +182,26 @@ namespace StandverseCards.Tests
         }
 
         [Fact]
+        public void Burn_ShortBurnDealsItsWholeTotal()
+        {
+            Start(6f, "Magician's Red");
+            Tough(foe);
+            ScBurn.Apply(me, foe, 80f, 0.4f);
+            Frames.Run(1f);
+            Assert.Equal(80f, Lost(foe), 1);
+        }
+
+        [Fact]
+        public void CrossfireFlames_PatchDealsItsWholeDamage()
+        {
+            Start(6f, "Magician's Red");
+            Tough(foe);
+            ScFire.FromBullet(me, new GameObject("Ankh"), foe.transform.position);
+            Frames.Run(3f);
+            Assert.Equal(ScCfg.MrFireDamage.Value * ScNet.Scale(me), Lost(foe), 1);
+        }
+
+        [Fact]
         public void RoadRollerDa_TimeStopDropsARollerOnTheFoe()
         {
             Start(6f, "The World", "Road Roller", "Road Roller Da");
@@ -277,6 +298,19 @@ namespace StandverseCards.Tests
             Start(6f, "The Sun");
             Frames.Run(4f);
             Assert.True(Lost(foe) > 0f);
+        }
+
+        [Fact]
+        public void TheSun_OwnerDeathEndsTheVampireBurn()
+        {
+            Assert.True(Host.Pick(foe, "Stone Mask"));
+            Start(6f, "The Sun");
+            Tough(foe);
+            Frames.Run(2f);
+            Assert.True(SxSun.Burning(foe));
+            me.data.healthHandler.RPCA_Die(Vector2.down);
+            Frames.Run(0.5f);
+            Assert.False(SxSun.Burning(foe));
         }
     }
 

@@ -241,6 +241,18 @@ namespace StandverseCards.Tests
         }
 
         [Fact]
+        public void FunFunFunPuppetCannotJumpOnItsOwn()
+        {
+            Start("Fun Fun Fun");
+            Tough(foe);
+            for (int i = 0; i < 3; i++) Shot(me, foe, 0.3f);
+            float y = foe.transform.position.y;
+            foe.data.input.holdJump = true;
+            Frames.Run(0.3f);
+            Assert.True(foe.transform.position.y < y + 0.5f, $"{y} -> {foe.transform.position.y}");
+        }
+
+        [Fact]
         public void SpeedKingBlockBurstsHeatInAHitFoe()
         {
             Start("Speed King");
