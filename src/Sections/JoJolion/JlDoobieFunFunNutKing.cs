@@ -421,9 +421,9 @@ namespace StandverseCards.Sections.JoJolion
             if (!IsLocal || !Alive || t == null || StandRules.Evolved(player, "Fun Fun Fun")
                 || TimeStop.IsFrozen(player)) return;
             int targetId = t.playerID;
-            float nowt;
+            float until;
             // During a target's cooldown hits neither mark nor refresh the window.
-            if (cooldown.TryGetValue(targetId, out nowt) && Cine.Now < nowt) return;
+            if (cooldown.TryGetValue(targetId, out until) && Cine.Now < until) return;
 
             float window = Mathf.Clamp(JlCfg.FfMarkSeconds.Value, 0.5f, 10f);
             int have;

@@ -174,10 +174,10 @@ namespace StandverseCards.Sections.JoJolion
 
         private void SoftenFoe(Player t, Vector2 from, bool smear)
         {
-            float now;
+            float next;
             // Stepping on a print is limited per foe to once every 0.4 seconds. A smear ignores
             // that limit but still resets it.
-            if (!smear && nextSoft.TryGetValue(t.playerID, out now) && Cine.Now < now)
+            if (!smear && nextSoft.TryGetValue(t.playerID, out next) && Cine.Now < next)
             {
                 return;
             }
