@@ -219,7 +219,7 @@ namespace StandverseCards.Sections.JoJolion
             }
             if (state == ST_FORM)
             {
-                StandSpirit.Play(owner, "summon", Radius, default(Vector2), null);
+                StandSpirit.Play(owner, "summon", 0.6f, default(Vector2), null);
                 Sfx.Play("jl_wind", 0.55f, 1f, 0f);
             }
             // Only remote copies follow streamed positions; the owner places its own devil each
