@@ -72,8 +72,8 @@ namespace StandverseCards.Sections.JoJolion
             if (owner == null) return;
             // Kind 3 picks the Go Beyond pose and a shorter clip, and any other kind plays the
             // bubble pose.
-            StandSpirit.Play(owner, kind == 3 ? "go_beyond" : "bubble",
-                kind == 3 ? 0.6f : 0.7f, new Vector2(dx, dy));
+            StandSpirit.Play(owner, kind == (int)JlOrbKind.GoBeyond ? "go_beyond" : "bubble",
+                kind == (int)JlOrbKind.GoBeyond ? 0.6f : 0.7f, new Vector2(dx, dy));
         }
 
         [UnboundRPC]
