@@ -93,7 +93,7 @@ namespace StandverseCards.Sections.JoJolion
 
             // About a 6% chance per frame, so the spark rate follows the frame rate.
             if (Random.value < 0.06f)
-                Core.Fx.Spark((Vector2)transform.position + (Vector2)(Random.insideUnitCircle * 0.3f),
+                Core.Fx.Spark((Vector2)transform.position + Random.insideUnitCircle * 0.3f,
                               (Vector2)transform.up * 2.5f, 0.07f, JlColors.A(JlColors.Heat, 0.7f), .5f, 14);
         }
     }

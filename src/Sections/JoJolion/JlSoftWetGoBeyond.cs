@@ -87,8 +87,8 @@ namespace StandverseCards.Sections.JoJolion
             Fx.Ring(at, 0.3f, 1.8f, JlColors.A(JlColors.Bubble, 0.85f), 0.22f);
             Sprite bubble = Fx.Sprite("jl_bubble");
             Fx.Drift(bubble ?? Visuals.GlowSprite, at,
-                ((Vector2)StandSpirit.PositionOf(owner) - at).normalized
-                    * Mathf.Min(14f, ((Vector2)StandSpirit.PositionOf(owner) - at).magnitude * 2.2f),
+                (StandSpirit.PositionOf(owner) - at).normalized
+                    * Mathf.Min(14f, (StandSpirit.PositionOf(owner) - at).magnitude * 2.2f),
                 0.45f, JlColors.A(Color.white, 0.85f), 0.6f, 90f);
             Sfx.Play("jl_bubble", 0.4f, UnityEngine.Random.Range(1.1f, 1.3f));
         }
