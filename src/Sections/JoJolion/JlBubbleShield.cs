@@ -126,11 +126,9 @@ namespace StandverseCards.Sections.JoJolion
             float pop = Mathf.Clamp01(age / 0.12f);
             float wobble = 1f + 0.04f * Mathf.Sin(age * 11f);
             float fade = Mathf.Clamp01((until - Cine.Now) / 0.2f);
-            Transform tf = film.transform;
-            Transform gt = glow.transform;
             {
                 Vector3 where = new Vector3(c.x, c.y, 0f);
-                gt.position = where; tf.position = where;
+                glow.transform.position = where; film.transform.position = where;
                 // X and Y are scaled by wobble and 1/wobble, so the shiver keeps the area about
                 // even. The factor 2r turns radius into diameter.
                 film.transform.localScale = new Vector3(2f * r * pop * wobble, 2f * r * pop / wobble, 1f);
