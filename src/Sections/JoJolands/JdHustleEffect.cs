@@ -9,7 +9,7 @@ using StandverseCards.Util;
 namespace StandverseCards.Sections.JoJolands
 {
     // ----------------------------------------------------------------
-    // "The Hustle" (Row 1): a block answers with a vibration burst.
+    // "The Hustle": a block answers with a vibration burst.
     // A radial burst hits every enemy in range, the wearer is cleansed,
     // and the spirit plays its vibrate pose.
     // ----------------------------------------------------------------

@@ -10,7 +10,7 @@ using StandverseCards.Util;
 namespace StandverseCards.Sections.JoJolands
 {
     // ----------------------------------------------------------------
-    // "THE MATTEKUDASAI" (Row 4): block an attack and the stand pins the
+    // "THE MATTEKUDASAI": block an attack and the stand pins the
     // nearest enemy — far away it WIRES toward them and drags the user in;
     // close up a FAKE WALL forms across the gap until it crumbles.
     // ----------------------------------------------------------------

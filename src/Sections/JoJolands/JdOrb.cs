@@ -7,7 +7,7 @@ using UnboundLib.Networking;
 namespace StandverseCards.Sections.JoJolands
 {
     // ----------------------------------------------------------------
-    // "Nice Rain" (Row 3): a rain drop thrown on a gravity-fed arc.
+    // "Nice Rain": a rain drop thrown on a gravity-fed arc.
     // ----------------------------------------------------------------
     public class JdOrb : MonoBehaviour
     {
