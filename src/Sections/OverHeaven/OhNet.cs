@@ -142,8 +142,8 @@ namespace StandverseCards.Sections.OverHeaven
             if (target == null || target.data == null || target.data.dead
                 || target.data.healthHandler == null) { return; }
 
-            var redirected = Redirecting;
-            var was = TuskHit;
+            var wasRedirecting = Redirecting;
+            var wasTusk = TuskHit;
             Redirecting = (flags & FlagRedirected) != 0;
             TuskHit = (flags & FlagTusk) != 0;
 
@@ -157,7 +157,7 @@ namespace StandverseCards.Sections.OverHeaven
                     target.transform.position, null, Players.ById(dealerID), true, true);
             }
             catch (Exception e) { OhLog.Warn("hurt", "Unblockable damage: " + e); }
-            finally { if (unstoppable) { Unstoppable.End(); } Redirecting = redirected; TuskHit = was; }
+            finally { if (unstoppable) { Unstoppable.End(); } Redirecting = wasRedirecting; TuskHit = wasTusk; }
         }
 
         /// <summary>

@@ -82,7 +82,7 @@ namespace StandverseCards.Sections.OverHeaven
         {
             Vector2 own = transform.position;
             float window = Mathf.Max(0.1f, OhCfg.WuChaseSeconds.Value);
-            float minAway = Mathf.Max(0.1f, OhCfg.WuChaseSpeed.Value);
+            float minApproach = Mathf.Max(0.1f, OhCfg.WuChaseSpeed.Value);
 
             foreach (Player foe in OhNet.Enemies(player))
             {
@@ -106,7 +106,7 @@ namespace StandverseCards.Sections.OverHeaven
                 meter.TryGetValue(id, out m);
                 // the meter fills while the foe is inside the field and
                 // closing on the owner at least as fast as the bar
-                if (d <= Radius && ap >= minAway)
+                if (d <= Radius && ap >= minApproach)
                 {
                     // Fills by real time, so a window of 1 needs a second of steady closing in.
                     m += dt;
