@@ -210,8 +210,8 @@ namespace StandverseCards.Sections.OverHeaven
                 float a = (i * 51.4f + UnityEngine.Random.Range(-12f, 12f)) * Mathf.Deg2Rad;
                 Vector2 v = new Vector2(Mathf.Cos(a), Mathf.Sin(a));
                 Vector2 tip = tp + v * UnityEngine.Random.Range(0.8f, 1.4f) + new Vector2(-v.y, v.x) * UnityEngine.Random.Range(-0.3f, 0.3f);
-                Fx.Beam(tp, tip, 0.12f, OhColors.A(Color.white, 0.95f), OpenerWatch);
-                Fx.Beam(tip, tip + v * UnityEngine.Random.Range(0.8f, 1.6f), 0.08f, OhColors.A(OhColors.Heaven, 0.9f), OpenerWatch);
+                Fx.Beam(tp, tip, 0.12f, OhColors.A(Color.white, 0.95f), 0.6f);
+                Fx.Beam(tip, tip + v * UnityEngine.Random.Range(0.8f, 1.6f), 0.08f, OhColors.A(OhColors.Heaven, 0.9f), 0.6f);
             }
             Fx.Shake(dir * 1f);
             if (heal > 0f)

@@ -31,7 +31,7 @@ namespace StandverseCards.Sections.OverHeaven
             fx.r = Mathf.Max(0.3f, radius);
             fx.skin = skin;
             fx.Build();
-            Util.Sfx.Play("oh_nail", Life, 0.7f, 0f);
+            Util.Sfx.Play("oh_nail", 0.9f, 0.7f, 0f);
             OhLog.Once("tusk_unravel", "Infinite Rotation: a foe died trapped and unravelled into the hole.");
         }
 
@@ -43,7 +43,7 @@ namespace StandverseCards.Sections.OverHeaven
             hole = Fx.MakeSprite("SV_OhUnravelHole", Fx.Sprite("sb_hole", .5f, .5f) ?? Fx.Sprite("sb_nailspin", .5f, .5f) ?? Fx.RingSprite, Color.white, 18, transform);
             spiral = Fx.MakeSprite("SV_OhUnravelSpiral", Fx.Sprite("oh_infinite", .5f, .5f) ?? Fx.RingSprite, Color.white, 19, transform);
             for (var i = 0; i < Pieces; i++)
-                parts[i] = Fx.MakeSprite("SV_OhUnravelPart", Util.Visuals.GlowSprite, skin, Pieces, transform);
+                parts[i] = Fx.MakeSprite("SV_OhUnravelPart", Util.Visuals.GlowSprite, skin, 22, transform);
             // Positions everything once at age 0 so nothing shows at the origin for the first
             // frame.
             Place();
@@ -104,7 +104,7 @@ namespace StandverseCards.Sections.OverHeaven
                 }
                 var ps = Mathf.Lerp(.7f, .1f, k) * r;
                 p.transform.localScale = new Vector3(ps * 2.6f, ps * .7f, 1f);
-                p.color = OhColors.A(Color.Lerp(skin, OhColors.Gold, k * k), Life * (1 - k * k));
+                p.color = OhColors.A(Color.Lerp(skin, OhColors.Gold, k * k), .9f * (1 - k * k));
             }
 
             // 3) THE SPRING: the spin line curls tighter and tighter, ever inward — a coiled spring. This is the
@@ -122,7 +122,7 @@ namespace StandverseCards.Sections.OverHeaven
             hole.transform.position = new Vector3(to.x, to.y, 0f);
             hole.transform.rotation = Quaternion.Euler(0f, 0f, -t * 1400f);
             hole.transform.localScale = Vector3.one * 1.9f * r * Mathf.Max(0, spinO);
-            hole.color = OhColors.A(Color.Lerp(Color.white, OhColors.Gold, .4f), Life * Mathf.Max(0, spinO));
+            hole.color = OhColors.A(Color.Lerp(Color.white, OhColors.Gold, .4f), .9f * Mathf.Max(0, spinO));
         }
     }
 
