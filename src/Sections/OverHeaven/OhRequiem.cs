@@ -91,7 +91,7 @@ namespace StandverseCards.Sections.OverHeaven
             StandCounters.RaiseReturnedToZero(player, attacker);
             // Each return arms the Stand's gun with fresh shots.
             if (IsLocal && OhShots.StandKind >= 0)
-                StandGun.Arm(player, OhShots.StandKind, Mathf.Max(1, (int)OhCfg.GerShots.Value), 8f);
+                StandGun.Arm(player, OhShots.StandKind, Mathf.Max(1, OhCfg.GerShots.Value), 8f);
         }
 
         private void LateUpdate()
