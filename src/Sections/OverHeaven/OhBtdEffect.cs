@@ -110,11 +110,10 @@ public class OhBtdEffect : Technique, IOhReset {
         // Health after rewind is at least the configured share of max, then kept within 1..max.
         // Example: max 100, share 0.3, recorded 12 gives 30; recorded 140 gives 100.
         hp = Mathf.Clamp(Mathf.Max(hp, data.maxHealth * Mathf.Clamp01(OhCfg.BtdMinHealth.Value)), 1f, Mathf.Max(1f, data.maxHealth));
-        object[] args = { player.playerID, to.x, to.y, hp, from.x, from.y };
         // Runs the handler locally, then sends it to the others, since RPC_Others skips the
         // sender.
         OhBtdRewind(player.playerID, to.x, to.y, hp, from.x, from.y);
-        if (Players.Networked) NetworkingManager.RPC_Others(typeof(OhBtdEffect), nameof(OhBtdRewind), args);
+        if (Players.Networked) NetworkingManager.RPC_Others(typeof(OhBtdEffect), nameof(OhBtdRewind), new object[] { player.playerID, to.x, to.y, hp, from.x, from.y });
 
         // No bomb when the dealer cannot be hit, for example a null dealer or one that fails
         // OhNet.Hittable.
@@ -148,9 +147,8 @@ public class OhBtdEffect : Technique, IOhReset {
         // Scales with the gun's damage scale and never goes negative.
         OhNet.Unblockable(player, target, Mathf.Max(0f, OhCfg.BtdBomb.Value) * DamageScale(Gun), dir, false);
         OhNet.Launch(target, dir * Mathf.Max(0f, OhCfg.BtdLaunch.Value), 0.5f);
-        object[] args = { player.playerID, target.playerID, false };
         OhBtdBoom(player.playerID, target.playerID, false);
-        if (Players.Networked) NetworkingManager.RPC_Others(typeof(OhBtdEffect), nameof(OhBtdBoom), args);
+        if (Players.Networked) NetworkingManager.RPC_Others(typeof(OhBtdEffect), nameof(OhBtdBoom), new object[] { player.playerID, target.playerID, false });
         OhLog.Once("btd_boom", "Bites the Dust bomb went off.");
     }
 
