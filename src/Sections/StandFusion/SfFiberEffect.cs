@@ -82,10 +82,10 @@ namespace StandverseCards.Sections.StandFusion
             Sfx.Play("sf_string", 0.7f, 1.1f, 0f);
 
             // Stone Free's string zip takes the wall when the user has it.
-            var stack = player.GetComponent<SoStoneFreeEffect>();
+            var stoneFree = player.GetComponent<SoStoneFreeEffect>();
             // If the user also has Stone Free and its lash succeeds, that zip replaces this card's
             // own dash.
-            if (stack != null && stack.LashFor(aim, range))
+            if (stoneFree != null && stoneFree.LashFor(aim, range))
             {
                 SfLog.Once("lf_zip", "Life Fiber String: no foe in line, Stone Free's string zip " +
                     "(and hang) took the wall.");

@@ -519,7 +519,7 @@ namespace StandverseCards.Sections.StandFusion
         private const int ThermalBurst = 0;
         private const float BurstPower = 1.1f;
         private const float BurstPerCharge = 0.45f;
-        private const int BurstParticles = 4;
+        private const int BurstColor = 4;
 
         private readonly SfStacks charges = new SfStacks();
 
@@ -573,7 +573,7 @@ namespace StandverseCards.Sections.StandFusion
                     landed = SfNet.Damage(player, t, away, dmg);
                 if (landed)
                     SfNet.Launch(t, (away + Vector2.up * 0.7f).normalized * (Mathf.Max(0f, SfCfg.TbLaunch.Value) + 3f * c), 0.5f, true);
-                SfFx.Send(ThermalBurst, at, BurstPower + BurstPerCharge * c, BurstParticles, -1, -1);
+                SfFx.Send(ThermalBurst, at, BurstPower + BurstPerCharge * c, BurstColor, -1, -1);
                 detonations++;
             }
             // A block with no charged foe costs no cooldown.

@@ -92,10 +92,10 @@ namespace StandverseCards.Sections.StandFusion
                 if (list.Length == 0) return;
                 // The player resolved from viewID is the one struck, passed on to techniques as
                 // their target.
-                Player shooter = SfAim.FromView(viewID);
+                Player target = SfAim.FromView(viewID);
                 foreach (SfTechnique t in list)
                 {
-                    try { t.OnBulletHit(__instance, shooter, hitPoint, ___hasControl, wasBlocked); }
+                    try { t.OnBulletHit(__instance, target, hitPoint, ___hasControl, wasBlocked); }
                     catch (System.Exception e) { SfLog.Warn("hit_" + t.GetType().Name, t.GetType().Name + " bullet hit: " + e); }
                 }
             }
