@@ -55,8 +55,8 @@ namespace StandverseCards.Sections.StandFusion
                     // × 3s = 30 damage over 3s.
                     float total = Mathf.Max(0f, t.data.maxHealth)
                         * Mathf.Clamp(SfCfg.BaBurnPerSecond.Value, 0f, 0.5f) * seconds;
-                    SfBurn.Add(o, t, total, seconds, 9);
-                    SfFx.Send(SfFx.Burst, pt, 1.6f, 9);
+                    SfBurn.Add(o, t, total, seconds, SfColors.IBlackFire);
+                    SfFx.Send(SfFx.Burst, pt, 1.6f, SfColors.IBlackFire);
                     SfLog.Once("ba_burn", string.Format(
                         "Black Flame Ankh: first black flame ({0:0} over {1:0.#}s).", total, seconds));
                 }

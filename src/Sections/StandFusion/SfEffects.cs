@@ -50,7 +50,7 @@ namespace StandverseCards.Sections.StandFusion
                 // A foe at the burst point gets an upward push instead of a zero-length direction.
                 SfNet.Damage(player, foe, dir.sqrMagnitude > 0.01f ? dir : Vector2.up, dmg * vampire);
             }
-            SfFx.Send(1, point, radius, 8, -1, -1);
+            SfFx.Send(SfFx.Burst, point, radius, SfColors.ISun, -1, -1);
             SfLog.Once("sl_burst", string.Format(
                 "Sunlit Ripple Lance: first sunlight burst ({0:0} in {1:0.#}).", dmg, radius));
         }
@@ -134,7 +134,7 @@ namespace StandverseCards.Sections.StandFusion
             // Extra damage is the dealt damage times (mult - 1), so a 2x crit on a 40 hit adds 40.
             float extra = SfBullet.Dealt(hit) * Mathf.Max(0f, SfCfg.SeCritMult.Value - 1f);
             if (extra > 0.5f) SfNet.Damage(player, target, SfBullet.Dir(hit, target), extra);
-            SfFx.Send(5, target.transform.position, 1f, 13, -1, -1);
+            SfFx.Send(5, target.transform.position, 1f, SfColors.ISmart, -1, -1);
             SfLog.Once("se_crit", string.Format(
                 "Smartlink Emperor: first smart crit (+{0:0}).", extra));
         }
@@ -199,7 +199,7 @@ namespace StandverseCards.Sections.StandFusion
                 float y = Mathf.Min(c.y + 7.5f + i * 1.05f, ceil);
                 SfProjectile.Launch(player, 1, new Vector2(x, y), new Vector2(UnityEngine.Random.Range(-1f, 1f), -16f), dmg);
             }
-            SfFx.Send(10, new Vector2(c.x, Mathf.Min(c.y + 8.5f, ceil)), 2.6f, 14, -1, -1);
+            SfFx.Send(10, new Vector2(c.x, Mathf.Min(c.y + 8.5f, ceil)), 2.6f, SfColors.IMercury, -1, -1);
             SfLog.Once("qd_rain_" + why, string.Format(
                 "Quicksilver Downpour: first rain called on {0} ({1} drops).",
                 why == "hurt" ? "an attacker" : "a foe you hit", drops));

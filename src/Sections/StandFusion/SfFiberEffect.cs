@@ -45,9 +45,9 @@ namespace StandverseCards.Sections.StandFusion
             if (foe != null)
             {
                 Vector2 target = foe.transform.position;
-                SfFx.Line(from, target, 18, 0.14f, 0.35f);
+                SfFx.Line(from, target, SfColors.IFiber, 0.14f, 0.35f);
                 // Second, thinner line offset 0.12 up gives the string a doubled look.
-                SfFx.Line(from + Vector2.up * 0.12f, target + Vector2.up * 0.12f, 19, 0.07f, 0.3f);
+                SfFx.Line(from + Vector2.up * 0.12f, target + Vector2.up * 0.12f, SfColors.IFiberBlue, 0.07f, 0.3f);
 
                 // A negative damage setting is floored to zero before scaling.
                 float damage = Mathf.Max(0f, SfCfg.LfDamage.Value) * Scale;
@@ -78,7 +78,7 @@ namespace StandverseCards.Sections.StandFusion
 
             // No foe: the hook grabs the wall and the user is pulled to it.
             Vector2 hit = from + aim * wall;
-            SfFx.Line(from, hit, 18, 0.12f, 0.3f);
+            SfFx.Line(from, hit, SfColors.IFiber, 0.12f, 0.3f);
             Sfx.Play("sf_string", 0.7f, 1.1f, 0f);
 
             // Stone Free's string zip takes the wall when the user has it.

@@ -69,7 +69,7 @@ namespace StandverseCards.Sections.StandFusion
             // Three quarters into the lunge: one kyber beam.
             if (!Alive) return;
             Vector2 from = Core.Technique.Ahead(player.transform.position, waveDir, 1f);
-            SfProjectile.Launch(player, 3, from, waveDir * 32f,
+            SfProjectile.Launch(player, SfProjectile.Wave, from, waveDir * 32f,
                 Mathf.Max(0f, SfCfg.KrWaveDamage.Value) * Scale);
         }
 

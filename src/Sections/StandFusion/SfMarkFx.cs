@@ -54,8 +54,8 @@ namespace StandverseCards.Sections.StandFusion
             {
                 // Falls back to a built-in sprite when the art is missing, so a pip is always
                 // created.
-                Sprite s = kind == 1 ? Fx.Sprite("sf_saw", 0.5f, 0.5f) ?? Visuals.StarSprite
-                    : kind == 0 ? Fx.Sprite("sf_bomb", 0.5f, 0.5f) ?? Visuals.DotSprite
+                Sprite s = kind == SfMarks.Serration ? Fx.Sprite("sf_saw", 0.5f, 0.5f) ?? Visuals.StarSprite
+                    : kind == SfMarks.Thermal ? Fx.Sprite("sf_bomb", 0.5f, 0.5f) ?? Visuals.DotSprite
                     : Fx.Sprite("sf_leaf", 0.5f, 0.5f) ?? Visuals.DotSprite;
                 ring.Pips.Add(Fx.MakeSprite("SV_SfMark", s, Color.white, 19, transform));
             }
@@ -78,8 +78,8 @@ namespace StandverseCards.Sections.StandFusion
                 bool on = visible && Cine.Now < r.Until && r.Count > 0;
                 // Saws spin at 260 degrees a second, the others at 120; the per-kind 40 degree
                 // offset keeps rings out of phase.
-                float spin = clock * (kv.Key == 1 ? 260f : 120f) + kv.Key * 40f;
-                float radius = kv.Key == 0 ? 1.05f : kv.Key == 1 ? 1.3f : 1.55f;
+                float spin = clock * (kv.Key == SfMarks.Serration ? 260f : 120f) + kv.Key * 40f;
+                float radius = kv.Key == SfMarks.Thermal ? 1.05f : kv.Key == SfMarks.Serration ? 1.3f : 1.55f;
                 for (int i = 0; i < r.Pips.Count; i++)
                 {
                     SpriteRenderer p = r.Pips[i];
@@ -92,10 +92,10 @@ namespace StandverseCards.Sections.StandFusion
                     p.transform.position = transform.position + new Vector3(Mathf.Cos(a) * radius, Mathf.Sin(a) * radius, 0f);
                     // Bombs pulse between 0.315 and 0.525 in scale; the +i staggers the pulse per
                     // pip.
-                    float s = kv.Key == 0 ? 0.42f * (1f + 0.25f * Mathf.Sin(clock * 14f + i))
-                        : kv.Key == 1 ? 0.4f : 0.34f;
+                    float s = kv.Key == SfMarks.Thermal ? 0.42f * (1f + 0.25f * Mathf.Sin(clock * 14f + i))
+                        : kv.Key == SfMarks.Serration ? 0.4f : 0.34f;
                     p.transform.localScale = new Vector3(s * inv, s * inv, 1f);
-                    p.transform.rotation = Quaternion.Euler(0f, 0f, kv.Key == 1 ? clock * 720f : a * Mathf.Rad2Deg);
+                    p.transform.rotation = Quaternion.Euler(0f, 0f, kv.Key == SfMarks.Serration ? clock * 720f : a * Mathf.Rad2Deg);
                 }
             }
         }

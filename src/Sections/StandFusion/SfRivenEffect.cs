@@ -74,7 +74,7 @@ namespace StandverseCards.Sections.StandFusion
             SfNet.Silence(target, Mathf.Clamp(SfCfg.RdSilence.Value, 0f, 3f));
             // Colour index 17 is drawn in both here and remote; the ids allow the tether beam back
             // to the owner.
-            SfFx.Send(SfFx.Steal, target.transform.position, 1f, 17, target.playerID, owner.playerID);
+            SfFx.Send(SfFx.Steal, target.transform.position, 1f, SfColors.IDisc, target.playerID, owner.playerID);
             string what = aspect == 0 ? "damage" : (aspect == 1 ? "fire rate" : "bullet speed");
             SfLog.Once("rd_steal", string.Format("Riven Disc: first stolen stat ({0}, {1:P0} for {2:0.#}s).",
                 what, pct, seconds));

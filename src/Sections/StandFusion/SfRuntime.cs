@@ -537,7 +537,7 @@ namespace StandverseCards.Sections.StandFusion
             // timer refreshes.
             int now = Mathf.Min(max, charges.Get(target) + 1);
             charges.Set(target, now, seconds);
-            SfMarks.Show(target, 0, now, seconds);
+            SfMarks.Show(target, SfMarks.Thermal, now, seconds);
             SfLog.Once("tb_charge", "Thermal First Bomb: a bullet stuck a thermal charge on an enemy for the first time.");
         }
 
@@ -559,7 +559,7 @@ namespace StandverseCards.Sections.StandFusion
                 // Charges clear before damage is dealt, so an exception further down cannot leave
                 // them ready to detonate again.
                 charges.Set(t, 0, 0f);
-                SfMarks.Show(t, 0, 0, 0.05f);
+                SfMarks.Show(t, SfMarks.Thermal, 0, 0.05f);
                 Vector2 at = t.transform.position;
                 Vector2 away = (Vector2)at - (Vector2)player.transform.position;
                 away = away.sqrMagnitude > 0.01f ? away.normalized : Vector2.up;
@@ -626,13 +626,13 @@ namespace StandverseCards.Sections.StandFusion
             if (now >= max)
             {
                 SfNet.Damage(player, target, dir, Mathf.Max(0f, SfCfg.SnRipDamage.Value) * Scale);
-                SfFx.Send(SerratedRip, (Vector2)target.transform.position, 1f, 6, -1, -1);
+                SfFx.Send(SerratedRip, (Vector2)target.transform.position, 1f, SfColors.INail, -1, -1);
                 SfLog.Once("sn_rip", string.Format(
                     "Serrated Nail Spin: a nail ripped for the first time ({0} stacks).", max));
                 now = 0;
             }
             stacks.Set(target, now, seconds);
-            SfMarks.Show(target, 1, now, seconds);
+            SfMarks.Show(target, SfMarks.Serration, now, seconds);
         }
 
         internal override void ResetForPoint()
@@ -669,13 +669,13 @@ namespace StandverseCards.Sections.StandFusion
                     Mathf.Max(0f, SfCfg.LtBloomDamage.Value) * Scale))
                     SfNet.Slow(target, Mathf.Clamp(SfCfg.LtBloomSlow.Value, 0f, 0.9f));
                 SfNet.Heal(player, Mathf.Max(0f, SfCfg.LtBloomHeal.Value));
-                SfFx.Send(LifeBlossom, (Vector2)target.transform.position, 2f, 10, -1, -1);
+                SfFx.Send(LifeBlossom, (Vector2)target.transform.position, 2f, SfColors.ILife, -1, -1);
                 SfLog.Once("lt_bloom", string.Format(
                     "Life Transfiguration bloomed for the first time ({0} seeds).", to));
                 cur = 0;
             }
             seeds.Set(target, cur, seconds);
-            SfMarks.Show(target, 2, cur, seconds);
+            SfMarks.Show(target, SfMarks.Seed, cur, seconds);
         }
 
         internal override void ResetForPoint()
@@ -721,13 +721,13 @@ namespace StandverseCards.Sections.StandFusion
                 SfGunBuff.Send(player, Key, DamageBuff,
                     Mathf.Clamp(SfCfg.JpFeverDamage.Value, 0.5f, 4f), seconds);
                 SfNet.Heal(player, Mathf.Max(0f, SfCfg.JpHeal.Value));
-                SfFx.Send(JackpotWin, (Vector2)player.transform.position, 1f, 1, -1, -1);
+                SfFx.Send(JackpotWin, (Vector2)player.transform.position, 1f, SfColors.IGold, -1, -1);
                 SfLog.Once("jp_win", string.Format(
                     "Fourfold Jackpot: JACKPOT for the first time ({0:0.#}s fever).", seconds));
             }
             else
             {
-                SfFx.Send(JackpotRoll, (Vector2)target.transform.position, 1f, 1, -1, -1);
+                SfFx.Send(JackpotRoll, (Vector2)target.transform.position, 1f, SfColors.IGold, -1, -1);
                 SfLog.Once("jp_roll", "Fourfold Jackpot: a lucky hit spun the reels for the first time.");
             }
         }

@@ -174,7 +174,7 @@ namespace StandverseCards.Sections.StandFusion
                     Vector2 to = (Vector2)target.transform.position - from;
                     // A bullet already at the target falls back to a knife flying right.
                     Vector2 dir = to.sqrMagnitude > 0.01f ? to.normalized : Vector2.right;
-                    SfProjectile.Launch(player, 0, from, dir * speed, dmg);
+                    SfProjectile.Launch(player, SfProjectile.Knife, from, dir * speed, dmg);
                 }
             }
             SfLog.Once("zw_resume", string.Format(
@@ -212,7 +212,7 @@ namespace StandverseCards.Sections.StandFusion
                     Vector2 bd = SfBullet.Dir(go != null ? go.GetComponent<ProjectileHit>() : null, t);
                     SfNet.Launch(t, bd * Mathf.Max(0f, SfCfg.OkKiKnock.Value)
                                       + Vector2.up * 3f, 0.35f, false);
-                    SfFx.Send(9, pt, 1.2f, 2, -1, -1);
+                    SfFx.Send(SfFx.KiShot, pt, 1.2f, SfColors.IKi, -1, -1);
                     SfLog.Once("ok_kihit", "Ora Kamehameha: a ki shot hit an enemy for the first time.");
                 }
             });
@@ -266,7 +266,7 @@ namespace StandverseCards.Sections.StandFusion
             int shots = Mathf.Clamp(1 + landed / per, 1, Mathf.Max(1, SfCfg.OkMaxKiShots.Value));
             StandGun.Arm(player, KiKind, shots, Mathf.Clamp(SfCfg.OkKiWindow.Value, 0.5f, 10f));
             // A flash in front of the Stand as the ki shots arm.
-            SfFx.Send(9, StandSpirit.FrontOf(player), 1.5f, 2, -1, -1);
+            SfFx.Send(SfFx.KiShot, StandSpirit.FrontOf(player), 1.5f, SfColors.IKi, -1, -1);
             SfLog.Once("ok_arm", string.Format(
                 "Ora Kamehameha: the barrage charged ki shots for the first time ({0} punches landed, {1} shots).",
                 landed, shots));
