@@ -425,7 +425,7 @@ namespace StandverseCards.Sections.StandFusion
             // and never feeds into the flight.
             sparkTimer = kind == Wave ? 0.015f : 0.03f;
             Vector2 back = vel.sqrMagnitude > 0.01f ? -vel.normalized : Vector2.up;
-            Fx.Spark(pos + back * size * 0.4f, back * 2f + (Vector2)UnityEngine.Random.insideUnitCircle,
+            Fx.Spark(pos + back * size * 0.4f, back * 2f + UnityEngine.Random.insideUnitCircle,
                 0.12f + size * 0.08f, trailColor, 0.25f, 16);
         }
     }

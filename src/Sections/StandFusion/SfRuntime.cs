@@ -561,7 +561,7 @@ namespace StandverseCards.Sections.StandFusion
                 charges.Set(t, 0, 0f);
                 SfMarks.Show(t, SfMarks.Thermal, 0, 0.05f);
                 Vector2 at = t.transform.position;
-                Vector2 away = (Vector2)at - (Vector2)player.transform.position;
+                Vector2 away = at - (Vector2)player.transform.position;
                 away = away.sqrMagnitude > 0.01f ? away.normalized : Vector2.up;
                 float dmg = Mathf.Max(0f, SfCfg.TbDamagePerCharge.Value) * c * Scale;
                 // An unblockable hit has no result to read back, so it always counts as landed and
