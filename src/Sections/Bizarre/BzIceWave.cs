@@ -55,20 +55,20 @@ namespace StandverseCards.Sections.Bizarre
     {
         internal static void Cast(Player owner, float radius, int maxShards, float freezeSeconds)
         {
-            var btu = (Vector2)owner.transform.position;
+            var center = (Vector2)owner.transform.position;
             int n = 0;
             foreach (var b in Bullets.AllNoCopy())
-                if (b.Go != null && Bullets.IsEnemyOf(b, owner) && Vector2.Distance(b.Go.transform.position, btu) <= radius) n++;
+                if (b.Go != null && Bullets.IsEnemyOf(b, owner) && Vector2.Distance(b.Go.transform.position, center) <= radius) n++;
             // The caster runs the erase and effects directly, since RPC_Others does not send it
             // back to the caster.
-            BzIceWaveRpc(owner.playerID, btu.x, btu.y, radius, freezeSeconds > 0f);
+            BzIceWaveRpc(owner.playerID, center.x, center.y, radius, freezeSeconds > 0f);
             if (Players.Networked)
-                NetworkingManager.RPC_Others(typeof(BzIceWave), nameof(BzIceWaveRpc), owner.playerID, btu.x, btu.y, radius,
+                NetworkingManager.RPC_Others(typeof(BzIceWave), nameof(BzIceWaveRpc), owner.playerID, center.x, center.y, radius,
                     freezeSeconds > 0f);
             foreach (var p in BzAim.Enemies(owner))
             {
                 // Player radius is added, so anyone whose body touches the wave is hit.
-                if (Vector2.Distance(p.transform.position, btu) > radius + Players.Radius(p)) continue;
+                if (Vector2.Distance(p.transform.position, center) > radius + Players.Radius(p)) continue;
                 // Blocking foes are spared from both chill and freeze.
                 if (BzNet.Blocking(p)) continue;
                 // A positive freeze time marks Absolute Zero: it freezes at once and skips chill
@@ -78,8 +78,8 @@ namespace StandverseCards.Sections.Bizarre
             }
             int shards = Mathf.Min(n, maxShards);
             if (shards <= 0) return;
-            var target = BzAim.Nearest(owner, btu, 35f, false);
-            var dir = target != null ? (Vector2)target.transform.position - btu : Vector2.up;
+            var target = BzAim.Nearest(owner, center, 35f, false);
+            var dir = target != null ? (Vector2)target.transform.position - center : Vector2.up;
             float dmg = Mathf.Max(0f, BzCfg.GwShardDamage.Value) * BzNet.Scale(owner);
             BzOrb.Volley(owner, BzOrbKind.Ice, BzAim.SpiritOrigin(owner), dir, shards,
                 Mathf.Min(90f, 14f * shards), Mathf.Max(5f, BzCfg.GwShardSpeed.Value), dmg, target, 5);

@@ -118,8 +118,8 @@ namespace StandverseCards.Sections.Bizarre
             // The arcs are children of the player, so the radius is divided by the player's scale
             // to keep it in world units. The scale is floored at 0.01 so a scale of zero cannot
             // divide by zero.
-            float ls = 1f / Mathf.Max(0.01f, player.transform.localScale.x);
-            float radius = Players.Radius(player) * ls;
+            float inv = 1f / Mathf.Max(0.01f, player.transform.localScale.x);
+            float radius = Players.Radius(player) * inv;
             for (int i = 0; i < arcs.Count; i++)
             {
                 SpriteRenderer sr = arcs[i];

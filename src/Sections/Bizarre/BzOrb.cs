@@ -319,10 +319,10 @@ namespace StandverseCards.Sections.Bizarre
                 return;
             }
 
-            var want = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg;
-            var have = Mathf.Atan2(to.y, to.x) * Mathf.Rad2Deg;
+            var have = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg;
+            var want = Mathf.Atan2(to.y, to.x) * Mathf.Rad2Deg;
             // Turns at most 360°/s; at 60 fps that is 6° a frame.
-            var turn = Mathf.MoveTowardsAngle(want, have, 360f * dt);
+            var turn = Mathf.MoveTowardsAngle(have, want, 360f * dt);
             dir = new Vector2(Mathf.Cos(turn * Mathf.Deg2Rad), Mathf.Sin(turn * Mathf.Deg2Rad));
         }
 
