@@ -153,7 +153,7 @@ namespace StandverseCards.Sections.Bizarre
             // k rises from 0 to 1 over Rise, holds at 1 for Hold, then falls to 0 over Fall; at
             // 0.4 s it is 1 - (0.4 - 0.27) / 0.25 = 0.48.
             float k = age < Rise ? age / Rise : (age < Rise + Hold ? 1f : 1f - (age - Rise - Hold) / Fall);
-            float sway = 1f + Hold * Mathf.Sin(age * 40f);
+            float sway = 1f + 0.15f * Mathf.Sin(age * 40f);
             sr.transform.localScale = new Vector3(2.3f * sway, 3f * Mathf.Max(0.05f, k), 1f);
             sr.color = new Color(1, 1, 1, age < Rise + Hold ? 1f : k);
         }
