@@ -32,7 +32,7 @@ namespace StandverseCards.Sections.Bizarre
             if (player != null)
             {
                 // Stops any roll in progress so the owner is not left stuck in roll movement.
-                BzMove.End(player, 0);
+                BzMove.End(player, BzMove.KindRoll);
             }
         }
 
