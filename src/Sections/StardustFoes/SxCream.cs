@@ -365,16 +365,16 @@ namespace StandverseCards.Sections.StardustFoes
             if (!SxNet.IsEnemy(player, source) || TimeStop.IsFrozen(player)) return;
             // Only one claw is queued per foe at a time, both inside and outside listening.
             foreach (var p in pending) if (p.Target == source) return;  // one claw per being
-            bool todo = Listening;
+            bool listening = Listening;
             // Outside a window, hearing waits for the cooldown and for any queued claw to land.
-            if (!todo && (pending.Count > 0 || Cine.Now < readyAt)) return;
+            if (!listening && (pending.Count > 0 || Cine.Now < readyAt)) return;
 
             // While listening the reach grows by 1.4: a range of 10 becomes 14.
-            float reach = Mathf.Clamp(SxCfg.GeRange.Value, 3f, 60f) * (todo ? 1.4f : 1f);
+            float reach = Mathf.Clamp(SxCfg.GeRange.Value, 3f, 60f) * (listening ? 1.4f : 1f);
             if (Vector2.Distance((Vector2)transform.position,
                 (Vector2)source.transform.position) > reach) return;
             // Listening claws use up the window's count instead of the hearing cooldown.
-            if (todo) listenLeft--; else readyAt = Cine.Now + Mathf.Clamp(SxCfg.GeCooldown.Value, 1f, 7f);
+            if (listening) listenLeft--; else readyAt = Cine.Now + Mathf.Clamp(SxCfg.GeCooldown.Value, 1f, 7f);
 
             // The claw strikes the ground under where the foe is, a moment from now.
             Vector2 spot = SxAim.GroundBelow((Vector2)source.transform.position + Vector2.up * 0.3f, 14f);
@@ -384,8 +384,8 @@ namespace StandverseCards.Sections.StardustFoes
             if (Players.Networked)
                 NetworkingManager.RPC_Others(typeof(SxGeb), nameof(SxGeRippleRpc),
                     player.playerID, spot.x, spot.y, delay);
-            SxLog.Once(todo ? "ge_listen_hear" : "ge_hear",
-                todo ? "Geb struck a sound while listening for the first time." : "Geb heard a foe for the first time.");
+            SxLog.Once(listening ? "ge_listen_hear" : "ge_hear",
+                listening ? "Geb struck a sound while listening for the first time." : "Geb heard a foe for the first time.");
         }
 
         // The block opens the listening window.

@@ -298,7 +298,7 @@ namespace StandverseCards.Sections.StardustFoes
             Player target = Players.ById(targetID);
             // The component is looked up before the null check, but the owner guard still returns
             // before it is used.
-            SxHangedMan ab = owner != null ? owner.GetComponent<SxHangedMan>() : null;
+            SxHangedMan hangedMan = owner != null ? owner.GetComponent<SxHangedMan>() : null;
             if (owner == null)
                 return;
             Vector2 back = new Vector2(x, y);
@@ -310,8 +310,8 @@ namespace StandverseCards.Sections.StardustFoes
             Fx.Ring(back, 1.4f, 0.2f, SxColors.A(SxColors.Mirror, 0.7f), d);
             if (target != null)
                 Fx.Beam(back, target.transform.position, 0.04f, SxColors.A(SxColors.Mirror, 0.35f), d);
-            if (ab != null)
-                ab.Consume(back);
+            if (hangedMan != null)
+                hangedMan.Consume(back);
             Sfx.Play("sx_glint", 0.8f, 1f, 0f);
         }
 

@@ -86,8 +86,8 @@ namespace StandverseCards.Sections.StardustFoes
         // Wall glints need no control check, so they show on every peer that runs the hit.
         if (target == null)                                    // a reflected bullet glints off a wall
         {
-          SxHangedMan glint = SxHangedMan.All.Count > 0 ? owner.GetComponent<SxHangedMan>() : null;
-          if (glint != null) glint.AddGlint(hitPoint, hitNormal);
+          SxHangedMan hangedMan = SxHangedMan.All.Count > 0 ? owner.GetComponent<SxHangedMan>() : null;
+          if (hangedMan != null) hangedMan.AddGlint(hitPoint, hitNormal);
           return;
         }
         // Bastet and Justice run only where the hit is controlled, so their effects fire once, not

@@ -56,12 +56,12 @@ namespace StandverseCards.Sections.StardustFoes
         // with the round.
         internal static void ResetAll()
         {
-            foreach (SxYellowTemperance bind in All)
+            foreach (SxYellowTemperance yt in All)
             {
-                if (bind == null) continue;
-                bind.readyAt = 0f;
-                bind.engulfed = null;
-                bind.engulfUntil = 0f;
+                if (yt == null) continue;
+                yt.readyAt = 0f;
+                yt.engulfed = null;
+                yt.engulfUntil = 0f;
             }
             SxEngulfFx.ClearAll();
         }
@@ -169,8 +169,8 @@ namespace StandverseCards.Sections.StardustFoes
             // The sheen is a child of the player, so the parent's x scale is divided out to keep
             // its world size tied to the body radius. For example, a parent scale of 2 halves the
             // local scale. The 0.01 floor prevents a division by zero.
-            float korrectScale = 1f / Mathf.Max(0.01f, player.transform.localScale.x);
-            float diameter = Players.Radius(player) * 2.5f * korrectScale;
+            float inverseScale = 1f / Mathf.Max(0.01f, player.transform.localScale.x);
+            float diameter = Players.Radius(player) * 2.5f * inverseScale;
             sheen.transform.localScale = new Vector3(
                 diameter * (1f + 0.05f * Mathf.Sin(sheenClock * 3.1f)),
                 diameter * (1f + 0.05f * Mathf.Sin(sheenClock * 2.3f + 1f)), 1f);
@@ -255,10 +255,10 @@ namespace StandverseCards.Sections.StardustFoes
             }
             if (blob == null) return;
             blob.enabled = BodyVisibility.Visible(player);
-            float korrectScale = 1f / Mathf.Max(0.01f, player.transform.localScale.x);
+            float inverseScale = 1f / Mathf.Max(0.01f, player.transform.localScale.x);
             // The blob is drawn at 3.1 times the radius, wider than the 2.5 of the holder's sheen.
             // The same inverse parent scale as the sheen is used.
-            float diameter = Players.Radius(player) * 3.1f * korrectScale;
+            float diameter = Players.Radius(player) * 3.1f * inverseScale;
             // The x and y axes wobble in opposite directions by 8%, so the blob squashes rather
             // than simply growing.
             float wobble = Mathf.Sin(clock * 9f) * 0.08f;
