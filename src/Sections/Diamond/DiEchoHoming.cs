@@ -55,16 +55,16 @@ namespace StandverseCards.Sections.Diamond
             Player pick = null;
             // Range is at least 1 unit and is squared, so distances are compared without taking
             // square roots.
-            float towards = Mathf.Max(1f, DiCfg.E1HomingRange.Value);
-            towards *= towards;
+            float limit = Mathf.Max(1f, DiCfg.E1HomingRange.Value);
+            limit *= limit;
             foreach (Player foe in DiAim.Enemies(owner))
             {
                 // Any of YOUR marks steers: a glyph of yours, or your FREEZE's heavy.
                 if (!(DiGlyph.Carries(foe, owner.playerID) || DiHeavy.IsHeavyFrom(foe, owner.playerID))) continue;
                 float d = ((Vector2)foe.transform.position - (Vector2)transform.position).sqrMagnitude;
-                if (d > towards) continue;
+                if (d > limit) continue;
                 // Shrinking the limit to each hit leaves the nearest marked foe as the final pick.
-                towards = d;
+                limit = d;
                 pick = foe;
             }
             if (pick != null) DiLog.Once("echo_homing", "Echoes: a bullet homed in on a stuck sound for the first time.");

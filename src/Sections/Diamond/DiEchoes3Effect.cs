@@ -60,8 +60,8 @@ namespace StandverseCards.Sections.Diamond
         {
             // Uses the same clamp as the cast itself, so this check and DropBullets agree on the
             // radius.
-            float breadth = Mathf.Clamp(DiCfg.E3BulletRadius.Value, 0f, 10f);
-            if (breadth <= 0f) return false;
+            float radius = Mathf.Clamp(DiCfg.E3BulletRadius.Value, 0f, 10f);
+            if (radius <= 0f) return false;
 
             // Measured from this component's transform. DiEchoFreeze measures from the owner's
             // position, so the two centres can differ.
@@ -69,7 +69,7 @@ namespace StandverseCards.Sections.Diamond
             foreach (StandverseCards.Core.Bullets.Entry bullet in StandverseCards.Core.Bullets.AllNoCopy())
             {
                 if (bullet.Go == null || !StandverseCards.Core.Bullets.IsEnemyOf(bullet, player)) continue;
-                if (Vector2.Distance(bullet.Go.transform.position, at) <= breadth) return true;
+                if (Vector2.Distance(bullet.Go.transform.position, at) <= radius) return true;
             }
             return false;
         }

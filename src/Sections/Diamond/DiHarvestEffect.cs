@@ -102,15 +102,15 @@ namespace StandverseCards.Sections.Diamond
             // next reload can send a swarm.
             if (foe == null) return;
             readyAt = Cine.Now + Mathf.Max(0.5f, DiCfg.HvCooldown.Value);
-            float lingers = Mathf.Clamp(DiCfg.HvSeconds.Value, 0.3f, 4f);
+            float seconds = Mathf.Clamp(DiCfg.HvSeconds.Value, 0.3f, 4f);
             float drunk = Mathf.Clamp(DiCfg.HvDrunkSeconds.Value, 0f, 4f);
-            DiHvSwarm(player.playerID, foe.playerID, origin.x, origin.y, lingers, drunk);
+            DiHvSwarm(player.playerID, foe.playerID, origin.x, origin.y, seconds, drunk);
             if (Players.Networked)
                 NetworkingManager.RPC_Others(typeof(DiHarvestEffect), nameof(DiHvSwarm),
-                    player.playerID, foe.playerID, origin.x, origin.y, lingers, drunk);
+                    player.playerID, foe.playerID, origin.x, origin.y, seconds, drunk);
             // Damage is dealt only by the owner's coroutine. Remote clients get the visuals and
             // the drunk status alone.
-            StartCoroutine(Stings(foe, lingers));
+            StartCoroutine(Stings(foe, seconds));
             DiLog.Once("harvest", $"Harvest: first swarm sent at player {foe.playerID}.");
         }
 
@@ -166,10 +166,10 @@ namespace StandverseCards.Sections.Diamond
         [UnboundLib.Networking.UnboundRPC]
         public static void DiHvCarry(int ownerID, bool wall)
         {
-            var go = Players.ById(ownerID);
-            if (go == null || go.data == null || go.data.dead || !BodyVisibility.Visible(go)) return;
-            var at = (Vector2)go.transform.position;
-            float r = Players.Radius(go);
+            var owner = Players.ById(ownerID);
+            if (owner == null || owner.data == null || owner.data.dead || !BodyVisibility.Visible(owner)) return;
+            var at = (Vector2)owner.transform.position;
+            float r = Players.Radius(owner);
             for (int i = 0; i < 10; i++)
             {
                 // Ten sparks start 2.2 units away and are pulled toward the owner's feet, which

@@ -135,7 +135,7 @@ namespace StandverseCards.Sections.Diamond
             DiNet.SetVelocity(player, aim * 9f);   // small forward carry
 
             // Zip trail: foes the line crosses are shocked.
-            float sec = Mathf.Max(0f, DiCfg.RcZipDamage.Value) * DiAim.Scale(player);
+            float damage = Mathf.Max(0f, DiCfg.RcZipDamage.Value) * DiAim.Scale(player);
             int hit = 0;
             foreach (var foe in DiAim.Enemies(player))
             {
@@ -144,7 +144,7 @@ namespace StandverseCards.Sections.Diamond
                 if (dist > Players.Radius(foe) + 0.8f) continue;
                 // A blocking foe takes no damage yet still gets the arc and still counts toward
                 // charges.
-                if (!DiAim.Blocking(foe)) DiNet.Damage(player, foe, aim, sec);
+                if (!DiAim.Blocking(foe)) DiNet.Damage(player, foe, aim, damage);
                 DiRcArc(target.x, target.y, foe.playerID);
                 if (Players.Networked)
                     NetworkingManager.RPC_Others(typeof(DiRhcpEffect), nameof(DiRcArc),

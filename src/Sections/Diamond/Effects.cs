@@ -134,12 +134,12 @@ namespace StandverseCards.Sections.Diamond
                     : Vector2.up;
                 // Fan the shards symmetrically around the aim, 22 degrees apart. With 3 shards the
                 // offsets are -22, 0 and +22 degrees; with 4 they are -33, -11, +11 and +33.
-                float ruleDeg = (i - (deposited - 1) * 0.5f) * 22f
+                float fanOffset = (i - (deposited - 1) * 0.5f) * 22f
                     * Mathf.Deg2Rad;
                 // Rotate the aim direction by the fan offset using the standard 2D rotation.
                 Vector2 aim = new Vector2(
-                    dir.x * Mathf.Cos(ruleDeg) - dir.y * Mathf.Sin(ruleDeg),
-                    dir.x * Mathf.Sin(ruleDeg) + dir.y * Mathf.Cos(ruleDeg));
+                    dir.x * Mathf.Cos(fanOffset) - dir.y * Mathf.Sin(fanOffset),
+                    dir.x * Mathf.Sin(fanOffset) + dir.y * Mathf.Cos(fanOffset));
                 DiMissile.Spawn(owner, DiMissileKind.Shard, toward, origin, aim);
             }
             DiLog.Once("restore", $"Crazy Diamond restored {count} enemy bullet(s) into " +
@@ -154,8 +154,8 @@ namespace StandverseCards.Sections.Diamond
             for (int i = 0; i < 10; i++)
             {
                 // Ten sparks, 36 degrees apart, start on the ring and move inward to the centre.
-                float rule = i * 360f / 10f * Mathf.Deg2Rad;
-                Vector2 from = at + new Vector2(Mathf.Cos(rule), Mathf.Sin(rule)) * radius;
+                float angle = i * 360f / 10f * Mathf.Deg2Rad;
+                Vector2 from = at + new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)) * radius;
                 Fx.Spark(from, (at - from) * 3f, 0.13f,
                     DiColors.A(i % 2 == 0 ? DiColors.Pink : DiColors.Diamond, 0.95f),
                     0.3f, 18);
@@ -585,7 +585,7 @@ namespace StandverseCards.Sections.Diamond
     /// and a Sizzle burn; blocking stamps a pad under the user.</summary>
     public class DiEchoes2Effect : DiEchoStamp
     {
-        private bool boing = true;
+        private bool sizzle = true;
         private float padReady;
 
         internal static void RearmPads()
@@ -625,8 +625,8 @@ namespace StandverseCards.Sections.Diamond
         {
             // The flag is flipped before it is read, so the first stamp from a fresh card is Boing
             // (the flag starts true) and stamps then alternate Boing, Sizzle, Boing.
-            boing = !boing;
-            return boing ? DiSound.Sizzle : DiSound.Boing;
+            sizzle = !sizzle;
+            return sizzle ? DiSound.Sizzle : DiSound.Boing;
         }
         protected override float Duration(int kind)
         {
