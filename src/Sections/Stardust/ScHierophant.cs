@@ -255,8 +255,8 @@ namespace StandverseCards.Sections.Stardust
                     pierce = from;
                 }
                 var toward = pos - pierce;
-                var at = toward.sqrMagnitude > 0.01f ? toward.normalized : outward;
-                Splash(pierce, at, Mathf.Clamp(ScCfg.HgTripShards.Value, 1, 12), 18f, p);
+                var aim = toward.sqrMagnitude > 0.01f ? toward.normalized : outward;
+                Splash(pierce, aim, Mathf.Clamp(ScCfg.HgTripShards.Value, 1, 12), 18f, p);
                 ScBarrierFx.ScBarrierTripRpc(player.playerID, from.x, from.y);
                 if (Players.Networked)
                 {

@@ -47,12 +47,12 @@ namespace StandverseCards.Sections.Stardust
 
         private void BindGun()
         {
-            var now = Gun;
+            var gun = Gun;
             // Same gun means the handler is already attached; rebinding would subscribe OnShoot
             // twice and stab twice per shot.
-            if (now == boundGun) return;
+            if (gun == boundGun) return;
             UnbindGun();
-            boundGun = now;
+            boundGun = gun;
             if (boundGun != null) boundGun.ShootPojectileAction += OnShoot;
         }
 
