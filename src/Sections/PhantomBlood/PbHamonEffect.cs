@@ -87,10 +87,10 @@ namespace StandverseCards.Sections.PhantomBlood
         {
             // Copy count capped by config; the first copy sets the base value and each further
             // copy adds the per-copy bonus.
-            int extra = Copies.Capped<PbHamonEffect>(p, PbCfg.HbMaxCopies.Value);
+            int copies = Copies.Capped<PbHamonEffect>(p, PbCfg.HbMaxCopies.Value);
             // Example: base 1.5, per-copy 0.25, 3 copies gives 1.5 + 0.25 * 2 = 2.0. Never below
             // 1, so a Ripple never weakens a shot.
-            return Mathf.Max(1f, PbCfg.HbDamage.Value + Mathf.Max(0f, PbCfg.HbDamagePerCopy.Value) * (extra - 1));
+            return Mathf.Max(1f, PbCfg.HbDamage.Value + Mathf.Max(0f, PbCfg.HbDamagePerCopy.Value) * (copies - 1));
         }
 
         internal static void NoteRipple(Player p)
