@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using PhotonStandIn = UnboundLib.NetworkingManager;
 using StandverseCards.Cutscene;
 using StandverseCards.Core;
 using StandverseCards.Util;
@@ -114,7 +113,7 @@ namespace StandverseCards.Sections.Diamond
             Vector2 from = StandSpirit.PositionOf(player);
             DiBcFire(player.playerID, from.x, from.y, aim.x, aim.y, wall);
             if (Players.Networked)
-                PhotonStandIn.RPC_Others(typeof(DiBadCompanyEffect), nameof(DiBcFire),
+                NetworkingManager.RPC_Others(typeof(DiBadCompanyEffect), nameof(DiBcFire),
                     player.playerID, from.x, from.y, aim.x, aim.y, wall);
             float baseAng = Mathf.Atan2(aim.y, aim.x) * Mathf.Rad2Deg;
             for (int i = 0; i < n; i++)
