@@ -61,7 +61,7 @@ namespace StandverseCards.Sections.Diamond
             // Hiding only switches the sprites off. The window keeps running.
             book.enabled = glow.enabled = vis;
             if (!vis) return;
-            var c = (Vector2)player.transform.position + Vector2.up * ((float)Players.Radius(player) + 0.7f);
+            var c = (Vector2)player.transform.position + Vector2.up * (Players.Radius(player) + 0.7f);
             book.transform.position = new Vector3(c.x, c.y + 0.06f * Mathf.Sin(Cine.Now * 5f), 0f);
             book.transform.localScale = Vector3.one * 1.2f;
             glow.transform.position = book.transform.position;
@@ -71,7 +71,7 @@ namespace StandverseCards.Sections.Diamond
             // Ink streaks appear every 0.12s, not every frame.
             nextInk = Cine.Now + 0.12f;
             var at = (Vector2)player.transform.position;
-            float r = (float)Players.Radius(player);
+            float r = Players.Radius(player);
             // Each horizontal streak sits at a random height within 60% of the radius, spans 70%
             // of the radius each side, and has a slight tilt.
             float dy = Random.Range(-r * 0.6f, r * 0.6f);

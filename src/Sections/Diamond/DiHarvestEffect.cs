@@ -53,7 +53,7 @@ namespace StandverseCards.Sections.Diamond
             if (StandRules.Evolved(player, "Harvest")) return;
             if (TimeStop.IsFrozen(player) || data.isStunned) return;
             float secs = Mathf.Clamp(DiCfg.HvCarrySeconds.Value, 0.3f, 4f);
-            var pr = (float)Players.Radius(player);
+            var pr = Players.Radius(player);
             // a surface within reach means a wall ride instead of the
             // open-ground ride
             bool wall = StandMove.FindSurface(transform.position, pr + 0.7f, false, out _, out _);

@@ -61,7 +61,7 @@ namespace StandverseCards.Sections.Diamond
             }
             bool vis = BodyVisibility.Visible(target);
             var c = (Vector2)target.transform.position;
-            float radius = (float)Players.Radius(target) + 0.35f;
+            float radius = Players.Radius(target) + 0.35f;
             float fly = Mathf.Clamp01(t / 0.30f);            // 0.3s to fly out
             for (int i = 0; i < specks.Count; i++)
             {
