@@ -263,7 +263,7 @@ namespace StandverseCards.Sections.Stardust
             float u = age < Grow ? age / Grow : age < Grow + hold ? 1f : 1f - (age - Grow - hold) / Back;
             var end = End();
             var from = (Vector2)owner.transform.position;
-            var start = (Vector2)from;
+            var start = from;
             var dir = end - from;
             var baseDir = dir.sqrMagnitude > 0.01f ? dir.normalized * 0.6f : Vector2.zero;
             // The vine starts 0.6 units out from the owner, toward the end.

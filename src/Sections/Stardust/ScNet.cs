@@ -40,7 +40,7 @@ namespace StandverseCards.Sections.Stardust
             // A direction with no length falls back to straight up, so the damage always has a
             // direction to push along.
             Vector2 d = dir.sqrMagnitude > 0.0001f ? dir.normalized : Vector2.up;
-            ((Damagable)health).CallTakeDamage(d * dmg, target.transform.position, null, dealer, true);
+            health.CallTakeDamage(d * dmg, target.transform.position, null, dealer, true);
         }
 
         // damage that ignores blocks, applied on every client at once
@@ -68,7 +68,7 @@ namespace StandverseCards.Sections.Stardust
             if (t == null || t.data == null || t.data.dead || t.data.healthHandler == null) return;
             try
             {
-                ((Damagable)t.data.healthHandler).TakeDamage(new Vector2(dx, dy) * dmg, t.transform.position,
+                t.data.healthHandler.TakeDamage(new Vector2(dx, dy) * dmg, t.transform.position,
                     null, Players.ById(dealerID), true, true);
             }
             catch (Exception e) { ScLog.Warn("truedmg", "Unblockable damage: " + e.Message); }
