@@ -337,7 +337,7 @@ namespace StandverseCards.Sections.StardustFoes
         {
             owner = shooter;
             move = GetComponent<MoveTransform>();
-            bastet = shooter != null ? ((Component)shooter).GetComponent<SxBastet>() : null;
+            bastet = shooter != null ? shooter.GetComponent<SxBastet>() : null;
         }
 
         void Update()
