@@ -93,8 +93,7 @@ namespace StandverseCards.Sections.Stardust
             float cd = Mathf.Clamp(ScCfg.ScCooldown.Value, 0.5f, 7f);
             if (ScBuffs.Unarmored(player)) cd *= Mathf.Clamp(ScCfg.AoChariotCooldown.Value, 0.1f, 1f);
 
-            var input = data.input.direction;
-            Vector2 dir = input;
+            Vector2 dir = data.input.direction;
             // Stick input under 0.3 length (0.09 squared) counts as no input and falls back to
             // aim.
             if (dir.sqrMagnitude < 0.09f) dir = AimOwner();
