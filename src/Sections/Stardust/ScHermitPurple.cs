@@ -273,10 +273,10 @@ namespace StandverseCards.Sections.Stardust
             var prev = start;
             // With Hamon a gold band runs along the vine 2.2 times a second; -1 turns it off.
             float hamon = this.hamon ? Mathf.Repeat(age * 2.2f, 1f) : -1f;
-            for (int i = 0; i < 12; i++)
+            for (int i = 0; i < Segments; i++)
             {
                 // how far along the vine this segment reaches
-                float sp = (i + 1) / 12f * u;
+                float sp = (i + 1) / (float)Segments * u;
                 // the vine whips as it extends: a small sideways sine
                 float wave = Mathf.Sin(sp * Mathf.PI * 3f + age * 18f) * 0.28f
                            * Mathf.Sin(Mathf.PI * Mathf.Clamp01(sp));

@@ -67,7 +67,7 @@ namespace StandverseCards.Sections.Stardust
             // Swat radii at or below 0.05 are treated as off.
             if (swat > 0.05f)
             {
-                ScGuard.Begin(player, 0, Vector2.zero, Vector2.zero, swat, spec.Length, spec.Seconds);
+                ScGuard.Begin(player, ScGuard.Swat, Vector2.zero, Vector2.zero, swat, spec.Length, spec.Seconds);
             }
             ScLog.Once("sp_rush", string.Format("Star Platinum rush fired for the first time ({0} punches, bullet swat {1:0.0}).", spec.Hits, swat));
         }
@@ -196,7 +196,7 @@ namespace StandverseCards.Sections.Stardust
                     float swat = Mathf.Clamp(ScCfg.SpSwatRadius.Value, 0f, 3f);
                     if (swat > 0.05f)
                     {
-                        ScGuard.Begin(player, 0, Vector2.zero, Vector2.zero, swat, spec.Length, spec.Seconds);
+                        ScGuard.Begin(player, ScGuard.Swat, Vector2.zero, Vector2.zero, swat, spec.Length, spec.Seconds);
                     }
                     ScLog.Once("pw_rush", string.Format("Platinum: The World rushed inside its stop for the first time ({0} punches).", spec.Hits));
                 }

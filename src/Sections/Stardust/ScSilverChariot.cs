@@ -77,7 +77,7 @@ namespace StandverseCards.Sections.Stardust
                 // spends it.
                 parryReadyAt = Cine.Now + cd;
                 float window = Mathf.Clamp(ScCfg.ScParrySeconds.Value, 0.2f, 4f);
-                ScGuard.Begin(player, 1, Vector2.zero, Vector2.zero,
+                ScGuard.Begin(player, ScGuard.Parry, Vector2.zero, Vector2.zero,
                     Mathf.Clamp(ScCfg.ScParryRadius.Value, 0.5f, 5f), 0f, window);
                 ScLog.Once("sc_parry", $"Silver Chariot parried for the first time ({window:0.0}s).");
             }
