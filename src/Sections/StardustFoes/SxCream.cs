@@ -41,7 +41,7 @@ namespace StandverseCards.Sections.StardustFoes
             base.OnDestroy();
             All.Remove(this);
             SxLive.Remove();
-            if (player != null) SxMove.End(player, 0);
+            if (player != null) SxMove.End(player, SxMove.KindRoll);
         }
 
         // Resets the cooldowns so they don't carry between games.
