@@ -34,7 +34,7 @@ namespace StandverseCards.Sections.Diamond
             target.gameObject.AddComponent<DiGlyph>().Init(kind, seconds, ownerID);
             if (BodyVisibility.Visible(target))
             {
-                Sfx.Play("di_echo", 0.55f, kind == 0 ? 1.0f : 1.2f);
+                Sfx.Play("di_echo", 0.55f, kind == DiSound.Boom ? 1.0f : 1.2f);
             }
         }
 
@@ -54,16 +54,16 @@ namespace StandverseCards.Sections.Diamond
             if (!BodyVisibility.Visible(target)) return;
             Vector2 at = target.transform.position;
             Color color = DiSound.Color(kind);
-            if (kind == 2)
+            if (kind == DiSound.Sizzle)
             {
                 Fx.Sparks(at, Vector2.up, 120f, 7, 3f, 7f, DiColors.A(color, 0.95f), 0.35f, 0.12f);
                 Sfx.Play("di_sizzle", 0.5f, Random.Range(0.9f, 1.1f));
             }
             else
             {
-                Fx.Ring(at, 0.4f, kind == 1 ? 3.4f : 2.6f, DiColors.A(color, 0.9f), 0.25f);
+                Fx.Ring(at, 0.4f, kind == DiSound.Boing ? 3.4f : 2.6f, DiColors.A(color, 0.9f), 0.25f);
                 Fx.Ring(at, 0.2f, 1.6f, new Color(1f, 1f, 1f, 0.7f), 0.18f);
-                Sfx.Play(kind == 1 ? "di_boing" : "di_echo", 0.75f, Random.Range(0.95f, 1.08f));
+                Sfx.Play(kind == DiSound.Boing ? "di_boing" : "di_echo", 0.75f, Random.Range(0.95f, 1.08f));
             }
         }
 
