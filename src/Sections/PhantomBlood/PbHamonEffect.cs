@@ -192,8 +192,8 @@ namespace StandverseCards.Sections.PhantomBlood
                 glow.transform.localPosition = Vector3.zero;
             }
             // Glow priority is Ripple, then Called, then Blades light.
-            glow.color = Has(1) ? PbColors.A(scarlet ? PbColors.Scarlet : PbColors.Ripple, 0.85f)
-                : Has(2) ? PbColors.A(new Color(1f, 0.55f, 0.85f, 1f), 0.85f)
+            glow.color = Has(PbShots.Ripple) ? PbColors.A(scarlet ? PbColors.Scarlet : PbColors.Ripple, 0.85f)
+                : Has(PbShots.Called) ? PbColors.A(new Color(1f, 0.55f, 0.85f, 1f), 0.85f)
                 : PbColors.A(PbColors.Light, 0.7f);
         }
 
@@ -201,7 +201,7 @@ namespace StandverseCards.Sections.PhantomBlood
         {
             if (glow != null)
             {
-                float pulse = (Has(1) ? 1.3f : 0.9f) * (0.9f + 0.15f * Mathf.Sin(Cine.Now * 32f));
+                float pulse = (Has(PbShots.Ripple) ? 1.3f : 0.9f) * (0.9f + 0.15f * Mathf.Sin(Cine.Now * 32f));
                 Vector3 scale = transform.lossyScale;
                 // Divides out the bullet's world scale, so the glow keeps the same on-screen size
                 // on bullets of any size; near-zero scale falls back to 1.
@@ -216,7 +216,7 @@ namespace StandverseCards.Sections.PhantomBlood
             }
             trail = 0.045f;
             Vector2 at = transform.position;
-            if (Has(1))
+            if (Has(PbShots.Ripple))
             {
                 Fx.Ring(at, 0.2f, 1.1f, PbColors.A(scarlet ? PbColors.Scarlet : PbColors.Ripple, 0.55f), 0.25f);
                 if (scarlet)
@@ -224,11 +224,11 @@ namespace StandverseCards.Sections.PhantomBlood
                     Fx.Spark(at, UnityEngine.Random.insideUnitCircle * 3f + Vector2.up * 2f, 0.14f, PbColors.Sun, 0.3f, 17);
                 }
             }
-            if (Has(2))
+            if (Has(PbShots.Called))
             {
                 Fx.Star(at, 0.9f, new Color(1f, 0.75f, 0.92f, 0.9f), 0.15f);
             }
-            else if (Has(4) && UnityEngine.Random.value < 0.5f)
+            else if (Has(PbShots.Blades) && UnityEngine.Random.value < 0.5f)
             {
                 Fx.Star(at, 0.7f, PbColors.A(PbColors.Light, 0.85f), 0.12f);
             }
@@ -237,7 +237,7 @@ namespace StandverseCards.Sections.PhantomBlood
         // Hit visuals — a sound wave on contact; Called Shots speak louder, Shining Arm Blades flare.
         internal void OnHitVisual(Vector2 at, Vector2 dir, bool foe, bool blocked, Player target)
         {
-            if (Has(1))
+            if (Has(PbShots.Ripple))
             {
                 // Hits on allies, self, or terrain get half-size rings.
                 float mult = foe ? 1f : 0.5f;
@@ -261,7 +261,7 @@ namespace StandverseCards.Sections.PhantomBlood
                     }
                 }
             }
-            if (Has(2) && foe)
+            if (Has(PbShots.Called) && foe)
             {
                 Fx.Star(at, blocked ? 4.2f : 3f, new Color(1f, 0.8f, 0.95f, 1f), 0.3f);
                 Fx.Ring(at, 0.4f, blocked ? 5f : 3.5f, new Color(1f, 0.55f, 0.85f, 0.85f), 0.3f);
@@ -272,7 +272,7 @@ namespace StandverseCards.Sections.PhantomBlood
                 }
                 Sfx.Play("bt_called_hit", 0.8f, 1f);
             }
-            if (Has(4) && foe)
+            if (Has(PbShots.Blades) && foe)
             {
                 Fx.Sparks(at, -dir, 60f, 6, 6f, 14f, PbColors.Light, 0.2f, 0.1f);
                 Fx.Star(at, 1.6f, PbColors.Light, 0.15f);
