@@ -15,8 +15,6 @@ using StandverseCards.Util;
 
 namespace StandverseCards.Sections.BattleTendency
 {
-    // ---- 99.3 ------------------------------------------------------------
-
     internal static class BtCfg
     {
         /// <summary>

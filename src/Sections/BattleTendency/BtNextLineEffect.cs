@@ -9,7 +9,7 @@ using StandverseCards.Util;
 
 namespace StandverseCards.Sections.BattleTendency
 {
-    // ---- 99.5 Your Next Line Is -------------------------------------------
+    // ---- Your Next Line Is ------------------------------------------------
 
     public class BtNextLineEffect : Technique
     {

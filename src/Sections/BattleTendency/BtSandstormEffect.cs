@@ -9,7 +9,7 @@ using StandverseCards.Util;
 
 namespace StandverseCards.Sections.BattleTendency
 {
-    // ---- 99.7 Divine Sandstorm (double block) ------------------------------
+    // ---- Divine Sandstorm (double block) -----------------------------------
 
     public class BtSandstormEffect : Technique
     {
