@@ -250,7 +250,7 @@ namespace StandverseCards.Sections.StandFusion
             float swat = Mathf.Clamp(StandverseCards.Sections.Stardust.ScCfg.SpSwatRadius.Value, 0f, 3f);
             // Below 0.05 the swat guard is not started at all.
             if (swat > 0.05f)
-                StandverseCards.Sections.Stardust.ScGuard.Begin(player, 0, Vector2.zero,
+                StandverseCards.Sections.Stardust.ScGuard.Begin(player, StandverseCards.Sections.Stardust.ScGuard.Swat, Vector2.zero,
                     Vector2.zero, swat, spec.Length, spec.Seconds);
             SfLog.Once("ok_rush", string.Format(
                 "Ora Kamehameha barrage fired for the first time ({0} punches).", spec.Hits));

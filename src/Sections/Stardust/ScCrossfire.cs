@@ -132,7 +132,7 @@ namespace StandverseCards.Sections.Stardust
                 float dmg = Mathf.Max(0f, ScCfg.CsAnkhDamage.Value) * ScNet.Scale(player);
                 ScOrb.Volley(player, ScOrbKind.Ankh, from, AimOwner(),
                     Mathf.Clamp(ScCfg.CsAnkhs.Value, 1, 10), 80f, ScCfg.CsAnkhSpeed.Value, dmg,
-                    target, 3);
+                    target, ScOrb.FlagBurn | ScOrb.FlagBind);
                 ScLog.Once("cs_volley", "Crossfire Special loosed its homing ankhs for the first time.");
             }
             catch (System.Exception ex) { ScLog.Warn("mr_shoot", "Magician's Red shot: " + ex); }

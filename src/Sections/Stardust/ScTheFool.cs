@@ -63,7 +63,7 @@ namespace StandverseCards.Sections.Stardust
                 // the centre.
                 Vector2 span = new Vector2(-aim.y, aim.x) * Mathf.Clamp(ScCfg.FoWallLength.Value, 1f, 8f) * 0.5f;
                 float seconds = Mathf.Clamp(ScCfg.FoWallSeconds.Value, 0.3f, 5f);
-                ScGuard.Begin(player, 2, point - span, point + span, 0.45f, 0f, seconds);
+                ScGuard.Begin(player, ScGuard.Wall, point - span, point + span, 0.45f, 0f, seconds);
                 ScLog.Once("fool_wall", $"The Fool raised a sand wall for the first time ({seconds:0.0}s).");
             }
             catch (System.Exception e) { ScLog.Warn("fool_wall", "The Fool wall: " + e.Message); }
