@@ -22,8 +22,8 @@ namespace StandverseCards.Sections.SteelBallRun
         /// </summary>
         private static bool Enemy(Player victim, Player dealer)
         {
-            return (UnityEngine.Object)dealer != (UnityEngine.Object)null
-                && (UnityEngine.Object)dealer != (UnityEngine.Object)victim
+            return dealer != null
+                && dealer != victim
                 && !(dealer.teamID == victim.teamID);
         }
 
@@ -32,7 +32,7 @@ namespace StandverseCards.Sections.SteelBallRun
         /// </summary>
         internal static bool Pierces(Player dealer)
         {
-            return (UnityEngine.Object)dealer != (UnityEngine.Object)null
+            return dealer != null
                 && StandverseCards.Core.CardGate.Has(dealer, "Tusk Act 4");
         }
 
@@ -43,7 +43,7 @@ namespace StandverseCards.Sections.SteelBallRun
         internal static bool StopBullet(ProjectileHit hit, Player target)
         {
             Player dealer = hit.ownPlayer;
-            if ((UnityEngine.Object)target == (UnityEngine.Object)null || (UnityEngine.Object)target.data == (UnityEngine.Object)null
+            if (target == null || target.data == null
                 || target.data.dead || !Enemy(target, dealer))
             {
                 return false;
@@ -60,14 +60,14 @@ namespace StandverseCards.Sections.SteelBallRun
             float damage = UnityEngine.Mathf.Max(0f, hit.damage * hit.dealDamageMultiplierr);
 
             SbTwentiethBoyEffect armor = target.GetComponent<SbTwentiethBoyEffect>();
-            if ((UnityEngine.Object)armor != (UnityEngine.Object)null && armor.Armored)
+            if (armor != null && armor.Armored)
             {
                 armor.Absorb(damage, hit.transform.position);
                 return true;
             }
 
             SbD4CEffect phase = target.GetComponent<SbD4CEffect>();
-            if ((UnityEngine.Object)phase != (UnityEngine.Object)null && phase.Phased)
+            if (phase != null && phase.Phased)
             {
                 return true;
             }
@@ -89,18 +89,18 @@ namespace StandverseCards.Sections.SteelBallRun
             UnityEngine.Vector2 position, Player dealer, bool ignoreBlock)
         {
             Player player = data.player;
-            if ((UnityEngine.Object)player == (UnityEngine.Object)null || damage == UnityEngine.Vector2.zero
+            if (player == null || damage == UnityEngine.Vector2.zero
                 || !data.isPlaying || data.dead)
             {
                 return true;
             }
 
-            if ((UnityEngine.Object)data.healthHandler != (UnityEngine.Object)null && data.healthHandler.isRespawning)
+            if (data.healthHandler != null && data.healthHandler.isRespawning)
             {
                 return true;
             }
 
-            if ((UnityEngine.Object)dealer == (UnityEngine.Object)player)
+            if (dealer == player)
             {
                 return true;
             }
@@ -110,14 +110,14 @@ namespace StandverseCards.Sections.SteelBallRun
             if (!ignoreBlock || !Pierces(dealer))
             {
                 SbTwentiethBoyEffect armor = player.GetComponent<SbTwentiethBoyEffect>();
-                if ((UnityEngine.Object)armor != (UnityEngine.Object)null && armor.Armored)
+                if (armor != null && armor.Armored)
                 {
                     armor.Absorb(damage.magnitude, position);
                     return false;
                 }
 
                 SbD4CEffect phase = player.GetComponent<SbD4CEffect>();
-                if ((UnityEngine.Object)phase != (UnityEngine.Object)null && phase.Phased)
+                if (phase != null && phase.Phased)
                 {
                     return false;
                 }
@@ -128,7 +128,7 @@ namespace StandverseCards.Sections.SteelBallRun
                 }
 
                 SbRainbowEffect rain = player.GetComponent<SbRainbowEffect>();
-                if ((UnityEngine.Object)rain != (UnityEngine.Object)null && rain.RainBody && Enemy(player, dealer))
+                if (rain != null && rain.RainBody && Enemy(player, dealer))
                 {
                     // Clamp01 keeps the multiplier in the 0 to 1 range, so a bad config value can
                     // reduce damage but can never increase it. For example, 0.4 turns a (0, 50)
@@ -140,7 +140,7 @@ namespace StandverseCards.Sections.SteelBallRun
             // The graze check runs even for piercing hits, and after any Rainbow reduction, so
             // both reductions multiply together.
             SbHeyYaEffect hy = player.GetComponent<SbHeyYaEffect>();
-            if ((UnityEngine.Object)hy != (UnityEngine.Object)null && Enemy(player, dealer) && hy.Grazes(damage, position))
+            if (hy != null && Enemy(player, dealer) && hy.Grazes(damage, position))
             {
                 damage = damage * UnityEngine.Mathf.Clamp01(SbP7Cfg.HyGraze.Value);
                 hy.OnGraze(position);
@@ -174,7 +174,7 @@ namespace StandverseCards.Sections.SteelBallRun
             }
 
             // A viewID of -1 means no player view was hit.
-            if (SbGuard.Live <= 0 || (UnityEngine.Object)__instance == (UnityEngine.Object)null || viewID == -1 || wasBlocked)
+            if (SbGuard.Live <= 0 || __instance == null || viewID == -1 || wasBlocked)
             {
                 return true;
             }
@@ -182,8 +182,8 @@ namespace StandverseCards.Sections.SteelBallRun
             try
             {
                 Photon.Pun.PhotonView view = Photon.Pun.PhotonView.Find(viewID);
-                Player target = (UnityEngine.Object)view != (UnityEngine.Object)null ? view.GetComponent<Player>() : null;
-                if ((UnityEngine.Object)target == (UnityEngine.Object)null || !SbGuard.StopBullet(__instance, target))
+                Player target = view != null ? view.GetComponent<Player>() : null;
+                if (target == null || !SbGuard.StopBullet(__instance, target))
                 {
                     return true;
                 }
@@ -222,7 +222,7 @@ namespace StandverseCards.Sections.SteelBallRun
                 return false;
             }
 
-            if (SbGuard.Live <= 0 || (UnityEngine.Object)___data == (UnityEngine.Object)null)
+            if (SbGuard.Live <= 0 || ___data == null)
             {
                 return true;
             }
@@ -249,13 +249,13 @@ namespace StandverseCards.Sections.SteelBallRun
         [HarmonyPriority(800)]
         private static bool Prefix(Gun __instance, ref bool __result)
         {
-            if (SbGuard.Live <= 0 || (UnityEngine.Object)__instance == (UnityEngine.Object)null || (UnityEngine.Object)__instance.player == (UnityEngine.Object)null)
+            if (SbGuard.Live <= 0 || __instance == null || __instance.player == null)
             {
                 return true;
             }
 
             SbTwentiethBoyEffect armor = __instance.player.GetComponent<SbTwentiethBoyEffect>();
-            if ((UnityEngine.Object)armor == (UnityEngine.Object)null || !armor.Armored)
+            if (armor == null || !armor.Armored)
             {
                 return true;
             }

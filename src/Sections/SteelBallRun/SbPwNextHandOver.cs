@@ -86,9 +86,9 @@ public class SbPwNextHandOver : MonoBehaviour
 		SbPwNextHandOver[] array = All.ToArray();
 		foreach (SbPwNextHandOver val in array)
 		{
-			if ((Object)val != (Object)null)
+			if (val != null)
 			{
-				Object.Destroy((Object)(object)((Component)val).gameObject);
+				Object.Destroy(val.gameObject);
 			}
 		}
 		All.Clear();
@@ -113,16 +113,16 @@ public class SbPwNextHandOver : MonoBehaviour
 		Color skin = SbPwBody.SkinOf(who, out var _);
 		tint = Color.Lerp(GreyBlue, skin, 0.12f);
 		root = new GameObject("SV_SbPwCorpseRoot").transform;
-		root.SetParent(((Component)this).transform, false);
+		root.SetParent(transform, false);
 		body = SbPwCopy.BodyCircle(who, root, 1f, tint);
 		// Without a copied body circle, a rim and disc are built from plain dots, the rim at 2.1r
 		// and the disc at 1.86r across.
-		if ((Object)body == (Object)null)
+		if (body == null)
 		{
 			rim = Core.Fx.MakeSprite("SV_SbPwCorpseRim", Visuals.DotSprite, Color.Lerp(tint, Color.black, 0.45f), 13, root);
-			((Component)rim).transform.localScale = Vector3.one * r * 2.1f;
+			rim.transform.localScale = Vector3.one * r * 2.1f;
 			body = Core.Fx.MakeSprite("SV_SbPwCorpse", Visuals.DotSprite, tint, 14, root);
-			((Component)body).transform.localScale = Vector3.one * r * 1.86f;
+			body.transform.localScale = Vector3.one * r * 1.86f;
 		}
 		SbPwCopy.Face(who, root, 1f, face, faceColors);
 		legA = MakeLeg("SV_SbPwCorpseLegA");
@@ -133,8 +133,8 @@ public class SbPwNextHandOver : MonoBehaviour
 	private SpriteRenderer MakeLeg(string name)
 	{
 		// Legs share the body's sorting order and layer so they draw level with it.
-		SpriteRenderer val = Core.Fx.MakeSprite(name, Core.Fx.BeamSprite, tint, ((Renderer)body).sortingOrder, root);
-		((Renderer)val).sortingLayerID = ((Renderer)body).sortingLayerID;
+		SpriteRenderer val = Core.Fx.MakeSprite(name, Core.Fx.BeamSprite, tint, body.sortingOrder, root);
+		val.sortingLayerID = body.sortingLayerID;
 		return val;
 	}
 
@@ -152,15 +152,15 @@ public class SbPwNextHandOver : MonoBehaviour
 	{
 		// If any piece was destroyed from outside, the whole body goes with it, since Pose would
 		// touch missing renderers.
-		if ((Object)root == (Object)null || (Object)body == (Object)null || (Object)legA == (Object)null || (Object)legB == (Object)null)
+		if (root == null || body == null || legA == null || legB == null)
 		{
-			Object.Destroy((Object)((Component)this).gameObject);
+			Object.Destroy(gameObject);
 			return;
 		}
 		age += Time.deltaTime;
 		Pose();
 		Vector2 val = (Vector2)root.position;
-		bool flag = (Object)owner != (Object)null && (Object)owner.data != (Object)null && !owner.data.dead;
+		bool flag = owner != null && owner.data != null && !owner.data.dead;
 		// For the first 0.2 s the stand spirit follows the falling body; after that a single beam
 		// is drawn to the owner.
 		if (flag && age < 0.2f)
@@ -170,7 +170,7 @@ public class SbPwNextHandOver : MonoBehaviour
 		else if (flag && !released)
 		{
 			released = true;
-			Core.Fx.Beam(val + Vector2.up * r * 1.2f, (Vector2)((Component)owner).transform.position + Vector2.up * r * 1.2f, 0.12f, SbColors.A(SbColors.Navy, 0.55f), 0.22f);
+			Core.Fx.Beam(val + Vector2.up * r * 1.2f, (Vector2)owner.transform.position + Vector2.up * r * 1.2f, 0.12f, SbColors.A(SbColors.Navy, 0.55f), 0.22f);
 		}
 		if (flag && !phased && age >= 0.3f)
 		{
@@ -182,7 +182,7 @@ public class SbPwNextHandOver : MonoBehaviour
 		if (flag && !ended && age >= arrive)
 		{
 			ended = true;
-			Core.Fx.Ring((Vector2)((Component)owner).transform.position, 0.3f, r * 3.2f, SbColors.A(SbColors.Navy, 0.7f), 0.25f);
+			Core.Fx.Ring((Vector2)owner.transform.position, 0.3f, r * 3.2f, SbColors.A(SbColors.Navy, 0.7f), 0.25f);
 		}
 		if (!cracked && age >= 0.75f)
 		{
@@ -198,7 +198,7 @@ public class SbPwNextHandOver : MonoBehaviour
 		{
 			SbPwFx.Crumble(val, r, tint, 18);
 			Sfx.Play("sb_sponge", 0.9f, 0.85f, 0f);
-			Object.Destroy((Object)((Component)this).gameObject);
+			Object.Destroy(gameObject);
 		}
 	}
 
@@ -210,19 +210,19 @@ public class SbPwNextHandOver : MonoBehaviour
 		// away from dirX.
 		float num3 = ((!(num2 < 0.8f)) ? Mathf.Lerp(1.06f, 1f, (num2 - 0.8f) / 0.2f) : (EaseOut(num2 / 0.8f) * 1.06f));
 		float num4 = Mathf.Lerp(start.y, restY, EaseOut(Mathf.Clamp01(age / 0.36f)));
-		((Transform)root).position = new Vector3(start.x + dirX * 2.2f * r * num, num4, 0f);
-		((Transform)root).rotation = Quaternion.Euler(0f, 0f, (0f - dirX) * 82f * num3);
+		root.position = new Vector3(start.x + dirX * 2.2f * r * num, num4, 0f);
+		root.rotation = Quaternion.Euler(0f, 0f, (0f - dirX) * 82f * num3);
 		// Starts flashed toward white and fades to the tint over the first 0.1 s.
 		float num5 = Mathf.Clamp01(1f - age / 0.1f);
 		Color val = Color.Lerp(tint, Color.white, num5 * 0.8f);
 		body.color = val;
-		if ((Object)rim != (Object)null)
+		if (rim != null)
 		{
 			rim.color = Color.Lerp(tint, Color.black, 0.45f);
 		}
 		for (int i = 0; i < face.Count; i++)
 		{
-			if ((Object)face[i] != (Object)null)
+			if (face[i] != null)
 			{
 				face[i].color = Color.Lerp(faceColors[i], tint, 0.35f);
 			}
@@ -254,12 +254,12 @@ internal static class SbPwNextPatch
 		{
 			return false;
 		}
-		if ((Object)___data == (Object)null || (Object)__instance == (Object)null || __instance.isRespawning)
+		if (___data == null || __instance == null || __instance.isRespawning)
 		{
 			return true;
 		}
-		SbPwNextEffect component = ((Component)___data).GetComponent<SbPwNextEffect>();
-		if ((Object)component == (Object)null)
+		SbPwNextEffect component = ___data.GetComponent<SbPwNextEffect>();
+		if (component == null)
 		{
 			return true;
 		}
@@ -281,14 +281,14 @@ internal static class SbPwNextInputPatch
 	{
 		// Cheap global time check first, so per-player lookups only happen while some arrival is
 		// pending.
-		if (!(Cine.Now >= SbPwNextEffect.ArrivalsUntil) && !((Object)___data == (Object)null) && !((Object)__instance == (Object)null))
+		if (!(Cine.Now >= SbPwNextEffect.ArrivalsUntil) && !(___data == null) && !(__instance == null))
 		{
 			try
 			{
 				if (Players.IsLocal(___data))
 				{
-					SbPwNextEffect component = ((Component)___data).GetComponent<SbPwNextEffect>();
-					if (!((Object)component == (Object)null) && component.Arriving)
+					SbPwNextEffect component = ___data.GetComponent<SbPwNextEffect>();
+					if (!(component == null) && component.Arriving)
 					{
 						// Clears all three shot flags so no shot starts, continues or releases
 						// while arriving.

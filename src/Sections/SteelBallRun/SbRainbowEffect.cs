@@ -44,7 +44,7 @@ public class SbRainbowEffect : SbAirJumpTechnique, ISbReset
 		base.OnDestroy();
 		SbResets.All.Remove(this);
 		SbGuard.Live--;
-		if ((Object)player != (Object)null)
+		if (player != null)
 		{
 			SbHold.Stop(player);
 		}
@@ -99,7 +99,7 @@ public class SbRainbowEffect : SbAirJumpTechnique, ISbReset
 
 	protected override void Jumped()
 	{
-		if (hovering && !((Object)player == (Object)null) && Players.IsLocal(data))
+		if (hovering && !(player == null) && Players.IsLocal(data))
 		{
 			hovering = false;
 			SbHold.Stop(player);
@@ -134,18 +134,18 @@ public class SbRainbowEffect : SbAirJumpTechnique, ISbReset
 		float num = Mathf.Clamp(SbP7Cfg.CrRadius.Value, 1f, 12f);
 		float num2 = Mathf.Max(0f, SbP7Cfg.CrCut.Value) * SbAim.DamageScale(player);
 		PlayerManager instance = PlayerManager.instance;
-		if ((Object)instance == (Object)null || instance.players == null)
+		if (instance == null || instance.players == null)
 		{
 			return;
 		}
-		Vector2 val = (Vector2)((Component)this).transform.position;
+		Vector2 val = (Vector2)transform.position;
 		foreach (Player foe in instance.players)
 		{
 			if (!SbAim.IsEnemy(player, foe))
 			{
 				continue;
 			}
-			Vector2 val2 = (Vector2)((Component)foe).transform.position - val;
+			Vector2 val2 = (Vector2)foe.transform.position - val;
 			// Reach includes the foe's radius; a foe sitting on the centre is pushed down instead
 			// of along a zero vector.
 			if (!(val2.magnitude > num + Players.Radius(foe)))
@@ -161,10 +161,10 @@ public class SbRainbowEffect : SbAirJumpTechnique, ISbReset
 	public static void SbCrRain(int ownerID, float seconds)
 	{
 		Player val = Players.ById(ownerID);
-		if (!((Object)val == (Object)null) && !((Object)val.data == (Object)null) && !val.data.dead)
+		if (!(val == null) && !(val.data == null) && !val.data.dead)
 		{
-			SbRainbowEffect component = ((Component)val).GetComponent<SbRainbowEffect>();
-			if ((Object)component != (Object)null)
+			SbRainbowEffect component = val.GetComponent<SbRainbowEffect>();
+			if (component != null)
 			{
 				component.bodyUntil = Cine.Now + seconds;
 			}
@@ -200,9 +200,9 @@ public class SbRainFx : MonoBehaviour
 		SbRainFx[] array = Object.FindObjectsOfType<SbRainFx>();
 		foreach (SbRainFx val in array)
 		{
-			if ((Object)val != (Object)null && (Object)val.owner == (Object)owner)
+			if (val != null && val.owner == owner)
 			{
-				Object.Destroy((Object)(object)((Component)val).gameObject);
+				Object.Destroy(val.gameObject);
 			}
 		}
 		GameObject val2 = new GameObject("SV_SbRain");
@@ -213,7 +213,7 @@ public class SbRainFx : MonoBehaviour
 		// Seeded per player and tenth of a second so drops vary between hovers.
 		System.Random random = new System.Random(owner.playerID * 7919 + Mathf.RoundToInt(Cine.Now * 10f));
 		Sprite val3 = Core.Fx.Sprite("sb_drop");
-		if ((Object)val3 == (Object)null)
+		if (val3 == null)
 		{
 			val3 = Visuals.DotSprite;
 		}
@@ -232,13 +232,13 @@ public class SbRainFx : MonoBehaviour
 	private void Update()
 	{
 		age += Time.deltaTime;
-		if ((Object)owner == (Object)null || (Object)owner.data == (Object)null || owner.data.dead || !(age < life + 0.25f))
+		if (owner == null || owner.data == null || owner.data.dead || !(age < life + 0.25f))
 		{
-			Object.Destroy((Object)(object)((Component)this).gameObject);
+			Object.Destroy(gameObject);
 			return;
 		}
 		bool flag = Core.BodyVisibility.Visible(owner);
-		Vector2 val = (Vector2)((Component)owner).transform.position;
+		Vector2 val = (Vector2)owner.transform.position;
 		float num = Mathf.Clamp01(age / 0.15f);
 		// Fades in over 0.15 s and out over the 0.25 s after life ends, as drops fall 30 units per
 		// second.
@@ -247,23 +247,23 @@ public class SbRainFx : MonoBehaviour
 		for (int i = 0; i < drops.Count; i++)
 		{
 			SpriteRenderer val2 = drops[i];
-			((Renderer)val2).enabled = flag;
+			val2.enabled = flag;
 			if (flag)
 			{
 				Vector2 val3 = offsets[i];
 				float num4 = Mathf.Max(0f, age - life) * 30f;
-				((Component)val2).transform.position = new Vector3(val.x + val3.x, val.y + val3.y - num4, 0f);
-				float num5 = 0.85f + 0.15f * Mathf.Sin(age * 3f + (float)i);
-				((Component)val2).transform.localScale = new Vector3(0.28f, 0.42f, 1f) * num5;
+				val2.transform.position = new Vector3(val.x + val3.x, val.y + val3.y - num4, 0f);
+				float num5 = 0.85f + 0.15f * Mathf.Sin(age * 3f + i);
+				val2.transform.localScale = new Vector3(0.28f, 0.42f, 1f) * num5;
 				val2.color = SbColors.A(SbColors.RainBow, 0.75f * num3);
 			}
 		}
-		((Renderer)step).enabled = flag;
+		step.enabled = flag;
 		if (flag)
 		{
 			float num6 = Players.Radius(owner);
-			((Component)step).transform.position = new Vector3(val.x, val.y - num6 * 1.05f, 0f);
-			((Component)step).transform.localScale = new Vector3(num6 * 3.2f, num6 * 0.9f, 1f);
+			step.transform.position = new Vector3(val.x, val.y - num6 * 1.05f, 0f);
+			step.transform.localScale = new Vector3(num6 * 3.2f, num6 * 0.9f, 1f);
 			step.color = SbColors.A(SbColors.RainBow, 0.4f * num3);
 		}
 	}

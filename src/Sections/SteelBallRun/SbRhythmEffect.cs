@@ -20,7 +20,7 @@ public class SbRhythmEffect : MonoBehaviour
 
 	private void Awake()
 	{
-		player = ((Component)this).GetComponent<Player>();
+		player = GetComponent<Player>();
 		Live++;
 	}
 
@@ -35,7 +35,7 @@ public class SbRhythmEffect : MonoBehaviour
 	{
 		get
 		{
-			if ((Object)player != (Object)null)
+			if (player != null)
 			{
 				return !Core.StandRules.Evolved(player, "Listen to My Rhythm");
 			}
@@ -50,12 +50,12 @@ public class SbRhythmEffect : MonoBehaviour
 
 	internal void OnLanded(Player target, Vector2 at, Vector2 normal, bool wasBlocked)
 	{
-		if (!Active || (Object)player.data == (Object)null || player.data.dead || StandverseCards.Core.TimeStop.IsFrozen(player))
+		if (!Active || player.data == null || player.data.dead || StandverseCards.Core.TimeStop.IsFrozen(player))
 		{
 			return;
 		}
 		// Blocked hits and hits on non-enemies do not count; terrain hits with no target do.
-		if ((Object)target != (Object)null && (wasBlocked || !SbAim.IsEnemy(player, target)))
+		if (target != null && (wasBlocked || !SbAim.IsEnemy(player, target)))
 		{
 			return;
 		}
@@ -70,30 +70,30 @@ public class SbRhythmEffect : MonoBehaviour
 		Vector2 val = ((normal.sqrMagnitude > 0.01f) ? normal.normalized : Vector2.up);
 		// Ground mines sit 0.25 out along the surface normal; pins on foes start at the foe's
 		// centre.
-		Vector2 val2 = ((!((Object)target != (Object)null)) ? (at + val * 0.25f) : (Vector2)((Component)target).transform.position);
+		Vector2 val2 = ((!(target != null)) ? (at + val * 0.25f) : (Vector2)target.transform.position);
 		int id = SbOrb.ReserveIds(1);
 		// -1 marks a ground mine for the receivers.
-		int num = ((!((Object)target != (Object)null)) ? (-1) : target.playerID);
+		int num = ((!(target != null)) ? (-1) : target.playerID);
 		SbRhPin(player.playerID, id, num, val2.x, val2.y, val.x, val.y);
 		if (Players.Networked)
 		{
 			NetworkingManager.RPC_Others(typeof(SbRhythmEffect), "SbRhPin", new object[7] { player.playerID, id, num, val2.x, val2.y, val.x, val.y });
 		}
-		SbLog.Once(((Object)target != (Object)null) ? "rh_pin_foe" : "rh_pin_mine", ((Object)target != (Object)null) ? $"Listen to My Rhythm: pin bomb stuck on player {num}." : "Listen to My Rhythm: pin bomb stuck in the ground as a mine.");
+		SbLog.Once((target != null) ? "rh_pin_foe" : "rh_pin_mine", (target != null) ? $"Listen to My Rhythm: pin bomb stuck on player {num}." : "Listen to My Rhythm: pin bomb stuck in the ground as a mine.");
 	}
 
 	[UnboundRPC]
 	public static void SbRhPin(int ownerID, int id, int targetID, float x, float y, float nx, float ny)
 	{
 		Player val = Players.ById(ownerID);
-		if (!((Object)val == (Object)null) && !((Object)val.data == (Object)null) && !val.data.dead)
+		if (!(val == null) && !(val.data == null) && !val.data.dead)
 		{
 			Vector2 val2 = new Vector2(nx, ny);
 			SbPin.Create(val, id, Players.ById(targetID), new Vector2(x, y), val2);
 			Sfx.Play("sb_pin", 0.7f, Random.Range(0.95f, 1.1f));
 			if (targetID >= 0)
 			{
-				StandverseCards.Core.StandSpirit.Play(val, "throw", 0.3f, new Vector2(x, y) - (Vector2)((Component)val).transform.position);
+				StandverseCards.Core.StandSpirit.Play(val, "throw", 0.3f, new Vector2(x, y) - (Vector2)val.transform.position);
 			}
 		}
 	}
