@@ -69,10 +69,10 @@ namespace StandverseCards.Sections.GoldenWindFoes
             int copies = Copies.Capped<GfFixedFooting>(player, Mathf.Max(1, GfCfg.FfMaxCopies.Value));
             // With a base of 2 and 0.5 per extra copy, three copies give 2 + 0.5 × 2 = 3 seconds,
             // always held within 0.3 to 4 seconds.
-            float seconds = Mathf.Clamp((float)GfCfg.FfSeconds.Value + (float)GfCfg.FfSecondsPerCopy.Value * (copies - 1), 0.3f, 4f);
+            float seconds = Mathf.Clamp(GfCfg.FfSeconds.Value + GfCfg.FfSecondsPerCopy.Value * (copies - 1), 0.3f, 4f);
             // The cooldown starts counting after the hang, so with a 3 s hang and a 4 s cooldown
             // the next hang is possible 7 s from now.
-            readyAt = Cine.Now + Mathf.Clamp((float)GfCfg.FfCooldown.Value, 1f, 7f) + seconds;
+            readyAt = Cine.Now + Mathf.Clamp(GfCfg.FfCooldown.Value, 1f, 7f) + seconds;
             hanging = true;
             hangStart = Cine.Now;
             GfMove.StartHang(player, seconds);
@@ -88,7 +88,7 @@ namespace StandverseCards.Sections.GoldenWindFoes
             // The fix runs half a second past the hang so it is still active when the hang ends
             // and fires it; the !Fixing check keeps a running fix from being restarted.
             if (kw != null && player.GetComponent<GfFixedBulletHail>() != null && !kw.Fixing)
-                kw.BeginFix(seconds + 0.5f, Mathf.Clamp((float)GfCfg.FhRingRadius.Value / 40f, 0f, 0.2f), true);
+                kw.BeginFix(seconds + 0.5f, Mathf.Clamp(GfCfg.FhRingRadius.Value / 40f, 0f, 0.2f), true);
             GfLog.Once("ff_hang", $"Fixed Footing: first mid-air fix ({seconds:0.0}s, {copies} cop{(copies == 1 ? "y" : "ies")}).");
         }
 

@@ -61,11 +61,11 @@ namespace StandverseCards.Sections.GoldenWindFoes
             float mult = 1f;
             if (ambush)
                 mult = owner.GetComponent<GfRazorAmbush>() != null
-                    ? Mathf.Clamp((float)GfCfg.RaBleedMultiplier.Value, 1f, 6f) : 2f;
-            float bleed = Mathf.Max(0f, (float)GfCfg.MeBleed.Value) * GfNet.Scale(owner) * mult;
-            GfBleed.Apply(owner, target, bleed, Mathf.Clamp((float)GfCfg.MeBleedSeconds.Value, 0.5f, 4f));
-            GfNet.Slow(target, Mathf.Clamp((float)GfCfg.MeSlow.Value, 0f, 0.9f));
-            ironUntil[target.playerID] = Cine.Now + Mathf.Clamp((float)GfCfg.MeIronWindow.Value, 0.5f, 8f);
+                    ? Mathf.Clamp(GfCfg.RaBleedMultiplier.Value, 1f, 6f) : 2f;
+            float bleed = Mathf.Max(0f, GfCfg.MeBleed.Value) * GfNet.Scale(owner) * mult;
+            GfBleed.Apply(owner, target, bleed, Mathf.Clamp(GfCfg.MeBleedSeconds.Value, 0.5f, 4f));
+            GfNet.Slow(target, Mathf.Clamp(GfCfg.MeSlow.Value, 0f, 0.9f));
+            ironUntil[target.playerID] = Cine.Now + Mathf.Clamp(GfCfg.MeIronWindow.Value, 0.5f, 8f);
             fxAt.TryGetValue(target.playerID, out float last);
             // The razor spray is limited to once every 0.3 s per target, except that ambushes
             // always spray.
@@ -84,9 +84,9 @@ namespace StandverseCards.Sections.GoldenWindFoes
         {
             // The burst is decided only on the owning client, whose hits and RPCs then spread it.
             if (!IsLocal || !Alive || Cine.Now < readyAt || TimeStop.IsFrozen(player)) return;
-            float range = Mathf.Clamp((float)GfCfg.MeBurstRange.Value, 2f, 40f);
+            float range = Mathf.Clamp(GfCfg.MeBurstRange.Value, 2f, 40f);
             float now = Cine.Now;
-            float dmg = Mathf.Max(0f, (float)GfCfg.MeBurstDamage.Value) * GfNet.Scale(player);
+            float dmg = Mathf.Max(0f, GfCfg.MeBurstDamage.Value) * GfNet.Scale(player);
             int struck = 0;
             foreach (var e in GfAim.Enemies(player))
             {
@@ -99,7 +99,7 @@ namespace StandverseCards.Sections.GoldenWindFoes
                 ironUntil.Remove(e.playerID);
                 Vector2 d = GfNet.DirTo(transform.position, e.transform.position);
                 bool landed = GfNet.Hit(player, e, dmg, d);
-                if (landed) GfNet.Slow(e, Mathf.Clamp((float)GfCfg.MeBurstSlow.Value, 0f, 0.9f));
+                if (landed) GfNet.Slow(e, Mathf.Clamp(GfCfg.MeBurstSlow.Value, 0f, 0.9f));
                 GfMeBurstRpc(player.playerID, e.playerID, landed);
                 if (Players.Networked)
                     NetworkingManager.RPC_Others(typeof(GfMetallica), nameof(GfMeBurstRpc), player.playerID, e.playerID, landed);
@@ -107,7 +107,7 @@ namespace StandverseCards.Sections.GoldenWindFoes
             }
             // A block that strikes no one does not start the cooldown.
             if (struck == 0) return;
-            readyAt = now + Mathf.Clamp((float)GfCfg.MeBurstCooldown.Value, 1f, 7f);
+            readyAt = now + Mathf.Clamp(GfCfg.MeBurstCooldown.Value, 1f, 7f);
             GfLog.Once("me_burst", $"Metallica: first iron burst ({struck} foe(s)).");
         }
 

@@ -28,7 +28,7 @@ namespace StandverseCards.Sections.GoldenWindFoes
         protected virtual void OnDestroy()
         {
             // Detaches from the jump event so the handler does not outlive this component.
-            if (boundJump != null) boundJump.JumpAction -= (System.Action)OnJump;
+            if (boundJump != null) boundJump.JumpAction -= OnJump;
             boundJump = null;
         }
 
@@ -37,9 +37,9 @@ namespace StandverseCards.Sections.GoldenWindFoes
             PlayerJump j = data != null ? data.jump : null;
             // Already bound to this jump object, so no duplicate handler is added.
             if (j == boundJump) return;
-            if (boundJump != null) boundJump.JumpAction -= (System.Action)OnJump;
+            if (boundJump != null) boundJump.JumpAction -= OnJump;
             boundJump = j;
-            if (boundJump != null) boundJump.JumpAction += (System.Action)OnJump;
+            if (boundJump != null) boundJump.JumpAction += OnJump;
         }
 
         private void OnJump() { lastJumpFrame = UnityEngine.Time.frameCount; }
