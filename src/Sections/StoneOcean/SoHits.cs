@@ -195,7 +195,7 @@ namespace StandverseCards.Sections.StoneOcean
             if (!Locked.TryGetValue(p.playerID, out State s))
                 Locked[p.playerID] = s = new State();
             s.Source = source;
-            s.Until = (float)Cine.Now + seconds;
+            s.Until = Cine.Now + seconds;
             s.Memories = memories;
             s.Forget = forget;
             s.Count = 0;
@@ -235,7 +235,7 @@ namespace StandverseCards.Sections.StoneOcean
             Player p = data.player;
             if (p == null || !Locked.TryGetValue(p.playerID, out State s))
                 return;
-            float now = (float)Cine.Now;
+            float now = Cine.Now;
             // An expired lock or a dead body is dropped on the first input frame after, and input
             // passes through untouched.
             if (now >= s.Until || data.dead)
@@ -347,7 +347,7 @@ namespace StandverseCards.Sections.StoneOcean
             // same icon.
             SoLockFx fx = p.GetComponent<SoLockFx>() ?? p.gameObject.AddComponent<SoLockFx>();
             fx.player = p;
-            fx.until = (float)Cine.Now + seconds;
+            fx.until = Cine.Now + seconds;
             fx.memories = memories;
             fx.Build();
         }
@@ -366,7 +366,7 @@ namespace StandverseCards.Sections.StoneOcean
         {
             // The time is stored before the visibility check, so the icon still swells once the
             // body is active again within the window.
-            snapAt = (float)Cine.Now;
+            snapAt = Cine.Now;
             if (player == null || !player.gameObject.activeInHierarchy)
                 return;
             // The height scales with the body size, so the snap stays just above larger or smaller
@@ -387,7 +387,7 @@ namespace StandverseCards.Sections.StoneOcean
             // This undoes the parent's scale so the icon keeps a fixed world size. The floor of
             // 0.01 avoids dividing by zero.
             float inv = 1f / Mathf.Max(0.01f, player.transform.localScale.x);
-            float t = (float)Cine.Now - snapAt;        // < 0.2s after a drop: swell + counter-tilt
+            float t = Cine.Now - snapAt;        // < 0.2s after a drop: swell + counter-tilt
             // Goes from 1.35 at the drop down to 1.0 at 0.2s, then stays at 1.
             float swell = t < 0.2f ? 1.35f - t * 1.75f : 1f;
             if (lockSr != null)
@@ -397,7 +397,7 @@ namespace StandverseCards.Sections.StoneOcean
                 float k = 0.62f * inv * swell;
                 lockSr.transform.localScale = new Vector3(k, k, 1f);
                 lockSr.transform.localRotation = Quaternion.Euler(0f, 0f,
-                    t < 0.25f ? 14f * Mathf.Sin(t * 50f) : 3f * Mathf.Sin((float)Cine.Now * 3f));
+                    t < 0.25f ? 14f * Mathf.Sin(t * 50f) : 3f * Mathf.Sin(Cine.Now * 3f));
             }
             for (int i = 0; i < tallies.Count; i++)
             {
@@ -503,7 +503,7 @@ namespace StandverseCards.Sections.StoneOcean
                 SoNet.Launch(other, dir * 5f + Vector2.up * 6f, 0.3f, true, true);
                 // This replaces the enemy's hit cooldown with the float time, so a bullet can
                 // float it again as soon as this float ends.
-                readyAt[other.playerID] = (float)Cine.Now + seconds;       // no re-float while floating
+                readyAt[other.playerID] = Cine.Now + seconds;       // no re-float while floating
                 hit++;
             }
             // Very short self-weightlessness is ignored here, using the same 0.05s limit the RPC
