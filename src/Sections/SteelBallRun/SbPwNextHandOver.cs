@@ -163,7 +163,7 @@ public class SbPwNextHandOver : MonoBehaviour
 		bool flag = owner != null && owner.data != null && !owner.data.dead;
 		// For the first 0.2 s the stand spirit follows the falling body; after that a single beam
 		// is drawn to the owner.
-		if (flag && age < 0.2f)
+		if (flag && age < PinSeconds)
 		{
 			Core.StandSpirit.Relocate(owner, val + spiritOffset);
 		}
@@ -184,7 +184,7 @@ public class SbPwNextHandOver : MonoBehaviour
 			ended = true;
 			Core.Fx.Ring((Vector2)owner.transform.position, 0.3f, r * 3.2f, SbColors.A(SbColors.Navy, 0.7f), 0.25f);
 		}
-		if (!cracked && age >= 0.75f)
+		if (!cracked && age >= CrackAt)
 		{
 			cracked = true;
 			for (int i = 0; i < 4; i++)
@@ -194,7 +194,7 @@ public class SbPwNextHandOver : MonoBehaviour
 		}
 		// Crumbles at one second whatever the arrival time, so arrival effects later than that
 		// never play.
-		if (!(age < 1f))
+		if (!(age < CrumbleAt))
 		{
 			SbPwFx.Crumble(val, r, tint, 18);
 			Sfx.Play("sb_sponge", 0.9f, 0.85f, 0f);
@@ -210,7 +210,7 @@ public class SbPwNextHandOver : MonoBehaviour
 		// away from dirX.
 		float num3 = ((!(num2 < 0.8f)) ? Mathf.Lerp(1.06f, 1f, (num2 - 0.8f) / 0.2f) : (EaseOut(num2 / 0.8f) * 1.06f));
 		float num4 = Mathf.Lerp(start.y, restY, EaseOut(Mathf.Clamp01(age / 0.36f)));
-		root.position = new Vector3(start.x + dirX * 2.2f * r * num, num4, 0f);
+		root.position = new Vector3(start.x + dirX * Knock * r * num, num4, 0f);
 		root.rotation = Quaternion.Euler(0f, 0f, (0f - dirX) * 82f * num3);
 		// Starts flashed toward white and fades to the tint over the first 0.1 s.
 		float num5 = Mathf.Clamp01(1f - age / 0.1f);

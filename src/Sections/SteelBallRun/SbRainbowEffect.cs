@@ -217,7 +217,7 @@ public class SbRainFx : MonoBehaviour
 		{
 			val3 = Visuals.DotSprite;
 		}
-		for (int j = 0; j < 26; j++)
+		for (int j = 0; j < Drops; j++)
 		{
 			float num = (float)random.NextDouble() * (float)Math.PI * 2f;
 			// Square root keeps drops evenly spread over the disc; the vertical axis is squashed
