@@ -162,7 +162,7 @@ namespace StandverseCards.Sections.SteelBallRun
             float scale = Mathf.Clamp(TimeHandler.timeScale, 0.1f, 1f);
             float duration = Mathf.Clamp(Vector2.Distance(from, to) / (speed * scale), 0.05f, 0.8f);
 
-            SbHold.Start(player, 1, duration, aim * speed);
+            SbHold.Start(player, SbHold.Dash, duration, aim * speed);
             SbOlZip(player.playerID, from.x, from.y, wallPoint.x, wallPoint.y, duration);
             if (Players.Networked)
             {

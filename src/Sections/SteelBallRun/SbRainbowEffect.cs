@@ -83,7 +83,7 @@ public class SbRainbowEffect : SbAirJumpTechnique, ISbReset
 			hovering = true;
 			// First cut lands 0.1 s into the hover.
 			cutTimer = 0.1f;
-			SbHold.Start(player, 2, num, default(Vector2));
+			SbHold.Start(player, SbHold.Hover, num, default(Vector2));
 			// Leaves at least one jump so the hover can be ended by jumping.
 			data.currentJumps = Mathf.Max(data.currentJumps, 1);
 			// Runs locally first, then on the others, so every client shows the rain for the same

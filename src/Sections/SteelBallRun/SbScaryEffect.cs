@@ -63,7 +63,7 @@ namespace StandverseCards.Sections.SteelBallRun
             pounceDir = dir; pounceClawed = false;
             // The owner is driven along dir at the set speed for the whole pounce time, until
             // contact stops it early.
-            SbHold.Start(player, 1, time, dir * speed);
+            SbHold.Start(player, SbHold.Dash, time, dir * speed);
             // Runs the visuals locally first, then tells the other clients.
             SbPounce(player.playerID, dir.x, dir.y, time);
             if (Players.Networked) NetworkingManager.RPC_Others(typeof(SbScaryEffect), "SbPounce", player.playerID, dir.x, dir.y, time);

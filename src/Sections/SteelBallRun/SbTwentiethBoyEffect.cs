@@ -61,7 +61,7 @@ namespace StandverseCards.Sections.SteelBallRun
             // check is true this frame.
             SbTcArmor(player.playerID, armor);
             if (Players.Networked) NetworkingManager.RPC_Others(typeof(SbTwentiethBoyEffect), nameof(SbTcArmor), player.playerID, armor);
-            SbHold.Start(player, 3, armor, default);
+            SbHold.Start(player, SbHold.Root, armor, default);
             SbLog.Once("tc_armor", $"20th Century Boy: armour on ({armor:0.0}s).");
         }
 
