@@ -215,7 +215,7 @@ namespace StandverseCards.Sections.GoldenWindFoes
             Vector2 at = target.transform.position;
             GfOrb.Volley(owner, GfOrbKind.Razor, at,
                 UnityEngine.Random.insideUnitCircle.normalized, ratio, 360f,
-                Mathf.Max(5f, GfCfg.RaRazorSpeed.Value), dmg, target, 2);
+                Mathf.Max(5f, GfCfg.RaRazorSpeed.Value), dmg, target, GfOrb.FlagBleed);
             GfLog.Once("ra_storm", string.Format(
                 "Razor Ambush: first razor storm ({0} blades).", ratio));
         }

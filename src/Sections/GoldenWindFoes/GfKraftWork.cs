@@ -146,7 +146,7 @@ namespace StandverseCards.Sections.GoldenWindFoes
                 float blend = cDmg * Mathf.Clamp(GfCfg.KwCatchDamage.Value, 0f, 3f);
                 // Spread widens 9 degrees per slug, capped at 60.
                 GfOrb.Volley(player, GfOrbKind.Slug, from, target - from, caught,
-                    Mathf.Min(60f, 9f * caught), 46f, blend, foe, 4);
+                    Mathf.Min(60f, 9f * caught), 46f, blend, foe, GfOrb.FlagHoming);
                 GfLog.Once("kw_return", $"Kraft Work fired {caught} caught shot(s) back for the first time ({blend:0} each).");
             }
         }

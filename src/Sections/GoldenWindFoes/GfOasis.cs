@@ -56,7 +56,7 @@ namespace StandverseCards.Sections.GoldenWindFoes {
             if (player == null) { return; }
             GfStates.EndSwimming(player.playerID);
             GfHiddenBody.Show(player);
-            GfMove.End(player, 4);
+            GfMove.End(player, GfMove.KindSwim);
             shownSwim = false;
         }
 
@@ -116,7 +116,7 @@ namespace StandverseCards.Sections.GoldenWindFoes {
 
         private void Surface() {
             swimming = false;
-            GfMove.End(player, 4);
+            GfMove.End(player, GfMove.KindSwim);
             // The cooldown starts when the player surfaces, not when they dive.
             readyAt = Cutscene.Cine.Now + Mathf.Clamp(GfCfg.OaCooldown.Value, 1f, 7f);
 

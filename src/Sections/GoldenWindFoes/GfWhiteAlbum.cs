@@ -124,7 +124,7 @@ namespace StandverseCards.Sections.GoldenWindFoes
             if (t == null) return false;
             // A holder of White Album always counts as cold.
             if (t.GetComponent<GfWhiteAlbum>() != null) return true;
-            if (GfMove.Has(t, 2)) return true;
+            if (GfMove.Has(t, GfMove.KindFreeze)) return true;
             float until;
             // The Count check skips the lookup when no one is chilled.
             return ChilledUntil.Count > 0 && ChilledUntil.TryGetValue(t.playerID, out until) && Cine.Now < until;

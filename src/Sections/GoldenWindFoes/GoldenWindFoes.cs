@@ -97,7 +97,7 @@ public class GfBeachBoy : Technique {
         var t = Players.ById(targetId);
         // Code 3 matches the hold that StartReel set up; End is called even when the foe may
         // already be free.
-        if (t != null) GfMove.End(t, 3);   // the vacate reel, in case still held
+        if (t != null) GfMove.End(t, GfMove.KindReel);   // the vacate reel, in case still held
         targetId = -1;
     }
 
