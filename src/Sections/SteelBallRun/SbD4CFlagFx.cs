@@ -265,7 +265,7 @@ namespace StandverseCards.Sections.SteelBallRun
                 if (mode == Mode.Arrival)
                 {
                     // Swung up: the cloth leaves the heap, the pole fades in and comes upright.
-                    float k = Mathf.Clamp01((age - 0.3f) / (driveEnd - 0.3f));
+                    float k = Mathf.Clamp01((age - LiftOffAt) / (driveEnd - LiftOffAt));
                     drape = 1f - Mathf.SmoothStep(0f, 1f, k);
                     poleA = Mathf.Clamp01(k / 0.3f);
                     tilt = Mathf.Lerp(-50f, from, EaseOut(k)) * side;

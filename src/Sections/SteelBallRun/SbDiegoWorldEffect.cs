@@ -110,7 +110,7 @@ namespace StandverseCards.Sections.SteelBallRun
                     : AimOwner();
                 SbNeedleOrb.Volley(player, SbNeedleKind.Knife, StandSpirit.PositionOf(player),
                     dir, knives, 26f,
-                    Mathf.Clamp(SbP7Cfg.DwKnifeSpeed.Value, 5f, 80f), dmg, target, 16);
+                    Mathf.Clamp(SbP7Cfg.DwKnifeSpeed.Value, 5f, 80f), dmg, target, SbNeedleOrb.FlagHang);
             }
 
             SbLog.Once("dw_stop", string.Format(

@@ -117,7 +117,7 @@ namespace StandverseCards.Sections.SteelBallRun
             // The spread is 360 - 360/n, so n needles are spaced evenly around the circle with no
             // overlap at the ends; 8 needles spread across 315 degrees.
             SbNeedleOrb.Volley(owner, SbNeedleKind.Needle, at, front, n, 360f - 360f / n,
-                Mathf.Max(5f, SbMoreCfg.TbNeedleSpeed.Value), dmg, target, 8);
+                Mathf.Max(5f, SbMoreCfg.TbNeedleSpeed.Value), dmg, target, SbNeedleOrb.FlagPin);
             SbLog.Once("tb_pop", $"Tubular Bells: first balloon pop ({n} needles).");
         }
     }
