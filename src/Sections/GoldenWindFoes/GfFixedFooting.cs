@@ -10,7 +10,7 @@ using UnityEngine;
 namespace StandverseCards.Sections.GoldenWindFoes
 {
     /// <summary>
-    /// GwF floats #1 — Fixed Footing: an air-jump pins the user in place for a couple of
+    /// Fixed Footing: an air-jump pins the user in place for a couple of
     /// seconds (longer with more copies), then the card waits out its cooldown. Jumping
     /// again, losing the lock or dying ends the hang. Four pins radiate from the body,
     /// colored to the Kraft dial. With Kraft Work and Fixed Bullet Hail, the hang also
