@@ -9,7 +9,7 @@ using UnboundLib.Networking;
 
 namespace StandverseCards.Sections.SteelBallRun
 {
-    // Scary Monsters (phase 7): the Dino Bone and the Reflex Claw.
+    // Scary Monsters: the Dino Bone and the Reflex Claw.
     public class SbScaryEffect : BlockTechnique
     {
         /// <summary>

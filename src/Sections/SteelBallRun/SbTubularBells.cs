@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace StandverseCards.Sections.SteelBallRun
 {
-    // Tubular Bells — skill #2. A gunloaded shot that flies as an inflating balloon; it gently homes on the
+    // Tubular Bells. A gunloaded shot that flies as an inflating balloon; it gently homes on the
     // nearest enemy and pops on timeout, wall bounce or a hit. Any hit pops it into a burst of needles;
     // the owner's own pop volleys a ring of needles at the nearest enemy.
     public class SbTubularBells : MonoBehaviour
