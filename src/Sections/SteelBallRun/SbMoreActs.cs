@@ -73,7 +73,7 @@ public class SbMandomEffect : Technique
         float t = Cutscene.Cine.Now - back;
         // The cooldown starts when the rewind fires, even if nobody can be moved or healed, and
         // lasts at least 0.5 s.
-        readyAt = Cutscene.Cine.Now + Mathf.Max(0.5f, SbP7Cfg.MdCooldownV2.Value);
+        readyAt = Cutscene.Cine.Now + Mathf.Max(0.5f, SbP7Cfg.MdRewindCooldown.Value);
 
         // The user always moves back; other players only when foes are included and on another team.
         int moved = 0;

@@ -160,7 +160,7 @@ namespace StandverseCards.Sections.SteelBallRun
         internal static ConfigEntry<float> T2PinSlow, D4Phase;
         internal static ConfigEntry<float> ScPounceCooldown, ScPounceSpeed, ScPounceRange, ScPounceTime,
             ScInfectWindow, ScDinoSeconds;
-        internal static ConfigEntry<float> MdForesight, MdForesightWindow, MdCooldownV2, TbPinSlow;
+        internal static ConfigEntry<float> MdForesight, MdForesightWindow, MdRewindCooldown, TbPinSlow;
 
         internal static ConfigEntry<float> CsRange, CsHalfAngle, CsTickRate, CsTickDamage, CsSlow,
             CsCanSeconds, CsRefillSeconds, CsHeal, CsHealCooldown, CsSprayHeal;
@@ -201,9 +201,7 @@ namespace StandverseCards.Sections.SteelBallRun
             ScDinoSeconds = c.Bind(S + "Scary Monsters", "DinoSeconds", 1f,
                 "A dinosaurized foe can't shoot or block for this long.");
 
-            // The key is "RewindCooldown" while the field is named V2; the value is stored under
-            // the key shown here.
-            MdCooldownV2 = c.Bind(S + "Mandom", "RewindCooldown", 5f, "Seconds between rewinds.");
+            MdRewindCooldown = c.Bind(S + "Mandom", "RewindCooldown", 5f, "Seconds between rewinds.");
             MdForesight = c.Bind(S + "Mandom", "ForesightDamage", 1.4f,
                 "Your first shot after a rewind knows where they'll be: homing, this damage multiplier.");
             MdForesightWindow = c.Bind(S + "Mandom", "ForesightSeconds", 3f,

@@ -69,7 +69,7 @@ namespace StandverseCards.Sections.SteelBallRun
         protected override string GetDescription() => "Stand. Double-tap block: all rewind, your HP too. Next shot foresees.";
         protected override CardInfoStat[] GetStats()
         {
-            return new[] { S.Good("Rewind", SbFmt.Secs(Mathf.Clamp(SbCfg.MdRewind.Value, 0.3f, 3.5f))), S.Good("Foresight", S.Pct(Mathf.Clamp(SbP7Cfg.MdForesight.Value, 0.5f, 4f))), S.Good("Cooldown", SbFmt.Secs(SbP7Cfg.MdCooldownV2.Value)) };
+            return new[] { S.Good("Rewind", SbFmt.Secs(Mathf.Clamp(SbCfg.MdRewind.Value, 0.3f, 3.5f))), S.Good("Foresight", S.Pct(Mathf.Clamp(SbP7Cfg.MdForesight.Value, 0.5f, 4f))), S.Good("Cooldown", SbFmt.Secs(SbP7Cfg.MdRewindCooldown.Value)) };
         }
         protected override CardThemeColor.CardThemeColorType GetTheme() => CardThemeColor.CardThemeColorType.TechWhite;
     }
