@@ -406,8 +406,8 @@ namespace StandverseCards.Sections.SteelBallRun
                 // neighbours. The two end slices use their single neighbour and themselves, so the
                 // difference spans one step instead of two.
                 float dw = wave[Mathf.Min(Slices - 1, i + 1)] - wave[Mathf.Max(0, i - 1)];
-                float gij = (i == 0 || i == Slices - 1) ? 1f : 2f; // centred except at the chain's ends
-                float slope = dw / (ds * gij);
+                float steps = (i == 0 || i == Slices - 1) ? 1f : 2f; // centred except at the chain's ends
+                float slope = dw / (ds * steps);
                 Vector2 local = artFoot + waveDir * x + throwDir * wave[i];
                 float locY = H * (1f - 0.06f * Mathf.Min(1f, Mathf.Abs(slope)));
                 float locW = L * e / Slices * 1.15f + 0.004f;

@@ -73,22 +73,22 @@ public class SbPwNextHandOver : MonoBehaviour
 	/// </summary>
 	internal static void Begin(Player who, Vector2 at, Vector2 hit, float arriveSeconds)
 	{
-		GameObject val = new GameObject("SV_SbPwNextCorpse");
-		val.transform.position = new Vector3(at.x, at.y, 0f);
-		SbPwNextHandOver result = val.AddComponent<SbPwNextHandOver>();
-		All.Add(result);
-		result.Init(who, at, hit, arriveSeconds);
+		GameObject go = new GameObject("SV_SbPwNextCorpse");
+		go.transform.position = new Vector3(at.x, at.y, 0f);
+		SbPwNextHandOver corpse = go.AddComponent<SbPwNextHandOver>();
+		All.Add(corpse);
+		corpse.Init(who, at, hit, arriveSeconds);
 	}
 
 	internal static void ClearAll()
 	{
 		// Iterates over a copy because Destroy triggers OnDestroy, which removes from All.
 		SbPwNextHandOver[] array = All.ToArray();
-		foreach (SbPwNextHandOver val in array)
+		foreach (SbPwNextHandOver corpse in array)
 		{
-			if (val != null)
+			if (corpse != null)
 			{
-				Object.Destroy(val.gameObject);
+				Object.Destroy(corpse.gameObject);
 			}
 		}
 		All.Clear();
@@ -104,11 +104,11 @@ public class SbPwNextHandOver : MonoBehaviour
 		// length) picks a side from the position's sign instead.
 		float num = ((!(Mathf.Abs(hit.x) > 0.05f * hit.magnitude)) ? ((at.x <= 0f) ? (-1f) : 1f) : Mathf.Sign(hit.x));
 		dirX = num;
-		Vector2 hit2;
+		Vector2 ground;
 		Vector2 v;
-		bool num2 = Core.Technique.CastTerrainHit(at, Vector2.down, r + 2.5f, out hit2, out v);
+		bool grounded = Core.Technique.CastTerrainHit(at, Vector2.down, r + 2.5f, out ground, out v);
 		// Rests just above ground found within r + 2.5 below; with no ground it sinks only 0.25.
-		restY = (num2 ? (hit2.y + r * 0.95f) : (at.y - 0.25f));
+		restY = (grounded ? (ground.y + r * 0.95f) : (at.y - 0.25f));
 		spiritOffset = Core.StandSpirit.RootOf(who) - at;
 		Color skin = SbPwBody.SkinOf(who, out var _);
 		tint = Color.Lerp(GreyBlue, skin, 0.12f);
@@ -133,9 +133,9 @@ public class SbPwNextHandOver : MonoBehaviour
 	private SpriteRenderer MakeLeg(string name)
 	{
 		// Legs share the body's sorting order and layer so they draw level with it.
-		SpriteRenderer val = Core.Fx.MakeSprite(name, Core.Fx.BeamSprite, tint, body.sortingOrder, root);
-		val.sortingLayerID = body.sortingLayerID;
-		return val;
+		SpriteRenderer leg = Core.Fx.MakeSprite(name, Core.Fx.BeamSprite, tint, body.sortingOrder, root);
+		leg.sortingLayerID = body.sortingLayerID;
+		return leg;
 	}
 
 	private void OnDestroy()
@@ -159,27 +159,27 @@ public class SbPwNextHandOver : MonoBehaviour
 		}
 		age += Time.deltaTime;
 		Pose();
-		Vector2 val = (Vector2)root.position;
-		bool flag = owner != null && owner.data != null && !owner.data.dead;
+		Vector2 pos = (Vector2)root.position;
+		bool ownerAlive = owner != null && owner.data != null && !owner.data.dead;
 		// For the first 0.2 s the stand spirit follows the falling body; after that a single beam
 		// is drawn to the owner.
-		if (flag && age < PinSeconds)
+		if (ownerAlive && age < PinSeconds)
 		{
-			Core.StandSpirit.Relocate(owner, val + spiritOffset);
+			Core.StandSpirit.Relocate(owner, pos + spiritOffset);
 		}
-		else if (flag && !released)
+		else if (ownerAlive && !released)
 		{
 			released = true;
-			Core.Fx.Beam(val + Vector2.up * r * 1.2f, (Vector2)owner.transform.position + Vector2.up * r * 1.2f, 0.12f, SbColors.A(SbColors.Navy, 0.55f), 0.22f);
+			Core.Fx.Beam(pos + Vector2.up * r * 1.2f, (Vector2)owner.transform.position + Vector2.up * r * 1.2f, 0.12f, SbColors.A(SbColors.Navy, 0.55f), 0.22f);
 		}
-		if (flag && !phased && age >= 0.3f)
+		if (ownerAlive && !phased && age >= 0.3f)
 		{
 			phased = true;
 			// The phase effect runs until arrival, at least 0.1 s, so an arrive time at or under
 			// 0.4 still shows a brief phase.
 			SbD4CFx.ShowPhase(owner, Mathf.Max(0.1f, arrive - 0.3f));
 		}
-		if (flag && !ended && age >= arrive)
+		if (ownerAlive && !ended && age >= arrive)
 		{
 			ended = true;
 			Core.Fx.Ring((Vector2)owner.transform.position, 0.3f, r * 3.2f, SbColors.A(SbColors.Navy, 0.7f), 0.25f);
@@ -189,14 +189,14 @@ public class SbPwNextHandOver : MonoBehaviour
 			cracked = true;
 			for (int i = 0; i < 4; i++)
 			{
-				Core.Fx.Drift(SbPwFx.Bit, val + Random.insideUnitCircle * r * 0.7f, new Vector2(Random.Range(-1.5f, 1.5f), -0.5f), r * 0.3f, SbColors.A(tint, 0.95f), 0.4f, Random.Range(-200f, 200f), 17);
+				Core.Fx.Drift(SbPwFx.Bit, pos + Random.insideUnitCircle * r * 0.7f, new Vector2(Random.Range(-1.5f, 1.5f), -0.5f), r * 0.3f, SbColors.A(tint, 0.95f), 0.4f, Random.Range(-200f, 200f), 17);
 			}
 		}
 		// Crumbles at one second whatever the arrival time, so arrival effects later than that
 		// never play.
 		if (!(age < CrumbleAt))
 		{
-			SbPwFx.Crumble(val, r, tint, 18);
+			SbPwFx.Crumble(pos, r, tint, 18);
 			Sfx.Play("sb_sponge", 0.9f, 0.85f, 0f);
 			Object.Destroy(gameObject);
 		}
@@ -204,18 +204,18 @@ public class SbPwNextHandOver : MonoBehaviour
 
 	private void Pose()
 	{
-		float num = EaseOut(Mathf.Clamp01(age / 0.32f));
-		float num2 = Mathf.Clamp01(age / 0.42f);
+		float slide = EaseOut(Mathf.Clamp01(age / 0.32f));
+		float tiltTime = Mathf.Clamp01(age / 0.42f);
 		// Tilt overshoots to 1.06 at 80% of 0.42 s, then settles to 1; the full tilt is 82 degrees
 		// away from dirX.
-		float num3 = ((!(num2 < 0.8f)) ? Mathf.Lerp(1.06f, 1f, (num2 - 0.8f) / 0.2f) : (EaseOut(num2 / 0.8f) * 1.06f));
-		float num4 = Mathf.Lerp(start.y, restY, EaseOut(Mathf.Clamp01(age / 0.36f)));
-		root.position = new Vector3(start.x + dirX * Knock * r * num, num4, 0f);
-		root.rotation = Quaternion.Euler(0f, 0f, (0f - dirX) * 82f * num3);
+		float tilt = ((!(tiltTime < 0.8f)) ? Mathf.Lerp(1.06f, 1f, (tiltTime - 0.8f) / 0.2f) : (EaseOut(tiltTime / 0.8f) * 1.06f));
+		float y = Mathf.Lerp(start.y, restY, EaseOut(Mathf.Clamp01(age / 0.36f)));
+		root.position = new Vector3(start.x + dirX * Knock * r * slide, y, 0f);
+		root.rotation = Quaternion.Euler(0f, 0f, (0f - dirX) * 82f * tilt);
 		// Starts flashed toward white and fades to the tint over the first 0.1 s.
-		float num5 = Mathf.Clamp01(1f - age / 0.1f);
-		Color val = Color.Lerp(tint, Color.white, num5 * 0.8f);
-		body.color = val;
+		float flash = Mathf.Clamp01(1f - age / 0.1f);
+		Color color = Color.Lerp(tint, Color.white, flash * 0.8f);
+		body.color = color;
 		if (rim != null)
 		{
 			rim.color = Color.Lerp(tint, Color.black, 0.45f);
@@ -229,14 +229,14 @@ public class SbPwNextHandOver : MonoBehaviour
 		}
 		Leg(legA, new Vector2(-0.28f, -0.62f), new Vector2(-0.6f, -1.18f));
 		Leg(legB, new Vector2(0.28f, -0.62f), new Vector2(0.55f, -1.22f));
-		legA.color = (legB.color = val);
+		legA.color = (legB.color = color);
 	}
 
 	private void Leg(SpriteRenderer leg, Vector2 hip, Vector2 foot)
 	{
-		Vector2 val = (Vector2)root.TransformPoint((Vector3)(hip * r));
-		Vector2 val2 = (Vector2)root.TransformPoint((Vector3)(foot * r));
-		Core.Fx.Stretch(leg, val, val2, 0.16f * r);
+		Vector2 hipAt = (Vector2)root.TransformPoint((Vector3)(hip * r));
+		Vector2 footAt = (Vector2)root.TransformPoint((Vector3)(foot * r));
+		Core.Fx.Stretch(leg, hipAt, footAt, 0.16f * r);
 	}
 }
 /// <summary>
@@ -258,14 +258,14 @@ internal static class SbPwNextPatch
 		{
 			return true;
 		}
-		SbPwNextEffect component = ___data.GetComponent<SbPwNextEffect>();
-		if (component == null)
+		SbPwNextEffect effect = ___data.GetComponent<SbPwNextEffect>();
+		if (effect == null)
 		{
 			return true;
 		}
 		try
 		{
-			return component.Intercept(damage, lethal, ignoreBlock, damagingPlayer);
+			return effect.Intercept(damage, lethal, ignoreBlock, damagingPlayer);
 		}
 		catch (Exception ex)
 		{
@@ -287,8 +287,8 @@ internal static class SbPwNextInputPatch
 			{
 				if (Players.IsLocal(___data))
 				{
-					SbPwNextEffect component = ___data.GetComponent<SbPwNextEffect>();
-					if (!(component == null) && component.Arriving)
+					SbPwNextEffect effect = ___data.GetComponent<SbPwNextEffect>();
+					if (!(effect == null) && effect.Arriving)
 					{
 						// Clears all three shot flags so no shot starts, continues or releases
 						// while arriving.

@@ -67,33 +67,33 @@ public class SbRhythmEffect : MonoBehaviour
 			return;
 		}
 		lastPin = Time.time;
-		Vector2 val = ((normal.sqrMagnitude > 0.01f) ? normal.normalized : Vector2.up);
+		Vector2 dir = ((normal.sqrMagnitude > 0.01f) ? normal.normalized : Vector2.up);
 		// Ground mines sit 0.25 out along the surface normal; pins on foes start at the foe's
 		// centre.
-		Vector2 val2 = ((!(target != null)) ? (at + val * 0.25f) : (Vector2)target.transform.position);
+		Vector2 pinAt = ((!(target != null)) ? (at + dir * 0.25f) : (Vector2)target.transform.position);
 		int id = SbOrb.ReserveIds(1);
 		// -1 marks a ground mine for the receivers.
-		int num = ((!(target != null)) ? (-1) : target.playerID);
-		SbRhPin(player.playerID, id, num, val2.x, val2.y, val.x, val.y);
+		int targetID = ((!(target != null)) ? (-1) : target.playerID);
+		SbRhPin(player.playerID, id, targetID, pinAt.x, pinAt.y, dir.x, dir.y);
 		if (Players.Networked)
 		{
-			NetworkingManager.RPC_Others(typeof(SbRhythmEffect), "SbRhPin", new object[7] { player.playerID, id, num, val2.x, val2.y, val.x, val.y });
+			NetworkingManager.RPC_Others(typeof(SbRhythmEffect), "SbRhPin", new object[7] { player.playerID, id, targetID, pinAt.x, pinAt.y, dir.x, dir.y });
 		}
-		SbLog.Once((target != null) ? "rh_pin_foe" : "rh_pin_mine", (target != null) ? $"Listen to My Rhythm: pin bomb stuck on player {num}." : "Listen to My Rhythm: pin bomb stuck in the ground as a mine.");
+		SbLog.Once((target != null) ? "rh_pin_foe" : "rh_pin_mine", (target != null) ? $"Listen to My Rhythm: pin bomb stuck on player {targetID}." : "Listen to My Rhythm: pin bomb stuck in the ground as a mine.");
 	}
 
 	[UnboundRPC]
 	public static void SbRhPin(int ownerID, int id, int targetID, float x, float y, float nx, float ny)
 	{
-		Player val = Players.ById(ownerID);
-		if (!(val == null) && !(val.data == null) && !val.data.dead)
+		Player owner = Players.ById(ownerID);
+		if (!(owner == null) && !(owner.data == null) && !owner.data.dead)
 		{
-			Vector2 val2 = new Vector2(nx, ny);
-			SbPin.Create(val, id, Players.ById(targetID), new Vector2(x, y), val2);
+			Vector2 normal = new Vector2(nx, ny);
+			SbPin.Create(owner, id, Players.ById(targetID), new Vector2(x, y), normal);
 			Sfx.Play("sb_pin", 0.7f, Random.Range(0.95f, 1.1f));
 			if (targetID >= 0)
 			{
-				StandverseCards.Core.StandSpirit.Play(val, "throw", 0.3f, new Vector2(x, y) - (Vector2)val.transform.position);
+				StandverseCards.Core.StandSpirit.Play(owner, "throw", 0.3f, new Vector2(x, y) - (Vector2)owner.transform.position);
 			}
 		}
 	}

@@ -191,8 +191,8 @@ namespace StandverseCards.Sections.SteelBallRun
             // two RPCs below. The cooldown is checked against Cutscene.Cine.Now, so readyAt has to
             // be set on that same clock.
             if (!IsLocal || !Alive || Cutscene.Cine.Now < readyAt || TimeStop.IsFrozen(player)) return;
-            float rng = Mathf.Clamp(SbP7Cfg.CdRange.Value, 2f, 40f);
-            Vector2 el = transform.position;
+            float range = Mathf.Clamp(SbP7Cfg.CdRange.Value, 2f, 40f);
+            Vector2 center = transform.position;
             var sb = new System.Text.StringBuilder();
             var byShooter = new Dictionary<int, Group>();
             int count = 0;
@@ -202,7 +202,7 @@ namespace StandverseCards.Sections.SteelBallRun
                 if (!Bullets.IsEnemyOf(be, player)) continue;
                 // Uses squared distance to skip the square root. A range of 10 compares against
                 // 100.
-                if (((Vector2)be.Go.transform.position - el).sqrMagnitude > rng * rng) continue;
+                if (((Vector2)be.Go.transform.position - center).sqrMagnitude > range * range) continue;
                 // The cap of 24 bullets is checked only after the enemy and range filters. Bullets
                 // that are out of range or friendly never count toward it.
                 if (count >= 24) break;
