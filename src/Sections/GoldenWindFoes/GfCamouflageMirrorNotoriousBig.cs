@@ -209,15 +209,15 @@ namespace StandverseCards.Sections.GoldenWindFoes
         {
             if (owner.GetComponent<GfRazorAmbush>() == null) return;
             // RaRazors is kept to 0..16, and 0 turns the razor burst off completely.
-            int ratio = Mathf.Clamp(GfCfg.RaRazors.Value, 0, 16);
-            if (ratio <= 0) return;
+            int razors = Mathf.Clamp(GfCfg.RaRazors.Value, 0, 16);
+            if (razors <= 0) return;
             float dmg = Mathf.Max(0f, GfCfg.RaRazorDamage.Value) * GfNet.Scale(owner);
             Vector2 at = target.transform.position;
             GfOrb.Volley(owner, GfOrbKind.Razor, at,
-                UnityEngine.Random.insideUnitCircle.normalized, ratio, 360f,
+                UnityEngine.Random.insideUnitCircle.normalized, razors, 360f,
                 Mathf.Max(5f, GfCfg.RaRazorSpeed.Value), dmg, target, GfOrb.FlagBleed);
             GfLog.Once("ra_storm", string.Format(
-                "Razor Ambush: first razor storm ({0} blades).", ratio));
+                "Razor Ambush: first razor storm ({0} blades).", razors));
         }
 
         private void Hide()

@@ -124,16 +124,16 @@ namespace StandverseCards.Sections.GoldenWindFoes
 
             // One shard per erased enemy bullet, up to maxShards; none were inside means no
             // volley.
-            int num = Mathf.Min(count, maxShards);
-            if (num <= 0) return;
+            int shards = Mathf.Min(count, maxShards);
+            if (shards <= 0) return;
             Player target = GfAim.Nearest(owner, origin, 35f, false);
             // With no foe within 35 units the shards go straight up.
             Vector2 dir = target != null ? (Vector2)target.transform.position - origin : Vector2.up;
             // Shard damage scales with the dealer's damage.
             float dmg = Mathf.Max(0f, GfCfg.GwShardDamage.Value) * GfNet.Scale(owner);
-            GfOrb.Volley(owner, GfOrbKind.Ice, GfAim.SpiritOrigin(owner), dir, num,
-                Mathf.Min(90f, 14f * num), Mathf.Max(5f, GfCfg.GwShardSpeed.Value), dmg, target, 5);
-            GfLog.Once("gw_shards", string.Format("White Album threw frozen bullets back as ice shards for the first time ({0}).", num));
+            GfOrb.Volley(owner, GfOrbKind.Ice, GfAim.SpiritOrigin(owner), dir, shards,
+                Mathf.Min(90f, 14f * shards), Mathf.Max(5f, GfCfg.GwShardSpeed.Value), dmg, target, 5);
+            GfLog.Once("gw_shards", string.Format("White Album threw frozen bullets back as ice shards for the first time ({0}).", shards));
         }
 
         [UnboundLib.Networking.UnboundRPC]
