@@ -226,16 +226,16 @@ namespace StandverseCards.Sections.StoneOcean
             if (player == null || player.data == null || player.data.dead) return;
             // The snap deals hit damage times a share clamped to 0–2, capped at KiMaxSnap. For
             // example, a 40 hit with a 0.5 share and a cap of 30 deals 20.
-            float true_ = Mathf.Min(Mathf.Max(0f, SoMoreCfg.KiMaxSnap.Value),
+            float snapDamage = Mathf.Min(Mathf.Max(0f, SoMoreCfg.KiMaxSnap.Value),
                 s.Damage * Mathf.Clamp(SoMoreCfg.KiShare.Value, 0f, 2f));
-            SoNet.TrueDamage(s.Target, player, s.Dir, true_);
+            SoNet.TrueDamage(s.Target, player, s.Dir, snapDamage);
             float jolt = Mathf.Clamp(SoMoreCfg.KiJolt.Value, 0f, 25f);
             if (jolt > 0f)
                 SoNet.Launch(s.Target, (s.Dir + Vector2.up * 0.5f).normalized * jolt, 0.25f, true, true);
             SoKiSnapRpc(s.Target.playerID);
             if (Players.Networked)
                 NetworkingManager.RPC_Others(typeof(SoKiss), nameof(SoKiSnapRpc), s.Target.playerID);
-            SoLog.Once("ki_snap", string.Format("Kiss: first sticker snapped back ({0:0} unblockable damage).", true_));
+            SoLog.Once("ki_snap", string.Format("Kiss: first sticker snapped back ({0:0} unblockable damage).", snapDamage));
         }
 
         // ---- shared visuals ------------------------------------------------------------

@@ -76,13 +76,13 @@ namespace StandverseCards.Sections.StoneOcean
             bool mobius = Mobius(target);
             // With Mobius the damage is zero and is skipped, but the effect RPC still goes out so
             // everyone sees it fail.
-            float true_dmg = mobius ? 0f : Mathf.Max(0f, SoCfg.CmInsideOut.Value) * SoNet.Scale(player);
-            if (true_dmg > 0f) SoNet.TrueDamage(target, player, Vector2.up, true_dmg);
+            float trueDamage = mobius ? 0f : Mathf.Max(0f, SoCfg.CmInsideOut.Value) * SoNet.Scale(player);
+            if (trueDamage > 0f) SoNet.TrueDamage(target, player, Vector2.up, trueDamage);
             SoInsideOutRpc(player.playerID, target.playerID, mobius);
             if (Players.Networked) NetworkingManager.RPC_Others(typeof(SoCMoonEffect), nameof(SoInsideOutRpc), player.playerID, target.playerID, mobius);
             SoLog.Once(mobius ? "mobius" : "inside_out", mobius
                 ? $"C-Moon's Inside-Out failed on player {target.playerID}: Stone Free's Mobius strip."
-                : $"C-Moon turned player {target.playerID} inside out ({true_dmg:0} unblockable).");
+                : $"C-Moon turned player {target.playerID} inside out ({trueDamage:0} unblockable).");
         }
 
         /// <inheritdoc/>
