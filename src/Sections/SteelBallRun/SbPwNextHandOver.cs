@@ -83,8 +83,7 @@ public class SbPwNextHandOver : MonoBehaviour
 	internal static void ClearAll()
 	{
 		// Iterates over a copy because Destroy triggers OnDestroy, which removes from All.
-		SbPwNextHandOver[] array = All.ToArray();
-		foreach (SbPwNextHandOver corpse in array)
+		foreach (SbPwNextHandOver corpse in All.ToArray())
 		{
 			if (corpse != null)
 			{
@@ -102,8 +101,7 @@ public class SbPwNextHandOver : MonoBehaviour
 		r = Players.Radius(who);
 		// Falls away from the hit's horizontal side; a near-vertical hit (x under 5% of its
 		// length) picks a side from the position's sign instead.
-		float num = ((!(Mathf.Abs(hit.x) > 0.05f * hit.magnitude)) ? ((at.x <= 0f) ? (-1f) : 1f) : Mathf.Sign(hit.x));
-		dirX = num;
+		dirX = ((!(Mathf.Abs(hit.x) > 0.05f * hit.magnitude)) ? ((at.x <= 0f) ? (-1f) : 1f) : Mathf.Sign(hit.x));
 		Vector2 ground;
 		Vector2 v;
 		bool grounded = Core.Technique.CastTerrainHit(at, Vector2.down, r + 2.5f, out ground, out v);

@@ -197,8 +197,7 @@ public class SbRainFx : MonoBehaviour
 
 	internal static void Show(Player owner, float radius, float seconds)
 	{
-		SbRainFx[] array = Object.FindObjectsOfType<SbRainFx>();
-		foreach (SbRainFx old in array)
+		foreach (SbRainFx old in Object.FindObjectsOfType<SbRainFx>())
 		{
 			if (old != null && old.owner == owner)
 			{

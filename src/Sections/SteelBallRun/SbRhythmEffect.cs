@@ -88,8 +88,7 @@ public class SbRhythmEffect : MonoBehaviour
 		Player owner = Players.ById(ownerID);
 		if (!(owner == null) && !(owner.data == null) && !owner.data.dead)
 		{
-			Vector2 normal = new Vector2(nx, ny);
-			SbPin.Create(owner, id, Players.ById(targetID), new Vector2(x, y), normal);
+			SbPin.Create(owner, id, Players.ById(targetID), new Vector2(x, y), new Vector2(nx, ny));
 			Sfx.Play("sb_pin", 0.7f, Random.Range(0.95f, 1.1f));
 			if (targetID >= 0)
 			{
