@@ -395,9 +395,7 @@ namespace StandverseCards.Sections.StoneOcean
                 // The pull stops one radius plus 0.6 short of the wall. Example: a wall 10 away
                 // and radius 0.5 give a zip of 8.9.
                 float pull = Mathf.Max(0f, Vector2.Distance(from, wall) - Players.Radius(owner) - 0.6f);
-                Vector2 ziv = wall - from;
-                Vector2 ziv2 = ziv.normalized;
-                SoMotion.StartZip(owner, ziv2, SoCfg.SfZipSpeed.Value, pull);
+                SoMotion.StartZip(owner, (wall - from).normalized, SoCfg.SfZipSpeed.Value, pull);
                 SoLog.Once("zip", "Stone Free string zip toward a wall (" + pull.ToString("0.0") + " units).");
             }
 
