@@ -26,14 +26,14 @@ namespace StandverseCards.Sections.GoldenWind
             // zip.
             if (Cutscene.Cine.Now < returnUntil) return;
             if (!Ready) return;
-            Vector2 from1 = player.transform.position;
+            Vector2 from = player.transform.position;
             float hold = Mathf.Clamp(GwCfg.SfReturnWindow.Value, 0f, 3f);
             // A zip with no open landing spot fails: no cooldown, no way back.
             if (!Zip(player, AimOwner(), false, hold)) return;
             // A window of 0.05 s or less gives no way back.
             if (hold > 0.05f)
             {
-                returnTo = from1;
+                returnTo = from;
                 returnUntil = Cutscene.Cine.Now + hold;
                 // The first 0.12 s are ignored so the block press that started the zip does not
                 // zip back at once.
