@@ -143,11 +143,11 @@ namespace StandverseCards.Core
                     }
                 }
             }
-            string now1 = StandRules.StandOf(p);
+            string stand = StandRules.StandOf(p);
             StandSpirit sp = p.GetComponent<StandSpirit>();
             // No current Stand removes the spirit; otherwise the theme is refreshed on every
             // change.
-            if (now1 == null)
+            if (stand == null)
             {
                 if (sp != null) UnityEngine.Object.Destroy(sp);
                 return;
@@ -155,7 +155,7 @@ namespace StandverseCards.Core
             if (sp == null)
             {
                 sp = p.gameObject.AddComponent<StandSpirit>();
-                StandLog.Once("spirit_" + now1, string.Format("Stand spirit created for '{0}' (player {1}).", now1, p.playerID));
+                StandLog.Once("spirit_" + stand, string.Format("Stand spirit created for '{0}' (player {1}).", stand, p.playerID));
             }
             sp.Theme = StandRules.Theme(p);
         }

@@ -193,10 +193,10 @@ namespace StandverseCards.Core
                 {
                     nextSpark = now + 0.09f;
                     float a = Random.value * Mathf.PI * 2f;
-                    Vector2 inward = new Vector2(Mathf.Cos(a), Mathf.Sin(a));   // tangential glints along the ring
+                    Vector2 outward = new Vector2(Mathf.Cos(a), Mathf.Sin(a));   // tangential glints along the ring
                     // Velocity (y, -x) is perpendicular to the radius, so each glint flies tangent
                     // to a ring at 0.75 of the head size.
-                    Fx.Spark((Vector2)pt.position + inward * (0.75f * headR), new Vector2(inward.y, -inward.x) * 6f,
+                    Fx.Spark((Vector2)pt.position + outward * (0.75f * headR), new Vector2(outward.y, -outward.x) * 6f,
                         0.12f, new Color(color.r, color.g, color.b, 0.8f), 0.2f, 17);
                 }
             }
@@ -228,16 +228,16 @@ namespace StandverseCards.Core
                             float theta = Mathf.Atan2(Y, X);
                             // Cosine of twice the offset from the log-spiral angle gives two arms,
                             // half a turn apart.
-                            float catA = Mathf.Cos(2f * (theta - Mathf.Log(rho) / beta));
+                            float armCos = Mathf.Cos(2f * (theta - Mathf.Log(rho) / beta));
                             // Only the top of the cosine (above 0.55) counts as arm; smoothstep
                             // then softens its edges.
-                            float armW = Mathf.Clamp01((catA - 0.55f) / 0.45f);
+                            float armW = Mathf.Clamp01((armCos - 0.55f) / 0.45f);
                             armW = armW * armW * (3f - 2f * armW);
                             // Alpha fades to zero over the outer quarter of the radius and over
                             // 0.2 past the 0.04 hole at the centre.
-                            float create = Mathf.Clamp01((1f - rho) / 0.25f);
-                            float dy = Mathf.Clamp01((rho - 0.04f) / 0.2f);
-                            a = armW * create * dy;
+                            float rimFade = Mathf.Clamp01((1f - rho) / 0.25f);
+                            float centreFade = Mathf.Clamp01((rho - 0.04f) / 0.2f);
+                            a = armW * rimFade * centreFade;
                         }
                         px[y * N + x] = new Color32(255, 255, 255, (byte)Mathf.RoundToInt(Mathf.Clamp01(a) * 255f));
                     }

@@ -226,12 +226,12 @@ namespace StandverseCards.Core
                     dmgable.CallTakeDamage(d * dmg, other.transform.position, null, owner, true);
 
                 float knock = blocked ? 0f : Mathf.Max(0f, (final && spec.FinalKnock > 0f) ? spec.FinalKnock : spec.Knock);
-                float block_dmg = (!blocked && spec.Unblockable) ? dmg : 0f;
+                float unblockableDamage = (!blocked && spec.Unblockable) ? dmg : 0f;
                 int flags = (final ? FlagFinal : 0) | (blocked ? FlagBlocked : 0) | (spec.Unblockable ? FlagUnblockable : 0);
-                SvRushHit(owner.playerID, other.playerID, d.x, d.y, knock, block_dmg, flags);
+                SvRushHit(owner.playerID, other.playerID, d.x, d.y, knock, unblockableDamage, flags);
                 if (Util.Players.Networked)
                     NetworkingManager.RPC_Others(typeof(StandRush), nameof(SvRushHit),
-                        owner.playerID, other.playerID, d.x, d.y, knock, block_dmg, flags);
+                        owner.playerID, other.playerID, d.x, d.y, knock, unblockableDamage, flags);
 
                 // Caster-side reaction: only hits that were not blocked reach the hook.
                 if (!blocked)

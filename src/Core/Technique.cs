@@ -154,11 +154,11 @@ namespace StandverseCards.Core
                 // PlayerCollision found and cached for every technique afterward.
                 if (terrainMask == -2)
                 {
-                    var bullet = UnityEngine.Object.FindObjectOfType<PlayerCollision>();
+                    var collision = UnityEngine.Object.FindObjectOfType<PlayerCollision>();
                     // Nothing is cached on this path, so a later call looks for a PlayerCollision
                     // again once one exists in the scene.
-                    if (bullet == null) return -5;
-                    terrainMask = (int)bullet.mask;
+                    if (collision == null) return -5;
+                    terrainMask = (int)collision.mask;
                 }
                 return terrainMask;
             }

@@ -766,7 +766,7 @@ static class TimeStop
         // leads the look.
         bool any = false;
         Player caster = null;
-        float end = 0f;
+        float remaining = 0f;
 
         float now = Now;
         foreach (var s in Stops)
@@ -778,10 +778,10 @@ static class TimeStop
             float left = s.End - now;
             // The first tinted stop seeds the choice; later ones replace it only with more time
             // left.
-            if (!any || left > end)
+            if (!any || left > remaining)
             {
                 caster = s.Caster;
-                end = left;
+                remaining = left;
             }
             any = true;
 
@@ -802,7 +802,7 @@ static class TimeStop
         // A veil scale of zero or less tells the look to run detached from the cinematic grade.
         try { if (CineVeilScale != null) { detached = CineVeilScale() <= 0f; } }
         catch (System.Exception e) { StandLog.Warn("ts_cine_scale", "Time stop cinematic grade hook: " + e.Message); }
-        TimeStopLook.Tick(any, caster, end, tinted, detached);
+        TimeStopLook.Tick(any, caster, remaining, tinted, detached);
     }
     internal static System.Func<Player, bool, bool> CineBegan;
     internal static System.Func<Player, string, bool> CineEnded;
