@@ -110,14 +110,14 @@ namespace StandverseCards.Stands
         internal void Sort(Player owner, bool front)
         {
             // Needs at least one part; part 0's sorting order is the base for everything else.
-            var head = parts[0];                                 // The sort base, placed against the player's body.
-            Core.BodyVisibility.SortWithBody(owner, head, !front);
-            int layer = head.sortingLayerID;
-            int bit = head.sortingOrder;
+            var sortBase = parts[0];                             // The sort base, placed against the player's body.
+            Core.BodyVisibility.SortWithBody(owner, sortBase, !front);
+            int layer = sortBase.sortingLayerID;
+            int baseOrder = sortBase.sortingOrder;
             // In front, offsets climb from the base. Behind, the range is shifted down so the top
             // offset lands on the base. For example, base 50 and orderCount 12 give at = 39, and
             // the topmost renderer sorts at 50.
-            int at = front ? bit : bit - (orderCount - 1);
+            int at = front ? baseOrder : baseOrder - (orderCount - 1);
             for (int i = 0; i < n; i++)
             {
                 parts[i].sortingLayerID = layer;
