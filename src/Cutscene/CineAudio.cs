@@ -99,11 +99,11 @@ namespace StandverseCards.Cutscene
                 if (dataAt < 0 || bits != 16 || channels < 1) return null;
                 // Samples are counted, not frames: each is two bytes across all channels together,
                 // so the clip length divides by the channel count.
-                int frames = dataLen / 2;
-                float[] f = new float[frames];
+                int samples = dataLen / 2;
+                float[] f = new float[samples];
                 // Signed 16-bit samples map to -1..1 by dividing by 32768.
-                for (int i = 0; i < frames; i++) f[i] = BitConverter.ToInt16(data, dataAt + i * 2) / 32768f;
-                AudioClip c = AudioClip.Create("Cine_" + name, frames / channels, channels, sampleRate, false);
+                for (int i = 0; i < samples; i++) f[i] = BitConverter.ToInt16(data, dataAt + i * 2) / 32768f;
+                AudioClip c = AudioClip.Create("Cine_" + name, samples / channels, channels, sampleRate, false);
                 c.SetData(f, 0);
                 return c;
             }

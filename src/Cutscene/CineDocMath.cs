@@ -516,13 +516,13 @@ internal static class CineMath
             double cx = r * Math.Cos(th[i] * Deg), cy = r * Math.Sin(th[i] * Deg);
             double cx1 = r * Math.Cos(th[i + 1] * Deg), cy1 = r * Math.Sin(th[i + 1] * Deg);
 
-            var t0shard = buf[k++]; t0shard.N = 3; t0shard.Index = i;
-            t0shard.X0 = 0; t0shard.Y0 = 0; t0shard.X1 = x1; t0shard.Y1 = y1; t0shard.X2 = x2; t0shard.Y2 = y2;
-            Fly(ref t0shard, L, seed, tau, 0.7); buf[k - 1] = t0shard;
+            var tri = buf[k++]; tri.N = 3; tri.Index = i;
+            tri.X0 = 0; tri.Y0 = 0; tri.X1 = x1; tri.Y1 = y1; tri.X2 = x2; tri.Y2 = y2;
+            Fly(ref tri, L, seed, tau, 0.7); buf[k - 1] = tri;
 
-            var t1shard = buf[k++]; t1shard.N = 4; t1shard.Index = n + i;
-            t1shard.X0 = x1; t1shard.Y0 = y1; t1shard.X1 = cx; t1shard.Y1 = cy; t1shard.X2 = cx1; t1shard.Y2 = cy1; t1shard.X3 = x2; t1shard.Y3 = y2;
-            Fly(ref t1shard, L, seed, tau, 1.0); buf[k - 1] = t1shard;
+            var quad = buf[k++]; quad.N = 4; quad.Index = n + i;
+            quad.X0 = x1; quad.Y0 = y1; quad.X1 = cx; quad.Y1 = cy; quad.X2 = cx1; quad.Y2 = cy1; quad.X3 = x2; quad.Y3 = y2;
+            Fly(ref quad, L, seed, tau, 1.0); buf[k - 1] = quad;
         }
         return k;
     }

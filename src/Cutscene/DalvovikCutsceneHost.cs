@@ -568,9 +568,9 @@ namespace StandverseCards.Cutscene
             r.localScale = Vector3.one;
             world = wgo.transform;
 
-            var istry = new GameObject("DalvovikCineProps");
-            DontDestroyOnLoad(istry);
-            props = istry.transform;
+            var pgo = new GameObject("DalvovikCineProps");
+            DontDestroyOnLoad(pgo);
+            props = pgo.transform;
         }
 
         // ------------------------------------------------------------------ menu
