@@ -146,18 +146,18 @@ namespace StandverseCards.Weapons
         {
             if (root == null) return;
             float showT = 0f;
-            int shape = 0;
+            int mode = 0;
             if (s != null)
             {
-                shape = Mathf.RoundToInt(s[0]);
+                mode = Mathf.RoundToInt(s[0]);
                 // Counts as the empty state only when both fill fractions are near zero and the
                 // s[10] flag is off; emptyFor then accumulates frame time.
-                bool market = s[2] <= 0.001f && s[5] <= 0.001f && s[10] < 0.5f;
-                emptyFor = market ? emptyFor + dt : 0f;
-                // Shapes 2 and 3 hide once that empty state has lasted over 0.35 s, and only while
+                bool isEmpty = s[2] <= 0.001f && s[5] <= 0.001f && s[10] < 0.5f;
+                emptyFor = isEmpty ? emptyFor + dt : 0f;
+                // Modes 2 and 3 hide once that empty state has lasted over 0.35 s, and only while
                 // s[15] is set; any non-empty frame resets the timer.
                 bool waiting = s[15] > 0.5f &&
-                    (shape == 2 || shape == 3) &&
+                    (mode == 2 || mode == 3) &&
                     emptyFor > 0.35f;
                 showT = s[1] > 0.5f && !waiting ? 1f : 0f;
             }
@@ -180,15 +180,15 @@ namespace StandverseCards.Weapons
             float frac = Mathf.Clamp01(s[2]);
             float rfrac = Mathf.Clamp01(s[5]);
 
-            bool pips15 = shape == 1 && total > 0 && total <= 15;
-            bool showBar = shape == 2 || (shape == 1 && total > 15);
+            bool pips15 = mode == 1 && total > 0 && total <= 15;
+            bool showBar = mode == 2 || (mode == 1 && total > 15);
             // Past 15 rounds the pips can't hold the count, so the bar shows cur/total in place of
             // s[2].
-            if (shape == 1 && total > 15) frac = (float)cur / total;
-            // A reload ring overlays pips or bar only while s[5] is above zero; shape 3 always
+            if (mode == 1 && total > 15) frac = (float)cur / total;
+            // A reload ring overlays pips or bar only while s[5] is above zero; mode 3 always
             // shows the ring, filled from s[2].
-            bool showRing = shape == 3 || ((pips15 || showBar) && rfrac > 0.001f);
-            float ringFrac = shape == 3 ? frac : rfrac;
+            bool showRing = mode == 3 || ((pips15 || showBar) && rfrac > 0.001f);
+            float ringFrac = mode == 3 ? frac : rfrac;
 
             SetEnabled(barBack, showBar);
             SetEnabled(barFill, showBar);
