@@ -400,7 +400,7 @@ sealed class MapKitBreaks : MonoBehaviour
             if (pl == null || pl.data == null || pl.data.dead) continue;
             // Player position is turned into the piece's local frame, so a rotated piece is tested
             // along its own axes.
-            var lp = (Vector2)(Quaternion.Inverse(t.rotation) * (Vector2)((Vector2)pl.transform.position - (Vector2)t.position));
+            var lp = (Vector2)(Quaternion.Inverse(t.rotation) * ((Vector2)pl.transform.position - (Vector2)t.position));
             // The 0.9 padding keeps a player just outside the edge from being trapped when the
             // piece comes back.
             float pad = 0.9f;
