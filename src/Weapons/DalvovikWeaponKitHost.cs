@@ -128,7 +128,7 @@ namespace StandverseCards.Weapons
             for (int i = claims.Count - 1; i >= 0; i--)
             {
                 var c = claims[i];
-                if (c.HasOwner && c.Owner == (UnityEngine.Object)null) claims.RemoveAt(i);
+                if (c.HasOwner && c.Owner == null) claims.RemoveAt(i);
             }
         }
 
@@ -144,7 +144,7 @@ namespace StandverseCards.Weapons
             var ring = ReloadRing != null ? ReloadRing(ammo) : null;
             s[5] = reloading && ring != null ? Mathf.Clamp01(ring.fillAmount) : 0f;
             // For example, 3 of 6 rounds gives a fill of 0.5. A max of 0 gives a fill of 0.
-            if (s[0] == WeaponKit.Bar) s[2] = full > 0 ? (float)s[3] / full : 0f;
+            if (s[0] == WeaponKit.Bar) s[2] = full > 0 ? s[3] / full : 0f;
         }
 
         private void Bind(Gun g)

@@ -147,7 +147,7 @@ namespace StandverseCards.Weapons
         private static UnityEngine.Component AttachHost(Player p, string key, float[] state, UnityEngine.Object owner)
         {
             var host = FindHost(p.gameObject);
-            if (host == null) host = (UnityEngine.Component)p.gameObject.AddComponent<DalvovikWeaponKitHost>();
+            if (host == null) host = p.gameObject.AddComponent<DalvovikWeaponKitHost>();
             // A null result, from a missing DalvovikClaim, fails the pattern and logs the warning,
             // like an explicit false.
             if (!(Invoke(host, 0, key, state, owner) is bool ok && ok))
@@ -215,7 +215,7 @@ namespace StandverseCards.Weapons
         }
 
         /// <summary>Alive = not released, the player exists, and the owner (if any) still exists.</summary>
-        internal bool Alive => !Released && Player != null && (!hasOwner || owner != (UnityEngine.Object)null);
+        internal bool Alive => !Released && Player != null && (!hasOwner || owner != null);
 
         internal WeaponHud Show(bool on) { State[1] = on ? 1f : 0f; return this; }
         internal WeaponHud Mode(int mode) { State[0] = mode; return this; }                       // Pips / Bar / Ring
