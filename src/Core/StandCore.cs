@@ -128,8 +128,7 @@ namespace StandverseCards.Core
             if (old.Length > 0)
             {
                 System.Collections.Generic.HashSet<string> keep = new System.Collections.Generic.HashSet<string>(now.Split('|'));
-                string[] was = old.Split('|');
-                foreach (string sid in was)
+                foreach (string sid in old.Split('|'))
                 {
                     if (sid.Length > 0 && !keep.Contains(sid))
                     {
