@@ -237,8 +237,7 @@ namespace StandverseCards.Cutscene
             {
                 foreach (var hook in new[] { "PointEnd", "RoundEnd", "GameEnd", "BattleStart", "PickStart" })
                 {
-                    var name = hook;
-                    GameModeManager.AddHook(hook, gm => OnGameHook(name));
+                    GameModeManager.AddHook(hook, gm => OnGameHook(hook));
                 }
             }
             catch (Exception e)
