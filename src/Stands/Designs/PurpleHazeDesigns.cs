@@ -78,12 +78,8 @@ namespace StandverseCards.Stands.Designs
 
             // Both poses take the same argument layout. Only the angles differ between resting and
             // acting, so the figure swaps stance without changing its parts.
-            var rest = MakePose(true, -60f, 30f, true, -118f, 10f, -11f, 10f);
-            var act = MakePose(true, -20f, 30f, true, -140f, -10f, -16f, 16f);
-            // Idle and Gesture hold the same pose objects as rest and act, so changing one after
-            // this point changes the other.
-            Idle = rest;
-            Gesture = act;
+            Idle = MakePose(true, -60f, 30f, true, -118f, 10f, -11f, 10f);
+            Gesture = MakePose(true, -20f, 30f, true, -140f, -10f, -16f, 16f);
             // The strike and chamber angles are set apart from the two poses. They are not derived
             // from rest or act.
             SetStrikeBack(-128f, 18f);
@@ -200,10 +196,8 @@ namespace StandverseCards.Stands.Designs
 
             // This pose spreads the arms wider than the base design's (-74/52 against -60/30). The
             // last two values are close to zero, so the body barely tilts.
-            var rest = MakePose(true, -74f, 52f, true, -104f, 40f, -3f, 0f);
-            var act = MakePose(true, 30f, 70f, true, -110f, 40f, -4f, 4f);
-            Idle = rest;
-            Gesture = act;
+            Idle = MakePose(true, -74f, 52f, true, -104f, 40f, -3f, 0f);
+            Gesture = MakePose(true, 30f, 70f, true, -110f, 40f, -4f, 4f);
             // The strike and chamber angles sit a few degrees off the base design's, in step with
             // its softer lean numbers.
             SetStrikeBack(-124f, 20f);

@@ -56,10 +56,8 @@ namespace StandverseCards.Stands.Designs
             // Both flags are false and the angles are zero, because there are no arm parts for
             // them to drive. Only the last two values change between rest and act (0/0 against
             // 8/14).
-            var rest = MakePose(false, 0f, 0f, false, 0f, 0f, 0f, 0f);
-            var act = MakePose(false, 0f, 0f, false, 0f, 0f, 8f, 14f);
-            Idle = rest;
-            Gesture = act;
+            Idle = MakePose(false, 0f, 0f, false, 0f, 0f, 0f, 0f);
+            Gesture = MakePose(false, 0f, 0f, false, 0f, 0f, 8f, 14f);
 
             // Size 0.62 makes the figure much smaller than the others, which use about 1. The
             // negative LeanStrike and LeanRush tilt it the opposite way from the others. Reach 0.6

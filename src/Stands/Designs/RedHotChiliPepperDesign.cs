@@ -82,10 +82,8 @@ namespace StandverseCards.Stands.Designs
 
             // The act pose swings the lower angles far back (-150/-170). SetStrikeBack below also
             // uses a negative second angle, which the other two arm designs do not.
-            var rest = MakePose(true, -50f, 30f, true, -120f, -60f, -6f, -2f);
-            var act = MakePose(true, -30f, -10f, true, -150f, -170f, -14f, 6f);
-            Idle = rest;
-            Gesture = act;
+            Idle = MakePose(true, -50f, 30f, true, -120f, -60f, -6f, -2f);
+            Gesture = MakePose(true, -30f, -10f, true, -150f, -170f, -14f, 6f);
             SetStrikeBack(-130f, -30f); SetChamber(-134f, 90f);
 
             // Windup is set without WindupPull or WindupLean, so those keep their defaults.
