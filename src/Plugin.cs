@@ -115,9 +115,9 @@ namespace StandverseCards
                 MoveDefault(SbCfg.T2CrawlSpeed, 9f);
             }
             // The version is written and saved once, so each migration runs only once per file.
-            if (cfgVersion.Value < 5)
+            if (cfgVersion.Value < ConfigVersion)
             {
-                cfgVersion.Value = 5;
+                cfgVersion.Value = ConfigVersion;
                 Config.Save();
             }
 
