@@ -962,7 +962,7 @@ namespace StandverseCards.Core
             {
                 // Anchor 0 means the clip places nothing, so it follows as loosely as idle; every
                 // posed or anchored state uses the tighter FollowPose rate.
-                float k = pose == Pose.Idle || pose == Pose.Gesture || (inClip && anchor == 0) ? style.Follow : style.FollowPose;
+                float k = pose == Pose.Idle || pose == Pose.Gesture || (inClip && anchor == StandClipDef.AnchorIdle) ? style.Follow : style.FollowPose;
                 // Exponential smoothing that does not depend on frame rate: with k = 10 and dt =
                 // 1/60, each frame covers about 15% of the remaining gap.
                 pos = Vector2.Lerp(pos, target, 1f - Mathf.Exp(-k * dt));
@@ -984,7 +984,7 @@ namespace StandverseCards.Core
             poser.Dt = dt;
             // Maps the pose to the poser's integer code: 0 idle, 1 strike, 2 rush, 3 gesture, 4
             // clip. Keep this mapping in step with StandPoser.
-            poser.Pose = pose == Pose.Strike ? 1 : pose == Pose.Rush ? 2 : pose == Pose.Gesture ? 3 : inClip ? 4 : 0;
+            poser.Pose = pose == Pose.Strike ? StandPoser.Strike : pose == Pose.Rush ? StandPoser.Rush : pose == Pose.Gesture ? StandPoser.Gesture : inClip ? StandPoser.Clip : StandPoser.Idle;
             poser.ClipIndex = inClip ? clipIndex : -1;
             poser.Turn = turn;
             poser.U = u;

@@ -24,7 +24,7 @@ namespace StandverseCards.Stands
             Align = align;
             PartNames = partNames ?? new string[0];
             Keys = keys ?? new float[0];
-            Stride = 17 + 6 * PartNames.Length;
+            Stride = StandPoser.KeyBase + StandPoser.PartStride * PartNames.Length;
             KeyCount = Keys.Length / Stride;
         }
     }

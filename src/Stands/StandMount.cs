@@ -132,7 +132,7 @@ namespace StandverseCards.Stands
                 var p = figure.P;
                 p.T = clock;
                 p.Dt = dt;
-                p.Pose = clip >= 0 ? 4 : 0;   // No ridden clip: the idle pose holds.
+                p.Pose = clip >= 0 ? StandPoser.Clip : StandPoser.Idle;   // No ridden clip: the idle pose holds.
                 p.ClipIndex = clip;
                 p.Turn = 0f;
                 p.PoseTime = poseClock;
