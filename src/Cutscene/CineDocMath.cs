@@ -9,7 +9,7 @@ internal sealed class CineLayer
     internal int Parent = -1;
     internal double AtX = 0.5, AtY = 0.5, T0, T1 = 1e6;
     internal bool Follow, Mirror = true, Clip, Sil;
-    internal readonly CineChan[] Ch = new CineChan[33];
+    internal readonly CineChan[] Ch = new CineChan[CineK.ChanCount];
 
     internal string Font = "bold", Align = "center", Src, Text, SignalName, Preview;
     internal bool HasJitter; internal double JitAmp, JitHz; internal uint Seed; internal CineFilter Filter;
@@ -30,10 +30,10 @@ internal sealed class CineLayer
         SignalName = CineJson.StrOf(p["name"], SignalName); Preview = CineJson.StrOf(p["preview"], Preview);
         CineJson a = p["pivot"]; if (a!=null && a.Count==2){PivotX=CineJson.NumOf(a.At(0),0.5);PivotY=CineJson.NumOf(a.At(1),0.5);}
         string sh = CineJson.StrOf(p["shape"],null);
-        if (Type==CineK.Burst) BurstShape = sh=="spark"?1:(sh=="square"?2:0);
-        else ShapeKind = CineK.Index(CineK.ShapeNames, sh, 0);
+        if (Type==CineK.Burst) BurstShape = sh=="spark"?CineK.Spark:(sh=="square"?CineK.Square:CineK.Dot);
+        else ShapeKind = CineK.Index(CineK.ShapeNames, sh, CineK.SRect);
         N=(int)CineJson.NumOf(p["n"],Type==CineK.Burst?24:(Type==CineK.Speedlines?32:(Type==CineK.Shatter?16:5)));
-        LineMode = CineJson.StrOf(p["mode"],"radial")=="dir"?1:0;
+        LineMode = CineJson.StrOf(p["mode"],"radial")=="dir"?CineK.Dir:CineK.Radial;
         Region = CineJson.StrOf(p["region"],"screen")=="disc"?1:0;
         Emit=CineJson.NumOf(p["emit"],Emit); Life=CineJson.NumOf(p["life"],Life);
         Speed=CineJson.NumOf(p["speed"],Type==CineK.Speedlines?40:(Type==CineK.Shatter?8:Speed));
@@ -337,7 +337,7 @@ internal static class CineMath
     /// <summary>eased keyframe interpolation, held before the first and after the last key</summary>
     internal static void EvalKeys(CineChan c, double t, double[] o, int off)
     {
-        int c4 = c.Kind == 3 ? 4 : 1;
+        int c4 = c.Kind == CineChan.KeysColor ? 4 : 1;
         double[] kt = c.KT; int n = kt.Length;
         if (t < kt[0]) { for (int i = 0; i < c4; i++) o[off + i] = c.KV[i]; return; }
         int a = 0;
@@ -464,7 +464,7 @@ internal static class CineMath
             double length = len0 + (len1 - len0) * Rnd(seed, a, 1);
             double wb = w0 * (0.6 + 0.8 * Rnd(seed, a, 3));               // base width (per index)
             var q = buf[i]; q.Alpha = 0.5 + 0.5 * Rnd(seed, a, 4);
-            if (L.LineMode == 0)
+            if (L.LineMode == CineK.Radial)
             {
                 double ph = 360.0 * Rnd(seed, a, 0) * Deg;                // slit angle, constant per line
                 double rspan = L.ROut - L.RIn;

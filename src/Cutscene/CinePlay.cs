@@ -31,11 +31,11 @@ internal sealed class CinePlay
     // ---- anchors ----
     internal readonly double[] Anchors = new double[12];  // casterX casterY targetX targetY midX midY aX aY bX bY camX camY
     internal readonly double[] Live = new double[12];
-    internal double Ppu = 27;
+    internal double Ppu = CineLib.RefPpu;
     internal double CanvasW = 1920, CanvasH = 1080;
     internal double CamZoom = 1, CamX, CamY, Letterbox;
 
-    internal int ValStride { get { return 33 * 4; } }
+    internal int ValStride { get { return CineK.ChanCount * 4; } }
 
     internal void Init(CineDoc doc, int cut, int variant, int mode, uint seed)
     {
@@ -92,16 +92,16 @@ internal sealed class CinePlay
 
     internal bool InCut(CineLayer L)
     {
-        if (L.Cut == 0) return true;
+        if (L.Cut == CineK.CutBoth) return true;
         // Layer cut 0 plays in every cut; otherwise cut 1 layers play only in cut 0, and cut 2
         // layers in any other cut.
-        return Cut == 0 ? L.Cut == 1 : L.Cut == 2;
+        return Cut == CineK.Full ? L.Cut == CineK.CutFull : L.Cut == CineK.CutQuick;
     }
 
     internal double LocalTime(CineLayer L, double ts)
     {
         // Retiming applies only to shared (cut 0) layers while cut 1 is playing.
-        return Cut == 1 && L.Cut == 0 && RetimeP != null ? CineMath.Retime(RetimeP, ts) : ts;
+        return Cut == CineK.Quick && L.Cut == CineK.CutBoth && RetimeP != null ? CineMath.Retime(RetimeP, ts) : ts;
     }
 
     /// The layer's current value for a channel, or def if it has no track on that
@@ -134,13 +134,13 @@ internal sealed class CinePlay
         CamZoom = 1; CamX = 0; CamY = 0; Letterbox = 0;
         foreach (int i in Doc.Order)
         {
-            if (!Drawn[i] || ls[i].Type != 8) continue;
+            if (!Drawn[i] || ls[i].Type != CineK.Camera) continue;
             // Camera layers (type 8) combine in Doc.Order: zoom multiplies, offsets add, and
             // letterbox takes the largest.
-            CamZoom *= Get(i, 25, 1);
-            CamX += Get(i, 0, 0) * (ls[i].Mirror ? Flip : 1);
-            CamY += Get(i, 1, 0);
-            Letterbox = Math.Max(Letterbox, Get(i, 26, 0));
+            CamZoom *= Get(i, CineK.Zoom, 1);
+            CamX += Get(i, CineK.X, 0) * (ls[i].Mirror ? Flip : 1);
+            CamY += Get(i, CineK.Y, 0);
+            Letterbox = Math.Max(Letterbox, Get(i, CineK.Letterbox, 0));
         }
     }
     void EvalLayer(int i, double ts, double u, int oc)
@@ -148,12 +148,12 @@ internal sealed class CinePlay
         CineLayer L = Doc.Layers[i];
         if (!InCut(L) || !L.Filter.Passes(Variant, oc)) return;
         // Type 10 layers bypass the mode tier check.
-        if (L.Type != 10 && !CineK.ModeOk(Mode, L.Tier)) return;
+        if (L.Type != CineK.Signal && !CineK.ModeOk(Mode, L.Tier)) return;
         double lt = LocalTime(L, ts);
         // Half-open window: a layer is not drawn at exactly T1.
         if (!(L.T0 <= lt && lt < L.T1)) return;
         int s = i * ValStride;
-        for (int ch = 0; ch < 33; ch++)
+        for (int ch = 0; ch < CineK.ChanCount; ch++)
             if (L.Ch[ch] != null) CineMath.EvalChan(L.Ch[ch], lt, Inputs, Val, s + ch * 4);
         Drawn[i] = true;
         Tl[i] = lt;
@@ -163,10 +163,10 @@ internal sealed class CinePlay
     void Transform(int i, double u)
     {
         CineLayer L = Doc.Layers[i];
-        double lx = Get(i, 0, 0), ly = Get(i, 1, 0);
-        double us = Get(i, 2, 1) * Get(i, 8, 1);
-        double sx = Get(i, 3, 1), sy = Get(i, 4, 1), rot = Get(i, 5, 0);
-        double al = Get(i, 6, 1) * Get(i, 7, 1);
+        double lx = Get(i, CineK.X, 0), ly = Get(i, CineK.Y, 0);
+        double us = Get(i, CineK.Scale, 1) * Get(i, CineK.Pop, 1);
+        double sx = Get(i, CineK.Sx, 1), sy = Get(i, CineK.Sy, 1), rot = Get(i, CineK.Rot, 0);
+        double al = Get(i, CineK.Alpha, 1) * Get(i, CineK.Fade, 1);
         double wx, wy;
         int f;
         if (L.Parent < 0)
@@ -182,7 +182,7 @@ internal sealed class CinePlay
             f = F[p];
             // Degrees to radians. The child's offset is scaled by the parent's uniform and axis
             // scale, then rotated by the parent's angle.
-            double pr = Rot[p] * 0.017453292519943295;
+            double pr = Rot[p] * CineMath.Deg;
             double ex = lx * U[p] * Sx[p], ey = ly * U[p] * Sy[p];
             wx = Px[p] + ex * Math.Cos(pr) - ey * Math.Sin(pr);
             wy = Py[p] + ex * Math.Sin(pr) + ey * Math.Cos(pr);
@@ -200,7 +200,7 @@ internal sealed class CinePlay
     {
         double[] a = L.Follow ? Live : Anchors;
         double camX = a[10], camY = a[11];
-        if (L.Anchor == 6)
+        if (L.Anchor == CineK.AScreen)
         {
             // normalised to the canvas, centre origin; mirror flips it like a
             // caster anchor
@@ -209,16 +209,16 @@ internal sealed class CinePlay
             if (L.Mirror && Flip < 0) fx = 1 - fx;
             // Centre origin: AtX 0.75 on a 1920 canvas gives px = 480.
             double px = (fx - 0.5) * CanvasW, py = (L.AtY - 0.5) * CanvasH;
-            if (L.Space == 1) { x = px; y = py; return; }
+            if (L.Space == CineK.Screen) { x = px; y = py; return; }
             // World space from canvas anchors: 480 px at 27 px per unit is about 17.8 units from
             // the camera.
             x = camX + px / Ppu;  y = camY + py / Ppu;
             return;
         }
         // Anchors above 5 clamp to slot 5, the camera pair at indices 10 and 11.
-        int k = Math.Min(L.Anchor, 5) * 2;
+        int k = Math.Min(L.Anchor, CineK.ACam) * 2;
         double wx = a[k], wy = a[k + 1];
-        if (L.Space == 0) { x = wx; y = wy; return; }
+        if (L.Space == CineK.World) { x = wx; y = wy; return; }
         // Canvas space is the world offset from the camera times Ppu, so 2 units right gives 54.
         x = (wx - camX) * Ppu;  y = (wy - camY) * Ppu;
     }
@@ -226,7 +226,7 @@ internal sealed class CinePlay
     /// A cue's anchor, mirrored on x like a caster anchor.
     internal void CuePoint(CineCue c, out double x, out double y)
     {
-        int k = Math.Min(c.Anchor, 5) * 2;
+        int k = Math.Min(c.Anchor, CineK.ACam) * 2;
         x = Anchors[k] + Flip * c.X;
         y = Anchors[k + 1] + c.Y;
     }
