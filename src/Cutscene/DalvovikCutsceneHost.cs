@@ -82,7 +82,7 @@ namespace StandverseCards.Cutscene
 
         // ------------------------------------------------------------------ Dalvovik surface
 
-        public int DalvovikVersion() => 2;
+        public int DalvovikVersion() => CineHostLink.Version;
         public string DalvovikMod() => Cine.ModName;
 
         public float[] DalvovikState() => S;
@@ -133,10 +133,10 @@ namespace StandverseCards.Cutscene
             // A new hold window opens when the current hold has expired or its ceiling has passed.
             // Requests inside an open window keep the first capture and the first ceiling, so
             // several cinematics in a row can never push the hold past 11 s from its start.
-            if (now >= S[0] || now >= S[1])
+            if (now >= S[CineHostLink.SHoldUntil] || now >= S[CineHostLink.SHoldDeadline])
             {
-                S[12] = now; // held since
-                S[1] = now + MaxHold; // ceiling
+                S[CineHostLink.SHoldStart] = now; // held since
+                S[CineHostLink.SHoldDeadline] = now + MaxHold; // ceiling
                 // Capture clears every deferred map, so carried velocities and writes from an
                 // earlier release that has not yet been applied are dropped when a fresh window
                 // opens.
@@ -144,7 +144,7 @@ namespace StandverseCards.Cutscene
             }
             // Example: now = 100, seconds = 20, ceiling = 105 gives until = min(100 + 11, 105) =
             // 105.
-            var until = Mathf.Min(now + Mathf.Clamp(seconds, 0f, MaxHold), S[1]);
+            var until = Mathf.Min(now + Mathf.Clamp(seconds, 0f, MaxHold), S[CineHostLink.SHoldDeadline]);
             var h = holds.Find(x => x.Token == token);
             if (h == null) holds.Add(new HoldEntry { Token = token, Until = until });
             else h.Until = Mathf.Max(h.Until, until);
@@ -199,12 +199,12 @@ namespace StandverseCards.Cutscene
         private void Awake()
         {
             Instance = this;
-            S = new float[64];
-            S[4] = 2f;
-            S[6] = 1f;
+            S = new float[CineHostLink.SLength];
+            S[CineHostLink.SVersion] = CineHostLink.Version;
+            S[CineHostLink.SCamZoom] = 1f;
             // Slots 16 to 47 hold one shield-press frame stamp per player id, 0 to 31. A value of
             // -1 means no press has been recorded.
-            for (var i = 0; i < 32; i++) S[16 + i] = -1f;
+            for (var i = 0; i < CineHostLink.SBlockCount; i++) S[CineHostLink.SBlockBase + i] = -1f;
             try
             {
                 cfg = new ConfigFile(System.IO.Path.Combine(BepInEx.Paths.ConfigPath, "com.dalvovik.cinematics.cfg"),
@@ -217,7 +217,7 @@ namespace StandverseCards.Cutscene
                         new AcceptableValueList<string>(ModeNames)));
                 // An unknown saved value gives -1 from IndexOf and falls back to Full (0), so S[3]
                 // is always a valid index into ModeNames.
-                S[3] = Mathf.Max(0, Array.IndexOf(ModeNames, modeEntry.Value));
+                S[CineHostLink.SMode] = Mathf.Max(0, Array.IndexOf(ModeNames, modeEntry.Value));
             }
             catch (Exception e)
             {
@@ -228,7 +228,7 @@ namespace StandverseCards.Cutscene
             Camera.onPreCull += PreCull;
             Camera.onPostRender += PostRender;
             Cine.Log.LogInfo($"[CINE] host: {Cine.ModName} hosts the cutscene kit (contract 2, " +
-                             $"mode {ModeNames[(int)S[3]]}, hold patches {(patched ? "on" : "FAILED")}).");
+                             $"mode {ModeNames[(int)S[CineHostLink.SMode]]}, hold patches {(patched ? "on" : "FAILED")}).");
         }
 
         private void Start()
@@ -257,7 +257,7 @@ namespace StandverseCards.Cutscene
 
         private IEnumerator OnGameHook(string hook)
         {
-            S[11]++;
+            S[CineHostLink.SAbortEpoch]++;
             // The long-use marks reset only at battle start and point end. Round, game and pick
             // hooks keep them.
             if (hook == "BattleStart" || hook == "PointEnd") longUsed.Clear();
@@ -284,8 +284,8 @@ namespace StandverseCards.Cutscene
             var gameplayFrozen = !Cine.Networked && TimeHandler.timeScale < 0.01f;
             if (gameplayFrozen && holds.Count > 0)
             {
-                S[0] += Time.unscaledDeltaTime;
-                S[1] += Time.unscaledDeltaTime;
+                S[CineHostLink.SHoldUntil] += Time.unscaledDeltaTime;
+                S[CineHostLink.SHoldDeadline] += Time.unscaledDeltaTime;
                 foreach (var h in holds) h.Until += Time.unscaledDeltaTime;
             }
 
@@ -345,20 +345,20 @@ namespace StandverseCards.Cutscene
 
         private void Sync()
         {
-            S[2] = entries.Count;
-            S[5] = screen;
-            S[10] = screen != 0 ? 1 : 0;
+            S[CineHostLink.SPlaying] = entries.Count;
+            S[CineHostLink.SScreen] = screen;
+            S[CineHostLink.SSuppress] = screen != 0 ? 1 : 0;
             if (screen == 0)
             {
                 // No owner, no staging: the zoom resets.
-                S[6] = 1f;
+                S[CineHostLink.SCamZoom] = 1f;
             }
         }
 
         private static bool HeldNow()
         {
             var t = Time.unscaledTime;
-            return t < S[0] && t < S[1];
+            return t < S[CineHostLink.SHoldUntil] && t < S[CineHostLink.SHoldDeadline];
         }
 
         private void Recompute()
@@ -366,7 +366,7 @@ namespace StandverseCards.Cutscene
             var until = 0f;
             // With no holds left this gives 0, which makes HeldNow false at any time after start.
             foreach (var h in holds) until = Mathf.Max(until, h.Until);
-            S[0] = until;
+            S[CineHostLink.SHoldUntil] = until;
         }
 
         private static void Capture()
@@ -409,7 +409,7 @@ namespace StandverseCards.Cutscene
                     Pending[kv.Key] = Vector2.zero;
             Stored.Clear();
             pendingSince = Time.unscaledTime;
-            S[0] = 0f;
+            S[CineHostLink.SHoldUntil] = 0f;
             // Active stays true until the last pending velocity has been applied in
             // VelocityPrefix.
             Active = Pending.Count > 0;
@@ -479,16 +479,16 @@ namespace StandverseCards.Cutscene
                 // unmodified ones.
                 if (camApplied) RestoreCamera();
                 var mc = MainCam.instance;
-                if (mc == null || cam != mc.cam || S[5] <= 0f) return;
+                if (mc == null || cam != mc.cam || S[CineHostLink.SScreen] <= 0f) return;
                 // S[9] is the frame of the last publish. Staging that is more than one frame old
                 // is ignored, so a compositor that stops publishing cannot leave the camera
                 // zoomed.
-                if (S[9] < Time.frameCount - 1) return; // no fresh publish this frame
+                if (S[CineHostLink.SCamFrame] < Time.frameCount - 1) return; // no fresh publish this frame
 
                 // The clamps bound any published value to a 5% zoom and 3 units of pan. Example:
                 // S[6] = 1.2 gives pz = 1.05, and a size of 20 renders at about 19.05.
-                float pz = Mathf.Clamp(S[6], 0.95f, 1.05f), px = Mathf.Clamp(S[7], -3f, 3f),
-                    py = Mathf.Clamp(S[8], -3f, 3f);
+                float pz = Mathf.Clamp(S[CineHostLink.SCamZoom], 0.95f, 1.05f), px = Mathf.Clamp(S[CineHostLink.SCamX], -3f, 3f),
+                    py = Mathf.Clamp(S[CineHostLink.SCamY], -3f, 3f);
                 // At neutral staging the camera is left untouched and no restore is armed.
                 if (Mathf.Abs(pz - 1f) < 0.0001f && Mathf.Abs(px) < 0.0001f && Mathf.Abs(py) < 0.0001f) return;
                 camOf = cam;
@@ -576,8 +576,8 @@ namespace StandverseCards.Cutscene
 
         private void SetMode(int m)
         {
-            m = Mathf.Clamp(m, 0, 2);
-            S[3] = m;
+            m = Mathf.Clamp(m, Cine.ModeFull, Cine.ModeOff);
+            S[CineHostLink.SMode] = m;
             try
             {
                 if (modeEntry != null)
@@ -598,10 +598,10 @@ namespace StandverseCards.Cutscene
         {
             MenuHandler.CreateText("ULTIMATE CINEMATICS", menu, out _, 60);
             MenuHandler.CreateText("Visual only: holds, timings and damage stay the same.", menu, out _, 30);
-            MenuHandler.CreateText("NOW: " + ModeNames[(int)S[3]].ToUpperInvariant(), menu, out menuLine, 40);
-            MenuHandler.CreateButton("FULL", menu, () => SetMode(0), 50);
-            MenuHandler.CreateButton("SHORT", menu, () => SetMode(1), 50);
-            MenuHandler.CreateButton("OFF", menu, () => SetMode(2), 50);
+            MenuHandler.CreateText("NOW: " + ModeNames[(int)S[CineHostLink.SMode]].ToUpperInvariant(), menu, out menuLine, 40);
+            MenuHandler.CreateButton("FULL", menu, () => SetMode(Cine.ModeFull), 50);
+            MenuHandler.CreateButton("SHORT", menu, () => SetMode(Cine.ModeShort), 50);
+            MenuHandler.CreateButton("OFF", menu, () => SetMode(Cine.ModeOff), 50);
         }
 
         // ------------------------------------------------------------------ records
@@ -637,7 +637,7 @@ namespace StandverseCards.Cutscene
         {
             var t = Time.unscaledTime;
             var s = DalvovikCutsceneHost.S;
-            if (t < s[0] && t < s[1]) return true;
+            if (t < s[CineHostLink.SHoldUntil] && t < s[CineHostLink.SHoldDeadline]) return true;
             DalvovikCutsceneHost.DeadlinePassed();
             return false;
         }
@@ -649,7 +649,7 @@ namespace StandverseCards.Cutscene
             {
                 var id = data.player.playerID;
                 // Player ids outside 0 to 31 have no slot in the block and are not stamped.
-                if (id >= 0 && id < 32) DalvovikCutsceneHost.S[16 + id] = Time.frameCount;
+                if (id >= 0 && id < CineHostLink.SBlockCount) DalvovikCutsceneHost.S[CineHostLink.SBlockBase + id] = Time.frameCount;
             }
         }
 
