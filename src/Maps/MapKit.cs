@@ -386,15 +386,15 @@ namespace StandverseCards.Maps
                 MapsExt.MapObjects.SpatialMapObjectData d;
                 switch (pc.Kind)
                 {
-                    case 1: d = new MapsExt.MapObjects.GroundCircleData(); break;
-                    case 2: d = new MapsExt.MapObjects.BoxData(); break;
-                    case 3: d = new MapsExt.MapObjects.BoxDestructibleData
+                    case MapKitKind.GroundCircle: d = new MapsExt.MapObjects.GroundCircleData(); break;
+                    case MapKitKind.Box: d = new MapsExt.MapObjects.BoxData(); break;
+                    case MapKitKind.BoxDestructible: d = new MapsExt.MapObjects.BoxDestructibleData
                     {
                         DamageableByEnvironment = pc.Damageable ? new MapsExt.Properties.DamageableProperty(true) : new MapsExt.Properties.DamageableProperty(false),
                     }; break;
-                    case 4: d = new MapsExt.MapObjects.SawData(); break;
-                    case 5: d = new MapsExt.MapObjects.SawDynamicData(); break;
-                    case 6: d = new MapsExt.MapObjects.BallData(); break;
+                    case MapKitKind.Saw: d = new MapsExt.MapObjects.SawData(); break;
+                    case MapKitKind.SawDynamic: d = new MapsExt.MapObjects.SawDynamicData(); break;
+                    case MapKitKind.Ball: d = new MapsExt.MapObjects.BallData(); break;
                     default: d = new MapsExt.MapObjects.GroundData(); break;
                 }
                 d.Position = new MapsExt.Properties.PositionProperty(pc.X, pc.Y);

@@ -394,7 +394,7 @@ sealed class MapKitBreaks : MonoBehaviour
         if (pm == null || pm.players == null || p.Obj == null) return false;
         var t = p.Obj.transform;
         float dw = Mathf.Abs(p.Data.W) * 0.5f, dh = Mathf.Abs(p.Data.H) * 0.5f;
-        bool round = p.Data.Kind == 1;
+        bool round = p.Data.Kind == MapKitKind.GroundCircle;
         foreach (var pl in pm.players)
         {
             if (pl == null || pl.data == null || pl.data.dead) continue;
@@ -514,7 +514,7 @@ sealed class MapKitBreaks : MonoBehaviour
         if (MapKit.ArtEnabled != null && MapKit.ArtEnabled.Value)
         {
             foreach (var l in spec.Layers)
-                if (l != null && l.Kind == 3) { layer = l; paint = MapKitTextures.Get(spec.Key, l.File); break; }
+                if (l != null && l.Kind == MapKitLayerKind.Paint) { layer = l; paint = MapKitTextures.Get(spec.Key, l.File); break; }
         }
         var debris = p.Spec.Debris;
         var pos = (Vector2)t.position;
