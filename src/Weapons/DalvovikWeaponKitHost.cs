@@ -33,7 +33,7 @@ namespace StandverseCards.Weapons
         public bool DalvovikClaim(string key, float[] state, UnityEngine.Object owner)
         {
             // Slot 16 is read on every Tick, so shorter arrays are refused.
-            if (key == null || state == null || state.Length <= 16) return false;
+            if (key == null || state == null || state.Length <= WeaponKitState.HideModel) return false;
             DalvovikRelease(key);
             claims.Add(new ClaimEntry { Key = key, S = state, Owner = owner, HasOwner = (object)owner != null });
             // Re-enables a host that Tick disabled when its last claim went away.
@@ -97,18 +97,18 @@ namespace StandverseCards.Weapons
             foreach (var c in claims)
             {
                 var cs = c.S;
-                if (cs[14] > 0.5f) hide = true;
-                if (cs[16] > 0.5f) hideModel = true;
+                if (cs[WeaponKitState.HideAmmo] > 0.5f) hide = true;
+                if (cs[WeaponKitState.HideModel] > 0.5f) hideModel = true;
                 // Claims in mode None or hidden are not drawn, but they still take part in hiding
                 // the vanilla UI and the model above.
-                if (cs[0] < 0.5f || cs[1] < 0.5f) continue;
+                if (cs[WeaponKitState.Mode] < 0.5f || cs[WeaponKitState.Shown] < 0.5f) continue;
                 // With >=, a later claim of equal priority wins, so the newest one is drawn.
-                if (top == null || cs[13] >= top.S[13]) top = c;
+                if (top == null || cs[WeaponKitState.Priority] >= top.S[WeaponKitState.Priority]) top = c;
             }
             SetVanillaHidden(hide);
             SetModelHidden(hideModel);
             // Source 1 (VanillaAmmo) overwrites slots 3-5, and slot 2 in Bar mode, every frame.
-            if (top != null && top.S[12] > 0.5f) MirrorAmmo(top.S);
+            if (top != null && top.S[WeaponKitState.Source] > 0.5f) MirrorAmmo(top.S);
 
             // build the display lazily
             if (hud == null && top != null)
@@ -116,7 +116,7 @@ namespace StandverseCards.Weapons
                 hud = new WeaponKitHud(gun, ammo, vanilla);
                 var drawn = GetComponent<Player>();
                 WeaponKit.Once("draw:" + top.Key, "[WEAPON KIT] " + WeaponKit.ModName + " draws the display of '" + top.Key + "' for player "
-                    + $"{(drawn != null ? drawn.playerID : -1)} (mode {top.S[0]}; vanilla ammo UI {(vanilla != null ? "found and hidden" : "NOT found")}).");
+                    + $"{(drawn != null ? drawn.playerID : -1)} (mode {top.S[WeaponKitState.Mode]}; vanilla ammo UI {(vanilla != null ? "found and hidden" : "NOT found")}).");
             }
             // Unscaled time keeps the display animating whatever Time.timeScale is set to.
             if (hud != null) hud.Draw(top != null ? top.S : null, Time.unscaledDeltaTime);
@@ -140,11 +140,11 @@ namespace StandverseCards.Weapons
             // If the field can't be read, the gun shows as full.
             int cur = CurrentAmmo != null ? CurrentAmmo(ammo) : full;
             bool reloading = gun.isReloading;
-            s[4] = full; s[3] = reloading ? 0 : Mathf.Clamp(cur, 0, full);
+            s[WeaponKitState.Total] = full; s[WeaponKitState.Lit] = reloading ? 0 : Mathf.Clamp(cur, 0, full);
             var ring = ReloadRing != null ? ReloadRing(ammo) : null;
-            s[5] = reloading && ring != null ? Mathf.Clamp01(ring.fillAmount) : 0f;
+            s[WeaponKitState.Ring] = reloading && ring != null ? Mathf.Clamp01(ring.fillAmount) : 0f;
             // For example, 3 of 6 rounds gives a fill of 0.5. A max of 0 gives a fill of 0.
-            if (s[0] == WeaponKit.Bar) s[2] = full > 0 ? s[3] / full : 0f;
+            if (s[WeaponKitState.Mode] == WeaponKit.Bar) s[WeaponKitState.Fill] = full > 0 ? s[WeaponKitState.Lit] / full : 0f;
         }
 
         private void Bind(Gun g)

@@ -65,12 +65,11 @@ namespace StandverseCards.Weapons
             // 10 pulse, 11 shape, 12 source, 13 priority, 14 hide vanilla UI, 15 auto-hide, 16
             // hide model, 17 lift. Slot 14 is always set to 1, so every claim asks to hide the
             // vanilla ammo UI.
-            s[0] = mode; s[1] = 1f;
-            s[11] = shape; s[12] = source; s[13] = priority; s[14] = 1f;
-            // MaxPips is 15, so this writes the auto-hide slot: Bar and Ring claims start with
-            // auto-hide on.
-            s[MaxPips] = (mode == Bar || mode == Ring) ? 1f : 0f;
-            s[16] = hideModel ? 1f : 0f;
+            s[WeaponKitState.Mode] = mode; s[WeaponKitState.Shown] = 1f;
+            s[WeaponKitState.Shape] = shape; s[WeaponKitState.Source] = source; s[WeaponKitState.Priority] = priority; s[WeaponKitState.HideAmmo] = 1f;
+            // Bar and Ring claims start with auto-hide on.
+            s[WeaponKitState.AutoHide] = (mode == Bar || mode == Ring) ? 1f : 0f;
+            s[WeaponKitState.HideModel] = hideModel ? 1f : 0f;
             hud.Tint(color);
             if (p != null)
             {
@@ -201,7 +200,7 @@ namespace StandverseCards.Weapons
         /// <summary>
         /// 24 slots: the host refuses arrays of 16 or fewer and reads up to slot 17.
         /// </summary>
-        internal readonly float[] State = new float[24];
+        internal readonly float[] State = new float[WeaponKitState.Length];
         private readonly UnityEngine.Object owner;
         private readonly bool hasOwner;
         internal bool Released;
@@ -217,18 +216,18 @@ namespace StandverseCards.Weapons
         /// <summary>Alive = not released, the player exists, and the owner (if any) still exists.</summary>
         internal bool Alive => !Released && Player != null && (!hasOwner || owner != null);
 
-        internal WeaponHud Show(bool on) { State[1] = on ? 1f : 0f; return this; }
-        internal WeaponHud Mode(int mode) { State[0] = mode; return this; }                       // Pips / Bar / Ring
-        internal WeaponHud Fill(float f) { State[2] = Mathf.Clamp01(f); return this; }            // fill fraction 0..1
-        internal WeaponHud Ring(float f) { State[5] = Mathf.Clamp01(f); return this; }            // cooldown ring value 0..1
-        internal WeaponHud Pulse(bool on) { State[10] = on ? 1f : 0f; return this; }
-        internal WeaponHud AutoHide(bool on) { State[15] = on ? 1f : 0f; return this; }
-        internal WeaponHud Lift(float worldUnits) { State[17] = Mathf.Clamp(worldUnits, 0f, 3f); return this; } // raise the display by up to 3 world units
+        internal WeaponHud Show(bool on) { State[WeaponKitState.Shown] = on ? 1f : 0f; return this; }
+        internal WeaponHud Mode(int mode) { State[WeaponKitState.Mode] = mode; return this; }                       // Pips / Bar / Ring
+        internal WeaponHud Fill(float f) { State[WeaponKitState.Fill] = Mathf.Clamp01(f); return this; }            // fill fraction 0..1
+        internal WeaponHud Ring(float f) { State[WeaponKitState.Ring] = Mathf.Clamp01(f); return this; }            // cooldown ring value 0..1
+        internal WeaponHud Pulse(bool on) { State[WeaponKitState.Pulse] = on ? 1f : 0f; return this; }
+        internal WeaponHud AutoHide(bool on) { State[WeaponKitState.AutoHide] = on ? 1f : 0f; return this; }
+        internal WeaponHud Lift(float worldUnits) { State[WeaponKitState.Lift] = Mathf.Clamp(worldUnits, 0f, 3f); return this; } // raise the display by up to 3 world units
         /// <summary>
         /// Total is floored at 0, and lit is clamped to it. For example, Pips(7, 5) shows 5 of 5.
         /// </summary>
-        internal WeaponHud Pips(int lit, int total) { State[4] = Mathf.Max(0, total); State[3] = Mathf.Clamp(lit, 0, Mathf.Max(0, total)); return this; }
-        internal WeaponHud Tint(Color c) { State[6] = c.r; State[7] = c.g; State[8] = c.b; State[9] = c.a; return this; }
+        internal WeaponHud Pips(int lit, int total) { State[WeaponKitState.Total] = Mathf.Max(0, total); State[WeaponKitState.Lit] = Mathf.Clamp(lit, 0, Mathf.Max(0, total)); return this; }
+        internal WeaponHud Tint(Color c) { State[WeaponKitState.R] = c.r; State[WeaponKitState.G] = c.g; State[WeaponKitState.B] = c.b; State[WeaponKitState.A] = c.a; return this; }
         internal void Release() => WeaponKit.Release(this);
     }
 

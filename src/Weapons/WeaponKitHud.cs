@@ -26,7 +26,7 @@ namespace StandverseCards.Weapons
         /// <summary>
         /// Fifteen pips is the fixed ceiling; larger magazines switch to the bar in Draw.
         /// </summary>
-        private readonly Image[] pips = new Image[15];
+        private readonly Image[] pips = new Image[WeaponKit.MaxPips];
         private readonly float gridBottom;
         private readonly Vector2 pipHome, ringHome;
         private readonly float canvasScale;
@@ -93,7 +93,7 @@ namespace StandverseCards.Weapons
             barBack.rectTransform.anchoredPosition = barFill.rectTransform.anchoredPosition =
                 new Vector2(0f, gridBottom + BarHeight * 0.5f);
             for (int i = 0; i < pips.Length; i++)
-                pips[i] = MakeImage(pipGroup, "Pip" + i, WeaponKitSprites.Shape(0), new Vector2(PipSize, PipSize));
+                pips[i] = MakeImage(pipGroup, "Pip" + i, WeaponKitSprites.Shape(WeaponKit.Dot), new Vector2(PipSize, PipSize));
             ringBack = MakeImage(ringGroup, "RingBack", WeaponKitSprites.RingSprite, new Vector2(316f, 316f));
             ringFill = MakeImage(ringGroup, "RingFill", WeaponKitSprites.RingSprite, new Vector2(RingSize, RingSize));
             ringFill.type = Image.Type.Filled;
@@ -149,17 +149,17 @@ namespace StandverseCards.Weapons
             int mode = 0;
             if (s != null)
             {
-                mode = Mathf.RoundToInt(s[0]);
+                mode = Mathf.RoundToInt(s[WeaponKitState.Mode]);
                 // Counts as the empty state only when both fill fractions are near zero and the
                 // s[10] flag is off; emptyFor then accumulates frame time.
-                bool isEmpty = s[2] <= 0.001f && s[5] <= 0.001f && s[10] < 0.5f;
+                bool isEmpty = s[WeaponKitState.Fill] <= 0.001f && s[WeaponKitState.Ring] <= 0.001f && s[WeaponKitState.Pulse] < 0.5f;
                 emptyFor = isEmpty ? emptyFor + dt : 0f;
                 // Modes 2 and 3 hide once that empty state has lasted over 0.35 s, and only while
                 // s[15] is set; any non-empty frame resets the timer.
-                bool waiting = s[15] > 0.5f &&
-                    (mode == 2 || mode == 3) &&
+                bool waiting = s[WeaponKitState.AutoHide] > 0.5f &&
+                    (mode == WeaponKit.Bar || mode == WeaponKit.Ring) &&
                     emptyFor > 0.35f;
-                showT = s[1] > 0.5f && !waiting ? 1f : 0f;
+                showT = s[WeaponKitState.Shown] > 0.5f && !waiting ? 1f : 0f;
             }
             // Eases toward fully shown or hidden at FadeSpeed per second, so a full fade takes
             // about 1/6 s.
@@ -169,26 +169,26 @@ namespace StandverseCards.Weapons
             // state.
             if (alpha <= 0.001f || s == null) return;
             // Follow the vanilla anchors so the kit moves with them.
-            float grow = s.Length > 17 ? s[17] / canvasScale : 0f;
+            float grow = s.Length > WeaponKitState.Lift ? s[WeaponKitState.Lift] / canvasScale : 0f;
             Follow(pipGroup, vanillaPips, pipHome, grow);
             Follow(ringGroup, vanillaRing, ringHome, grow);
 
-            var c = new Color(s[6], s[7], s[8], s[9]);
+            var c = new Color(s[WeaponKitState.R], s[WeaponKitState.G], s[WeaponKitState.B], s[WeaponKitState.A]);
             var dim = new Color(c.r * 0.32f, c.g * 0.32f, c.b * 0.32f, 0.6f * c.a);
-            int total = Mathf.Max(0, Mathf.RoundToInt(s[4]));
-            int cur = Mathf.Clamp(Mathf.RoundToInt(s[3]), 0, total);
-            float frac = Mathf.Clamp01(s[2]);
-            float rfrac = Mathf.Clamp01(s[5]);
+            int total = Mathf.Max(0, Mathf.RoundToInt(s[WeaponKitState.Total]));
+            int cur = Mathf.Clamp(Mathf.RoundToInt(s[WeaponKitState.Lit]), 0, total);
+            float frac = Mathf.Clamp01(s[WeaponKitState.Fill]);
+            float rfrac = Mathf.Clamp01(s[WeaponKitState.Ring]);
 
-            bool pips15 = mode == 1 && total > 0 && total <= 15;
-            bool showBar = mode == 2 || (mode == 1 && total > 15);
+            bool pips15 = mode == WeaponKit.Pips && total > 0 && total <= WeaponKit.MaxPips;
+            bool showBar = mode == WeaponKit.Bar || (mode == WeaponKit.Pips && total > WeaponKit.MaxPips);
             // Past 15 rounds the pips can't hold the count, so the bar shows cur/total in place of
             // s[2].
-            if (mode == 1 && total > 15) frac = (float)cur / total;
+            if (mode == WeaponKit.Pips && total > WeaponKit.MaxPips) frac = (float)cur / total;
             // A reload ring overlays pips or bar only while s[5] is above zero; mode 3 always
             // shows the ring, filled from s[2].
-            bool showRing = mode == 3 || ((pips15 || showBar) && rfrac > 0.001f);
-            float ringFrac = mode == 3 ? frac : rfrac;
+            bool showRing = mode == WeaponKit.Ring || ((pips15 || showBar) && rfrac > 0.001f);
+            float ringFrac = mode == WeaponKit.Ring ? frac : rfrac;
 
             SetEnabled(barBack, showBar);
             SetEnabled(barFill, showBar);
@@ -208,9 +208,9 @@ namespace StandverseCards.Weapons
 
             // An empty magazine during a reload hides the pips and leaves only the ring.
             bool empty = cur == 0 && rfrac > 0.001f;
-            DrawPips(pips15 && !empty ? total : 0, cur, Mathf.RoundToInt(s[11]), c, dim);
+            DrawPips(pips15 && !empty ? total : 0, cur, Mathf.RoundToInt(s[WeaponKitState.Shape]), c, dim);
 
-            float pulse = s[10] > 0.5f ? 1f + 0.05f * Mathf.Sin(Time.time * 7f) : 1f;
+            float pulse = s[WeaponKitState.Pulse] > 0.5f ? 1f + 0.05f * Mathf.Sin(Time.time * 7f) : 1f;
             // The pulse scales both groups together but is read from the ring group alone, so the
             // two must never be scaled apart.
             if (Mathf.Abs(ringGroup.localScale.x - pulse) > 0.001f)

@@ -48,16 +48,16 @@ namespace StandverseCards.Weapons
             System.Func<float, float, float> f;
             switch (shape)
             {
-                case 1:
+                case WeaponKit.Cell:
                     f = (x, y) => RoundRect(x, y, 0.31f, 0.43f, 0.1f);
                     break;
-                case 2:
+                case WeaponKit.Diamond:
                     // This diamond's value is a scaled linear approximation rather than a true
                     // distance; 0.22 softens its edge to match the others.
                     f = (x, y) => (1f - Mathf.Abs(x) / 0.4f - Mathf.Abs(y) / 0.48f) * 0.22f;
                     break;
-                case 3: f = Nail; break;
-                case 4: f = Drop; break;
+                case WeaponKit.Nail: f = Nail; break;
+                case WeaponKit.Drop: f = Drop; break;
                 default: f = (x, y) => 0.4f - Mathf.Sqrt(x * x + y * y); break;
             }
             return Shapes[shape] = Make(PipPx, PipPx, f);
