@@ -60,7 +60,7 @@ namespace StandverseCards.Core
         private bool chasing;
         private Vector2 wallNormal = Vector2.right;
 
-        // Stand-v2 figure (StandDesigns): when a design's sprites load, the Stand is the
+        // Designed figure (StandDesigns): when a design's sprites load, the Stand is the
         // designed modular figure (see StandFigure/StandPoser) and the glow body never
         // builds. Null = legacy glow fallback
         private StandDesign design;
@@ -297,7 +297,7 @@ namespace StandverseCards.Core
                 Fx.Ring(Position, 0.4f * scale, 3f * scale, Lit(0.5f, 0.8f), 0.3f);
             }
 
-            // v2: accepting a command is felt - the figure's gesture plays on activation
+            // accepting a command is felt - the figure's gesture plays on activation
             // (never over a posed silhouette)
             if (figure != null && pose == Pose.Idle && design.Gesture != null)
             {
@@ -363,7 +363,7 @@ namespace StandverseCards.Core
 
         internal bool PlayClip(string clip, float seconds, Vector2 direction, Player target)
         {
-            // v2: a figure with its own clip wins - the Stand switches to one that has it
+            // a figure with its own clip wins - the Stand switches to one that has it
             int found = figure != null && design != null ? design.ClipIndex(clip) : -1;
             // The switching guard stops recursion, since Build inside SwitchFor plays "summon"
             // through PlayClip.
@@ -478,7 +478,7 @@ namespace StandverseCards.Core
             try { StandMove.ResetAllLocal(); }
             catch (Exception e) { StandLog.Warn("reset_move", "Stand move reset: " + e.Message); }
 
-            // Stand v2 machinery the round reset must release too: spin locks and mounts
+            // Stand machinery the round reset must release too: spin locks and mounts
             try
             {
                 foreach (StandSpinLock c in UnityEngine.Object.FindObjectsOfType<StandSpinLock>())
@@ -680,7 +680,7 @@ namespace StandverseCards.Core
         }
 
         /// <summary>
-        /// v2: switches the Stand to a figure design that has the given clip. A fresh
+        /// Switches the Stand to a figure design that has the given clip. A fresh
         /// build only happens on an actual switch, not per clip.
         /// </summary>
         private bool SwitchFor(string clip)
@@ -767,7 +767,7 @@ namespace StandverseCards.Core
             nextSort = 0f;
             snap = true;
 
-            // Stand v2 (StandDesigns): the designed figure, when its sprites loaded -
+            // StandDesigns: the designed figure, when its sprites loaded -
             // the glow below is only the never-fails fallback. Missing art is marked and
             // the design looked up again.
             if (design != null)
